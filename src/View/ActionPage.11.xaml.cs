@@ -1,0 +1,1681 @@
+using Acr.UserDialogs;
+using QuaveVan.Common;
+using QuaveVan.Model;
+using QuaveVan.Repository;
+using QuaveVan.ViewModel;
+using QuaveVan.ViewModel.Dashboard;
+using Newtonsoft.Json;
+using Plugin.Media;
+using Plugin.Media.Abstractions;
+using Plugin.Settings;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+namespace QuaveVan.View
+{
+	public partial class ActionPage : ContentPage
+	{
+		/// <summary>
+		/// Saves the corrective action being edited or added on this screen, for survey level 2 or
+		/// 3 as given by NavParams.SLvl. If a list row is selected, that action is updated in
+		/// place. If no row is selected, a new action is built and inserted. Each way, the saved
+		/// row is moved or inserted to position 0 of PageVm.ActionList so it shows at the top.
+		/// Every early return hides the loading dialog first, so the spinner is not left running
+		/// after a validation notice.
+		/// </summary>
+		private async void NewActionFor_L2_L3()
+        {
+            // The first three checks run before the loading dialog is shown. They are the cheap
+            // form-level checks. The level-specific checks further down repeat some of them,
+            // because there the rule depends on whether the action is new or edited.
+            if (PageVm.IsNewActionOn&& string.IsNullOrWhiteSpace(EntrFor_NewAction.Text))
+            {
+                await DisplayAlert("Notice!", "Please type new action, select Due By Date and Action By", "OK");
+            }
+            else if (PageVm.IsDueDateOn && PageVm.BtnTitleForDueDate == "Pick the Date")
+            {
+                await DisplayAlert("Notice!", "Please type new action, select Due By Date and Action By", "OK");
+            }
+            else if (lCompletedActionChecked && string.IsNullOrWhiteSpace(EntryFor_CNote.Text))
+            {
+                // HideLoading is called even though ShowLoading has not run yet on this path. It
+                // only makes sure no spinner from an earlier call stays on screen.
+                DialogHelper.HideLoading();
+                await DisplayAlert("Notice", "Please enter completion comments", "OK");
+            }
+            else
+            {
+                DialogHelper.ShowLoading("Processing...");
+                // The short delay gives the UI thread a chance to draw the loading dialog before
+                // the synchronous database work below blocks it.
+                await Task.Delay(60);
+
+                // One LocalDB instance is used for the whole save and disposed at the end of the
+                // block. SaveChanges runs after it has been disposed.
+                using (var Db = new LocalDB())
+                {
+                    switch (NavParams.SLvl)
+                    {
+                        case 2:
+                            {
+                                // A selected row means an existing action is being edited. With no
+                                // selection, the else branch creates a new level-2 action.
+                                if (listViewFor_Actions.SelectedItem is LSurvey_LevelsActionsMerged SelectedActionDetails)
+                                {
+                                    // A non-empty App.OverrideActionBy always wins over any lookup
+                                    // choice. nType_id is set to 0 so the responsible party is
+                                    // stored as free text rather than a lookup id.
+                                    if (App.OverrideActionBy!=string.Empty)
+                                    {
+                                        SelectedActionDetails.ActionBy = App.OverrideActionBy;
+                                        SelectedActionDetails.nType_id = 0;
+                                    }
+                                    else if (SelectedActionDetails.DefaultNType_id > 0)
+                                    {
+                                        SelectedActionDetails.ActionBy = PageVm.BtnTitleForActionBy;
+                                        PageVm.IsActionByOn = false;
+                                    }
+                                    else if (SelectedActionDetails.DefaultNType_id <= 0 && PageVm.BtnTitleForActionBy != "Lookup")
+                                    {
+                                        SelectedActionDetails.ActionBy = PageVm.BtnTitleForActionBy;
+                                        SelectedActionDetails.nType_id = SelectedActionDetails.nType_id;
+                                    }
+                                    else
+                                    {
+                                        await DisplayAlert("Notice!", "Please select Responsible from the list", "OK");
+                                        // The lookup button border is turned red to point the user
+                                        // at the field that blocks the save.
+                                        BtnFor_Lookup.BorderColor = Color.FromHex("#c20032");
+                                        DialogHelper.HideLoading();
+                                        return;
+                                    }
+
+                                    // The action has a default time base, so the due-date button
+                                    // shows a concrete date. If that text fails to parse as a
+                                    // date, cDueDate is set to 1 Jan 1900, which stands for "no
+                                    // valid date" in this branch.
+                                    if (SelectedActionDetails.DefaultNtimebase > 0)
+                                    {
+                                        try
+                                        {
+                                            // This first conversion only tests the text. If it
+                                            // throws, the catch runs before ChoosenDueDate is
+                                            // touched, so the stored choice stays as it was.
+                                            Convert.ToDateTime(PageVm.BtnTitleForDueDate.TrimEnd());
+                                            SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                            SelectedActionDetails.cDueDate = Convert.ToDateTime(SelectedActionDetails.ChoosenDueDate);
+                                        }
+                                        catch
+                                        {
+                                            SelectedActionDetails.cDueDate = new DateTime(1900, 1, 1);
+                                        }
+                                    }
+                                    else if (SelectedActionDetails.DefaultNtimebase <= 0 && PageVm.BtnTitleForDueDate != "Pick the date")
+                                    {
+                                        // If the user's due-date choice has no time base, the
+                                        // existing cDueDate is kept. Otherwise the picked
+                                        // frequency and time base are copied onto the action.
+                                        if (SelectedDueDate.NTIMEBASE <= 0)
+                                        {
+                                            SelectedActionDetails.cDueDate = SelectedActionDetails.cDueDate;
+                                        }
+                                        else
+                                        {
+                                            SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                            try
+                                            {
+                                                SelectedActionDetails.nTimeBase = SelectedDueDate.NTIMEBASE > 0 ? SelectedDueDate.NTIMEBASE : 0;
+                                            }
+                                            catch { }
+                                            try
+                                            {
+                                                SelectedActionDetails.nFreq = SelectedDueDate.NFREQ > 0 ? SelectedDueDate.NFREQ : 0;
+                                            }
+                                            catch { }
+                                        }
+                                       
+                                        // The due date is worked out from today when a time base
+                                        // is set. 1 means nFreq days, 2 means nFreq weeks, 3 means
+                                        // nFreq months and 4 means nFreq years. For example,
+                                        // nTimeBase 2 with nFreq 3 gives today plus 21 days. Any
+                                        // other time base leaves the due date equal to today.
+                                        if (SelectedActionDetails.nTimeBase > 0)
+                                        {
+                                            DateTime Today = DateTime.Today;
+                                            switch (SelectedActionDetails.nTimeBase)
+                                            {
+                                                case 1:
+                                                    {
+                                                        Today = Today.AddDays(SelectedActionDetails.nFreq);
+                                                        break;
+                                                    }
+                                                case 2:
+                                                    {
+                                                        Today = Today.AddDays(SelectedActionDetails.nFreq * 7);
+                                                        break;
+                                                    }
+                                                case 3:
+                                                    {
+                                                        // AddMonths clamps to the last day of the target
+                                                        // month. For example, 31 Jan plus 1 month gives 28
+                                                        // or 29 Feb.
+                                                        Today = Today.AddMonths(SelectedActionDetails.nFreq);
+                                                        break;
+                                                    }
+                                                case 4:
+                                                    {
+                                                        Today = Today.AddYears(SelectedActionDetails.nFreq);
+                                                        break;
+                                                    }
+                                            }
+                                            SelectedActionDetails.cDueDate = Today;
+                                        }                                       
+                                    }
+                                    else
+                                    {
+                                        await DisplayAlert("Notice!", "Please pick the date from the list", "OK");
+                                        BtnFor_Date.BorderColor = Color.FromHex("#c20032");
+                                        DialogHelper.HideLoading();
+                                        return;
+                                    }
+
+                                    // The status is always rewritten from the checkbox, so
+                                    // unticking it reopens a completed action.
+                                    SelectedActionDetails.cActionStatus = lCompletedActionChecked ? "COMPLETE" : "OPEN";
+                                    SelectedActionDetails.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    // The red colour and the "--" icon are written to both the
+                                    // list item and the saved row, so both show the same state.
+                                    SelectedActionDetails.Color = "#FF0000";
+                                    SelectedActionDetails.FontIcon = "--";
+
+                                    // Photo data is merged only when this session captured new
+                                    // photo paths. Names, notes and Base64 images are handled
+                                    // inside this block, so they are never updated without paths.
+                                    if (!string.IsNullOrWhiteSpace(_photoPaths))
+                                    {
+                                        SelectedActionDetails.CPhotoShowHide = true;
+                                        // Photo fields are pipe-separated lists. Each entry starts
+                                        // with a slot tag "{-1-}", "{-2-}" or "{-3-}", which marks
+                                        // one of up to three photos.
+                                        string[] str1 = Regex.Split(_photoPaths, @"\|");
+                                        List<string> str1_new = new List<string>();
+                                        foreach (var st in str1)
+                                        {
+                                            str1_new.Add(st);
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(SelectedActionDetails.CPhoto))
+                                        {
+                                            string[] CPrev = Regex.Split(SelectedActionDetails.CPhoto, @"\|");
+                                            List<string> CPrev_new = new List<string>();
+                                            foreach (var st in CPrev)
+                                            {
+                                                CPrev_new.Add(st);
+                                            }
+
+                                            // For each new entry, a stored entry with the same
+                                            // slot tag is replaced as text, in place. If that slot
+                                            // is empty, the whole new list is appended to the
+                                            // stored list. The same new entries can then be
+                                            // appended again for each slot that is missing.
+                                            foreach (var item in str1)
+                                            {
+                                                if (item.StartsWith("{-1-}"))
+                                                {
+                                                    string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                    {
+                                                        // String.Replace swaps every occurrence of the old
+                                                        // entry's text, not only the first one.
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto.Replace(act_path_pic_1, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-2-}"))
+                                                {
+                                                    string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                    {
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto.Replace(act_path_pic_2, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-3-}"))
+                                                {
+                                                    string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                    {
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto.Replace(act_path_pic_3, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            // When nothing is stored yet, the new list is taken
+                                            // over as it is.
+                                            SelectedActionDetails.CPhoto = _photoPaths;
+                                        }
+
+                                        /*  START PHOTONAMES  */
+                                        if (!string.IsNullOrWhiteSpace(_photoNames))
+                                        {
+                                            string[] str1_names = Regex.Split(_photoNames, @"\|");
+                                            List<string> str1_names_new = new List<string>();
+                                            foreach (var st in str1_names)
+                                            {
+                                                str1_names_new.Add(st);
+                                            }
+
+                                            if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNames))
+                                            {
+                                                string[] CPrev = Regex.Split(SelectedActionDetails.PhotoNames, @"\|");
+                                                List<string> CPrev_new = new List<string>();
+                                                foreach (var st in CPrev)
+                                                {
+                                                    CPrev_new.Add(st);
+                                                }
+
+                                                foreach (var item in str1_names)
+                                                {
+                                                    if (item.StartsWith("{-1-}"))
+                                                    {
+                                                        string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                        {
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames.Replace(act_path_pic_1, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-2-}"))
+                                                    {
+                                                        string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                        {
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames.Replace(act_path_pic_2, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-3-}"))
+                                                    {
+                                                        string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                        {
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames.Replace(act_path_pic_3, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SelectedActionDetails.PhotoNames = _photoNames;
+                                            }
+                                        }
+                                        /*  END PHOTONAMES  */
+
+                                        /*  START PHOTONOTES  */
+                                        if (!string.IsNullOrWhiteSpace(_photoNotes))
+                                        {
+                                            string[] str1_note = Regex.Split(_photoNotes, @"\|");
+                                            List<string> str1_note_new = new List<string>();
+                                            foreach (var st in str1_note)
+                                            {
+                                                str1_note_new.Add(st);
+                                            }
+
+                                            if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNotes))
+                                            {
+                                                string[] CPrev = Regex.Split(SelectedActionDetails.PhotoNotes, @"\|");
+                                                List<string> CPrev_new = new List<string>();
+                                                foreach (var st in CPrev)
+                                                {
+                                                    CPrev_new.Add(st);
+                                                }
+
+                                                foreach (var item in str1_note)
+                                                {
+                                                    if (item.StartsWith("{-1-}"))
+                                                    {
+                                                        string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                        {
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes.Replace(act_path_pic_1, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-2-}"))
+                                                    {
+                                                        string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                        {
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes.Replace(act_path_pic_2, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-3-}"))
+                                                    {
+                                                        string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                        {
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes.Replace(act_path_pic_3, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SelectedActionDetails.PhotoNotes = _photoNotes;
+                                            }
+                                        }
+                                        /*  END PHOTONOTES  */
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img1))
+                                        {
+                                            SelectedActionDetails.Photo_Base64For_Img1 = Base64For_Img1;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img2))
+                                        {
+                                            SelectedActionDetails.Photo_Base64For_Img2 = Base64For_Img2;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img3))
+                                        {
+                                            SelectedActionDetails.Photo_Base64For_Img3 = Base64For_Img3;
+                                        }
+                                    }
+                                    
+                                    // The 1900 value is overwritten at once by the action's due
+                                    // date.
+                                    DateTime Cd = new DateTime(1900, 1, 1);
+                                    Cd = SelectedActionDetails.cDueDate;
+
+                                    // The update writes a fresh row object with the same NPK.
+                                    // CDESC and MACTION come from the read-only label, not from
+                                    // the new-action entry. Color and FontIcon are fixed values.
+                                    Db.UpdateSurvey_Level2_Actions(new LSURVEY_LEVEL2_ACTIONS
+                                    {
+                                        NPK = SelectedActionDetails.NPK,
+                                        OriginNpk = SelectedActionDetails.OriginNpk,
+                                        cActionStatus = SelectedActionDetails.cActionStatus,
+                                        NLINK = SelectedActionDetails.NLINK,
+                                        CDESC = LabeFor_viewOnlyMaction.Text,
+                                        MACTION = LabeFor_viewOnlyMaction.Text,
+                                        nFreq = SelectedActionDetails.nFreq,
+                                        ntimebase =SelectedActionDetails.nTimeBase,
+                                        DefaultNtimebase = SelectedActionDetails.DefaultNtimebase,
+                                        ChoosenDueDate = SelectedActionDetails.ChoosenDueDate,
+                                        nType_id =SelectedActionDetails.nType_id,
+                                        DefaultNType_id= SelectedActionDetails.DefaultNType_id,                      
+                                        nSub_act_list = SelectedActionDetails.nSub_act_list,
+                                        nscore = SelectedActionDetails.nscore,
+                                        cDueDate = Cd,
+                                        ActionBy = SelectedActionDetails.ActionBy,
+                                        cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
+                                        IsNew = SelectedActionDetails.IsNew,
+                                        CPhoto = SelectedActionDetails.CPhoto,
+                                        PhotoNames = SelectedActionDetails.PhotoNames,
+                                        PhotoNotes = SelectedActionDetails.PhotoNotes,
+                                        Photo_Base64For_Img1 = SelectedActionDetails.Photo_Base64For_Img1,
+                                        Photo_Base64For_Img2 = SelectedActionDetails.Photo_Base64For_Img2,
+                                        Photo_Base64For_Img3 = SelectedActionDetails.Photo_Base64For_Img3,
+                                        Color = "#FF0000",
+                                        FontIcon = "--",
+                                    });
+
+                                    SelectedActionDetails.CDESC = LabeFor_viewOnlyMaction.Text;
+                                    SelectedActionDetails.MACTION = LabeFor_viewOnlyMaction.Text;
+                                    // Removing and then inserting at index 0 moves the edited item
+                                    // to the top of the list.
+                                    PageVm.ActionList.Remove(SelectedActionDetails);
+                                    PageVm.ActionList.Insert(0, SelectedActionDetails);
+                                }
+                                else
+                                {
+                                    // This is a new level-2 action. cActionStatus is set only when
+                                    // completion is ticked, so otherwise it keeps the model's
+                                    // default.
+                                    LSurvey_LevelsActionsMerged Insert = new LSurvey_LevelsActionsMerged();
+
+                                    if (lCompletedActionChecked)
+                                    {
+                                       Insert.cActionStatus = "COMPLETE";
+                                    }
+
+                                    if (App.OverrideActionBy != string.Empty)
+                                    {
+                                        Insert.ActionBy = App.OverrideActionBy;
+                                        Insert.nType_id = 0;
+                                    }
+                                    else if (PageVm.BtnTitleForActionBy != "Lookup")
+                                    {
+                                        Insert.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
+                                        // nType_id is taken from the picked lookup entry. It falls
+                                        // back to 0 when that entry has no positive OriginNPK.
+                                        Insert.nType_id = SelectedActionBy.OriginNPK > 0 ? SelectedActionBy.OriginNPK : 0;
+                                    }
+                                    else
+                                    {
+                                        DialogHelper.HideLoading();
+                                        await DisplayAlert("Notice!", "Please select Responsible from the list", "OK");
+                                        BtnFor_Lookup.BorderColor = Color.FromHex("#c20032");
+                                        return;
+                                    }
+                                    
+                                    // A due date is required. A positive time base gives a
+                                    // relative date counted from today. Otherwise the button text
+                                    // must be an exact "dd/MM/yyyy" date.
+                                    if (PageVm.BtnTitleForDueDate != "Pick the date")
+                                    {   
+                                        Insert.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd(); 
+                                        Insert.nTimeBase = SelectedDueDate.NTIMEBASE > 0 ? SelectedDueDate.NTIMEBASE : 0;
+                                        Insert.nFreq = SelectedDueDate.NFREQ > 0 ? SelectedDueDate.NFREQ : 0;
+                                        
+                                        if (Insert.nTimeBase >0)
+                                        {
+                                            DateTime Today = DateTime.Today;
+                                            switch (Insert.nTimeBase)
+                                            {
+                                                case 1:
+                                                    {
+                                                        Today = Today.AddDays(Insert.nFreq);
+                                                        break;
+                                                    }
+                                                case 2:
+                                                    {
+                                                        Today = Today.AddDays(Insert.nFreq * 7);
+                                                        break;
+                                                    }
+                                                case 3:
+                                                    {
+                                                        Today = Today.AddMonths(Insert.nFreq);
+                                                        break;
+                                                    }
+                                                case 4:
+                                                    {
+                                                        Today = Today.AddYears(Insert.nFreq);
+                                                        break;
+                                                    }
+                                            }
+                                            Insert.cDueDate = Today;
+                                        }
+                                        else
+                                        {
+                                            // ParseExact throws if the button text is in any other
+                                            // format. Nothing in this method catches that
+                                            // exception.
+                                            Insert.cDueDate= DateTime.ParseExact(Insert.ChoosenDueDate, "dd/MM/yyyy", null);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        DialogHelper.HideLoading();
+                                        await DisplayAlert("Notice!", "Please pick the date from the list", "OK");
+                                        BtnFor_Date.BorderColor = Color.FromHex("#c20032");
+                                        return;
+                                    }
+
+                                    if (lCompletedActionChecked)
+                                    {
+                                       Insert.cActionStatus = "COMPLETE";
+
+                                        // A completed action must have completion comments. This
+                                        // check is repeated here because this branch can be
+                                        // reached with the checkbox state set.
+                                        if (string.IsNullOrWhiteSpace(EntryFor_CNote.Text))
+                                        {
+                                            DialogHelper.HideLoading();
+                                            await DisplayAlert("Notice", "Please enter completion comments", "OK");
+                                            return;
+                                        }
+                                        else
+                                        {
+                                            Insert.cNote = EntryFor_CNote.Text;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        Insert.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    }
+
+                                    Insert.NLINK = NavParams.SLNpk;
+                                    Insert.CDESC = EntrFor_NewAction.Text;
+                                    Insert.MACTION = EntrFor_NewAction.Text;
+                                    Insert.nSub_act_list = 0;
+                                    Insert.nscore = 0;
+                                    // cNote is assigned again no matter which branch above ran, so
+                                    // the value set just above is overwritten by the same
+                                    // expression.
+                                    Insert.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    // OriginNpk 0 and IsNew true mark a locally created action.
+                                    // Unlike edited actions, its default time base and default
+                                    // type id are saved as 0.
+                                    Insert.OriginNpk = 0;
+                                    Insert.IsNew = true;
+                                    Insert.Color = "#FF0000";
+                                    Insert.FontIcon = "--";
+
+                                    if (!string.IsNullOrWhiteSpace(_photoPaths))
+                                    {
+                                        Insert.CPhotoShowHide = true;
+                                        string[] str1 = Regex.Split(_photoPaths, @"\|");
+                                        List<string> str1_new = new List<string>();
+                                        foreach (var st in str1)
+                                        {
+                                            str1_new.Add(st);
+                                        }
+
+                                        // Insert is a new object, so its CPhoto is normally empty
+                                        // and the else branch stores _photoPaths directly. The
+                                        // slot merge below only runs if the model sets a default
+                                        // value.
+                                        if (!string.IsNullOrWhiteSpace(Insert.CPhoto))
+                                        {
+                                            string[] CPrev = Regex.Split(Insert.CPhoto, @"\|");
+                                            List<string> CPrev_new = new List<string>();
+                                            foreach (var st in CPrev)
+                                            {
+                                                CPrev_new.Add(st);
+                                            }
+
+                                            foreach (var item in str1)
+                                            {
+                                                if (item.StartsWith("{-1-}"))
+                                                {
+                                                    string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                    {
+                                                        Insert.CPhoto = Insert.CPhoto.Replace(act_path_pic_1, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        Insert.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-2-}"))
+                                                {
+                                                    string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                    {
+                                                        Insert.CPhoto = Insert.CPhoto.Replace(act_path_pic_2, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        Insert.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-3-}"))
+                                                {
+                                                    string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                    {
+                                                        Insert.CPhoto = Insert.CPhoto.Replace(act_path_pic_3, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        Insert.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            Insert.CPhoto = _photoPaths;
+                                        }
+
+                                        /*  START PHOTONAMES  */
+                                        if (!string.IsNullOrWhiteSpace(_photoNames))
+                                        {
+                                            string[] str1_names = Regex.Split(_photoNames, @"\|");
+                                            List<string> str1_names_new = new List<string>();
+                                            foreach (var st in str1_names)
+                                            {
+                                                str1_names_new.Add(st);
+                                            }
+
+                                            if (!string.IsNullOrWhiteSpace(Insert.PhotoNames))
+                                            {
+                                                string[] CPrev = Regex.Split(Insert.PhotoNames, @"\|");
+                                                List<string> CPrev_new = new List<string>();
+                                                foreach (var st in CPrev)
+                                                {
+                                                    CPrev_new.Add(st);
+                                                }
+
+                                                foreach (var item in str1_names)
+                                                {
+                                                    if (item.StartsWith("{-1-}"))
+                                                    {
+                                                        string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                        {
+                                                            Insert.PhotoNames = Insert.PhotoNames.Replace(act_path_pic_1, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            Insert.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-2-}"))
+                                                    {
+                                                        string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                        {
+                                                            Insert.PhotoNames = Insert.PhotoNames.Replace(act_path_pic_2, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            Insert.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-3-}"))
+                                                    {
+                                                        string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                        {
+                                                            Insert.PhotoNames = Insert.PhotoNames.Replace(act_path_pic_3, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            Insert.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                Insert.PhotoNames = _photoNames;
+                                            }
+                                        }
+                                        /*  END PHOTONAMES  */
+
+                                        /*  START PHOTONOTES  */
+                                        if (!string.IsNullOrWhiteSpace(_photoNotes))
+                                        {
+                                            string[] str1_note = Regex.Split(_photoNotes, @"\|");
+                                            List<string> str1_note_new = new List<string>();
+                                            foreach (var st in str1_note)
+                                            {
+                                                str1_note_new.Add(st);
+                                            }
+
+                                            if (!string.IsNullOrWhiteSpace(Insert.PhotoNotes))
+                                            {
+                                                string[] CPrev = Regex.Split(Insert.PhotoNotes, @"\|");
+                                                List<string> CPrev_new = new List<string>();
+                                                foreach (var st in CPrev)
+                                                {
+                                                    CPrev_new.Add(st);
+                                                }
+
+                                                foreach (var item in str1_note)
+                                                {
+                                                    if (item.StartsWith("{-1-}"))
+                                                    {
+                                                        string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                        {
+                                                            Insert.PhotoNotes = Insert.PhotoNotes.Replace(act_path_pic_1, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            Insert.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-2-}"))
+                                                    {
+                                                        string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                        {
+                                                            Insert.PhotoNotes = Insert.PhotoNotes.Replace(act_path_pic_2, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            Insert.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-3-}"))
+                                                    {
+                                                        string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                        {
+                                                            Insert.PhotoNotes = Insert.PhotoNotes.Replace(act_path_pic_3, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            Insert.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                Insert.PhotoNotes = _photoNotes;
+                                            }
+                                        }
+                                        /*  END PHOTONOTES  */
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img1))
+                                        {
+                                            Insert.Photo_Base64For_Img1 = Base64For_Img1;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img2))
+                                        {
+                                            Insert.Photo_Base64For_Img2 = Base64For_Img2;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img3))
+                                        {
+                                            Insert.Photo_Base64For_Img3 = Base64For_Img3;
+                                        }
+                                    }
+
+                                   
+                                    DateTime Cd = new DateTime(1900, 1, 1);
+                                    Cd = Insert.cDueDate;
+
+                                    LSURVEY_LEVEL2_ACTIONS NewAction = new LSURVEY_LEVEL2_ACTIONS 
+                                    {
+                                        OriginNpk=0,
+                                        NLINK = NavParams.SLNpk,
+                                        cActionStatus = Insert.cActionStatus,
+                                        DefaultNtimebase = 0,
+                                        DefaultNType_id =0,
+                                        CDESC = EntrFor_NewAction.Text,
+                                        MACTION = EntrFor_NewAction.Text,                                      
+                                        nFreq=Insert.nFreq,
+                                        ntimebase = Insert.nTimeBase,
+                                        nType_id = Insert.nType_id,
+                                        ChoosenDueDate = Insert.ChoosenDueDate,
+                                        nSub_act_list = 0,
+                                        nscore = 0,                                       
+                                        cDueDate = Cd,
+                                        ActionBy = Insert.ActionBy,
+                                        cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
+                                        IsNew = true,
+                                        CPhoto = Insert.CPhoto,
+                                        PhotoNames = Insert.PhotoNames,
+                                        PhotoNotes = Insert.PhotoNotes,
+                                        Photo_Base64For_Img1 = Insert.Photo_Base64For_Img1,
+                                        Photo_Base64For_Img2 = Insert.Photo_Base64For_Img2,
+                                        Photo_Base64For_Img3 = Insert.Photo_Base64For_Img3,
+                                        Color = "#FF0000",
+                                        FontIcon = "--",
+                                    };
+
+                                    // NPK is read back from NewAction on the next line. That line
+                                    // overrides the return value of AddNewSurvey_Action2, so the
+                                    // id relies on the insert filling the key on the object.
+                                    Insert.NPK = Db.AddNewSurvey_Action2(NewAction);
+                                    Insert.NPK = NewAction.NPK;
+                                    PageVm.ActionList.Insert(0, Insert);
+                                    // ItemsSource is set again so the list view picks up the new
+                                    // item.
+                                    listViewFor_Actions.ItemsSource = PageVm.ActionList;
+                                }
+                                break;
+                            }
+                        // Level 3 follows the level-2 flow, but writes to the level-3 tables.
+                        case 3:
+                            {
+                                if (listViewFor_Actions.SelectedItem is LSurvey_LevelsActionsMerged SelectedActionDetails)
+                                {
+                                    if (App.OverrideActionBy != string.Empty)
+                                    {
+                                        SelectedActionDetails.ActionBy = App.OverrideActionBy;
+                                        SelectedActionDetails.nType_id = 0;
+                                    }
+                                    else if (SelectedActionDetails.DefaultNType_id > 0)
+                                    {
+                                        SelectedActionDetails.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
+                                        PageVm.IsActionByOn = false;
+                                    }
+                                    else if (SelectedActionDetails.DefaultNType_id <= 0 && PageVm.BtnTitleForActionBy != "Lookup")
+                                    {
+                                        SelectedActionDetails.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
+                                        SelectedActionDetails.nType_id = SelectedActionDetails.nType_id;
+                                    }
+                                    else
+                                    {
+                                        DialogHelper.HideLoading();
+                                        await DisplayAlert("Notice!", "Please select Responsible from the list", "OK");
+                                        BtnFor_Lookup.BorderColor = Color.FromHex("#c20032");
+                                        return;
+                                    }
+
+                                    // Unlike level 2, a date that fails to parse here leaves
+                                    // cDueDate unchanged rather than setting 1900.
+                                    if (SelectedActionDetails.DefaultNtimebase > 0)
+                                    {
+                                        try
+                                        {
+                                            Convert.ToDateTime(PageVm.BtnTitleForDueDate.TrimEnd());
+                                            SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                            SelectedActionDetails.cDueDate = Convert.ToDateTime(SelectedActionDetails.ChoosenDueDate);
+                                        }
+                                        catch
+                                        {
+                                        }
+                                    }
+                                    else if (SelectedActionDetails.DefaultNtimebase <= 0 && PageVm.BtnTitleForDueDate != "Pick the date")
+                                    {
+                                        // Unlike level 2, there is no check that the picked due
+                                        // date has a positive time base. The chosen date text is
+                                        // always stored. The date is only recalculated when a time
+                                        // base greater than 0 was picked.
+                                        SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                        try
+                                        {
+                                            SelectedActionDetails.nTimeBase = SelectedDueDate.NTIMEBASE > 0 ? SelectedDueDate.NTIMEBASE : 0;
+                                        }
+                                        catch { }
+                                        try
+                                        {
+                                            SelectedActionDetails.nFreq = SelectedDueDate.NFREQ > 0 ? SelectedDueDate.NFREQ : 0;
+                                        }
+                                        catch { }
+
+                                        DateTime Today = DateTime.Today;
+                                        if (SelectedActionDetails.nTimeBase > 0)
+                                        {                                            
+                                            switch (SelectedActionDetails.nTimeBase)
+                                            {
+                                                case 1:
+                                                    {
+                                                        Today = Today.AddDays(SelectedActionDetails.nFreq);
+                                                        break;
+                                                    }
+                                                case 2:
+                                                    {
+                                                        Today = Today.AddDays(SelectedActionDetails.nFreq * 7);
+                                                        break;
+                                                    }
+                                                case 3:
+                                                    {
+                                                        Today = Today.AddMonths(SelectedActionDetails.nFreq);
+                                                        break;
+                                                    }
+                                                case 4:
+                                                    {
+                                                        Today = Today.AddYears(SelectedActionDetails.nFreq);
+                                                        break;
+                                                    }
+                                            }
+                                            SelectedActionDetails.cDueDate = Today;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        DialogHelper.HideLoading();
+                                        await DisplayAlert("Notice!", "Please pick the date from the list", "OK");
+                                        BtnFor_Date.BorderColor = Color.FromHex("#c20032");
+                                        return;
+                                    }
+
+                                    SelectedActionDetails.cActionStatus = lCompletedActionChecked ? "COMPLETE" : "OPEN";
+                                    SelectedActionDetails.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    SelectedActionDetails.Color = "#FF0000";
+                                    SelectedActionDetails.FontIcon = "--";
+
+                                    if (!string.IsNullOrWhiteSpace(_photoPaths))
+                                    {
+                                        SelectedActionDetails.CPhotoShowHide = true;
+                                        string[] str1 = Regex.Split(_photoPaths, @"\|");
+                                        List<string> str1_new = new List<string>();
+                                        foreach (var st in str1)
+                                        {
+                                            str1_new.Add(st);
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(SelectedActionDetails.CPhoto))
+                                        {
+                                            string[] CPrev = Regex.Split(SelectedActionDetails.CPhoto, @"\|");
+                                            List<string> CPrev_new = new List<string>();
+                                            foreach (var st in CPrev)
+                                            {
+                                                CPrev_new.Add(st);
+                                            }
+
+                                            foreach (var item in str1)
+                                            {
+                                                if (item.StartsWith("{-1-}"))
+                                                {
+                                                    string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                    {
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto.Replace(act_path_pic_1, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-2-}"))
+                                                {
+                                                    string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                    {
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto.Replace(act_path_pic_2, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-3-}"))
+                                                {
+                                                    string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                    {
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto.Replace(act_path_pic_3, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            SelectedActionDetails.CPhoto = _photoPaths;
+                                        }
+
+                                        /*  START PHOTONAMES  */
+                                        if (!string.IsNullOrWhiteSpace(_photoNames))
+                                        {
+                                            string[] str1_names = Regex.Split(_photoNames, @"\|");
+                                            List<string> str1_names_new = new List<string>();
+                                            foreach (var st in str1_names)
+                                            {
+                                                str1_names_new.Add(st);
+                                            }
+
+                                            if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNames))
+                                            {
+                                                string[] CPrev = Regex.Split(SelectedActionDetails.PhotoNames, @"\|");
+                                                List<string> CPrev_new = new List<string>();
+                                                foreach (var st in CPrev)
+                                                {
+                                                    CPrev_new.Add(st);
+                                                }
+
+                                                foreach (var item in str1_names)
+                                                {
+                                                    if (item.StartsWith("{-1-}"))
+                                                    {
+                                                        string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                        {
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames.Replace(act_path_pic_1, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-2-}"))
+                                                    {
+                                                        string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                        {
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames.Replace(act_path_pic_2, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-3-}"))
+                                                    {
+                                                        string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                        {
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames.Replace(act_path_pic_3, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_names_new);
+                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SelectedActionDetails.PhotoNames = _photoNames;
+                                            }
+                                        }
+                                        /*  END PHOTONAMES  */
+
+                                        /*  START PHOTONOTES  */
+                                        if (!string.IsNullOrWhiteSpace(_photoNotes))
+                                        {
+                                            string[] str1_note = Regex.Split(_photoNotes, @"\|");
+                                            List<string> str1_note_new = new List<string>();
+                                            foreach (var st in str1_note)
+                                            {
+                                                str1_note_new.Add(st);
+                                            }
+
+                                            if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNotes))
+                                            {
+                                                string[] CPrev = Regex.Split(SelectedActionDetails.PhotoNotes, @"\|");
+                                                List<string> CPrev_new = new List<string>();
+                                                foreach (var st in CPrev)
+                                                {
+                                                    CPrev_new.Add(st);
+                                                }
+
+                                                foreach (var item in str1_note)
+                                                {
+                                                    if (item.StartsWith("{-1-}"))
+                                                    {
+                                                        string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                        {
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes.Replace(act_path_pic_1, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-2-}"))
+                                                    {
+                                                        string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                        {
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes.Replace(act_path_pic_2, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                    else if (item.StartsWith("{-3-}"))
+                                                    {
+                                                        string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                        if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                        {
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes.Replace(act_path_pic_3, item);
+                                                        }
+                                                        else
+                                                        {
+                                                            CPrev_new.AddRange(str1_note_new);
+                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SelectedActionDetails.PhotoNotes = _photoNotes;
+                                            }
+                                        }
+                                        /*  END PHOTONOTES  */
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img1))
+                                        {
+                                            SelectedActionDetails.Photo_Base64For_Img1 = Base64For_Img1;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img2))
+                                        {
+                                            SelectedActionDetails.Photo_Base64For_Img2 = Base64For_Img2;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(Base64For_Img3))
+                                        {
+                                            SelectedActionDetails.Photo_Base64For_Img3 = Base64For_Img3;
+                                        }
+                                    }
+
+                                    DateTime Cd = new DateTime(1900, 1, 1);
+                                    Cd = SelectedActionDetails.cDueDate;
+                                    
+                                    Db.UpdateSurvey_Level3_Actions(new LSURVEY_LEVEL3_ACTIONS
+                                    {
+                                        NPK=SelectedActionDetails.NPK,
+                                        OriginNpk= SelectedActionDetails.OriginNpk,
+                                        NLINK = SelectedActionDetails.NLINK,
+                                        cActionStatus = SelectedActionDetails.cActionStatus,
+                                        CDESC = LabeFor_viewOnlyMaction.Text,
+                                        MACTION = LabeFor_viewOnlyMaction.Text,
+                                        nFreq = SelectedActionDetails.nFreq,
+                                        nTimeBase = SelectedActionDetails.nTimeBase,
+                                        DefaultNtimebase = SelectedActionDetails.DefaultNtimebase,
+                                        ChoosenDueDate = SelectedActionDetails.ChoosenDueDate,
+                                        nType_id = SelectedActionDetails.nType_id,
+                                        DefaultNType_id = SelectedActionDetails.DefaultNType_id,
+                                        nSub_act_list = SelectedActionDetails.nSub_act_list,
+                                        nscore = SelectedActionDetails.nscore,
+                                        cDueDate = Cd,
+                                        ActionBy = SelectedActionDetails.ActionBy,
+                                        cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
+                                        IsNew = SelectedActionDetails.IsNew,
+                                        CPhoto = SelectedActionDetails.CPhoto,
+                                        PhotoNames = SelectedActionDetails.PhotoNames,
+                                        PhotoNotes = SelectedActionDetails.PhotoNotes,
+                                        Photo_Base64For_Img1 = SelectedActionDetails.Photo_Base64For_Img1,
+                                        Photo_Base64For_Img2 = SelectedActionDetails.Photo_Base64For_Img2,
+                                        Photo_Base64For_Img3 = SelectedActionDetails.Photo_Base64For_Img3,
+                                        Color = "#FF0000",
+                                        FontIcon = "--",
+                                    });
+
+                                    SelectedActionDetails.CDESC = LabeFor_viewOnlyMaction.Text;
+                                    SelectedActionDetails.MACTION = LabeFor_viewOnlyMaction.Text;
+                                    PageVm.ActionList.Remove(SelectedActionDetails);
+                                    PageVm.ActionList.Insert(0, SelectedActionDetails);
+
+                                }
+                                else
+                                {
+                                    // This is a new level-3 action. Here the completion comment is
+                                    // checked before the responsible party and the due date, which
+                                    // is a different order from level 2.
+                                    LSurvey_LevelsActionsMerged ic = new LSurvey_LevelsActionsMerged();
+                                    if (lCompletedActionChecked)
+                                    {
+                                      
+                                        ic.cActionStatus = "COMPLETE";
+                                        if (string.IsNullOrWhiteSpace(EntryFor_CNote.Text))
+                                        {
+                                            DialogHelper.HideLoading();
+                                            await DisplayAlert("Notice", "Please enter completion comments", "OK");
+                                            return;
+                                        }
+                                        else
+                                        {
+                                            ic.cNote = EntryFor_CNote.Text;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        ic.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    }
+
+                                    if (App.OverrideActionBy != string.Empty)
+                                    {
+                                        ic.ActionBy = App.OverrideActionBy;
+                                        ic.nType_id = 0;
+                                    }
+                                    else if (PageVm.BtnTitleForActionBy != "Lookup")
+                                    {
+                                        ic.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
+                                        ic.nType_id = SelectedActionBy.OriginNPK > 0 ? SelectedActionBy.OriginNPK : 0;
+                                    }
+
+                                    else
+                                    {
+                                        DialogHelper.HideLoading();
+                                        await DisplayAlert("Notice!", "Please select Responsible from the list", "OK");
+                                        BtnFor_Lookup.BorderColor = Color.FromHex("#c20032");
+                                        return;
+                                    }
+
+                                    if (PageVm.BtnTitleForDueDate != "Pick the date")
+                                    {                                       
+                                        ic.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                        ic.nTimeBase = SelectedDueDate.NTIMEBASE > 0 ? SelectedDueDate.NTIMEBASE : 0;
+                                        ic.nFreq = SelectedDueDate.NFREQ > 0 ? SelectedDueDate.NFREQ : 0;
+
+                                        if (ic.nTimeBase > 0)
+                                        {
+                                            DateTime Today = DateTime.Today;
+                                            switch (ic.nTimeBase)
+                                            {
+                                                case 1:
+                                                    {
+                                                        Today = Today.AddDays(ic.nFreq);
+                                                        break;
+                                                    }
+                                                case 2:
+                                                    {
+                                                        Today = Today.AddDays(ic.nFreq * 7);
+                                                        break;
+                                                    }
+                                                case 3:
+                                                    {
+                                                        Today = Today.AddMonths(ic.nFreq);
+                                                        break;
+                                                    }
+                                                case 4:
+                                                    {
+                                                        Today = Today.AddYears(ic.nFreq);
+                                                        break;
+                                                    }
+                                            }
+                                            ic.cDueDate = Today;
+                                        }
+                                        else
+                                        {
+                                            ic.cDueDate = DateTime.ParseExact(ic.ChoosenDueDate, "dd/MM/yyyy", null);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        DialogHelper.HideLoading();
+                                        await DisplayAlert("Notice!", "Please pick the date from the list", "OK");
+                                        BtnFor_Date.BorderColor = Color.FromHex("#c20032");
+                                        return;
+                                    }
+
+
+                                    ic.OriginNpk = 0;
+                                    ic.NLINK = NavParams.SLNpk;
+                                    ic.CDESC = EntrFor_NewAction.Text;
+                                    ic.MACTION = EntrFor_NewAction.Text;                                   
+                                    ic.nSub_act_list = 0;
+                                    ic.nscore = 0;                                    
+                                    ic.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    ic.IsNew = true;
+                                    ic.Color = "#FF0000";
+                                    ic.FontIcon = "--";
+
+                                    // In this branch only the path merge sits inside the
+                                    // _photoPaths check. Names, notes and Base64 images are merged
+                                    // even when no new paths were captured.
+                                    if (!string.IsNullOrWhiteSpace(_photoPaths))
+                                    {
+                                        ic.CPhotoShowHide = true;
+                                        string[] str1 = Regex.Split(_photoPaths, @"\|");
+                                        List<string> str1_new = new List<string>();
+                                        foreach (var st in str1)
+                                        {
+                                            str1_new.Add(st);
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.CPhoto))
+                                        {
+                                            string[] CPrev = Regex.Split(ic.CPhoto, @"\|");
+                                            List<string> CPrev_new = new List<string>();
+                                            foreach (var st in CPrev)
+                                            {
+                                                CPrev_new.Add(st);
+                                            }
+
+                                            foreach (var item in str1)
+                                            {
+                                                if (item.StartsWith("{-1-}"))
+                                                {
+                                                    string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                    {
+                                                        ic.CPhoto = ic.CPhoto.Replace(act_path_pic_1, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        ic.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-2-}"))
+                                                {
+                                                    string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                    {
+                                                        ic.CPhoto = ic.CPhoto.Replace(act_path_pic_2, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        ic.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-3-}"))
+                                                {
+                                                    string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                    {
+                                                        ic.CPhoto = ic.CPhoto.Replace(act_path_pic_3, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_new);
+                                                        ic.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            ic.CPhoto = _photoPaths;
+                                        }
+                                    }
+
+                                    /*  START PHOTONAMES  */
+                                    if (!string.IsNullOrWhiteSpace(_photoNames))
+                                    {
+                                        string[] str1_names = Regex.Split(_photoNames, @"\|");
+                                        List<string> str1_names_new = new List<string>();
+                                        foreach (var st in str1_names)
+                                        {
+                                            str1_names_new.Add(st);
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNames))
+                                        {
+                                            string[] CPrev = Regex.Split(ic.PhotoNames, @"\|");
+                                            List<string> CPrev_new = new List<string>();
+                                            foreach (var st in CPrev)
+                                            {
+                                                CPrev_new.Add(st);
+                                            }
+
+                                            foreach (var item in str1_names)
+                                            {
+                                                if (item.StartsWith("{-1-}"))
+                                                {
+                                                    string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                    {
+                                                        ic.PhotoNames = ic.PhotoNames.Replace(act_path_pic_1, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_names_new);
+                                                        ic.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-2-}"))
+                                                {
+                                                    string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                    {
+                                                        ic.PhotoNames = ic.PhotoNames.Replace(act_path_pic_2, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_names_new);
+                                                        ic.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-3-}"))
+                                                {
+                                                    string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                    {
+                                                        ic.PhotoNames = ic.PhotoNames.Replace(act_path_pic_3, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_names_new);
+                                                        ic.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            ic.PhotoNames = _photoNames;
+                                        }
+                                    }
+                                    /*  END PHOTONAMES  */
+
+                                    /*  START PHOTONOTES  */
+                                    if (!string.IsNullOrWhiteSpace(_photoNotes))
+                                    {
+                                        string[] str1_note = Regex.Split(_photoNotes, @"\|");
+                                        List<string> str1_note_new = new List<string>();
+                                        foreach (var st in str1_note)
+                                        {
+                                            str1_note_new.Add(st);
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNotes))
+                                        {
+                                            string[] CPrev = Regex.Split(ic.PhotoNotes, @"\|");
+                                            List<string> CPrev_new = new List<string>();
+                                            foreach (var st in CPrev)
+                                            {
+                                                CPrev_new.Add(st);
+                                            }
+
+                                            foreach (var item in str1_note)
+                                            {
+                                                if (item.StartsWith("{-1-}"))
+                                                {
+                                                    string act_path_pic_1 = CPrev_new.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_1))
+                                                    {
+                                                        ic.PhotoNotes = ic.PhotoNotes.Replace(act_path_pic_1, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_note_new);
+                                                        ic.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-2-}"))
+                                                {
+                                                    string act_path_pic_2 = CPrev_new.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_2))
+                                                    {
+                                                        ic.PhotoNotes = ic.PhotoNotes.Replace(act_path_pic_2, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_note_new);
+                                                        ic.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                                else if (item.StartsWith("{-3-}"))
+                                                {
+                                                    string act_path_pic_3 = CPrev_new.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+
+                                                    if (!string.IsNullOrWhiteSpace(act_path_pic_3))
+                                                    {
+                                                        ic.PhotoNotes = ic.PhotoNotes.Replace(act_path_pic_3, item);
+                                                    }
+                                                    else
+                                                    {
+                                                        CPrev_new.AddRange(str1_note_new);
+                                                        ic.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            ic.PhotoNotes = _photoNotes;
+                                        }
+                                    }
+                                    /*  END PHOTONOTES  */
+
+                                    if (!string.IsNullOrWhiteSpace(Base64For_Img1))
+                                    {
+                                        ic.Photo_Base64For_Img1 = Base64For_Img1;
+                                    }
+
+                                    if (!string.IsNullOrWhiteSpace(Base64For_Img2))
+                                    {
+                                        ic.Photo_Base64For_Img2 = Base64For_Img2;
+                                    }
+
+                                    if (!string.IsNullOrWhiteSpace(Base64For_Img3))
+                                    {
+                                        ic.Photo_Base64For_Img3 = Base64For_Img3;
+                                    }
+
+                                    DateTime Cd = new DateTime(1900, 1, 1);
+                                    Cd = ic.cDueDate;
+
+                                    LSURVEY_LEVEL3_ACTIONS Survey_Level2_Actions = new LSURVEY_LEVEL3_ACTIONS
+                                    {
+                                        OriginNpk = 0,
+                                        cActionStatus = ic.cActionStatus,
+                                        NLINK = NavParams.SLNpk,
+                                        CDESC = EntrFor_NewAction.Text,
+                                        MACTION = EntrFor_NewAction.Text,
+                                        nFreq = ic.nFreq,
+                                        nTimeBase = ic.nTimeBase,
+                                        nType_id = ic.nType_id,
+                                        ChoosenDueDate = ic.ChoosenDueDate,                                    
+                                        nSub_act_list = 0,
+                                        nscore = 0,
+                                        cDueDate = Cd,
+                                        ActionBy = ic.ActionBy,
+                                        cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
+                                        IsNew = true,
+                                        Color = "#FF0000",
+                                        FontIcon = "--",
+                                    };
+
+                                    // Photo names, notes and images are copied to the new row only
+                                    // when paths are present. This keeps image data from being
+                                    // saved without its path entry.
+                                    if (!string.IsNullOrWhiteSpace(ic.CPhoto))
+                                    {
+                                        Survey_Level2_Actions.CPhoto = ic.CPhoto;
+
+                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNotes))
+                                        {
+                                            Survey_Level2_Actions.PhotoNotes = ic.PhotoNotes;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNames))
+                                        {
+                                            Survey_Level2_Actions.PhotoNames = ic.PhotoNames;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.Photo_Base64For_Img1))
+                                        {
+                                            Survey_Level2_Actions.Photo_Base64For_Img1 = ic.Photo_Base64For_Img1;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.Photo_Base64For_Img2))
+                                        {
+                                            Survey_Level2_Actions.Photo_Base64For_Img2 = ic.Photo_Base64For_Img2;
+                                        }
+
+                                        if (!string.IsNullOrWhiteSpace(ic.Photo_Base64For_Img3))
+                                        {
+                                            Survey_Level2_Actions.Photo_Base64For_Img3 = ic.Photo_Base64For_Img3;
+                                        }
+                                    }
+
+                                    // The return value is not used. ic.NPK is read from the object
+                                    // after the insert.
+                                    Db.AddNewSurvey_Action3(Survey_Level2_Actions);
+                                    ic.NPK = Survey_Level2_Actions.NPK;
+                                    PageVm.ActionList.Insert(0, ic);
+                                    listViewFor_Actions.ItemsSource = PageVm.ActionList;
+                                }
+                                break;
+                            }
+                    }
+                }
+
+                // Saving and resetting the dialog run only after a successful path. Every
+                // validation failure above returns before this point.
+                SaveChanges(NavParams.SLvl);
+                DialogHelper.HideLoading();
+                BtnFor_CustomDialog_Abandon.IsVisible = false;
+                BtnFor_Clear.IsVisible = false;
+                BtnFor_CustomDialog_Save.IsVisible = false;                
+                PageVm.IsDisplayOnlySelectedActionOn = false;
+                ResetCustomDialog();
+                PageVm.IsNewActionByOn = false;
+            }
+        }
+    }
+}
