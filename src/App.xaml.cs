@@ -11,7 +11,6 @@ using QuaveVan.View;
 using System;
 using System.Runtime.CompilerServices;
 using static QuaveVan.Common.ProcessManager;
-using QuaveVan.Service;
 using Xamarin.Forms.Internals;
 
 namespace QuaveVan
@@ -106,6 +105,13 @@ namespace QuaveVan
         public static string Color001 { get; set; } = "#cafdb8";       
         public static string Color002 { get; set; } = "#ffe2ad";      
         public static string Color003 { get; set; } = "#D28FE9";   
+        public static string Color004 { get; set; } = "#B8E4FD";
+        public static string Color005 { get; set; } = "#FDB8C8";
+        public static string Color006 { get; set; } = "#FDF5B8";
+        public static string Color007 { get; set; } = "#B8FDE9";
+        public static string Color008 { get; set; } = "#D6B8FD";
+        public static string Color009 { get; set; } = "#FDD0B8";
+        public static string Color010 { get; set; } = "#C8C8C8";
 
         public App()
         {

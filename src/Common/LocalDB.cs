@@ -48,6 +48,8 @@ namespace QuaveVan.Common
             Db.CreateTable<ELNEBEXAuditLocation>();
             Db.CreateTable<LAppSettings>();
             Db.CreateTable<AuditEvent>();
+            Db.CreateTable<LApp_Breif>();
+            Db.CreateTable<LApp_Audit>();
         }
 
         public void AddModify(Modify _modify)
@@ -2054,6 +2056,59 @@ namespace QuaveVan.Common
         }
 
 
+        #endregion
+
+        #region Guest set-up download (ServicesManager.UserLogin): each table is emptied row by row, then filled
+        public void DeleteAllUser() { Db.DeleteAll<LUser>(); }
+
+        public IEnumerable<LApp_Breif> Get_LApp_Breif() { return Db.Table<LApp_Breif>().ToList(); }
+        public void Delete_LApp_Breif(LApp_Breif _item) { Db.Delete(_item); }
+        public void Add_LApp_Brief(LApp_Breif _item) { Db.Insert(_item); }
+
+        public IEnumerable<LAPP_TIER01> GetAll_LAPP_Tier01() { return Db.Table<LAPP_TIER01>().ToList(); }
+        public void Delete_LAppTier01(LAPP_TIER01 _item) { Db.Delete(_item); }
+        public void Add_LAppTier_01List(List<LAPP_TIER01> _list) { Db.InsertAll(_list, runInTransaction: true); }
+
+        public IEnumerable<LAPP_TIER02> GetAll_LAPP_Tier02() { return Db.Table<LAPP_TIER02>().ToList(); }
+        public void Delete_LAppTier02(LAPP_TIER02 _item) { Db.Delete(_item); }
+        public void Add_LAppTier_02List(List<LAPP_TIER02> _list) { Db.InsertAll(_list, runInTransaction: true); }
+
+        public IEnumerable<LAPP_TIER03> GetAll_LAPP_Tier03() { return Db.Table<LAPP_TIER03>().ToList(); }
+        public void Delete_LAppTier03(LAPP_TIER03 _item) { Db.Delete(_item); }
+        public void Add_LAppTier_03List(List<LAPP_TIER03> _list) { Db.InsertAll(_list, runInTransaction: true); }
+
+        public IEnumerable<LApp_Audit> GetAll_LApp_Audit() { return Db.Table<LApp_Audit>().ToList(); }
+        public void Delete_LAppAudit(LApp_Audit _item) { Db.Delete(_item); }
+        public void Add_LAppAudit(List<LApp_Audit> _list) { Db.InsertAll(_list, runInTransaction: true); }
+
+        public IEnumerable<LSURVEY_LEVEL2_ACTIONS> GetAllLBS2() { return GetAllSurvey_Level2_Actions(); }
+        public void Delete_LBS2(LSURVEY_LEVEL2_ACTIONS _item) { Db.Delete(_item); }
+        public void AddLBS2(List<LSURVEY_LEVEL2_ACTIONS> _list) { AddSurvey_Level2_Action(_list); }
+
+        public IEnumerable<LSURVEY_LEVEL3_ACTIONS> GetAllLBS3() { return GetAllSurvey_Level3_Actions(); }
+        public void Delete_LBS3(LSURVEY_LEVEL3_ACTIONS _item) { Db.Delete(_item); }
+        public void AddLBS3(List<LSURVEY_LEVEL3_ACTIONS> _list) { AddSurvey_Level3_Action(_list); }
+
+        public IEnumerable<Lweb_audit_setup_question> Get_LWeb_Audit_Setup_Question() { return Db.Table<Lweb_audit_setup_question>().ToList(); }
+        public void Delete_LWeb_Audit_Setup_Question(Lweb_audit_setup_question _item) { Db.Delete(_item); }
+        public void Add_LWeb_Audit_Setup_Question(List<Lweb_audit_setup_question> _list) { AddPrePostQuestions(_list); }
+
+        public IEnumerable<ELNEBEXAuditLocation> GetAllELNEBEXAuditLocations() { return Db.Table<ELNEBEXAuditLocation>().ToList(); }
+        public void DeleteELNEBEXAuditLocation(ELNEBEXAuditLocation _item) { Db.Delete(_item); }
+        public void AddELNEBEXAuditLocations(List<ELNEBEXAuditLocation> _list) { AddELNEBEXLocationList(_list); }
+
+        /// <summary>
+        /// Stamps the app settings row with the time the downloaded set-up was last checked against the web service version.
+        /// </summary>
+        public void UpdateCacheValidate()
+        {
+            LAppSettings setting = GetAppSettings();
+            if (setting != null)
+            {
+                setting.SyncTime = DateTime.Now;
+                Db.Update(setting);
+            }
+        }
         #endregion
 
     }

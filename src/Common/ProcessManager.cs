@@ -36,6 +36,8 @@ namespace QuaveVan.Common
             return !string.IsNullOrWhiteSpace(_inputVal) && double.TryParse(_inputVal, out _) ? true : false;
         }
 
+        public static bool IsNullOrEmpty(this string _inputVal) => string.IsNullOrEmpty(_inputVal);
+
         public static bool IsValidEmail(this string inputEmail)
         {
             return !string.IsNullOrWhiteSpace(inputEmail) &&

@@ -1,5 +1,4 @@
 using QuaveVan.Model;
-using QuaveVan.Web;
 using Newtonsoft.Json;
 using Plugin.DeviceInfo;
 using System;
@@ -10,13 +9,12 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static QuaveVan.Model.CustomEvents;
 
 namespace QuaveVan.Common
 {
     public partial class ServicesManager
     {
-        public async Task<LUser> CheckSercerConnectionAndRecordCount()
+        public async Task<LUser> CheckSercerConnectionAndRecordCount(string UName, string Password, bool RememberMe, bool _IsGuest)
         {
 
             LUser errorMessage = new LUser { Name = "Error", subtitle = "Global" };

@@ -1,5 +1,5 @@
 using QuaveVan.Model;
-using QuaveVan.View.LoginPage;
+using static QuaveVan.View.LoginPage;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ using Xamarin.Forms;
 
 namespace QuaveVan.Common
 {
-    public class ServicesManager
+    public partial class ServicesManager
     {
         ChagesDetector cd = new ChagesDetector();
 

@@ -137,5 +137,10 @@ namespace QuaveVan.Model
         public Boolean IsSignedByWorkDayAssertion { get; set; }
 
         public string AccessCode { get; set; }
+
+        /// <summary>
+        /// The web service version the downloaded set-up belongs to; another version clears it.
+        /// </summary>
+        public string WSVersion { get; set; }
     }
 }

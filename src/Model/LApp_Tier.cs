@@ -44,6 +44,11 @@ namespace QuaveVan.Model
         /// </summary>
         /// <value>The image visibility.</value>
         public bool IsImageVisible { get; set; }
+
+        /// <summary>
+        /// What this level is called (site, department, ...).
+        /// </summary>
+        public string TBL_LEVELNAME { get; set; }
     }
 
     /// <summary>

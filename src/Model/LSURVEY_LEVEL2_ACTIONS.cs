@@ -16,6 +16,8 @@ namespace QuaveVan.Model
 
         [PrimaryKey, AutoIncrement]
         public int NPK { get; set; }
+        [Ignore]
+        public int ID { get; set; }
 
         /// <summary>
         /// OriginNpk holds a separate reference from the locally generated NPK.

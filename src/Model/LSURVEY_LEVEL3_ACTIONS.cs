@@ -13,6 +13,8 @@ namespace QuaveVan.Model
         /// </summary>
         [PrimaryKey, AutoIncrement]
         public int NPK { get; set; }
+        [Ignore]
+        public int ID { get; set; }
         public int OriginNpk { get; set; }
         public int NLINK { get; set; }
         public string CDESC { get; set; }

@@ -1,5 +1,4 @@
 using QuaveVan.Common;
-using QuaveVan.Core;
 using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using SkiaSharp;

@@ -3,7 +3,6 @@ using QuaveVan.Common;
 using QuaveVan.Model;
 using QuaveVan.Repository;
 using QuaveVan.ViewModel;
-using QuaveVan.ViewModel.Dashboard;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -29,7 +28,7 @@ namespace QuaveVan.View
 		/// Every early return hides the loading dialog first, so the spinner is not left running
 		/// after a validation notice.
 		/// </summary>
-		private async void NewActionFor_L2_L3()
+		private async Task InsertOrUpdate()
         {
             // The first three checks run before the loading dialog is shown. They are the cheap
             // form-level checks. The level-specific checks further down repeat some of them,

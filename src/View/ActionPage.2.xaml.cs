@@ -114,7 +114,7 @@ namespace QuaveVan.View
                             BtnFor_EditMobileMode.WidthRequest = 115;
                             BtnFor_DrawDone.WidthRequest = 115;
                             break;
-                        case Device.Windows:
+                        case "Windows":
                             break;
                     }
 
@@ -193,7 +193,7 @@ namespace QuaveVan.View
                             break;
                         case Device.Android:
                             break;
-                        case Device.Windows:
+                        case "Windows":
                             break;
                     }
 

@@ -295,7 +295,7 @@ namespace QuaveVan.View
 										}
 									});
 									break;
-								case Device.Windows:
+								case "Windows":
 									Device.BeginInvokeOnMainThread(() =>
 									{
 										if (ImgToDraw.Source != null)
@@ -378,7 +378,7 @@ namespace QuaveVan.View
 										}
 									});
 									break;
-								case Device.Windows:
+								case "Windows":
 									Device.BeginInvokeOnMainThread(() =>
 									{
 										if (ImgToDraw.Source != null)
@@ -461,7 +461,7 @@ namespace QuaveVan.View
 										}
 									});
 									break;
-								case Device.Windows:
+								case "Windows":
 									Device.BeginInvokeOnMainThread(() =>
 									{
 										if (ImgToDraw.Source != null)
@@ -796,7 +796,7 @@ namespace QuaveVan.View
 								break;
 						}
 						break;
-					case Device.Windows:
+					case "Windows":
 						switch (LblFor_ImageProcessTitle.Text.Substring(LblFor_ImageProcessTitle.Text.Length - 1, 1))
 						{
 							case "1":

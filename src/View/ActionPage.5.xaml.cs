@@ -1,5 +1,4 @@
 using QuaveVan.Common;
-using QuaveVan.DependencyServices;
 using QuaveVan.Model;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -149,7 +149,7 @@ namespace QuaveVan.View
                                     // on the other platforms.
                                     if (Fio1.Exists(photoInMergedString.Substring(5)))
                                     {
-                                        Img1.Source = ImageSource.FromStream(() => Fio1.ReadFromChosenDir(photoInMergedString.Substring(5)));
+                                        Img1.Source = ImageSource.FromStream(() => Fio1.GetStream(photoInMergedString.Substring(5)));
                                     }
                                 }
                                 finally
@@ -160,7 +160,7 @@ namespace QuaveVan.View
                             case Device.Android:
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
-                            case Device.Windows:
+                            case "Windows":
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -181,7 +181,7 @@ namespace QuaveVan.View
                                 {
                                     if (Fio2.Exists(photoInMergedString.Substring(5)))
                                     {
-                                        Img2.Source = ImageSource.FromStream(() => Fio2.ReadFromChosenDir(photoInMergedString.Substring(5)));
+                                        Img2.Source = ImageSource.FromStream(() => Fio2.GetStream(photoInMergedString.Substring(5)));
                                     }
                                 }
                                 finally
@@ -192,7 +192,7 @@ namespace QuaveVan.View
                             case Device.Android:
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
-                            case Device.Windows:
+                            case "Windows":
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -212,7 +212,7 @@ namespace QuaveVan.View
                                 {
                                     if (Fio3.Exists(photoInMergedString.Substring(5)))
                                     {
-                                        Img3.Source = ImageSource.FromStream(() => Fio3.ReadFromChosenDir(photoInMergedString.Substring(5)));
+                                        Img3.Source = ImageSource.FromStream(() => Fio3.GetStream(photoInMergedString.Substring(5)));
                                     }
                                 }
                                 finally
@@ -223,7 +223,7 @@ namespace QuaveVan.View
                             case Device.Android:
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
-                            case Device.Windows:
+                            case "Windows":
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -344,7 +344,7 @@ namespace QuaveVan.View
                                 {
                                     if (Fio1.Exists(photoInMergedString.Substring(5)))
                                     {
-                                        Img1.Source = ImageSource.FromStream(() => Fio1.ReadFromChosenDir(photoInMergedString.Substring(5)));
+                                        Img1.Source = ImageSource.FromStream(() => Fio1.GetStream(photoInMergedString.Substring(5)));
                                     }
                                 }
                                 finally
@@ -355,7 +355,7 @@ namespace QuaveVan.View
                             case Device.Android:
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
-                            case Device.Windows:
+                            case "Windows":
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -374,7 +374,7 @@ namespace QuaveVan.View
                                 {
                                     if (Fio2.Exists(photoInMergedString.Substring(5)))
                                     {
-                                        Img2.Source = ImageSource.FromStream(() => Fio2.ReadFromChosenDir(photoInMergedString.Substring(5)));
+                                        Img2.Source = ImageSource.FromStream(() => Fio2.GetStream(photoInMergedString.Substring(5)));
                                     }
                                 }
                                 finally
@@ -385,7 +385,7 @@ namespace QuaveVan.View
                             case Device.Android:
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
-                            case Device.Windows:
+                            case "Windows":
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -404,7 +404,7 @@ namespace QuaveVan.View
                                 {
                                     if (Fio3.Exists(photoInMergedString.Substring(5)))
                                     {
-                                        Img3.Source = ImageSource.FromStream(() => Fio3.ReadFromChosenDir(photoInMergedString.Substring(5)));
+                                        Img3.Source = ImageSource.FromStream(() => Fio3.GetStream(photoInMergedString.Substring(5)));
                                     }
                                 }
                                 finally
@@ -415,7 +415,7 @@ namespace QuaveVan.View
                             case Device.Android:
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
-                            case Device.Windows:
+                            case "Windows":
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }

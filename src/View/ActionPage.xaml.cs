@@ -8,6 +8,7 @@ using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
+using SkiaSharp;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
@@ -16,6 +17,39 @@ namespace QuaveVan.View
 {
     public partial class ActionPage : ContentPage
     {
+        #region Variables & constants
+        ActionsViewModel PageVm;
+        BaseViewModel BaseVm;
+        ResxViewModel resxViewModel;
+
+        LSURVEY_ACTION_TYPES SelectedActionBy;
+        LSURVEY_ACTION_TIMES SelectedDueDate;
+        LSurvey_LevelsActionsMerged CurrentAction;
+        string WhereFrom, QRPerson;
+        bool lCompletedActionChecked;
+
+        string _photoPaths, _photoNotes, _photoNames;
+        string Base64For_Img1, Base64For_Img2, Base64For_Img3;
+        string P1Photo, P1Name, P1Note, P2Photo, P2Name, P2Note, P3Photo, P3Name, P3Note;
+        bool IsPhotoDrawEnable;
+        LUser luser;
+
+        bool TimerStarted, TimerFor_Save;
+        int Iterator;
+
+        Dictionary<long, SKPath> inProgressPaths = new Dictionary<long, SKPath>();
+        List<SKPath> completedPaths = new List<SKPath>();
+        SKPaint paint = new SKPaint
+        {
+            Style = SKPaintStyle.Stroke,
+            Color = SKColors.Blue,
+            StrokeWidth = 10,
+            StrokeCap = SKStrokeCap.Round,
+            StrokeJoin = SKStrokeJoin.Round,
+            BlendMode = SKBlendMode.Src
+        };
+        #endregion
+
         public ActionPage(string _WhereFrom, string _qRPerson)
         {
             InitializeComponent();

@@ -69,7 +69,7 @@ namespace QuaveVan.View
 
             _existingAction = _lea;
             ImgFor_Back.Source = ImageSource.FromStream(() => this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.imgFor_Back.png"));
-            ImgFor_Notification.Source = ImageSource.FromStream(() => this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream("SafetyMaster.Asset.FilterBtn.png"));
+            ImgFor_Notification.Source = ImageSource.FromStream(() => this.GetType().GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.FilterBtn.png"));
 
             // "I" opens the completion form. "C" opens the certify form with a certifier comment
             // panel. Other types keep the defaults from the layout.
@@ -130,7 +130,7 @@ namespace QuaveVan.View
                                 (((Frame)GFor_DisplayAuditPhoto.Children[0]).Content as Image).Source = ImageSource.FromStream(() => { return new FileHelper().GetStream(PageVm.AuditPhotoSource); });
                                 break;
                             case Device.Android:
-                            case Device.Windows:
+                            case "Windows":
                                 (((Frame)GFor_DisplayAuditPhoto.Children[0]).Content as Image).Source = ImageSource.FromFile(PageVm.AuditPhotoSource);
                                 break;
                         }
@@ -755,7 +755,7 @@ namespace QuaveVan.View
                     });
                     break;
                 case Device.Android:
-                case Device.Windows:
+                case "Windows":
                     ImgToZoom.Source = ImageSource.FromFile(file.Path);
                     ImgToDraw.Source = ImageSource.FromFile(file.Path);
                     break;
@@ -802,7 +802,7 @@ namespace QuaveVan.View
                 case Device.Android:
                     file.Dispose();
                     break;
-                case Device.Windows:
+                case "Windows":
                     file.Dispose();
                     break;
                 case Device.iOS:
@@ -853,7 +853,7 @@ namespace QuaveVan.View
                             Img1.Source = ImageSource.FromStream(() => { return file.GetStream(); });
                             break;
                         case Device.Android:
-                        case Device.Windows:
+                        case "Windows":
                             ImgToZoom.Source = ImageSource.FromFile(file.Path);
                             ImgToDraw.Source = ImageSource.FromFile(file.Path);
                             break;
@@ -892,7 +892,7 @@ namespace QuaveVan.View
                     case Device.Android:
                         file.Dispose();
                         break;
-                    case Device.Windows:
+                    case "Windows":
                         file.Dispose();
                         break;
                     case Device.iOS:
@@ -977,7 +977,7 @@ namespace QuaveVan.View
             using (var _Ioc = new LocalDB())
             {
                 // Drawing is refused on Windows before the canvas is shown.
-                if (Xamarin.Forms.Device.RuntimePlatform.StartsWith(Xamarin.Forms.Device.Windows))
+                if (Xamarin.Forms.Device.RuntimePlatform.StartsWith("Windows"))
                 {
                     DisplayAlert("Draw on picture", "Not available with this version", "Continue");
                     return;
@@ -997,7 +997,7 @@ namespace QuaveVan.View
         {
             using (var _Ioc = new LocalDB())
             {
-                if (Xamarin.Forms.Device.RuntimePlatform.StartsWith(Xamarin.Forms.Device.Windows))
+                if (Xamarin.Forms.Device.RuntimePlatform.StartsWith("Windows"))
                 {
                     DisplayAlert("Draw on picture", "Not available with this version", "Continue");
                     return;
@@ -1072,7 +1072,7 @@ namespace QuaveVan.View
                 {
                     case Device.iOS:
                     case Device.Android:
-                    case Device.Windows:
+                    case "Windows":
                         // The note is saved only for slot 1, and is stored with its "{-1-}" tag.
                         if (LblFor_ImageProcessTitle.Text.Substring(LblFor_ImageProcessTitle.Text.Length - 1, 1) == "1")
                         {

@@ -15,6 +15,19 @@ namespace QuaveVan.View
     public partial class HazardHunter : ContentPage
 
     {
+        #region Fields
+        BaseViewModel baseViewModel;
+        HHunterViewModel items;
+        LUser luser;
+        SSurvey_LevelMerged Selected_SL1;
+        string DefFocus, DefResponsible, DefPriority, DefPlaceholder, PrePostDataHolder;
+        string _photoPaths, _photoNotes, _photoNames;
+        string Base64For_Img1, Base64For_Img2, Base64For_Img3;
+        bool IsPhotoDrawEnable;
+        Dictionary<long, SkiaSharp.SKPath> inProgressPaths;
+        List<SkiaSharp.SKPath> completedPaths;
+        SkiaSharp.SKPaint paint;
+        #endregion
 
         public HazardHunter()
         {

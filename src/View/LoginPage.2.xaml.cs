@@ -7,9 +7,9 @@ using System.Net.Http.Headers;
 using System.Reflection;
 using System.Threading.Tasks;
 using QuaveVan.Common;
-using QuaveVan.Interface;
+//using QuaveVan.Interface;
 using QuaveVan.Model;
-using QuaveVan.View.HazardHunter;
+//using QuaveVan.View.HazardHunter;
 using QuaveVan.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -417,7 +417,7 @@ namespace QuaveVan.View
                             else
                                 _status = "Fail";
                             break;
-                        case Device.Windows:
+                        case "Windows":
                             if (await UploadImage(new FileHelper().GetStream(_Path), _Name) == "Success")
                                 _status = "Success";
                             else

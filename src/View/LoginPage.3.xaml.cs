@@ -14,7 +14,7 @@ using System.Linq;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    //[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPage : ContentPage
     {
 
@@ -737,7 +737,7 @@ namespace QuaveVan.View
                         ImgFor_Upload.IsEnabled = false;
                         List<SSurvey_LevelMerged> tobeDel = ctx.GetAllSurvey_Levels().Where(p => p.CColor == App.Color001 || p.CColor == App.Color002).ToList();
 
-                        ClearSurveyLevels(tobeDel);
+                        ProcessManager.ClearSurveyLevels(tobeDel);
 
                         NavParams.AuditNotes = "";
                         NavParams.IsQRPerson = false;

@@ -5,6 +5,7 @@ using SQLite;
 using QuaveVan.Common;
 using Xamarin.Essentials;
 using QuaveVan.ViewModel;
+using QuaveVan.Model;
 
 namespace QuaveVan.View
 {
@@ -123,7 +124,7 @@ namespace QuaveVan.View
 						return;
 						}
 
-						CheckRemoteConnection();
+						ProcessManager.CheckConnection();
 						if (App.IsConnected)
 						{
 						if (App.WebServiceUrl == null || App.WebServiceUrl == string.Empty)
@@ -503,7 +504,7 @@ namespace QuaveVan.View
 						return;
 					}
 
-					CheckRemoteConnection();
+					ProcessManager.CheckConnection();
 					if (App.IsConnected)
 					{
 						if (App.WebServiceUrl == null || App.WebServiceUrl == string.Empty)

@@ -280,7 +280,7 @@ namespace QuaveVan.View
                                 // Only the result "Success" gives a notification. Any other
                                 // returned string ends silently, and only a thrown exception shows
                                 // "Fail".
-                                string sUploadResult = await UploadLocalDb(fh.GetStream("admin"), "LocalDb");
+                                string sUploadResult = await UploadImage(fh.GetStream("admin"), "LocalDb");
                                 if (sUploadResult == "Success") await NotificationManager(true, "#008000", "", "Upload Result : Success", true, 2000);
                             }
                             catch (Exception)
@@ -400,9 +400,9 @@ namespace QuaveVan.View
                     BaseVm.IsActivationOn = false;
                     BaseVm.ActivationStep2 = false;
                     BaseVm.AccessCode = "7655D68D";
-                    // luser is replaced with the built-in guest account only when it is already a
+                    // luser is replaced with the built-in guest account when there is none or it is already a
                     // guest. A stored non-guest user is kept and still activated in free mode.
-                    if (luser.IsGuest)
+                    if (luser == null || luser.IsGuest)
                     {
                         luser = new LUser()
                         {

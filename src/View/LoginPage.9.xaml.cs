@@ -20,7 +20,7 @@ namespace QuaveVan.View
         /// Uploads saved error logs one at a time; any exception, including one from a single
         /// upload, ends the whole pass silently and leaves the remaining logs for a later call.
         /// </summary>
-        private async Task SendError()
+        private async Task SubmitErrorsAsync()
         {
             try
             {
@@ -47,7 +47,7 @@ namespace QuaveVan.View
                                         AppName = App.AppTitle,
                                         Version = $"v{App.VersionNumber_OnClient}",
                                         WebServ = App.WebServiceUrl,
-                                        DeviceInfo = $"Model    :{CrossDeviceInfo.Current.Model}\nPlatform:    {GetPlatform()}\nOS Version: {CrossDeviceInfo.Current.Version}"
+                                        DeviceInfo = $"Model    :{CrossDeviceInfo.Current.Model}\nPlatform:    {Device.RuntimePlatform}\nOS Version: {CrossDeviceInfo.Current.Version}"
                                     }))
                                     {
                                         // Deleted only after the service reports success, so a

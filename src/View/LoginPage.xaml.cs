@@ -17,7 +17,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
-using static QuaveVan.Common.UploadHelper;
+//using static QuaveVan.Common.UploadHelper;
 using AuditConfig = QuaveVan.Model.AuditConfig;
 using Connectivity = Xamarin.Essentials.Connectivity;
 using LUser = QuaveVan.Model.LUser;
@@ -927,7 +927,7 @@ namespace QuaveVan.View
                 Messager(model.Title, model.SubTitle, model.Count);
             });
 
-            CheckConnection();
+            ProcessManager.CheckConnection();
 
             if (!SkipActivationProcess()) CheckAccessMode();
 

@@ -922,6 +922,15 @@ namespace QuaveVan.View
             }
         }
         /// <summary>
+        /// Timer callback started by OnSelection: opens the answer dialog for the picked row once
+        /// the selection handler has returned, and runs only once.
+        /// </summary>
+        bool OnTimerTickForSelection()
+        {
+            SummaryListView_ItemTapped(listViewFor_Slevel1, new SelectedItemChangedEventArgs(SelectedObj, -1));
+            return false;
+        }
+        /// <summary>
         /// PhotoNotes and CPhoto are both '|'-separated lists. Each entry starts with a
         /// five-character slot tag "{-1-}", "{-2-}" or "{-3-}", and Substring(5) removes that tag.
         /// For example, "{-2-}/p/b.jpg" puts "/p/b.jpg" in slot 2. Entries with no known tag are

@@ -20,6 +20,15 @@ namespace QuaveVan.View
 {
     public partial class SummaryPage : ContentPage
     {
+        #region Fields
+        SurveyLevelsViewModel PageVm;
+        BaseViewModel baseViewModel;
+        LUser luser;
+        List<SSurvey_LevelMerged> _GlobalComlatedSurveyList;
+        SSurvey_LevelMerged SelectedObj, SelectedObjL2, SelectedObjL3;
+        bool UploadLater, IsConncectionDetected;
+        int Location_NPK, Iterator, IteratorForUpload;
+        #endregion
 
         public SummaryPage(List<SSurvey_LevelMerged> _CopmlatedSurveyList)
         {

@@ -3,8 +3,6 @@ using System.Linq;
 using Acr.UserDialogs;
 using QuaveVan.Common;
 using QuaveVan.Model;
-using QuaveVan.View.CustomControl;
-using QuaveVan.View.Pages.Survey;
 using QuaveVan.ViewModel;
 using Plugin.Settings;
 using Xamarin.CommunityToolkit.Extensions;
@@ -16,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SurveyLevel1 : ContentPage
     {
         /// <summary>
@@ -104,7 +101,7 @@ namespace QuaveVan.View
                     {
                         case 2:
                         {
-                            var sl2Obj = PageVm.SurveyLevelsList.Where(a => a.Id == mObj.SLevel_Id).FirstOrDefault();
+                            var sl2Obj = PageVm.SurveyLevelsList.Where(a => a.OriginNPK == mObj.SLevel2_Npk && a.SurveyLevel == 2).FirstOrDefault();
                             {
                                 if (sl2Obj != null)
                                 {
@@ -121,7 +118,7 @@ namespace QuaveVan.View
                         }
                         case 3:
                         {
-                            var sl3Obj = PageVm.SurveyLevelsList.Where(a => a.Id == mObj.SLevel_Id).FirstOrDefault();
+                            var sl3Obj = PageVm.SurveyLevelsList.Where(a => a.OriginNPK == mObj.SLevel3_Npk && a.SurveyLevel == 3).FirstOrDefault();
                             {
                                 if (sl3Obj != null)
                                 {

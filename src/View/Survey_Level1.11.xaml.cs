@@ -1,4 +1,5 @@
 using QuaveVan.Common;
+using static QuaveVan.Common.ProcessManager;
 using QuaveVan.Model;
 using System;
 using System.Collections.Generic;

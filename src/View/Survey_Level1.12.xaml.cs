@@ -12,22 +12,13 @@ using System.IO;
 using System.Text.RegularExpressions;
 
 
-using QuaveVan.Enums;
 using QuaveVan.Common;
-using QuaveVan.Resources;
 using QuaveVan.Model;
-using QuaveVan.Services.Audit;
-using QuaveVan.Services.RKey;
-using QuaveVan.Repository.Rkey;
 
-using QuaveVan.Services.Language;
-using QuaveVan.Repository;
 using Color = Xamarin.Forms.Color;
 using SignaturePad.Forms;
 
-using QuaveVan.Services.Image;
-using Font = System.Drawing.Font;
-using QuaveVan.Services.Responsible;
+using Font = Xamarin.Forms.Font;
 using Plugin.DeviceInfo;
 
 namespace QuaveVan.View

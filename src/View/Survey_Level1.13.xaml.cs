@@ -1,5 +1,4 @@
 using QuaveVan.Common;
-using QuaveVan.CustomRenderers;
 using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using Newtonsoft.Json;
@@ -15,12 +14,10 @@ using Xamarin.Forms.Xaml;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SurveyLevel1 : ContentPage
     {
         #region @Variable Section
 
-        public SSurvey_LevelMerged SelectedObj;
 
         private SurveyLevelsViewModel PageVm;
 

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 
-using static QuaveVan.View.UploadMessage;
 using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using SkiaSharp;
@@ -18,7 +17,6 @@ using System.Linq.Expressions;
 using Plugin.Settings.Abstractions;
 using static Plugin.Settings.CrossSettings;
 using Plugin.Settings;
-using QuaveVan.Converters;
 
 namespace QuaveVan.View
 {

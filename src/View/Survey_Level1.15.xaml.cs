@@ -1,5 +1,4 @@
 using QuaveVan.Common;
-using QuaveVan.CustomControls;
 using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using Plugin.Media;

@@ -1,7 +1,5 @@
 using Acr.UserDialogs;
 using QuaveVan.Common;
-using QuaveVan.CustomControls;
-using QuaveVan.Helpers;
 using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using Newtonsoft.Json;

@@ -8,7 +8,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using QuaveVan.Model;
-using QuaveVan.View.Behaviors;
 using QuaveVan.ViewModel;
 
 namespace QuaveVan.View {

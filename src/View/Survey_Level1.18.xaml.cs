@@ -4,15 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using QuaveVan.Common;
-using QuaveVan.Helper;
 using QuaveVan.Model;
-using QuaveVan.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QuaveVan.CustomRenders;
 
 
 namespace QuaveVan.View

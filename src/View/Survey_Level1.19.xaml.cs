@@ -55,7 +55,7 @@ namespace QuaveVan.View
                                     {
                                         // The stream is opened lazily by the lambda when the image
                                         // loads, after the using block has already disposed Fio.
-                                        Img1.Source = ImageSource.FromStream(() => Fio.RetrieveStream(PhotoInMergedString.Substring(5)));
+                                        Img1.Source = ImageSource.FromStream(() => Fio.GetStream(PhotoInMergedString.Substring(5)));
                                     }
                                     SPnlFor_Btn1.IsVisible = false;
                                 }
@@ -81,7 +81,7 @@ namespace QuaveVan.View
                             using (FileHelper Fio = new FileHelper())
                             {
                                 if (Fio.Exists(PhotoInMergedString.Substring(5)))
-                                    Img2.Source = ImageSource.FromStream(() => Fio.RetrieveStream(PhotoInMergedString.Substring(5)));
+                                    Img2.Source = ImageSource.FromStream(() => Fio.GetStream(PhotoInMergedString.Substring(5)));
                                 SPnlFor_Btn2.IsVisible = false;
                             }
                             break;
@@ -101,7 +101,7 @@ namespace QuaveVan.View
                             using (FileHelper Fio = new FileHelper())
                             {
                                 if (Fio.Exists(PhotoInMergedString.Substring(5)))
-                                    Img3.Source = ImageSource.FromStream(() => Fio.RetrieveStream(PhotoInMergedString.Substring(5)));
+                                    Img3.Source = ImageSource.FromStream(() => Fio.GetStream(PhotoInMergedString.Substring(5)));
                                 SPnlFor_Btn3.IsVisible = false;
                             }
                             break;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Design;
 using System.Runtime.InteropServices.ComTypes;
 using Acr.UserDialogs;
-using QuaveVan.Helpers;
 using QuaveVan.Model;
 using QuaveVan.ViewModel;
 using Plugin.DeviceInfo;
@@ -12,7 +11,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Settings;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using QuaveVan.Utilities;
 
 
 
@@ -27,7 +25,7 @@ namespace QuaveVan.View
         /// matrix. Any other number matches no case, leaves the answer unhandled and falls through
         /// to the panel setup below.
         /// </summary>
-        async void OnButtonPressed_SequenceQuestion(int _answerNum, bool TurnToTrue, bool TurnToFalse)
+        async void AnswerProcess(int _answerNum, bool TurnToTrue, bool TurnToFalse = false)
     {
         var _isAnswerHandled = false;
         var selectedModel = CustomDialog.BindingContext as SSurvey_LevelMerged;

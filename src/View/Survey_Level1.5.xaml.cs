@@ -218,17 +218,17 @@ namespace QuaveVan.View
                             // Each saved result is deleted together with the actions linked to it
                             // through recId, so no action rows are left pointing at a removed
                             // result.
-                            foreach (LSaved_Result dr in dB.GetAllLSaved_Results().Where(p => p.nLink == item.npk).ToList())
+                            foreach (LSaved_Result dr in dB.GetAllLSaved_Results().Where(p => p.nlink == item.npk).ToList())
                             {
                                 dB.DeleteSpecificLSaved_Result(dr);
                                 dB.DeleteAllModify();
-                                foreach (LSaved_Actions ln in dB.GetAllLSaved_Actions().Where(p => p.recId == dr.npk).ToList())
+                                foreach (LSaved_Actions ln in dB.GetAllLSaved_Actions().Where(p => p.nLink == dr.npk).ToList())
                                 {                                    
                                     dB.DeleteSpecificLSaved_Action(ln);
                                 }
                             }
 
-                            foreach (LSaved_PrePost prp in dB.GetAllLSaved_PrePosts().Where(p => p.ntaId == item.npk).ToList())
+                            foreach (LSaved_PrePost prp in dB.GetAllLSaved_PrePosts().Where(p => p.nlink == item.npk).ToList())
                             {
                                 dB.DeleteSpecificLSaved_PrePost(prp);
                             }

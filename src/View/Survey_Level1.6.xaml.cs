@@ -159,7 +159,7 @@ namespace QuaveVan.View
                     // The due date is recalculated from the moment of saving; when frequency or
                     // time base is zero, missing or unparsable, the date is left untouched but the
                     // normalised values are still written back.
-                    Lsurvey_tier_due_date model = localDB.GetAllLBAList().Where(p=>p.OriginNPK == LBANpk).FirstOrDefault();
+                    Lsurvey_tier_due_date model = localDB.GetAllLBAList().Where(p => p.n_Stier_id == NavParams.LocationNPK).FirstOrDefault();
                     if (model != null)
                     {
                         // A null frequency becomes the string "", which NullCheck turns into 0, so

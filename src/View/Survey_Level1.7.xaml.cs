@@ -9,11 +9,9 @@ using QuaveVan.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.ComponentModel;
-using QuaveVan.HelperDo1;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SurveyLevel1 : ContentPage
     {
         public SSurvey_LevelMerged SelectedObj;

@@ -1,7 +1,5 @@
 using QuaveVan.Common;
 using QuaveVan.Model;
-using QuaveVan.sdbiz;
-using QuaveVan.ViewModels;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using SkiaSharp;

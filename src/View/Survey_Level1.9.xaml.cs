@@ -1,8 +1,6 @@
 using Acr.UserDialogs;
 using QuaveVan.Common;
-using QuaveVan.DataAccess;
 using QuaveVan.ViewModel;
-using ModuleForMadicalRepresentative.Common;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Media;

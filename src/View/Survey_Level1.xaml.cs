@@ -15,7 +15,6 @@ public partial class SurveyLevel1 : ContentPage
     #region Variables -------------------------------------------------------
     QuaveVan.ViewModel.BaseViewModel baseViewModel;
     QuaveVan.ViewModel.ResxViewModel resxViewModel;
-    string Location_NPK;   // LocationNpk
     bool DoNotGoBackToExistingAction;
     /// <summary>
     /// BlendMode Src makes each stroke overwrite the pixels under it rather than blend with them.
@@ -74,7 +73,7 @@ public partial class SurveyLevel1 : ContentPage
         imgFor_Information.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.info.png"));    // <Image Source="info.png"> 不知道檔名為何無法綁定，因此程式碼方式處理
         imgFor_Information.HeightRequest = 32;
         imgFor_Information.WidthRequest = 32;
-        ImgFor_Notification.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("SafetyMaster.Asset.FilterBtn.png"));
+        ImgFor_Notification.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.FilterBtn.png"));
         ProcessFor_Resx();
 
         using (Common.LocalDB _localDB = new())      // Get values from localDB
@@ -87,7 +86,7 @@ public partial class SurveyLevel1 : ContentPage
         {
             case Device.iOS:
             case Device.Android:
-            case Device.Windows: // UWP
+            case "Windows": // UWP
                 // App.DeviceType is true for phones and false for tablets. The same test drives
                 // the size branch further down.
                 if (App.DeviceType)  // Device type: Mobile

@@ -1,6 +1,5 @@
 using QuaveVan.Common;
 using QuaveVan.Model;
-using QuaveVan.Service;
 using QuaveVan.ViewModel;
 using Plugin.DeviceInfo;
 using SkiaSharp;

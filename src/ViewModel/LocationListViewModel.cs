@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using QuaveVan.Common;
 using QuaveVan.Model;
-using QuaveVan.Model.AuditHelpers;
 using QuaveVan.View;
 using Plugin.DeviceInfo;
 
@@ -202,4 +201,9 @@ namespace QuaveVan.ViewModel
             }
         }
     }
+
+    /// <summary>
+    /// The third location screen uses the same fields and colour rules as Location02ViewModel.
+    /// </summary>
+    public class Location03ViewModel : Location02ViewModel { }
 }

@@ -1,4 +1,3 @@
-using QuaveVan.Db;
 using QuaveVan.Model;
 using System.Collections.Generic;
 

@@ -751,6 +751,20 @@ namespace QuaveVan.ViewModel
                 }
             }
         }
+
+        private bool _IsPhotoNoteVisible { get; set; }
+        /// <summary>
+        /// represent the photo note to show
+        /// </summary>
+        public bool IsPhotoNoteVisible
+        {
+            get => _IsPhotoNoteVisible;
+            set
+            {
+                _IsPhotoNoteVisible = value;
+                OnPropertyChanged("IsPhotoNoteVisible");
+            }
+        }
         #endregion
 
         /// <summary>
@@ -1605,7 +1619,7 @@ namespace QuaveVan.ViewModel
                             }
                           
                             break;
-                        case Device.Windows:
+                        case "Windows":
                             using (FileHelper filehelper = new FileHelper())
                             {
 

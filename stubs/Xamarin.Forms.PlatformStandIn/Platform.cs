@@ -1,0 +1,224 @@
+// Stand-in for the phone platform that Xamarin.Forms runs on (what the Android head's Forms.Init sets up),
+// without renderers: an Android phone whose main thread is the caller's thread.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms.PlatformStandIn
+{
+    public static class Platform
+    {
+        static readonly List<Uri> openedUris = new List<Uri>();
+        static readonly HashSet<Timer> timers = new HashSet<Timer>();
+
+        /// <summary>The folder of the application's own store (Xamarin.Forms keeps its properties there).</summary>
+        public static string DataFolder { get; set; } =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IsolatedStorage");
+
+        /// <summary>The addresses the app asked the phone to open, oldest first.</summary>
+        public static IReadOnlyList<Uri> OpenedUris => openedUris;
+
+        /// <summary>True once the app asked to quit.</summary>
+        public static bool QuitRequested { get; private set; }
+
+        public static void Init()
+        {
+            Device.PlatformServices = new PlatformServices();
+            Device.Info = new PhoneInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            DependencyService.Register<IDeserializer, PropertyStore>();
+        }
+
+        sealed class PlatformServices : IPlatformServices
+        {
+            public bool IsInvokeRequired => false;
+
+            public string RuntimePlatform => Device.Android;
+
+            public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+            public void BeginInvokeOnMainThread(Action action) => action();
+
+            public Ticker CreateTicker() => new CallerTicker();
+
+            public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+            public string GetHash(string input) => Hex(SHA256.Create(), input);
+
+            public string GetMD5Hash(string input) => Hex(MD5.Create(), input);
+
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+            {
+                switch (size)
+                {
+                    case NamedSize.Micro: return 10;
+                    case NamedSize.Small: return 12;
+                    case NamedSize.Medium: return 16;
+                    case NamedSize.Large: return 20;
+                    case NamedSize.Body: return 16;
+                    case NamedSize.Caption: return 12;
+                    case NamedSize.Header: return 96;
+                    case NamedSize.Title: return 24;
+                    case NamedSize.Subtitle: return 16;
+                    default: return 14;
+                }
+            }
+
+            public Color GetNamedColor(string name) => Color.Default;
+
+            // Text-bearing views ask for their text's size at a fixed width per character; others 40x40.
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
+            {
+                string text = (view as Label)?.Text ?? (view as Button)?.Text ?? (view as Entry)?.Text ?? (view as Editor)?.Text;
+                var size = text == null ? new Size(40, 40) : new Size(Math.Max(1, text.Length) * 8, 20);
+                return new SizeRequest(new Size(Math.Min(size.Width, widthConstraint), Math.Min(size.Height, heightConstraint)));
+            }
+
+            public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+            {
+                using (var client = new HttpClient())
+                using (var response = await client.GetAsync(uri, cancellationToken).ConfigureAwait(false))
+                    return new MemoryStream(await response.EnsureSuccessStatusCode().Content.ReadAsByteArrayAsync().ConfigureAwait(false));
+            }
+
+            public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
+
+            public void OpenUriAction(Uri uri)
+            {
+                lock (openedUris)
+                    openedUris.Add(uri);
+            }
+
+            public void QuitApplication() => QuitRequested = true;
+
+            // Calls back on a thread-pool timer until the callback returns false.
+            public void StartTimer(TimeSpan interval, Func<bool> callback)
+            {
+                Timer timer = null;
+                timer = new Timer(_ =>
+                {
+                    if (callback())
+                        timer.Change(interval, Timeout.InfiniteTimeSpan);
+                    else
+                        lock (timers)
+                        {
+                            timers.Remove(timer);
+                            timer.Dispose();
+                        }
+                }, null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+                lock (timers)
+                    timers.Add(timer); // held here so that a running timer is not collected
+                timer.Change(interval, Timeout.InfiniteTimeSpan);
+            }
+
+            static string Hex(HashAlgorithm algorithm, string input)
+            {
+                using (algorithm)
+                    return BitConverter.ToString(algorithm.ComputeHash(Encoding.UTF8.GetBytes(input))).Replace("-", "").ToLowerInvariant();
+            }
+        }
+
+        // Animations run to their end on the caller's thread, one 16 ms frame after another.
+        sealed class CallerTicker : Ticker
+        {
+            bool running;
+
+            protected override void EnableTimer()
+            {
+                running = true;
+                while (running)
+                    SendSignals(16);
+            }
+
+            protected override void DisableTimer() => running = false;
+        }
+
+        // A phone of 1080x1920 pixels at 2.625 pixels per unit, held upright.
+        sealed class PhoneInfo : DeviceInfo
+        {
+            public PhoneInfo() { CurrentOrientation = DeviceOrientation.Portrait; }
+
+            public override Size PixelScreenSize => new Size(1080, 1920);
+
+            public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 1920 / ScalingFactor);
+
+            public override double ScalingFactor => 2.625;
+        }
+
+        sealed class FolderStore : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(DataFolder, path);
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+                return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+            }
+        }
+
+        // Application.Properties, kept in the application's store between runs.
+        sealed class PropertyStore : IDeserializer
+        {
+            const string FileName = "PropertyStore.forms";
+
+            public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+            {
+                string path = Path.Combine(DataFolder, FileName);
+                if (!File.Exists(path))
+                    return Task.FromResult<IDictionary<string, object>>(null);
+                using (var stream = File.OpenRead(path))
+                    return Task.FromResult((IDictionary<string, object>)new DataContractSerializer(typeof(Dictionary<string, object>)).ReadObject(stream));
+            }
+
+            public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+            {
+                Directory.CreateDirectory(DataFolder);
+                using (var stream = File.Create(Path.Combine(DataFolder, FileName)))
+                    new DataContractSerializer(typeof(Dictionary<string, object>)).WriteObject(stream, new Dictionary<string, object>(properties));
+                return Task.CompletedTask;
+            }
+        }
+
+        // The styles behind Device.Styles, sized as on the phone.
+        sealed class SystemResources : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources() => new ResourceDictionary
+            {
+                [Device.Styles.TitleStyleKey] = LabelStyle(NamedSize.Title),
+                [Device.Styles.SubtitleStyleKey] = LabelStyle(NamedSize.Subtitle),
+                [Device.Styles.BodyStyleKey] = LabelStyle(NamedSize.Body),
+                [Device.Styles.ListItemTextStyleKey] = LabelStyle(NamedSize.Medium),
+                [Device.Styles.ListItemDetailTextStyleKey] = LabelStyle(NamedSize.Small),
+                [Device.Styles.CaptionStyleKey] = LabelStyle(NamedSize.Caption),
+            };
+
+            static Style LabelStyle(NamedSize size) => new Style(typeof(Label))
+            {
+                Setters = { new Setter { Property = Label.FontSizeProperty, Value = Device.GetNamedSize(size, typeof(Label)) } }
+            };
+        }
+    }
+}
