@@ -31,7 +31,7 @@ namespace QuaveVan
 
             PageVm = new Location01ViewModel();
             BindingContext = PageVm;
-            ImgFor_Notification.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("SafetyMaster.Asset.FilterBtn.png"));
+            ImgFor_Notification.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.FilterBtn.png"));
 
             #region Device Setting
 

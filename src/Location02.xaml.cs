@@ -50,7 +50,7 @@ namespace QuaveVan
             BindingContext = PageVm;
 
             ImgFor_Notification.Source = ImageSource.FromStream(() => GetType()
-                .GetTypeInfo().Assembly.GetManifestResourceStream("SafetyMaster.Asset.FilterBtn.png"));
+                .GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.FilterBtn.png"));
 
             #region override Device Property base on runtime device
             if (App.DeviceType)

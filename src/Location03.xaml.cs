@@ -34,7 +34,7 @@ namespace QuaveVan
             PageVm = new Location03ViewModel();
             BindingContext = PageVm;
 
-            ImgFor_Notification.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("SafetyMaster.Asset.FilterBtn.png"));
+            ImgFor_Notification.Source = ImageSource.FromStream(() => GetType().GetTypeInfo().Assembly.GetManifestResourceStream("QuaveVan.Asset.FilterBtn.png"));
 
             if (App.DeviceType)
             {
@@ -44,7 +44,7 @@ namespace QuaveVan
                 GFor_AppBar.HeightRequest = 45;
                 ImgFor_Back.WidthRequest = 80;
                 ImgFor_Notification.WidthRequest = 80;
-                ((((ImgFor_Back.Content as StackLayout).Children[0]) as Label).FontSize = 24);
+                (((ImgFor_Back.Content as StackLayout).Children[0]) as Label).FontSize = 24;
             }
             else
             {
@@ -56,7 +56,7 @@ namespace QuaveVan
                 GFor_AppBar.HeightRequest = 56;
                 ImgFor_Back.WidthRequest = 120;
                 ImgFor_Notification.WidthRequest = 100;
-                ((((ImgFor_Back.Content as StackLayout).Children[0]) as Label).FontSize = 34);
+                (((ImgFor_Back.Content as StackLayout).Children[0]) as Label).FontSize = 34;
             }
 
             // The bar gradient fades from the view model's AppBarBg colour at 10 percent of the

@@ -124,7 +124,7 @@ namespace QuaveVan.Common
 
         public IEnumerable<LSaved_Audit> GetAllLSaved_Audits(string _Status, int _Days)
         {
-            DateTime ExpiredDatetime = DateTime.Now.AddMinutes(-_Days);
+            DateTime ExpiredDatetime = DateTime.Now.AddDays(-_Days);
             List<LSaved_Audit> lAudits = new List<LSaved_Audit>();
             List<LSaved_Audit> items = (from t in Db.Table<LSaved_Audit>()
                     where t.Status == _Status select t).ToList();

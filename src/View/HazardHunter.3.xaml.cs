@@ -549,32 +549,24 @@ namespace QuaveVan.View
                         {
                             using (var localDB = new LocalDB())
                             {
-                                // Single() throws if zero or more than one row has the same
-                                // description. That exception is caught below and shown as an
-                                // error alert.
-                                localDB.AddHHunter(new HHunter()
+                                var hazard = new LHazardHunter()
                                 {
-                                    NGMPID = NavParams.UserNlink,
-                                    CPRIORITY = priorityList.Single(pnk => pnk.CDESC == BtnFor_Priority.Text).NPK,
-                                    CFOCUS = Selected_SL1.NPK,
-                                    CRESPONSE = actionTypesList.Single(pnk => pnk.CDESC == BtnFor_Responsible.Text).NPK,
-                                    MNOTES = EntryFor_CNote.Text.Trim(),
-                                    MSTATUS = LblFor_CheckBoxIcon.Text,
-                                    CSTATUSNOTES = EntryFor_ActionComplateNote.Text.Trim(),
-                                    CSTATUSWITH = EntryFor_WithWho.Text.Trim(),
-                                    DSTATUSWHEN = DtPckr.Date,
-                                    DTSTAMP = DateTime.Now,
-                                    NNMPID = NavParams.UserNlink,
-                                    NHOTLEVEL = 0,
-                                    NLINK = NavParams.AuditNpk,
-                                    NPHOTCW = 0,
-                                    UserCreateNotes = TbxFor_PopUp.Text,
-                                });
+                                    User_Npk = NavParams.UserNlink,
+                                    Priority = BtnFor_Priority.Text,
+                                    Focus = Selected_SL1.CDESC,
+                                    Responsible = BtnFor_Responsible.Text,
+                                    Note = EntryFor_CNote.Text.Trim(),
+                                    lCompleted = LblFor_CheckBoxIcon.Text == "✔",
+                                    CompletedNotes = EntryFor_ActionComplateNote.Text.Trim(),
+                                    CompletedBy = EntryFor_WithWho.Text.Trim(),
+                                    datetime = DateTime.Now,
+                                    Audit_Npk = NavParams.AuditNpk,
+                                    Status = "N",
+                                };
 
                                 // In an "i" session the photo strings stored so far are used. In
-                                // any other session the three base64 images are joined with the
-                                // "<@-@>" separator, and WHERE tells the two formats apart (1 or
-                                // 2).
+                                // any other session the three base64 images are kept one per
+                                // field.
                                 if (NavParams.InOut == "i")
                                 {
                                     // If any one of the three image slots is empty, all three
@@ -614,35 +606,21 @@ namespace QuaveVan.View
                                         { }
                                     }
 
-                                    localDB.AddImage(new IImage()
-                                    {
-                                        DTSTAMP = DateTime.Now,
-                                        NNMPID = NavParams.UserNlink,
-                                        NLINK = localDB.GetAllHHunter().Count,
-                                        NPHOTCW = 0,
-                                        WHERE = 1,
-                                        WHATPATH = _photoPaths,
-                                        WHATTXT = _photoNotes,
-                                        WHATNAMES = _photoNames
-
-                                    });
+                                    hazard.CPhoto = _photoPaths;
+                                    hazard.PhotoNotes = _photoNotes;
+                                    hazard.PhotoName = _photoNames;
 
 
                                 }
                                 else
                                 {
-                                    localDB.AddImage(new IImage()
-                                    {
-                                        DTSTAMP = DateTime.Now,
-                                        NNMPID = NavParams.UserNlink,
-                                        NLINK = localDB.GetAllHHunter().Count,
-                                        NPHOTCW = 0,
-                                        WHERE = 2,
-                                        WHATPATH = Base64For_Img1 + "<@-@>" + Base64For_Img2 + "<@-@>" + Base64For_Img3,
-                                        WHATTXT = _photoNotes,
-                                        WHATNAMES = _photoNames
-                                    });
+                                    hazard.Photo_Base64For_Img1 = Base64For_Img1;
+                                    hazard.Photo_Base64For_Img2 = Base64For_Img2;
+                                    hazard.Photo_Base64For_Img3 = Base64For_Img3;
+                                    hazard.PhotoNotes = _photoNotes;
+                                    hazard.PhotoName = _photoNames;
                                 }
+                                localDB.AddHazardHunter(hazard);
 
 
                                 // The popup and the form reset are posted to the UI thread.

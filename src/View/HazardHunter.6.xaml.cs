@@ -74,7 +74,7 @@ namespace QuaveVan.View
                 }
                 // Replacing MainPage discards this page and its navigation stack instead of
                 // pushing on top of it.
-                Application.Current.MainPage = new PreAndPostPage(false);
+                Application.Current.MainPage = new PreAndPostPage(false, 0);
                 return;
             }
 

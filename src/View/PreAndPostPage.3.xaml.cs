@@ -18,7 +18,6 @@ using Xamarin.Forms.Xaml;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PreAndPostPage : ContentPage
     {
         private void Likelihood_ItemSelected(object sender, SelectedItemChangedEventArgs e)

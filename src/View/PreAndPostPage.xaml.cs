@@ -17,7 +17,7 @@ namespace QuaveVan.View
         #region fields
 
         PreAndPostPageViewModel PageVm;
-        double Location_NPK;
+        int Location_NPK;
         /// <summary>
         /// In-progress strokes are keyed by touch id, so several fingers can draw at once; each
         /// path moves to completedPaths when its touch ends.

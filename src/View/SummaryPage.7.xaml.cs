@@ -618,7 +618,7 @@ namespace QuaveVan.View
                                 switch (chooseAnswer)
                                 {
                                     case "1":
-                                        GridFor_Level2_P1.BackgroundColor = App.Color001;
+                                        GridFor_Level2_P1.BackgroundColor = Color.FromHex(App.Color001);
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
@@ -631,7 +631,7 @@ namespace QuaveVan.View
                                         break;
                                     case "2":
                                         GridFor_Level2_P1.BackgroundColor = Color.White;
-                                        GridFor_Level2_P2.BackgroundColor = App.Color002;
+                                        GridFor_Level2_P2.BackgroundColor = Color.FromHex(App.Color002);
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
@@ -644,7 +644,7 @@ namespace QuaveVan.View
                                     case "3":
                                         GridFor_Level2_P1.BackgroundColor = Color.White;
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
-                                        GridFor_Level2_P3.BackgroundColor = App.Color003;
+                                        GridFor_Level2_P3.BackgroundColor = Color.FromHex(App.Color003);
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
@@ -657,7 +657,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P1.BackgroundColor = Color.White;
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
-                                        GridFor_Level2_P4.BackgroundColor = App.Color004;
+                                        GridFor_Level2_P4.BackgroundColor = Color.FromHex(App.Color004);
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
@@ -670,7 +670,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
-                                        GridFor_Level2_P5.BackgroundColor = App.Color005;
+                                        GridFor_Level2_P5.BackgroundColor = Color.FromHex(App.Color005);
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
@@ -683,7 +683,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
-                                        GridFor_Level2_P6.BackgroundColor = App.Color006;
+                                        GridFor_Level2_P6.BackgroundColor = Color.FromHex(App.Color006);
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
@@ -696,7 +696,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
-                                        GridFor_Level2_P7.BackgroundColor = App.Color007;
+                                        GridFor_Level2_P7.BackgroundColor = Color.FromHex(App.Color007);
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
                                         GridFor_Level2_P10.BackgroundColor = Color.White;
@@ -709,7 +709,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
-                                        GridFor_Level2_P8.BackgroundColor = App.Color008;
+                                        GridFor_Level2_P8.BackgroundColor = Color.FromHex(App.Color008);
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
                                         GridFor_Level2_P10.BackgroundColor = Color.White;
                                         break;
@@ -722,7 +722,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
-                                        GridFor_Level2_P9.BackgroundColor = App.Color009;
+                                        GridFor_Level2_P9.BackgroundColor = Color.FromHex(App.Color009);
                                         GridFor_Level2_P10.BackgroundColor = Color.White;
                                         break;
                                     case "10":
@@ -735,7 +735,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
-                                        GridFor_Level2_P10.BackgroundColor = App.Color010;
+                                        GridFor_Level2_P10.BackgroundColor = Color.FromHex(App.Color010);
                                         break;
 
                                 }
@@ -786,7 +786,7 @@ namespace QuaveVan.View
                                 switch (chooseAnswer)
                                 {
                                     case "1":
-                                        GridFor_Level2_P1.BackgroundColor = App.Color001;
+                                        GridFor_Level2_P1.BackgroundColor = Color.FromHex(App.Color001);
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
@@ -799,7 +799,7 @@ namespace QuaveVan.View
                                         break;
                                     case "2":
                                         GridFor_Level2_P1.BackgroundColor = Color.White;
-                                        GridFor_Level2_P2.BackgroundColor = App.Color002;
+                                        GridFor_Level2_P2.BackgroundColor = Color.FromHex(App.Color002);
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
@@ -812,7 +812,7 @@ namespace QuaveVan.View
                                     case "3":
                                         GridFor_Level2_P1.BackgroundColor = Color.White;
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
-                                        GridFor_Level2_P3.BackgroundColor = App.Color003;
+                                        GridFor_Level2_P3.BackgroundColor = Color.FromHex(App.Color003);
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
@@ -825,7 +825,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P1.BackgroundColor = Color.White;
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
-                                        GridFor_Level2_P4.BackgroundColor = App.Color004;
+                                        GridFor_Level2_P4.BackgroundColor = Color.FromHex(App.Color004);
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
@@ -838,7 +838,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P2.BackgroundColor = Color.White;
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
-                                        GridFor_Level2_P5.BackgroundColor = App.Color005;
+                                        GridFor_Level2_P5.BackgroundColor = Color.FromHex(App.Color005);
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
@@ -851,7 +851,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P3.BackgroundColor = Color.White;
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
-                                        GridFor_Level2_P6.BackgroundColor = App.Color006;
+                                        GridFor_Level2_P6.BackgroundColor = Color.FromHex(App.Color006);
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
@@ -864,7 +864,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P4.BackgroundColor = Color.White;
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
-                                        GridFor_Level2_P7.BackgroundColor = App.Color007;
+                                        GridFor_Level2_P7.BackgroundColor = Color.FromHex(App.Color007);
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
                                         GridFor_Level2_P10.BackgroundColor = Color.White;
@@ -877,7 +877,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P5.BackgroundColor = Color.White;
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
-                                        GridFor_Level2_P8.BackgroundColor = App.Color008;
+                                        GridFor_Level2_P8.BackgroundColor = Color.FromHex(App.Color008);
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
                                         GridFor_Level2_P10.BackgroundColor = Color.White;
                                         break;
@@ -890,7 +890,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P6.BackgroundColor = Color.White;
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
-                                        GridFor_Level2_P9.BackgroundColor = App.Color009;
+                                        GridFor_Level2_P9.BackgroundColor = Color.FromHex(App.Color009);
                                         GridFor_Level2_P10.BackgroundColor = Color.White;
                                         break;
                                     case "10":
@@ -903,7 +903,7 @@ namespace QuaveVan.View
                                         GridFor_Level2_P7.BackgroundColor = Color.White;
                                         GridFor_Level2_P8.BackgroundColor = Color.White;
                                         GridFor_Level2_P9.BackgroundColor = Color.White;
-                                        GridFor_Level2_P10.BackgroundColor = App.Color010;
+                                        GridFor_Level2_P10.BackgroundColor = Color.FromHex(App.Color010);
                                         break;
 
                                 }

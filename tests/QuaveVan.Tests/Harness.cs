@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using QuaveVan.Common;
+using QuaveVan.Console;
+using QuaveVan.Model;
+using QuaveVan.WebService;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace QuaveVan.Tests
+{
+    /// <summary>
+    /// Starts the app as the console head does, on a new device (data folder) for each test, with the web
+    /// service stand-in on 127.0.0.1. Tests begin behind activation by writing the rows activation writes.
+    /// </summary>
+    public static class Harness
+    {
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "quavevan-tests-" + Guid.NewGuid().ToString("N"));
+
+        public static readonly WebService.WebService Web = WebService.WebService.Start(Path.Combine(Root, "store.json"), 0);
+
+        /// <summary>A new, empty device: its own SQLite file, preferences and media folder.</summary>
+        public static void NewDevice()
+        {
+            Head.Init(Path.Combine(Root, Guid.NewGuid().ToString("N")));
+            Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet);
+        }
+
+        /// <summary>The rows a successful activation writes: the verified settings and the service address.</summary>
+        public static void BehindActivation(string accessCode = "TEST0001")
+        {
+            using (var db = new LocalDB())
+            {
+                db.DeleteAllAppSetting();
+                db.AddAppSettings(new LAppSettings { ID = 1, IsVerified = true, AccessCode = accessCode });
+                db.AddServiceSetting(new ServiceSetting { Address = Web.BaseUrl.ToLower(), Name = accessCode });
+            }
+        }
+
+        public static App Start()
+        {
+            var app = new App();
+            Application.Current = app;
+            app.SendStart();
+            return app;
+        }
+
+        public static Page Shown => Head.ShownPage(Application.Current);
+
+        public static T Find<T>(string name) where T : class => Shown.FindByName<T>(name);
+
+        /// <summary>Waits until the condition holds (the app's handlers run async work), or fails.</summary>
+        public static void Until(Func<bool> condition, string what, int seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end) throw new Xunit.Sdk.XunitException("Timed out waiting for: " + what);
+                Thread.Sleep(50);
+            }
+        }
+
+        public static string Texts => string.Join("\n", Head.VisibleTexts(Shown));
+    }
+}

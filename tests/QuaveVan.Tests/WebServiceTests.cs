@@ -1,0 +1,26 @@
+using System.Threading.Tasks;
+using QuaveVan.Common;
+using Xunit;
+
+namespace QuaveVan.Tests
+{
+    /// <summary>The web service stand-in, reached through the app's own ServicesManager.</summary>
+    public class WebServiceTests
+    {
+        [Fact]
+        public async Task SignInThroughUserLoginChecksThePassword()
+        {
+            Harness.NewDevice();
+            Harness.BehindActivation();
+            Harness.Start();
+            App.WebServiceUrl = Harness.Web.BaseUrl;
+
+            var wrong = await new ServicesManager().UserLogin("auditor", "password1", false, "", false);
+            Assert.Equal(0, wrong.id);
+
+            var right = await new ServicesManager().UserLogin("auditor", "Password1", false, "", false);
+            Assert.True(right.id > 0);
+            Assert.Equal("Test Auditor", right.cDisplay_name);
+        }
+    }
+}
