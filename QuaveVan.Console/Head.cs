@@ -27,7 +27,17 @@ namespace QuaveVan.Console
             DependencyService.Register<IVersionTracker, VersionTracker_Console>();
             DependencyService.Register<IIdleTimer, IdleTimer_Console>();
             DependencyService.Register<IKeyboardHelper, KeyboardHelper_Console>();
+            DependencyService.Register<IDeviceIDTracker, DeviceIDTracker_Console>();
             DependencyService.Register<IScreenshotManager, ScreenshotManager_Console>();
+        }
+
+        /// <summary>Creates the app and starts it, as the phone's platform does.</summary>
+        public static App Start()
+        {
+            var app = new App();
+            Xamarin.Forms.PlatformStandIn.Platform.Attach(app);
+            app.SendStart();
+            return app;
         }
 
         /// <summary>The page on top: the current page of a navigation page, else the modal or main page.</summary>
@@ -59,9 +69,9 @@ namespace QuaveVan.Console
         public static void Main(string[] args)
         {
             Init(args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuaveVan"));
-            var app = new App();
-            Application.Current = app;
-            app.SendStart();
+            Xamarin.Forms.PlatformStandIn.Platform.DialogShown += dialog =>
+                System.Console.WriteLine($"Dialog: {dialog.Title} | {dialog.Message} | {dialog.Accept} {dialog.Cancel} {string.Join(" ", dialog.Buttons)}");
+            var app = Start();
             System.Threading.Thread.Sleep(1000);
             var page = ShownPage(app);
             System.Console.WriteLine($"Page: {page?.GetType().Name}");

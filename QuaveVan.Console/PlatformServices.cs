@@ -74,6 +74,13 @@ namespace QuaveVan.Console
         public void IdleController(bool _idle) => IdleDisabled = _idle;
     }
 
+    public class DeviceIDTracker_Console : IDeviceIDTracker
+    {
+        /// <summary>This machine's id (systemd's machine-id), else its name.</summary>
+        public string GetDeviceID() =>
+            File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
+    }
+
     public class KeyboardHelper_Console : IKeyboardHelper
     {
         public void HideKeyboard() { }

@@ -10,7 +10,7 @@ namespace QuaveVan.Model
     {
         [PrimaryKey, AutoIncrement]
         public int id { get; set; }
-        public int? UserID { get; set; }
+        public int UserID { get; set; }
         public string Name { get; set; }
         public string Password { get; set; }
         public string cDisplay_name { get; set; }

@@ -193,7 +193,7 @@ namespace QuaveVan.View
             if (App.WebServiceUrl.Contains("brisara") || App.WebServiceUrl.Contains("elnebex-ws") || App.WebServiceUrl.Contains("mtrdev-ws"))
                 Application.Current.MainPage = new ELNEBEXLocationPage();
             else
-                Application.Current.MainPage = new AuditPage();
+                Application.Current.MainPage = new Location01();
         }
         #endregion
 

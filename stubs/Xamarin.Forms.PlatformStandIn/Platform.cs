@@ -18,6 +18,18 @@ namespace Xamarin.Forms.PlatformStandIn
     {
         static readonly List<Uri> openedUris = new List<Uri>();
         static readonly HashSet<Timer> timers = new HashSet<Timer>();
+        static readonly List<Dialog> dialogs = new List<Dialog>();
+
+        // The phone shows the alerts, action sheets and prompts that enabled pages send.
+        static Platform()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName,
+                (_, a) => ShowDialog(new Dialog(DialogKind.Alert, a.Title, a.Message, a.Accept, a.Cancel, null, null, r => a.SetResult((bool)r))));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName,
+                (_, a) => ShowDialog(new Dialog(DialogKind.ActionSheet, a.Title, null, null, a.Cancel, a.Destruction, a.Buttons, r => a.SetResult((string)r))));
+            MessagingCenter.Subscribe<Page, PromptArguments>(dialogs, Page.PromptSignalName,
+                (_, a) => ShowDialog(new Dialog(DialogKind.Prompt, a.Title, a.Message, a.Accept, a.Cancel, null, null, r => a.SetResult((string)r))));
+        }
 
         /// <summary>The folder of the application's own store (Xamarin.Forms keeps its properties there).</summary>
         public static string DataFolder { get; set; } =
@@ -29,6 +41,15 @@ namespace Xamarin.Forms.PlatformStandIn
         /// <summary>True once the app asked to quit.</summary>
         public static bool QuitRequested { get; private set; }
 
+        /// <summary>The dialogs the app showed, oldest first, answered or waiting for a person to answer them.</summary>
+        public static IReadOnlyList<Dialog> Dialogs { get { lock (dialogs) return dialogs.ToArray(); } }
+
+        /// <summary>The dialog shown last, or null.</summary>
+        public static Dialog LastDialog { get { lock (dialogs) return dialogs.Count == 0 ? null : dialogs[dialogs.Count - 1]; } }
+
+        /// <summary>Raised when the app shows a dialog.</summary>
+        public static event Action<Dialog> DialogShown;
+
         public static void Init()
         {
             Device.PlatformServices = new PlatformServices();
@@ -36,6 +57,54 @@ namespace Xamarin.Forms.PlatformStandIn
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<IDeserializer, PropertyStore>();
+        }
+
+        /// <summary>Shows the app's pages as the phone does: the top modal page, else the main page, with the pages
+        /// inside it, is enabled and sent Appearing; the page it replaces is sent Disappearing.</summary>
+        public static void Attach(Application app)
+        {
+            Page shown = null;
+            void Show()
+            {
+                var modals = app.NavigationProxy.ModalStack;
+                var page = modals.Count > 0 ? modals[modals.Count - 1] : app.MainPage;
+                if (page == shown)
+                    return;
+                shown?.SendDisappearing();
+                Enable(shown = page);
+                page?.SendAppearing();
+            }
+            app.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(); };
+            app.ModalPushed += (_, e) => Show();
+            app.ModalPopped += (_, e) => Show();
+            Show();
+        }
+
+        // Enables a page and the pages inside it, now and as they are added; a shown NavigationPage, TabbedPage or
+        // CarouselPage sends Disappearing to the current page it leaves and Appearing to the one it goes to.
+        static void Enable(Page page)
+        {
+            if (page == null || page.IsPlatformEnabled)
+                return;
+            page.IsPlatformEnabled = true;
+            foreach (var child in page.LogicalChildren)
+                Enable(child as Page);
+            page.ChildAdded += (_, e) => Enable(e.Element as Page);
+            if (page is IPageContainer<Page> container)
+            {
+                bool visible = false;
+                page.Appearing += (_, e) => visible = true;
+                page.Disappearing += (_, e) => visible = false;
+                page.PropertyChanging += (_, e) => { if (visible && e.PropertyName == "CurrentPage") container.CurrentPage?.SendDisappearing(); };
+                page.PropertyChanged += (_, e) => { if (visible && e.PropertyName == "CurrentPage") container.CurrentPage?.SendAppearing(); };
+            }
+        }
+
+        static void ShowDialog(Dialog dialog)
+        {
+            lock (dialogs)
+                dialogs.Add(dialog);
+            DialogShown?.Invoke(dialog);
         }
 
         sealed class PlatformServices : IPlatformServices
@@ -219,6 +288,53 @@ namespace Xamarin.Forms.PlatformStandIn
             {
                 Setters = { new Setter { Property = Label.FontSizeProperty, Value = Device.GetNamedSize(size, typeof(Label)) } }
             };
+        }
+    }
+
+    public enum DialogKind { Alert, ActionSheet, Prompt }
+
+    /// <summary>An alert, action sheet or prompt on the phone's screen until a person answers it.</summary>
+    public sealed class Dialog
+    {
+        readonly Action<object> answer;
+
+        internal Dialog(DialogKind kind, string title, string message, string accept, string cancel, string destruction, IEnumerable<string> buttons, Action<object> answer)
+        {
+            Kind = kind;
+            Title = title;
+            Message = message;
+            Accept = accept;
+            Cancel = cancel;
+            Destruction = destruction;
+            Buttons = new List<string>(buttons ?? new string[0]);
+            this.answer = answer;
+        }
+
+        public DialogKind Kind { get; }
+        public string Title { get; }
+        public string Message { get; }
+        public string Accept { get; }
+        public string Cancel { get; }
+        public string Destruction { get; }
+
+        /// <summary>The action sheet's other buttons.</summary>
+        public IReadOnlyList<string> Buttons { get; }
+
+        public bool Answered { get; private set; }
+
+        /// <summary>Taps the alert's accept (true) or cancel (false) button.</summary>
+        public void Answer(bool accept) => Complete(accept);
+
+        /// <summary>Taps the action sheet's button of this text.</summary>
+        public void Choose(string button) => Complete(button);
+
+        /// <summary>Enters this text in the prompt and accepts it; null cancels the prompt.</summary>
+        public void Enter(string text) => Complete(text);
+
+        void Complete(object result)
+        {
+            Answered = true;
+            answer(result);
         }
     }
 }

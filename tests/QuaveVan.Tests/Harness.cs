@@ -7,6 +7,7 @@ using QuaveVan.Console;
 using QuaveVan.Model;
 using QuaveVan.WebService;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformStandIn;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,12 +42,12 @@ namespace QuaveVan.Tests
             }
         }
 
-        public static App Start()
-        {
-            var app = new App();
-            Application.Current = app;
-            app.SendStart();
-            return app;
+        public static App Start() => Head.Start();
+
+        /// <summary>Waits for the next dialog the app shows (a person would answer it).</summary>
+        public static Dialog NextDialog(int before, string what) {
+            Until(() => Platform.Dialogs.Count > before, what);
+            return Platform.Dialogs[before];
         }
 
         public static Page Shown => Head.ShownPage(Application.Current);
