@@ -59,9 +59,13 @@ namespace QuaveVan.Console
                 Button button => button.Text,
                 Entry entry => string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text,
                 Editor editor => editor.Text,
+                TextCell cell => cell.Text,
                 _ => null
             };
             if (!string.IsNullOrWhiteSpace(text)) yield return text.Trim();
+            if (element is ListView list)
+                foreach (Cell row in list.TemplatedItems)
+                    foreach (var t in VisibleTexts(row)) yield return t;
             foreach (var child in element.LogicalChildren)
                 foreach (var t in VisibleTexts(child)) yield return t;
         }

@@ -65,6 +65,34 @@ namespace QuaveVan.Tests
             }
         }
 
+        /// <summary>Types into the named Entry or Editor of the shown page, as a person would.</summary>
+        public static void Type(string name, string text) => Find<InputView>(name).Text = text;
+
+        /// <summary>Clicks the named button, or taps the named view through its tap gesture.</summary>
+        public static void Tap(string name)
+        {
+            var element = Find<Xamarin.Forms.View>(name) ?? throw new Xunit.Sdk.XunitException("No element named " + name);
+            if (element is Button button) button.SendClicked();
+            else element.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(element);
+        }
+
+        /// <summary>
+        /// Signs in on a new device behind a paid activation (which turns free mode off in the run that
+        /// activates) and waits for the location pick.
+        /// </summary>
+        public static void SignIn(string user = "auditor", string password = "Password1")
+        {
+            NewDevice();
+            BehindActivation();
+            App.IsFreeMode = false;
+            Start();
+            Until(() => Shown is View.LoginPage, "the login page");
+            Type("EntryFor_Username", user);
+            Type("EntryFor_Password", password);
+            Tap("ImgFor_Login");
+            Until(() => Shown is Location01, "the location pick after sign-in", 60);
+        }
+
         public static string Texts => string.Join("\n", Head.VisibleTexts(Shown));
     }
 }

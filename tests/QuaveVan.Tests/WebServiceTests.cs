@@ -12,8 +12,11 @@ namespace QuaveVan.Tests
         {
             Harness.NewDevice();
             Harness.BehindActivation();
+            App.IsFreeMode = false;
             Harness.Start();
-            App.WebServiceUrl = Harness.Web.BaseUrl;
+            // The setup download reads the credentials the user typed on the login page.
+            Harness.Type("EntryFor_Username", "auditor");
+            Harness.Type("EntryFor_Password", "Password1");
 
             var wrong = await new ServicesManager().UserLogin("auditor", "password1", false, "", false);
             Assert.Equal(0, wrong.id);
