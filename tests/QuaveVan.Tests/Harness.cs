@@ -18,7 +18,7 @@ namespace QuaveVan.Tests
     /// Starts the app as the console head does, on a new device (data folder) for each test, with the web
     /// service stand-in on 127.0.0.1. Tests begin behind activation by writing the rows activation writes.
     /// </summary>
-    public static class Harness
+    public static partial class Harness
     {
         static readonly string Root = Path.Combine(Path.GetTempPath(), "quavevan-tests-" + Guid.NewGuid().ToString("N"));
 
