@@ -12,8 +12,9 @@ namespace QuaveVan.Console
 {
     public class SQLite_Console : ISQLite
     {
+        // The file the app reads back by the name "admin" to send as diagnostic data (LoginPage hidden menu).
         public global::SQLite.SQLiteConnection GetConnection() =>
-            new global::SQLite.SQLiteConnection(Path.Combine(Head.DataFolder, "QuaveVan.db3"));
+            new global::SQLite.SQLiteConnection(Path.Combine(Head.DataFolder, "admin"));
     }
 
     public class FileHelper_Console : IFileHelper

@@ -106,9 +106,9 @@ namespace QuaveVan.View
                                             // This first conversion only tests the text. If it
                                             // throws, the catch runs before ChoosenDueDate is
                                             // touched, so the stored choice stays as it was.
-                                            Convert.ToDateTime(PageVm.BtnTitleForDueDate.TrimEnd());
+                                            DateTime.ParseExact(PageVm.BtnTitleForDueDate.TrimEnd(), "dd/MM/yyyy", null);
                                             SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
-                                            SelectedActionDetails.cDueDate = Convert.ToDateTime(SelectedActionDetails.ChoosenDueDate);
+                                            SelectedActionDetails.cDueDate = DateTime.ParseExact(SelectedActionDetails.ChoosenDueDate, "dd/MM/yyyy", null);
                                         }
                                         catch
                                         {
@@ -921,9 +921,9 @@ namespace QuaveVan.View
                                     {
                                         try
                                         {
-                                            Convert.ToDateTime(PageVm.BtnTitleForDueDate.TrimEnd());
+                                            DateTime.ParseExact(PageVm.BtnTitleForDueDate.TrimEnd(), "dd/MM/yyyy", null);
                                             SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
-                                            SelectedActionDetails.cDueDate = Convert.ToDateTime(SelectedActionDetails.ChoosenDueDate);
+                                            SelectedActionDetails.cDueDate = DateTime.ParseExact(SelectedActionDetails.ChoosenDueDate, "dd/MM/yyyy", null);
                                         }
                                         catch
                                         {

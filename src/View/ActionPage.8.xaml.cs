@@ -127,12 +127,12 @@ namespace QuaveVan.View
                                     }
 
                                     // Saved results are pruned only when a saved audit exists for
-                                    // this tier and question. The only row removed is the first
+                                    // this tier and audit. The only row removed is the first
                                     // one for this question whose answer and note are both empty.
-                                    var IncompleteAudit = ctx.GetAllLSaved_Audits().Where(p => p.Tier_Npk == TierNpk && p.Audit_Npk == NavParams.SLNpk).FirstOrDefault();
+                                    var IncompleteAudit = ctx.GetAllLSaved_Audits().Where(p => p.Tier_Npk == TierNpk && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
                                     if (IncompleteAudit != null)
                                     {
-                                        var RemoveDefaultAnswerFromResultTB = ctx.GetAllLSaved_Results().Where(p => p.sl2_npk == SL2_Obj.NPK && p.canswer == "" && p.cnotes == "").FirstOrDefault();
+                                        var RemoveDefaultAnswerFromResultTB = ctx.GetAllLSaved_Results().Where(p => p.sl2_npk == SL2_Obj.OriginNPK && p.canswer == "" && p.cnotes == "").FirstOrDefault();
                                         if (RemoveDefaultAnswerFromResultTB != null)
                                         {
                                             ctx.DeleteSpecificLSaved_Result(RemoveDefaultAnswerFromResultTB);
@@ -318,10 +318,10 @@ namespace QuaveVan.View
                                             break;
                                     }
 
-                                    var IncompleteAudit = ctx.GetAllLSaved_Audits().Where(p => p.Tier_Npk == TierNpk && p.Audit_Npk == NavParams.SL3_NPK).FirstOrDefault();
+                                    var IncompleteAudit = ctx.GetAllLSaved_Audits().Where(p => p.Tier_Npk == TierNpk && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
                                     if (IncompleteAudit != null)
                                     {
-                                        var RemoveDefaultAnswerFromResultTB = ctx.GetAllLSaved_Results().Where(p => p.sl3_npk == SL3_Obj.NPK && p.canswer == "" && p.cnotes == "").FirstOrDefault();
+                                        var RemoveDefaultAnswerFromResultTB = ctx.GetAllLSaved_Results().Where(p => p.sl3_npk == SL3_Obj.OriginNPK && p.canswer == "" && p.cnotes == "").FirstOrDefault();
                                         if (RemoveDefaultAnswerFromResultTB != null)
                                         {
                                             ctx.DeleteSpecificLSaved_Result(RemoveDefaultAnswerFromResultTB);

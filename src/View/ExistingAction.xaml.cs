@@ -440,7 +440,7 @@ namespace QuaveVan.View
         #endregion
 
         #region Methods
-        async void SaveAndNext(string _mode, object sender)
+        async Task SaveAndNext(string _mode, object sender)
         {
             try
             {
@@ -1338,9 +1338,7 @@ namespace QuaveVan.View
                     _audit.ExistingActionBtnBgColor = "Green";
                     _ioc.UpdateSpecificAudit(_audit);
                 }
-                // SaveAndNext is async void, so the page is replaced before the save finishes
-                // running.
-                SaveAndNext("INCOMPLETE", sender);
+                await SaveAndNext("INCOMPLETE", sender);
                 Application.Current.MainPage = new AuditPage();
             }
             else
@@ -1348,7 +1346,7 @@ namespace QuaveVan.View
                 // The question's answer is first set to its lowest-scoring option, then the action
                 // is saved as incomplete, then the next action is looked up.
                 FindTheLowestScore();
-                SaveAndNext("INCOMPLETE", sender);
+                await SaveAndNext("INCOMPLETE", sender);
                 CheckIfThereAreMoreAsync(NavParams.SLNpk, "INCOMPLETE");
             }
         }

@@ -123,10 +123,12 @@ namespace QuaveVan.View
 
         #region Single sign-on
         /// <summary>
-        /// Handles the single sign-on replies that ProcessManager.LoginByDeepLink posts.
+        /// Handles the single sign-on replies that ProcessManager.LoginByDeepLink posts. Every login
+        /// page made since the start is still subscribed; only the one shown signs in.
         /// </summary>
         private async void Messager(string _Title, string _SubTitle, int _Interval)
         {
+            if (Application.Current.MainPage != this) return;
             try
             {
                 switch (_Title)

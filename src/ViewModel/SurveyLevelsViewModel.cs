@@ -979,7 +979,7 @@ namespace QuaveVan.ViewModel
                                     {
                                         sl3.Photo_Base64For_Img1 = SavedQ.Photo_Base64For_Img1;
                                         sl3.Photo_Base64For_Img2 = SavedQ.Photo_Base64For_Img2;
-                                        sl3.Photo_Base64For_Img3 = SavedQ.Photo_Base64For_Img2;
+                                        sl3.Photo_Base64For_Img3 = SavedQ.Photo_Base64For_Img3;
                                         sl3.PhotoNotes = SavedQ.PhotoNotes;
                                         sl3.PhotoNames = SavedQ.PhotoNames;
                                         sl3.CPhoto = SavedQ.cPhoto;
@@ -1061,7 +1061,7 @@ namespace QuaveVan.ViewModel
                                         {
                                             SL2.Photo_Base64For_Img1 = SavedQ.Photo_Base64For_Img1;
                                             SL2.Photo_Base64For_Img2 = SavedQ.Photo_Base64For_Img2;
-                                            SL2.Photo_Base64For_Img3 = SavedQ.Photo_Base64For_Img2;
+                                            SL2.Photo_Base64For_Img3 = SavedQ.Photo_Base64For_Img3;
                                             SL2.PhotoNotes = SavedQ.PhotoNotes;
                                             SL2.PhotoNames = SavedQ.PhotoNames;
                                             SL2.CPhoto = SavedQ.cPhoto;
@@ -1147,7 +1147,7 @@ namespace QuaveVan.ViewModel
                                                     {
                                                         Level2Action.Photo_Base64For_Img1 = SavedActionObj.Photo_Base64For_Img1;
                                                         Level2Action.Photo_Base64For_Img2 = SavedActionObj.Photo_Base64For_Img2;
-                                                        Level2Action.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img2;
+                                                        Level2Action.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img3;
                                                         Level2Action.PhotoNotes = SavedActionObj.PhotoNotes;
                                                         Level2Action.PhotoNames = SavedActionObj.PhotoNames;
                                                         Level2Action.CPhoto = SavedActionObj.cPhoto;
@@ -1198,7 +1198,7 @@ namespace QuaveVan.ViewModel
                                                             {
                                                                 Level2ActionObj.Photo_Base64For_Img1 = SavedActionObj.Photo_Base64For_Img1;
                                                                 Level2ActionObj.Photo_Base64For_Img2 = SavedActionObj.Photo_Base64For_Img2;
-                                                                Level2ActionObj.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img2;
+                                                                Level2ActionObj.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img3;
                                                                 Level2ActionObj.PhotoNotes = SavedActionObj.PhotoNotes;
                                                                 Level2ActionObj.PhotoNames = SavedActionObj.PhotoNames;
                                                                 Level2ActionObj.CPhoto = SavedActionObj.cPhoto;
@@ -1263,7 +1263,7 @@ namespace QuaveVan.ViewModel
                                                     {
                                                         Level3Action.Photo_Base64For_Img1 = SavedActionObj.Photo_Base64For_Img1;
                                                         Level3Action.Photo_Base64For_Img2 = SavedActionObj.Photo_Base64For_Img2;
-                                                        Level3Action.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img2;
+                                                        Level3Action.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img3;
                                                         Level3Action.PhotoNotes = SavedActionObj.PhotoNotes;
                                                         Level3Action.PhotoNames = SavedActionObj.PhotoNames;
                                                         Level3Action.CPhoto = SavedActionObj.cPhoto;
@@ -1309,7 +1309,7 @@ namespace QuaveVan.ViewModel
                                                         {
                                                             Level3ActionObj.Photo_Base64For_Img1 = SavedActionObj.Photo_Base64For_Img1;
                                                             Level3ActionObj.Photo_Base64For_Img2 = SavedActionObj.Photo_Base64For_Img2;
-                                                            Level3ActionObj.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img2;
+                                                            Level3ActionObj.Photo_Base64For_Img3 = SavedActionObj.Photo_Base64For_Img3;
                                                             Level3ActionObj.PhotoNotes = SavedActionObj.PhotoNotes;
                                                             Level3ActionObj.PhotoNames = SavedActionObj.PhotoNames;
                                                             Level3ActionObj.CPhoto = SavedActionObj.cPhoto;

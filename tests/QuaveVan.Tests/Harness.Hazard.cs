@@ -1,0 +1,46 @@
+using System.IO;
+using QuaveVan.Model;
+using SkiaSharp;
+using Xamarin.Forms;
+
+namespace QuaveVan.Tests
+{
+    public static partial class Harness
+    {
+        /// <summary>
+        /// Signs in and opens audit 2 "Hazard Spotting" (a hazard hunt) at North Site, answers its pre questions
+        /// (who is affected, a photo of the hazard) and finishes them, as a person would, up to Hazard Hunter.
+        /// </summary>
+        public static View.HazardHunter OpenHazardHunter()
+        {
+            OpenAudit("Hazard Spotting");
+            Until(() => Shown is View.PreAndPostPage, "the pre questions");
+            ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.type == 6);
+            ChooseRow<SelectableData<Lweb_audit_setup_lookup>>("ListviewFor_MultiSelect", l => l.Data.caption == "Staff");
+            Tap("BtnFor_CustomDialog_Save");
+            ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.type == 7);
+            Tap("Btn1");
+            Plugin.Media.CrossMedia.NextPhotoPath = Photo();
+            Tap("Btn1_TakeAPicture");
+            Until(() => Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            Tap("BtnFor_DrawDone");
+            Until(() => Find<Xamarin.Forms.View>("BtnFor_AllComplated").IsVisible, "the pre questions answered");
+            Tap("BtnFor_AllComplated");
+            Until(() => Shown is View.HazardHunter, "Hazard Hunter");
+            return (View.HazardHunter)Shown;
+        }
+
+        /// <summary>A small real JPEG for the camera to "take".</summary>
+        public static string Photo()
+        {
+            string path = Path.Combine(Console.Head.DataFolder, "hazard.jpg");
+            using (var bitmap = new SKBitmap(8, 8))
+            {
+                bitmap.Erase(SKColors.Orange);
+                using (var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80))
+                    File.WriteAllBytes(path, data.ToArray());
+            }
+            return path;
+        }
+    }
+}
