@@ -21,13 +21,14 @@ namespace QuaveVan.Tests
             return dialog.Title + " " + dialog.Message;
         }
 
-        static bool Asked(string button, bool yes)
+        /// <summary>Taps the button, answers the confirmation it asks and gives its title.</summary>
+        static string Asked(string button, bool yes)
         {
             int before = Platform.Dialogs.Count;
             Harness.Tap(button);
             var dialog = Harness.NextDialog(before, "the confirmation");
             dialog.Answer(yes);
-            return dialog.Title.StartsWith(button == "BtnFor_Clear" ? "Clear your answer information" : "Please confirm you wish to Abandon this information");
+            return dialog.Title;
         }
 
         static void PickDueDate(string preset)
@@ -127,7 +128,7 @@ namespace QuaveVan.Tests
         }
 
         [Fact]
-        public void SaveRefusesAnActionWithoutTextPersonDueDateOrCompletionComments()
+        public void SaveAndANewPersonAreRefusedWhileSomethingIsMissingOrWrong()
         {
             Harness.OpenWalkwaysActions();
             Harness.Tap("BtnFor_New");
@@ -140,37 +141,31 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_ActionCompleteOnSiteYes");
             Assert.Equal("Notice Please enter completion comments", Said(() => Harness.Tap("BtnFor_CustomDialog_Save")));
 
-            using (var db = new LocalDB())
-            {
-                Assert.Equal(2, db.GetAllSurvey_Level2_Actions().Count());
-                Assert.True(string.IsNullOrEmpty(db.GetSurvey_Level2ByOriginNPK(111).CAnswer));
-            }
-        }
-
-        [Fact]
-        public void ANewPersonNeedsANameAndAValidEmail()
-        {
-            Harness.OpenWalkwaysActions();
-            Harness.Tap("BtnFor_New");
             Harness.Tap("BtnFor_Lookup");
             Harness.Tap("BtnFor_New_Lookup");
             Assert.Equal("Notice! Please check Name and email and try again", Said(() => Harness.Tap("BtnFor_AddNewActionBy")));
             Harness.Type("EntrFor_NameFor_New_ActionBy", "Jo Bloggs");
             Harness.Type("EntrFor_emailFor_New_ActionBy", "jo.bloggs.example.com");
             Assert.Equal("Notice! Please check e-Mail and try again", Said(() => Harness.Tap("BtnFor_AddNewActionBy")));
+
             using (var db = new LocalDB())
+            {
+                Assert.Equal(2, db.GetAllSurvey_Level2_Actions().Count(a => a.NLINK == 111));
                 Assert.DoesNotContain(db.GetAllSurvey_Action_Types(), p => p.CDESC == "Jo Bloggs");
+                Assert.True(string.IsNullOrEmpty(db.GetSurvey_Level2ByOriginNPK(111).CAnswer));
+            }
         }
 
         [Fact]
         public void AbandonAndClearAskFirst()
         {
+            const string Abandon = "Please confirm you wish to Abandon this information", Clear = "Clear your answer information";
             Harness.OpenWalkwaysActions();
             Harness.Tap("BtnFor_New");
             Harness.Type("EntrFor_NewAction", "Sweep the loading bay");
-            Assert.True(Asked("BtnFor_CustomDialog_Abandon", false));
+            Assert.Equal(Abandon, Asked("BtnFor_CustomDialog_Abandon", false));
             Assert.True(Harness.Find<Xamarin.Forms.View>("CustomDialog").IsVisible);
-            Assert.True(Asked("BtnFor_CustomDialog_Abandon", true));
+            Assert.Equal(Abandon, Asked("BtnFor_CustomDialog_Abandon", true));
             Harness.Until(() => Harness.Find<ListView>("listViewFor_Actions").IsVisible, "the actions listed again");
 
             Harness.Tap("BtnFor_New");
@@ -179,14 +174,14 @@ namespace QuaveVan.Tests
             PickActionBy("Site Manager");
             Save();
             Harness.PickInList<LSurvey_LevelsActionsMerged>("listViewFor_Actions", a => a.MACTION == "Sweep the loading bay");
-            Assert.True(Asked("BtnFor_Clear", false));
+            Assert.Equal(Clear, Asked("BtnFor_Clear", false));
             using (var db = new LocalDB())
-                Assert.Equal(3, db.GetAllSurvey_Level2_Actions().Count());
-            Assert.True(Asked("BtnFor_Clear", true));
+                Assert.Equal(3, db.GetAllSurvey_Level2_Actions().Count(a => a.NLINK == 111));
+            Assert.Equal(Clear, Asked("BtnFor_Clear", true));
             Harness.Until(() => Harness.Find<ListView>("listViewFor_Actions").IsVisible, "the actions listed again");
             using (var db = new LocalDB())
             {
-                Assert.Equal(2, db.GetAllSurvey_Level2_Actions().Count());
+                Assert.Equal(2, db.GetAllSurvey_Level2_Actions().Count(a => a.NLINK == 111));
                 var question = db.GetSurvey_Level2ByOriginNPK(111);
                 Assert.Equal(("", "White", false), (question.CAnswer, question.CColor, question.FlagForRed));
             }

@@ -30,6 +30,19 @@ namespace QuaveVan.Tests
             return (View.HazardHunter)Shown;
         }
 
+        /// <summary>Picks focus, responsible and priority from their lists on Hazard Hunter and writes the note.</summary>
+        public static void FillHazard(string note)
+        {
+            Tap("BtnFor_Focus");
+            Until(() => Find<Xamarin.Forms.View>("GFor_FocusListView").IsVisible, "the focus list");
+            ChooseRow<SSurvey_LevelMerged>("ListViewFor_Focus", f => f.CDESC == "Electrical");
+            Tap("BtnFor_Responsible");
+            ChooseRow<LSURVEY_ACTION_TYPES>("ListViewFor_Responsible", r => r.CDESC == "Site Manager");
+            Tap("BtnFor_Priority");
+            ChooseRow<LSURVEY_ACTION_TIMES>("ListViewFor_Priority", p => p.CDESC == "High - 1 Day");
+            Type("EntryFor_CNote", note);
+        }
+
         /// <summary>A small real JPEG for the camera to "take".</summary>
         public static string Photo()
         {

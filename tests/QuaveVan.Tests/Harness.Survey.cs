@@ -33,6 +33,8 @@ namespace QuaveVan.Tests
             return SurveyShown();
         }
 
+        public static View.SurveyLevel1 OpenSurveyOfAudit1() => OpenSurvey();
+
         /// <summary>Waits for the audit's questions to be listed.</summary>
         public static View.SurveyLevel1 SurveyShown()
         {

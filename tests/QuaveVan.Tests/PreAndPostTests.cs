@@ -75,6 +75,40 @@ namespace QuaveVan.Tests
         }
 
         [Fact]
+        public void PostAnswersAreSavedWithTheAuditAndLeadToTheSummary()
+        {
+            Harness.OpenPostQuestions();
+            Assert.False(Visible("ImgFor_Back"));
+            Assert.DoesNotContain("Weather conditions", Harness.Texts);
+
+            Harness.ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.caption == "Next review date");
+            Harness.Tap("BtnFor_DateNotApplicable");
+            Harness.ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.caption == "Overall risk rating");
+            Harness.ChooseRow<LAudits_Risk_Severity>("listViewFor_Severity", s => s.cDesc == "Serious");
+            Harness.ChooseRow<LAudits_Risk_Likelihood>("listViewFor_Likelihood", l => l.cDesc == "Likely");
+            Assert.Contains("Risk Rating [B]", Harness.Texts);
+            Harness.Tap("BtnFor_RiskContinue");
+
+            Harness.ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.caption == "Person in charge");
+            Harness.Type("EntryFor_FullName", "Ann Lee");
+            Harness.Tap("BtnFor_CustomDialog_Save");
+            Assert.Equal(("", "Red"), (Question(604).CAnswer, Question(604).color));
+            Assert.False(Visible("BtnFor_AllComplated"));
+            Harness.ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.caption == "Person in charge");
+            Harness.Type("EntryFor_Role", "Supervisor");
+            Harness.Tap("BtnFor_CustomDialog_Save");
+
+            Harness.Tap("BtnFor_AllComplated");
+            Harness.Until(() => Harness.Shown is SummaryPage, "the summary");
+            using (var db = new LocalDB())
+            {
+                var audit = db.GetAllLSaved_Audits().Single();
+                Assert.Equal(new[] { "601 Sunny", "602 Night", "603 B|2|3 ", "604 Ann Lee - Supervisor", "607 1900-01-01 00:00:00.000" },
+                    db.GetAllLSaved_PrePosts().Where(p => p.nlink == audit.npk).Select(p => $"{p.nquestion_link} {p.canswer}").OrderBy(a => a));
+            }
+        }
+
+        [Fact]
         public void APhotoIsDrawnOnThroughTheCanvas()
         {
             Harness.OpenAudit("Hazard Spotting");

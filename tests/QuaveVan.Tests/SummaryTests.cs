@@ -1,48 +1,178 @@
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
+using QuaveVan.Common;
+using QuaveVan.Model;
+using SignaturePad.Forms;
+using Xamarin.Forms;
 using Xamarin.Forms.PlatformStandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace QuaveVan.Tests
 {
+    /// <summary>J16 and J17: the summary of a completed audit, its upload, save for later, abandon and free-mode report.</summary>
     public class SummaryTests
     {
-        readonly ITestOutputHelper output;
-        public SummaryTests(ITestOutputHelper output) => this.output = output;
+        /// <summary>Does what a person does, and answers the dialog it brings up; gives its title and message.</summary>
+        static string Answered(System.Action act, bool accept = true)
+        {
+            int before = Platform.Dialogs.Count;
+            act();
+            var dialog = Harness.NextDialog(before, "a dialog");
+            dialog.Answer(accept);
+            return dialog.Title.Trim() + " " + dialog.Message;
+        }
 
-        void Dump(string step) { System.Threading.Thread.Sleep(700); output.WriteLine("== " + step + ": " + Harness.Shown?.GetType().Name); output.WriteLine(Harness.Texts); foreach (var d in Platform.Dialogs) output.WriteLine("Dialog: " + d.Title + " | " + d.Message + " answered=" + d.Answered); }
+        /// <summary>Signs the shown pad and saves it.</summary>
+        static void Sign(string name)
+        {
+            Harness.Find<SignaturePadView>("padView1").Points = new[] { new Point(2, 2), new Point(30, 18) };
+            Harness.Type("EntryFor_padView1", name);
+            Harness.Tap("BtnFor_SignatureSave");
+        }
+
+        /// <summary>The uploads of one kind that the web service stand-in keeps.</summary>
+        static JsonObject Uploaded(string kind) =>
+            JsonNode.Parse(File.ReadAllText(Harness.Web.StorePath))["Uploads"][kind]?.AsObject() ?? new JsonObject();
+
+        static LSaved_Audit Saved()
+        {
+            using (var db = new LocalDB())
+                return db.GetAllLSaved_Audits().Single();
+        }
 
         [Fact]
-        public void Explore()
+        public void UploadAfterTheSignatureSendsTheAuditAndReturnsToTheAuditList()
         {
-            Harness.OpenSurveyOfAudit1();
-            Dump("survey");
-            Harness.TapSummaryRow("listViewFor_Slevels", "Housekeeping");
-            Dump("housekeeping");
-            Harness.TapSummaryRow("listViewFor_Slevels", "Walkways");
-            Dump("walkways");
-            Harness.Tap("LookupEntry1");
-            Dump("yes");
-            Harness.Tap("BtnFor_CustomDialog_Save");
-            Dump("saved");
-            Harness.TapSummaryRow("listViewFor_Slevels", "Handrails");
-            Harness.Tap("LookupEntry1");
-            Dump("handrails no");
-            Harness.Tap("BtnFor_CustomDialog_Save");
-            Dump("saved2");
-            Harness.TapSummaryRow("listViewFor_Slevels", "Fire Safety");
-            Harness.TapSummaryRow("listViewFor_Slevels", "Fire extinguishers");
-            Harness.Tap("LookupEntry1");
-            Harness.Tap("BtnFor_CustomDialog_Save");
-            Dump("saved3");
-            Harness.TapSummaryRow("listViewFor_Slevels", "Fire exits");
-            Harness.Tap("LookupEntry1");
-            Harness.Tap("BtnFor_CustomDialog_Save");
-            Dump("saved4");
-            Harness.Tap("BtnFor_AllComplated");
-            Dump("complete");
-            System.Threading.Thread.Sleep(2000);
-            Dump("complete2");
+            Harness.ToSummary();
+            Assert.Contains("Audit Score: 100%", Harness.Texts);
+
+            Harness.Tap("BtnFor_Upload");
+            Assert.Contains("Auditor signature\nName\nComments", Harness.Texts);
+            Sign("Ann Upload");
+            Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
+
+            Assert.Equal("S", Saved().Status);
+            var (key, audit) = Uploaded("PostSavedAudit").Single(a => (string)a.Value["Signature1_Name"] == "Ann Upload");
+            Assert.Equal(new[] { "Yes", "Yes", "Yes", "Yes" }, Uploaded("PostSavedResult").Select(r => r.Value).Where(r => $"{r["nlink"]}" == key).Select(r => (string)r["canswer"]));
+            Assert.True(Uploaded("ProcessingAudit").ContainsKey(key));
+            Assert.True(File.Exists(Path.Combine(Harness.Web.StorePath + "-files", (string)audit["Signature1"])), "the signature file");
+        }
+
+        [Fact]
+        public void TheScoreAndTheColourFiltersShowTheAnswersAndModifyReturnsToTheSurveyOrTheActionPage()
+        {
+            Harness.ToSummary(answers: ("Walkways", "No"));
+            Assert.Contains("Audit Score: 75%", Harness.Texts);
+            Assert.Equal(("3", "1"), (Harness.Find<Button>("BtnFor_FlagFor_cmulti1_color").Text, Harness.Find<Button>("BtnFor_FlagFor_cmulti4_color").Text));
+
+            Harness.Tap("BtnFor_FlagFor_cmulti1_color");
+            Assert.Equal(new[] { "Extinguishers", "Handrails", "Fire exits" }.OrderBy(t => t), Harness.Find<ListView>("listViewFor_Slevel1").TemplatedItems.Select(c => ((TextCell)c).Text).OrderBy(t => t));
+            Harness.TapSummaryRow("listViewFor_Slevel1", "Handrails");
+            Harness.Tap("BtnFor_Modify");
+            Harness.Until(() => Harness.Shown is View.SurveyLevel1, "the survey");
+            using (var db = new LocalDB())
+                Assert.Equal((112, 2), (db.GetModify().SLevel2_Npk, db.GetModify().SurveyLevel));
+
+            Answered(() => Harness.Tap("BtnFor_AllComplated"), accept: false);
+            Harness.Until(() => Harness.Shown is View.SummaryPage, "the summary again");
+            Harness.Tap("BtnFor_FlagFor_cmulti4_color");
+            Assert.Equal(new[] { "Walkways" }, Harness.Find<ListView>("listViewFor_Slevel1").TemplatedItems.Select(c => ((TextCell)c).Text));
+            Harness.TapSummaryRow("listViewFor_Slevel1", "Walkways");
+            Harness.Tap("BtnFor_Modify");
+            Harness.Until(() => Harness.Shown is View.ActionPage, "the corrective actions");
+            Assert.Contains("Walkways are clear of obstructions", Harness.Texts);
+        }
+
+        [Fact]
+        public void ContinueSavesTheSignedAuditForTheLoginPagesUpload()
+        {
+            Harness.ToSummary();
+            int uploads = Uploaded("PostSavedAudit").Count;
+
+            Harness.Tap("BtnFor_Continue");
+            Assert.Equal("Saved Results stored to upload later", Answered(() => Sign("Ann Later")));
+            Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
+
+            var saved = Saved();
+            Assert.Equal(("N", "Ann Later"), (saved.Status, saved.Signature1_Name));
+            Assert.Equal(uploads, Uploaded("PostSavedAudit").Count);
+            Harness.Tap("BtnFor_Back");
+            Harness.Until(() => Harness.Shown is Location01, "the location pick");
+            Harness.Tap("ImgFor_Back");
+            Harness.Until(() => Harness.Shown is View.LoginPage && Harness.Find<Image>("ImgFor_Upload").IsVisible, "the login page's upload");
+        }
+
+        [Fact]
+        public void LosingTheConnectionWhileSigningForTheUploadSavesTheAuditForLater()
+        {
+            Harness.ToSummary();
+            int uploads = Uploaded("PostSavedAudit").Count;
+            Harness.Tap("BtnFor_Upload");
+
+            Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
+            System.Console.WriteLine("CONNECTED " + App.IsConnected);
+            try { Sign("x"); System.Threading.Thread.Sleep(3000); } finally { System.Console.WriteLine("SHOWN " + Harness.Shown + " " + Harness.Texts.Replace("\n"," / ")); foreach (var d in Platform.Dialogs) System.Console.WriteLine("DIALOG " + d.Title + "|" + d.Message + "|" + d.Answered); }
+            Assert.Equal("Saved Results stored to upload later", Answered(() => Sign("Ann Offline")));
+            Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
+
+            Assert.Equal("N", Saved().Status);
+            Assert.Equal(uploads, Uploaded("PostSavedAudit").Count);
+        }
+
+        [Fact]
+        public void AbandonInFreeModeWarnsThenClearsTheAudit()
+        {
+            Harness.ToSummary("audits", "audits");
+            Assert.Equal(("Generate Report", "Abandon"), (Harness.Find<Button>("BtnFor_Upload").Text, Harness.Find<Button>("BtnFor_Continue").Text));
+
+            Assert.StartsWith("WARNING", Answered(() => Harness.Tap("BtnFor_Continue"), accept: false));
+            Assert.IsType<View.SummaryPage>(Harness.Shown);
+            Assert.StartsWith("WARNING", Answered(() => Harness.Tap("BtnFor_Continue")));
+            Harness.Until(() => Harness.Shown is Location01, "the location pick");
+
+            using (var db = new LocalDB())
+            {
+                Assert.Empty(db.GetAllLSaved_Audits());
+                Assert.All(db.GetAllPrePostQuestions().Where(q => q.audit_link == 1), q => Assert.Equal("", q.CAnswer));
+            }
+        }
+
+        [Fact]
+        public void FreeModeSendsTheReportToAMatchingValidEmail()
+        {
+            Harness.ToSummary("audits", "audits");
+            Harness.Tap("BtnFor_Upload");
+            Assert.Contains("How do you want the Report?", Harness.Texts);
+            Harness.TapSummaryButton("E-mail me");
+
+            Harness.Type("EntrFor_EmailMe", "guest@example");
+            Assert.Equal("Please check the E-Mail: 'guest@example' and try again.", Answered(() => Harness.LeaveEntry("EntrFor_EmailMe")));
+            Harness.Type("EntrFor_EmailMe", "guest@example.com");
+            Harness.Type("EntrFor_RepeatEmail", "guest@example.org");
+            Assert.False(Harness.ShownViews<Button>().Single(b => b.Text == "Continue").IsEnabled);
+            Harness.Type("EntrFor_RepeatEmail", "guest@example.com");
+            Harness.TapSummaryButton("Continue");
+            Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
+
+            Assert.Equal("S", Saved().Status);
+            Assert.Contains(Uploaded("PostSavedAudit"), a => (string)a.Value["Rules"] == "IsFreeMode:true|IsReportToEmail:true|IsReturnGeneratedReport:false|EmailAddress:guest@example.com");
+        }
+
+        [Fact]
+        public void FreeModeShowsTheReportLinkTheServiceReturns()
+        {
+            Harness.ToSummary("audits", "audits");
+            Harness.Tap("BtnFor_Upload");
+            Harness.TapSummaryButton("Download");
+            Harness.Until(() => Harness.ShownViews<WebView>().Any(), "the report");
+
+            string link = ((UrlWebViewSource)Harness.ShownViews<WebView>().Single().Source).Url;
+            string key = link.Split("_npk=")[1];
+            Assert.Equal(Harness.Web.BaseUrl + "Report?_npk=" + key, link);
+            Assert.Contains("IsReturnGeneratedReport:true", (string)Uploaded("PostSavedAudit")[key]["Rules"]);
+            Harness.TapSummaryButton("Close");
+            Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
         }
     }
 }

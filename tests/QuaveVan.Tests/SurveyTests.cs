@@ -43,8 +43,8 @@ namespace QuaveVan.Tests
             Answer("Walkways are clear of obstructions", "Yes");
             Harness.Tap("Btn1");
             Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("walkway");
-            Harness.Tap("Btn1_TakeAPicture");
-            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            Harness.Tap("Btn1_PickAPicture");
+            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo picked");
             Harness.Tap("BtnFor_DrawDone");
             Harness.Type("EditorFor_Img1Note", "Pallet moved");
             Harness.Tap("BtnFor_Done");
@@ -63,6 +63,11 @@ namespace QuaveVan.Tests
             Harness.TapInQuestion("Fire exits are signed and unlocked", "OK");
             Assert.Equal("Yes", Question(122).CAnswer);
             Assert.Equal(App.Color001, Question(102).CColor);
+
+            Harness.TapQuestion("Housekeeping");
+            Harness.TapQuestion("Walkways are clear of obstructions");
+            Confirm("BtnFor_Clear1");
+            Assert.Equal(("", "White", ""), (Question(111).CAnswer, Question(111).CColor, Question(111).CPhoto));
         }
 
         [Fact]
@@ -83,7 +88,7 @@ namespace QuaveVan.Tests
         }
 
         [Fact]
-        public void TypedAnswersCaptionNoteAndClearAreKept()
+        public void TypedAnswersCaptionAndAuditNoteAndPhotoAreKept()
         {
             Harness.OpenSurvey("Vehicle Check");
             Harness.TapInQuestion("Records", "Yes");
@@ -117,10 +122,6 @@ namespace QuaveVan.Tests
                 new[] { 171, 172, 173, 174, 175 }.Select(n => Question(n).CAnswer));
             Assert.Equal(App.Color001, Question(152).CColor);
 
-            Harness.TapQuestion("Vehicle");
-            Answer("Tyres are in good condition", "Yes");
-            Confirm("BtnFor_Clear1");
-            Assert.Equal(("", "White"), (Question(161).CAnswer, Question(161).CColor));
 
             Harness.Tap("BtnFor_AuditNoteAndPhoto");
             Harness.Until(() => Harness.Find<Editor>("EditorFor_AuditNote").IsVisible, "the audit note");
@@ -242,7 +243,9 @@ namespace QuaveVan.Tests
         {
             Harness.OpenSurvey("Vehicle Check");
             Harness.TapQuestion("Vehicle");
-            Answer("Tyres are in good condition", "Yes");
+            Answer("Tyres are in good condition", "No");
+            Harness.Until(() => Harness.Shown is View.ActionPage, "the corrective actions");
+            Harness.TapQuestion("listViewFor_Actions", "Replace the worn tyre");
             Harness.Tap("Btn1");
             Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("tyre");
             Harness.Tap("Btn1_TakeAPicture");
@@ -250,6 +253,8 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_DrawDone");
             Harness.Tap("BtnFor_Done");
             Harness.Tap("BtnFor_CustomDialog_Save");
+            Harness.Tap("BtnFor_GoBack");
+            Harness.SurveyShown();
             Harness.TapInQuestion("Records", "No");
             Harness.Tap("BtnFor_AuditNoteAndPhoto");
             Harness.Type("EditorFor_AuditNote", "Van 7");
@@ -269,14 +274,14 @@ namespace QuaveVan.Tests
 
             var audit = Harness.SurveyUploads("PostSavedAudit").Last(a => (int)a.Value["Audit_Npk"] == 3);
             Assert.Equal(("Sam Driver", "Van 7"), ((string)audit.Value["Signature1_Name"], (string)audit.Value["Audit_Notes"]));
-            var result = Harness.SurveyUploads("PostSavedResult").Single(r => r.Value["nlink"].ToString() == audit.Key).Value;
-            Assert.Equal((161, "Yes"), ((int)result["sl2_npk"], (string)result["canswer"]));
-            Assert.StartsWith("{-1-}auditor-Q-", (string)result["cPhoto"]);
+            var result = Harness.SurveyUploads("PostSavedResult").Single(r => r.Value["nlink"].ToString() == audit.Key);
+            Assert.Equal((161, "No"), ((int)result.Value["sl2_npk"], (string)result.Value["canswer"]));
+            var action = Harness.SurveyUploads("PostSavedAction").Single(a => a.Value["nLink"].ToString() == result.Key).Value;
+            Assert.Equal("Replace the worn tyre", (string)action["cAction"]);
             Assert.Contains(audit.Key, Harness.SurveyUploads("ProcessingAudit").Select(p => p.Key));
             var files = Directory.GetFiles(Harness.Web.FilesFolder).Select(Path.GetFileName).ToList();
-            System.Console.WriteLine(string.Join(" ", files));
             Assert.Contains(files, f => f.StartsWith(((string)audit.Value["Signature1"])[..^4]));
-            Assert.Contains(files, f => f.StartsWith(((string)result["cPhoto"])[5..]));
+            Assert.Contains(files, f => f.StartsWith(((string)action["cPhoto"])[5..]));
             using (var db = new LocalDB())
                 Assert.Equal("S", db.GetAllLSaved_Audits().Single(a => a.Audit_Npk == 3).Status);
         }
