@@ -196,10 +196,15 @@ namespace Xamarin.Forms.PlatformStandIn
             }
         }
 
-        // Animations run to their end on the caller's thread, one 16 ms frame after another.
+        // Animations run to their end on the caller's thread, one 16 ms frame after another; callers
+        // on other threads wait their turn, as a phone's single animation loop would have them.
         sealed class CallerTicker : Ticker
         {
             bool running;
+
+            public override int Insert(Func<long, bool> timeout) { lock (this) return base.Insert(timeout); }
+
+            public override void Remove(int handle) { lock (this) base.Remove(handle); }
 
             protected override void EnableTimer()
             {

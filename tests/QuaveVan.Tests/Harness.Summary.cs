@@ -11,9 +11,10 @@ namespace QuaveVan.Tests
         /// <summary>
         /// From sign-in to the summary of audit 1 at North Site as a person would: the site's arrow, the audit,
         /// its pre questions (a text, a pick), each section's questions answered with the choice named in
-        /// answers ("Yes" unless named), then Audit Complete and "Summary".
+        /// answers ("Yes" unless named), then Audit Complete and "Summary" (offline: the connection goes first, and
+        /// Audit Complete goes straight to the summary).
         /// </summary>
-        public static View.SummaryPage ToSummary(string user = "auditor", string password = "Password1", params (string question, string choice)[] answers)
+        public static View.SummaryPage ToSummary(string user = "auditor", string password = "Password1", bool offline = false, params (string question, string choice)[] answers)
         {
             if (user == "audits")
             {
@@ -86,8 +87,11 @@ namespace QuaveVan.Tests
                     Until(() => Shown is View.SurveyLevel1 && Find<ListView>("listViewFor_Slevels").IsVisible, "the questions after " + question);
                 }
             int before = Platform.Dialogs.Count;
+            if (offline)
+                Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
             Tap("BtnFor_AllComplated");
-            NextDialog(before, "upload now or view a summary").Answer(false);
+            if (!offline)
+                NextDialog(before, "upload now or view a summary").Answer(false);
             Until(() => Shown is View.SummaryPage, "the summary");
             return (View.SummaryPage)Shown;
         }
@@ -103,8 +107,7 @@ namespace QuaveVan.Tests
         }
 
         /// <summary>Clicks the visible button of this text on the shown page (one the page does not name).</summary>
-        public static void TapSummaryButton(string text) =>
-            SummaryElements(Shown).OfType<Button>().Last(b => b.Text == text && Head.VisibleTexts(Shown).Contains(text) && SummaryShows(b)).SendClicked();
+        public static void TapSummaryButton(string text) => ShownViews<Button>().Last(b => b.Text == text).SendClicked();
 
         /// <summary>Moves the focus out of the named entry, as a person's next tap elsewhere does.</summary>
         public static void LeaveEntry(string name)

@@ -33,8 +33,6 @@ namespace QuaveVan.Tests
             return SurveyShown();
         }
 
-        public static View.SurveyLevel1 OpenSurveyOfAudit1() => OpenSurvey();
-
         /// <summary>Waits for the audit's questions to be listed.</summary>
         public static View.SurveyLevel1 SurveyShown()
         {
@@ -58,9 +56,11 @@ namespace QuaveVan.Tests
             SurveyElements(view.TemplatedItems[SurveyRow(view, text)]).OfType<Button>().First(b => b.Text == button && b.IsVisible).SendClicked();
         }
 
-        /// <summary>Clicks the visible button of this text on the shown page (one the page does not name).</summary>
+        /// <summary>Clicks the button of this text that shows on the page (one the page does not name).</summary>
         public static void TapButton(string text) =>
-            SurveyElements(Shown).OfType<Button>().First(b => b.Text == text && SurveyElements(Shown).OfType<VisualElement>().Where(v => v == b || v.LogicalChildren.Count > 0).All(v => v.IsVisible || !SurveyElements(v).Contains(b))).SendClicked();
+            SurveyElements(Shown).OfType<Button>().First(b => b.Text == text && Showing(b)).SendClicked();
+
+        static bool Showing(Element e) => e == null || (!(e is VisualElement v) || v.IsVisible) && Showing(e.Parent);
 
         /// <summary>
         /// Follows up each outstanding action of the tapped question as a person would (what was undertaken, or the
@@ -91,11 +91,6 @@ namespace QuaveVan.Tests
             }
             return path;
         }
-
-        /// <summary>The uploads of one kind that the web service stand-in keeps, by the key it returned.</summary>
-        public static System.Collections.Generic.List<KeyValuePair<string, System.Text.Json.Nodes.JsonNode>> SurveyUploads(string kind) =>
-            (System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(Web.StorePath))["Uploads"][kind]?.AsObject()
-                ?? new System.Text.Json.Nodes.JsonObject()).ToList();
 
         static int SurveyRow(ListView view, string text)
         {

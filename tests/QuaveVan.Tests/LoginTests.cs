@@ -397,8 +397,8 @@ namespace QuaveVan.Tests
                 Assert.False(App.IsConnected);
                 Assert.True(Harness.Find<Frame>("GFor_ExceptionPopup").IsVisible);
                 Assert.Contains("No Signal transfer later", Harness.Texts);
-                Assert.Equal("NO WIFI SIGNAL", Harness.NextDialog(before, "the upload's no-signal alert").Title);
-                Platform.Dialogs[before].Answer(true);
+                Harness.Until(() => Platform.Dialogs.Skip(before).Any(d => d.Title == "NO WIFI SIGNAL"), "the upload's no-signal alert");
+                Platform.Dialogs.Skip(before).First(d => d.Title == "NO WIFI SIGNAL").Answer(true);
             }
             finally { Connectivity.SetNetworkAccess(NetworkAccess.Internet); }
             Assert.True(App.IsConnected);

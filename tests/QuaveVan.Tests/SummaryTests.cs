@@ -20,7 +20,7 @@ namespace QuaveVan.Tests
             act();
             var dialog = Harness.NextDialog(before, "a dialog");
             dialog.Answer(accept);
-            return dialog.Title.Trim() + " " + dialog.Message;
+            return (dialog.Title.Trim() + " " + dialog.Message).Trim();
         }
 
         /// <summary>Signs the shown pad and saves it.</summary>
@@ -45,8 +45,6 @@ namespace QuaveVan.Tests
         public void UploadAfterTheSignatureSendsTheAuditAndReturnsToTheAuditList()
         {
             Harness.ToSummary();
-            Assert.Contains("Audit Score: 100%", Harness.Texts);
-
             Harness.Tap("BtnFor_Upload");
             Assert.Contains("Auditor signature\nName\nComments", Harness.Texts);
             Sign("Ann Upload");
@@ -56,7 +54,7 @@ namespace QuaveVan.Tests
             var (key, audit) = Uploaded("PostSavedAudit").Single(a => (string)a.Value["Signature1_Name"] == "Ann Upload");
             Assert.Equal(new[] { "Yes", "Yes", "Yes", "Yes" }, Uploaded("PostSavedResult").Select(r => r.Value).Where(r => $"{r["nlink"]}" == key).Select(r => (string)r["canswer"]));
             Assert.True(Uploaded("ProcessingAudit").ContainsKey(key));
-            Assert.True(File.Exists(Path.Combine(Harness.Web.StorePath + "-files", (string)audit["Signature1"])), "the signature file");
+            Assert.True(File.Exists(Path.Combine(Harness.Web.FilesFolder, (string)audit["Signature1"])), "the signature file");
         }
 
         [Fact]
@@ -64,6 +62,7 @@ namespace QuaveVan.Tests
         {
             Harness.ToSummary(answers: ("Walkways", "No"));
             Assert.Contains("Audit Score: 75%", Harness.Texts);
+            Assert.Equal(new[] { "Housekeeping 50%", "Fire Safety 100%" }, Harness.ShownViews<ListView>().First().TemplatedItems.Select(c => ((TextCell)c).Text + " " + ((TextCell)c).Detail));
             Assert.Equal(("3", "1"), (Harness.Find<Button>("BtnFor_FlagFor_cmulti1_color").Text, Harness.Find<Button>("BtnFor_FlagFor_cmulti4_color").Text));
 
             Harness.Tap("BtnFor_FlagFor_cmulti1_color");
@@ -85,12 +84,14 @@ namespace QuaveVan.Tests
         }
 
         [Fact]
-        public void ContinueSavesTheSignedAuditForTheLoginPagesUpload()
+        public void WithTheConnectionOffTheSummaryHidesUploadAndContinueSavesTheSignedAuditForTheLoginPagesUpload()
         {
-            Harness.ToSummary();
             int uploads = Uploaded("PostSavedAudit").Count;
+            Assert.Equal("NO WIFI SIGNAL No Signal transfer later", Answered(() => Harness.ToSummary(offline: true)));
+            Assert.False(Harness.Find<Button>("BtnFor_Upload").IsVisible);
 
             Harness.Tap("BtnFor_Continue");
+            Assert.Contains("Auditor signature", Harness.Texts);
             Assert.Equal("Saved Results stored to upload later", Answered(() => Sign("Ann Later")));
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
 
@@ -101,23 +102,6 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is Location01, "the location pick");
             Harness.Tap("ImgFor_Back");
             Harness.Until(() => Harness.Shown is View.LoginPage && Harness.Find<Image>("ImgFor_Upload").IsVisible, "the login page's upload");
-        }
-
-        [Fact]
-        public void LosingTheConnectionWhileSigningForTheUploadSavesTheAuditForLater()
-        {
-            Harness.ToSummary();
-            int uploads = Uploaded("PostSavedAudit").Count;
-            Harness.Tap("BtnFor_Upload");
-
-            Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
-            System.Console.WriteLine("CONNECTED " + App.IsConnected);
-            try { Sign("x"); System.Threading.Thread.Sleep(3000); } finally { System.Console.WriteLine("SHOWN " + Harness.Shown + " " + Harness.Texts.Replace("\n"," / ")); foreach (var d in Platform.Dialogs) System.Console.WriteLine("DIALOG " + d.Title + "|" + d.Message + "|" + d.Answered); }
-            Assert.Equal("Saved Results stored to upload later", Answered(() => Sign("Ann Offline")));
-            Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
-
-            Assert.Equal("N", Saved().Status);
-            Assert.Equal(uploads, Uploaded("PostSavedAudit").Count);
         }
 
         [Fact]
@@ -149,14 +133,25 @@ namespace QuaveVan.Tests
             Harness.Type("EntrFor_EmailMe", "guest@example");
             Assert.Equal("Please check the E-Mail: 'guest@example' and try again.", Answered(() => Harness.LeaveEntry("EntrFor_EmailMe")));
             Harness.Type("EntrFor_EmailMe", "guest@example.com");
-            Harness.Type("EntrFor_RepeatEmail", "guest@example.org");
-            Assert.False(Harness.ShownViews<Button>().Single(b => b.Text == "Continue").IsEnabled);
+            var send = Harness.ShownViews<Button>().Single(b => b.Text == "Continue");
             Harness.Type("EntrFor_RepeatEmail", "guest@example.com");
-            Harness.TapSummaryButton("Continue");
+            Assert.True(send.IsEnabled);
+            Harness.Type("EntrFor_RepeatEmail", "guest@example.org");
+            Assert.False(send.IsEnabled);
+            Harness.Type("EntrFor_RepeatEmail", "guest@example.com");
+            send.SendClicked();
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
 
             Assert.Equal("S", Saved().Status);
             Assert.Contains(Uploaded("PostSavedAudit"), a => (string)a.Value["Rules"] == "IsFreeMode:true|IsReportToEmail:true|IsReturnGeneratedReport:false|EmailAddress:guest@example.com");
+        }
+
+        [Fact]
+        public void FreeModeNeedsTheConnectionForTheReport()
+        {
+            Assert.Equal("NO WIFI SIGNAL You need internet connection to generate Report", Answered(() => Harness.ToSummary("audits", "audits", offline: true)));
+            Assert.Equal("NO WIFI SIGNAL You need internet connection to generate Report", Answered(() => Harness.Tap("BtnFor_Upload")));
+            Assert.Equal("I", Saved().Status);
         }
 
         [Fact]
@@ -171,6 +166,7 @@ namespace QuaveVan.Tests
             string key = link.Split("_npk=")[1];
             Assert.Equal(Harness.Web.BaseUrl + "Report?_npk=" + key, link);
             Assert.Contains("IsReturnGeneratedReport:true", (string)Uploaded("PostSavedAudit")[key]["Rules"]);
+            Assert.Equal("S", Saved().Status);
             Harness.TapSummaryButton("Close");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
         }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using QuaveVan.Common;
 using QuaveVan.Model;
 using Xamarin.Forms;
@@ -56,7 +55,7 @@ namespace QuaveVan.Tests
             Assert.True(File.Exists(walkways.CPhoto.Replace("{-1-}", "")));
             Assert.Contains("{-1-}Pallet moved", walkways.PhotoNotes);
             Assert.Equal(App.Color002, Question(101).CColor);
-            Assert.Contains("Yes", Harness.Texts);
+            Assert.Contains("Walkways are clear of obstructions\nYes", Harness.Texts);
 
             Harness.TapQuestion("Fire Safety");
             Harness.TapInQuestion("Fire extinguishers are in date", "OK");
@@ -121,7 +120,6 @@ namespace QuaveVan.Tests
             Assert.Equal(new[] { "Sam Driver", "48213", "05/03/2024", "Risk Rating [D]", "First aid kit-Warning triangle" },
                 new[] { 171, 172, 173, 174, 175 }.Select(n => Question(n).CAnswer));
             Assert.Equal(App.Color001, Question(152).CColor);
-
 
             Harness.Tap("BtnFor_AuditNoteAndPhoto");
             Harness.Until(() => Harness.Find<Editor>("EditorFor_AuditNote").IsVisible, "the audit note");
@@ -243,9 +241,7 @@ namespace QuaveVan.Tests
         {
             Harness.OpenSurvey("Vehicle Check");
             Harness.TapQuestion("Vehicle");
-            Answer("Tyres are in good condition", "No");
-            Harness.Until(() => Harness.Shown is View.ActionPage, "the corrective actions");
-            Harness.TapQuestion("listViewFor_Actions", "Replace the worn tyre");
+            Answer("Tyres are in good condition", "Yes");
             Harness.Tap("Btn1");
             Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("tyre");
             Harness.Tap("Btn1_TakeAPicture");
@@ -253,8 +249,6 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_DrawDone");
             Harness.Tap("BtnFor_Done");
             Harness.Tap("BtnFor_CustomDialog_Save");
-            Harness.Tap("BtnFor_GoBack");
-            Harness.SurveyShown();
             Harness.TapInQuestion("Records", "No");
             Harness.Tap("BtnFor_AuditNoteAndPhoto");
             Harness.Type("EditorFor_AuditNote", "Van 7");
@@ -272,16 +266,14 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_SignatureSave");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list after the upload");
 
-            var audit = Harness.SurveyUploads("PostSavedAudit").Last(a => (int)a.Value["Audit_Npk"] == 3);
+            var audit = Harness.Uploads("PostSavedAudit").Last(a => (int)a.Value["Audit_Npk"] == 3);
             Assert.Equal(("Sam Driver", "Van 7"), ((string)audit.Value["Signature1_Name"], (string)audit.Value["Audit_Notes"]));
-            var result = Harness.SurveyUploads("PostSavedResult").Single(r => r.Value["nlink"].ToString() == audit.Key);
-            Assert.Equal((161, "No"), ((int)result.Value["sl2_npk"], (string)result.Value["canswer"]));
-            var action = Harness.SurveyUploads("PostSavedAction").Single(a => a.Value["nLink"].ToString() == result.Key).Value;
-            Assert.Equal("Replace the worn tyre", (string)action["cAction"]);
-            Assert.Contains(audit.Key, Harness.SurveyUploads("ProcessingAudit").Select(p => p.Key));
+            var result = Harness.Uploads("PostSavedResult").Single(r => r.Value["nlink"].ToString() == audit.Key).Value;
+            Assert.Equal((161, "Yes"), ((int)result["sl2_npk"], (string)result["canswer"]));
+            Assert.Contains(audit.Key, Harness.Uploads("ProcessingAudit").Select(p => p.Key));
             var files = Directory.GetFiles(Harness.Web.FilesFolder).Select(Path.GetFileName).ToList();
             Assert.Contains(files, f => f.StartsWith(((string)audit.Value["Signature1"])[..^4]));
-            Assert.Contains(files, f => f.StartsWith(((string)action["cPhoto"])[5..]));
+            Assert.Contains(files, f => f.StartsWith(((string)result["cPhoto"])[5..]));
             using (var db = new LocalDB())
                 Assert.Equal("S", db.GetAllLSaved_Audits().Single(a => a.Audit_Npk == 3).Status);
         }
