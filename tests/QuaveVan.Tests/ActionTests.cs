@@ -62,7 +62,7 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_ActionCompleteOnSiteYes");
             Harness.Type("EntryFor_CNote", "Swept during the visit");
             Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.ActionPhoto();
+            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("walkway");
             Harness.Tap("Btn1_TakeAPicture");
             Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
             Harness.Tap("BtnFor_DrawDone");

@@ -32,15 +32,6 @@ namespace QuaveVan.Tests
             return (View.ActionPage)Shown;
         }
 
-        /// <summary>A small real PNG for the camera to "take".</summary>
-        public static string ActionPhoto()
-        {
-            string path = System.IO.Path.Combine(Console.Head.DataFolder, "walkway.png");
-            using (var bitmap = new SkiaSharp.SKBitmap(8, 8))
-            using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
-                System.IO.File.WriteAllBytes(path, data.ToArray());
-            return path;
-        }
 
         /// <summary>Picks the first item of the named list that matches: selects it, or taps its row.</summary>
         public static void PickInList<T>(string list, System.Func<T, bool> which, bool tap = false)

@@ -43,17 +43,5 @@ namespace QuaveVan.Tests
             Type("EntryFor_CNote", note);
         }
 
-        /// <summary>A small real JPEG for the camera to "take".</summary>
-        public static string Photo()
-        {
-            string path = Path.Combine(Console.Head.DataFolder, "hazard.jpg");
-            using (var bitmap = new SKBitmap(8, 8))
-            {
-                bitmap.Erase(SKColors.Orange);
-                using (var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80))
-                    File.WriteAllBytes(path, data.ToArray());
-            }
-            return path;
-        }
     }
 }

@@ -79,18 +79,6 @@ namespace QuaveVan.Tests
             SurveyShown();
         }
 
-        /// <summary>A small real PNG for the camera stand-in to "take" or the gallery to give.</summary>
-        public static string SurveyPhoto(string name)
-        {
-            string path = System.IO.Path.Combine(Console.Head.DataFolder, name + ".png");
-            using (var bitmap = new SkiaSharp.SKBitmap(8, 8))
-            {
-                bitmap.Erase(SkiaSharp.SKColors.Teal);
-                using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
-                    System.IO.File.WriteAllBytes(path, data.ToArray());
-            }
-            return path;
-        }
 
         static int SurveyRow(ListView view, string text)
         {

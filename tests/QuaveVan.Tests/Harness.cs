@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using QuaveVan.Common;
 using QuaveVan.Console;
@@ -27,8 +28,22 @@ namespace QuaveVan.Tests
         /// <summary>A new, empty device: its own SQLite file, preferences and media folder.</summary>
         public static void NewDevice()
         {
+            ForgetThePreviousApp();
             Head.Init(Path.Combine(Root, Guid.NewGuid().ToString("N")));
             Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet);
+        }
+
+        /// <summary>
+        /// The pages of the app an earlier test started are gone with their device: they hear no more
+        /// connectivity changes (the connectivity stand-ins' events are process-wide).
+        /// </summary>
+        static void ForgetThePreviousApp()
+        {
+            var plugin = Plugin.Connectivity.CrossConnectivity.Current;
+            plugin.GetType().GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plugin, null);
+            var essentials = typeof(Xamarin.Essentials.Connectivity).GetField("ConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Static);
+            var kept = ((Delegate)essentials.GetValue(null))?.GetInvocationList().Where(handler => handler.Target == plugin);
+            essentials.SetValue(null, kept == null ? null : Delegate.Combine(kept.ToArray()));
         }
 
         /// <summary>The rows a successful activation writes: the verified settings and the service address.</summary>
@@ -91,6 +106,19 @@ namespace QuaveVan.Tests
             Type("EntryFor_Password", password);
             Tap("ImgFor_Login");
             Until(() => Shown is Location01, "the location pick after sign-in", 60);
+        }
+
+        /// <summary>A small real JPEG in the data folder, for the camera stand-in to "take" or the gallery to give.</summary>
+        public static string Photo(string name = "photo")
+        {
+            string path = Path.Combine(Head.DataFolder, name + ".jpg");
+            using (var bitmap = new SkiaSharp.SKBitmap(8, 8))
+            {
+                bitmap.Erase(SkiaSharp.SKColors.Orange);
+                using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80))
+                    File.WriteAllBytes(path, data.ToArray());
+            }
+            return path;
         }
 
         public static string Texts => string.Join("\n", Head.VisibleTexts(Shown));

@@ -41,7 +41,7 @@ namespace QuaveVan.Tests
             Harness.TapQuestion("Housekeeping");
             Answer("Walkways are clear of obstructions", "Yes");
             Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("walkway");
+            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("walkway");
             Harness.Tap("Btn1_PickAPicture");
             Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo picked");
             Harness.Tap("BtnFor_DrawDone");
@@ -124,7 +124,7 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_AuditNoteAndPhoto");
             Harness.Until(() => Harness.Find<Editor>("EditorFor_AuditNote").IsVisible, "the audit note");
             Harness.Type("EditorFor_AuditNote", "Van parked at bay 3");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("van");
+            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("van");
             Harness.TapButton("Take");
             Harness.TapButton("CLOSE");
             Harness.Until(() => NavParams.AuditNotes == "Van parked at bay 3", "the note kept");
@@ -179,7 +179,7 @@ namespace QuaveVan.Tests
             Harness.TapQuestion("Housekeeping");
             Answer("Walkways are clear of obstructions", "Yes");
             Harness.Tap("Btn3");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("walkway");
+            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("walkway");
             Harness.Tap("Btn3_TakeAPicture");
             Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
             Harness.Tap("BtnFor_DrawDone");
@@ -243,7 +243,7 @@ namespace QuaveVan.Tests
             Harness.TapQuestion("Vehicle");
             Answer("Tyres are in good condition", "Yes");
             Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.SurveyPhoto("tyre");
+            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("tyre");
             Harness.Tap("Btn1_TakeAPicture");
             Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
             Harness.Tap("BtnFor_DrawDone");
