@@ -9,7 +9,7 @@ using Device = Xamarin.Forms.Device;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    //[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SurveyLevel1 : ContentPage
     {
     }

@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 
 namespace QuaveVan.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    //[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SurveyLevel1 : ContentPage
     {
         public SurveyLevel1()
