@@ -4,7 +4,6 @@ using System.Linq;
 using QuaveVan.Common;
 using QuaveVan.Model;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformStandIn;
 using Xunit;
 
 namespace QuaveVan.Tests
@@ -14,33 +13,23 @@ namespace QuaveVan.Tests
         /// <summary>Does what a person does, answers the alert it brings up and gives its title and message.</summary>
         static string Said(Action act)
         {
-            int before = Platform.Dialogs.Count;
-            act();
-            var dialog = Harness.NextDialog(before, "an alert");
-            dialog.Answer(false);
+            var dialog = Harness.Answered(act, false, "an alert");
             return dialog.Title + " " + dialog.Message;
         }
 
         /// <summary>Taps the button, answers the confirmation it asks and gives its title.</summary>
-        static string Asked(string button, bool yes)
-        {
-            int before = Platform.Dialogs.Count;
-            Harness.Tap(button);
-            var dialog = Harness.NextDialog(before, "the confirmation");
-            dialog.Answer(yes);
-            return dialog.Title;
-        }
+        static string Asked(string button, bool yes) => Harness.Answered(() => Harness.Tap(button), yes, "the confirmation").Title;
 
         static void PickDueDate(string preset)
         {
             Harness.Tap("BtnFor_Date");
-            Harness.PickInList<LSURVEY_ACTION_TIMES>("listViewFor_Date", t => t.CDESC == preset);
+            Harness.ChooseRow<LSURVEY_ACTION_TIMES>("listViewFor_Date", t => t.CDESC == preset, select: true);
         }
 
         static void PickActionBy(string person)
         {
             Harness.Tap("BtnFor_Lookup");
-            Harness.PickInList<LSURVEY_ACTION_TYPES>("ListviewFor_Responsible", p => p.CDESC == person);
+            Harness.ChooseRow<LSURVEY_ACTION_TYPES>("ListviewFor_Responsible", p => p.CDESC == person, select: true);
         }
 
         static void Save()
@@ -61,10 +50,7 @@ namespace QuaveVan.Tests
             PickActionBy("Site Manager");
             Harness.Tap("BtnFor_ActionCompleteOnSiteYes");
             Harness.Type("EntryFor_CNote", "Swept during the visit");
-            Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("walkway");
-            Harness.Tap("Btn1_TakeAPicture");
-            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            Harness.TakePhoto("Btn1", "walkway");
             Harness.Tap("BtnFor_DrawDone");
             Harness.Tap("BtnFor_Done");
             Save();
@@ -89,7 +75,7 @@ namespace QuaveVan.Tests
         public void PickingAListedActionStoresItWithItsDefaultPersonAndDueDate()
         {
             Harness.OpenWalkwaysActions();
-            Harness.PickInList<LSurvey_LevelsActionsMerged>("listViewFor_Actions", a => a.OriginNpk == 201);
+            Harness.ChooseRow<LSurvey_LevelsActionsMerged>("listViewFor_Actions", a => a.OriginNpk == 201, select: true);
             Harness.Type("EntryFor_CNote", "Pallets in the way");
             Save();
 
@@ -116,7 +102,7 @@ namespace QuaveVan.Tests
             Harness.Type("EntrFor_emailFor_New_ActionBy", "jo.bloggs@example.com");
             Harness.Tap("BtnFor_AddNewActionBy");
             Assert.Equal(new[] { "Jo Bloggs" }, Harness.Find<ListView>("ListviewFor_Responsible").ItemsSource.Cast<LSURVEY_ACTION_TYPES>().Select(p => p.CDESC));
-            Harness.PickInList<LSURVEY_ACTION_TYPES>("ListviewFor_Responsible", p => p.CDESC == "Jo Bloggs");
+            Harness.ChooseRow<LSURVEY_ACTION_TYPES>("ListviewFor_Responsible", p => p.CDESC == "Jo Bloggs", select: true);
             Save();
 
             using (var db = new LocalDB())
@@ -173,7 +159,7 @@ namespace QuaveVan.Tests
             PickDueDate("1 Day");
             PickActionBy("Site Manager");
             Save();
-            Harness.PickInList<LSurvey_LevelsActionsMerged>("listViewFor_Actions", a => a.MACTION == "Sweep the loading bay");
+            Harness.ChooseRow<LSurvey_LevelsActionsMerged>("listViewFor_Actions", a => a.MACTION == "Sweep the loading bay", select: true);
             Assert.Equal(Clear, Asked("BtnFor_Clear", false));
             using (var db = new LocalDB())
                 Assert.Equal(3, db.GetAllSurvey_Level2_Actions().Count(a => a.NLINK == 111));

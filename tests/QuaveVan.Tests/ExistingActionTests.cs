@@ -64,9 +64,7 @@ namespace QuaveVan.Tests
             Harness.Until(() => Title == "Action - Certify", "the next action of the question");
 
             Harness.Type("EditorFor_CertifiersComment", "Not fitted");
-            before = Platform.Dialogs.Count;
-            Harness.Tap("BtnFor_Abandon");
-            Harness.NextDialog(before, "the notice").Answer(true);
+            Harness.Answered(() => Harness.Tap("BtnFor_Abandon"), what: "the notice");
             Harness.Until(() => Harness.Shown is View.ActionPage, "the corrective action page");
 
             Assert.Equal((0, "Parts on order"), (Saved(301).Status.Value, Saved(301).Comment));
@@ -80,9 +78,7 @@ namespace QuaveVan.Tests
         {
             Harness.OpenExistingActionsOfAudit1();
             Harness.Type("EditorFor_What_was_Undertaken", "Parts on order");
-            int before = Platform.Dialogs.Count;
-            Harness.Tap("BtnFor_Abandon");
-            Harness.NextDialog(before, "the notice").Answer(true);
+            Harness.Answered(() => Harness.Tap("BtnFor_Abandon"), what: "the notice");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
             Assert.Equal(("I", 0), (Action(301).cActionType, Saved(301).Status.Value));
 
@@ -122,15 +118,9 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
             Harness.TapRow("ListViewFor_Audits", "Vehicle Check");
             Harness.SurveyShown();
-            Harness.TapQuestion("Vehicle");
-            Harness.TapInQuestion("Tyres are in good condition", "OK");
-            Harness.TapInQuestion("Records", "No");
-            int before = Platform.Dialogs.Count;
-            Harness.Tap("BtnFor_AllComplated");
-            Harness.NextDialog(before, "upload now or summary").Answer(true);
-            Harness.Type("EntryFor_padView1", "Sam Driver");
-            Harness.Find<SignaturePad.Forms.SignaturePadView>("padView1").Points = new[] { new Point(2, 2), new Point(30, 18) };
-            Harness.Tap("BtnFor_SignatureSave");
+            Harness.AnswerVehicleCheck();
+            Harness.UploadNow();
+            Harness.Sign("Sam Driver");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list after the upload");
 
             var sent = Harness.Uploads("PostExistingAction").Select(kv => kv.Value).Last();

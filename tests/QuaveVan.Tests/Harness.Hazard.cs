@@ -1,6 +1,4 @@
-using System.IO;
 using QuaveVan.Model;
-using SkiaSharp;
 using Xamarin.Forms;
 
 namespace QuaveVan.Tests
@@ -19,10 +17,7 @@ namespace QuaveVan.Tests
             ChooseRow<SelectableData<Lweb_audit_setup_lookup>>("ListviewFor_MultiSelect", l => l.Data.caption == "Staff");
             Tap("BtnFor_CustomDialog_Save");
             ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.type == 7);
-            Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Photo();
-            Tap("Btn1_TakeAPicture");
-            Until(() => Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            TakePhoto();
             Tap("BtnFor_DrawDone");
             Until(() => Find<Xamarin.Forms.View>("BtnFor_AllComplated").IsVisible, "the pre questions answered");
             Tap("BtnFor_AllComplated");

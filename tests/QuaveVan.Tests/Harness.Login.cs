@@ -1,8 +1,6 @@
 using System.IO;
-using System.Linq;
 using System.Text.Json.Nodes;
 using QuaveVan.Model;
-using Xamarin.Forms;
 
 namespace QuaveVan.Tests
 {
@@ -13,10 +11,6 @@ namespace QuaveVan.Tests
             JsonNode.Parse(File.ReadAllText(Web.StorePath))["Uploads"][kind]?.AsObject() ?? new JsonObject();
 
         /// <summary>Picks the entry of this keyword in the hidden menu's list, as a person taps it.</summary>
-        public static void Choose(string keyword)
-        {
-            var list = Find<ListView>("ListViewFor_Menu");
-            list.SelectedItem = list.ItemsSource.Cast<LMenu>().First(m => m.Keyword == keyword);
-        }
+        public static void Choose(string keyword) => ChooseRow<LMenu>("ListViewFor_Menu", m => m.Keyword == keyword, select: true);
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using QuaveVan.Model;
 using Xamarin.Forms;
@@ -22,22 +20,29 @@ namespace QuaveVan.Tests
         public static void PickAudit(string audit, params string[] places)
         {
             if (places.Length == 0) places = new[] { "North Site" };
-            for (int i = 0; i < places.Length; i++)
+            foreach (var place in places.SkipLast(1))
             {
-                var list = Find<ListView>("listView");
-                var row = list.TemplatedItems.OfType<ViewCell>().First(c => Within(c.View).OfType<Label>().Any(l => l.Text == places[i]));
-                if (i < places.Length - 1)
-                {
-                    var before = Shown;
-                    list.NotifyRowTapped(list.TemplatedItems.IndexOf(row), null);
-                    Until(() => Shown != before, "the places in " + places[i]);
-                    continue;
-                }
-                var arrow = Within(row.View).OfType<Label>().First(l => l.Text == ">");
-                arrow.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(arrow);
+                var before = Shown;
+                TapRow("listView", place);
+                Until(() => Shown != before, "the places in " + place);
             }
+            TapArrow("listView", places.Last());
             Until(() => Shown is View.AuditPage, "the audit list");
             ChooseRow<LAuditList>("ListViewFor_Audits", a => a.CDESC.Trim() == audit);
+        }
+
+        /// <summary>
+        /// Answers audit 1's pre questions as a person would (the weather "Sunny", the shift picked: Day) and taps
+        /// All Completed once it shows.
+        /// </summary>
+        public static void AnswerPreQuestions()
+        {
+            Type("EntryFor_TextEntry", "Sunny");
+            Tap("BtnFor_CustomDialog_Save");
+            ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.type == 2, select: true);
+            ChooseRow<Lweb_audit_setup_lookup>("listViewFor_Lookup", l => l.caption == "Day", select: true);
+            Until(() => Find<Button>("BtnFor_AllComplated").IsVisible, "the pre questions answered");
+            Tap("BtnFor_AllComplated");
         }
 
         /// <summary>
@@ -65,25 +70,9 @@ namespace QuaveVan.Tests
                     Tap("BtnFor_CustomDialog_Save");
                 }
             }
-            int before = Xamarin.Forms.PlatformStandIn.Platform.Dialogs.Count;
-            Tap("BtnFor_AllComplated");
-            NextDialog(before, "upload now or a summary").Answer(true);
-            Find<SignaturePad.Forms.SignaturePadView>("padView1").Points = new[] { new Point(1, 1), new Point(20, 20) };
-            Type("EntryFor_padView1", "Ann Lee");
-            Tap("BtnFor_SignatureSave");
+            UploadNow();
+            Sign("Ann Lee");
             Until(() => Shown is View.PreAndPostPage, "the post questions", 30);
         }
-
-        /// <summary>Taps the first row of the named list whose item matches.</summary>
-        public static void ChooseRow<T>(string list, Func<T, bool> which)
-        {
-            var view = Find<ListView>(list) ?? throw new Xunit.Sdk.XunitException("No list named " + list);
-            int index = view.ItemsSource.Cast<object>().ToList().FindIndex(o => o is T item && which(item));
-            if (index < 0) throw new Xunit.Sdk.XunitException("No such row in " + list);
-            view.NotifyRowTapped(index, null);
-        }
-
-        static IEnumerable<Element> Within(Element element) =>
-            new[] { element }.Concat(element.LogicalChildren.SelectMany(Within));
     }
 }

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using QuaveVan.Model;
 using Xamarin.Forms;
 
 namespace QuaveVan.Tests
@@ -13,23 +11,10 @@ namespace QuaveVan.Tests
         /// </summary>
         public static View.SurveyLevel1 OpenSurvey(string audit = "Workplace Safety Inspection")
         {
-            SignIn();
-            var arrow = SurveyElements(((ViewCell)Find<ListView>("listView").TemplatedItems[0]).View).OfType<Label>().First(l => l.GestureRecognizers.Count > 0);
-            arrow.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(arrow);
-            Until(() => Shown is View.AuditPage, "the audit list");
-            TapQuestion("ListViewFor_Audits", audit);
+            OpenAudit(audit);
             Until(() => Shown is View.PreAndPostPage || Shown is View.SurveyLevel1, "the audit");
             if (Shown is View.PreAndPostPage)
-            {
-                Type("EntryFor_TextEntry", "Sunny");
-                Tap("BtnFor_CustomDialog_Save");
-                var questions = Find<ListView>("ListViewFor_PreAndPost");
-                questions.SelectedItem = questions.ItemsSource.Cast<Lweb_audit_setup_question>().First(q => q.type == 2);
-                var lookup = Find<ListView>("listViewFor_Lookup");
-                lookup.SelectedItem = lookup.ItemsSource.Cast<Lweb_audit_setup_lookup>().First();
-                Until(() => Find<Button>("BtnFor_AllComplated").IsVisible, "the pre questions answered");
-                Tap("BtnFor_AllComplated");
-            }
+                AnswerPreQuestions();
             return SurveyShown();
         }
 
@@ -40,27 +25,29 @@ namespace QuaveVan.Tests
             return (View.SurveyLevel1)Shown;
         }
 
-        /// <summary>Taps the row of the list (by default the questions) that shows the text.</summary>
-        public static void TapQuestion(string list, string text)
+        /// <summary>Taps the row of the questions that shows the text.</summary>
+        public static void TapQuestion(string text) => TapRow("listViewFor_Slevels", text);
+
+        /// <summary>Opens the section of the question unless the question already shows.</summary>
+        public static void ShowQuestion(string section, string question)
         {
-            var view = Find<ListView>(list);
-            view.NotifyRowTapped(SurveyRow(view, text), null);
+            if (!Texts.Contains(question)) TapQuestion(section);
         }
 
-        public static void TapQuestion(string text) => TapQuestion("listViewFor_Slevels", text);
+        /// <summary>Answers audit 3 "Vehicle Check" as a person would: its tyres OK (in the section Vehicle), its records No.</summary>
+        public static void AnswerVehicleCheck()
+        {
+            TapQuestion("Vehicle");
+            TapInQuestion("Tyres are in good condition", "OK");
+            TapInQuestion("Records", "No");
+        }
 
         /// <summary>Clicks the visible button of this text in the question row that shows the text.</summary>
         public static void TapInQuestion(string text, string button)
         {
             var view = Find<ListView>("listViewFor_Slevels");
-            SurveyElements(view.TemplatedItems[SurveyRow(view, text)]).OfType<Button>().First(b => b.Text == button && b.IsVisible).SendClicked();
+            Elements(view.TemplatedItems[RowShowing(view, text)]).OfType<Button>().First(b => b.Text == button && b.IsVisible).SendClicked();
         }
-
-        /// <summary>Clicks the button of this text that shows on the page (one the page does not name).</summary>
-        public static void TapButton(string text) =>
-            SurveyElements(Shown).OfType<Button>().First(b => b.Text == text && Showing(b)).SendClicked();
-
-        static bool Showing(Element e) => e == null || (!(e is VisualElement v) || v.IsVisible) && Showing(e.Parent);
 
         /// <summary>
         /// Follows up each outstanding action of the tapped question as a person would (what was undertaken, or the
@@ -78,14 +65,5 @@ namespace QuaveVan.Tests
             }
             SurveyShown();
         }
-
-
-        static int SurveyRow(ListView view, string text)
-        {
-            int index = view.TemplatedItems.ToList().FindIndex(c => Console.Head.VisibleTexts(c).Contains(text));
-            return index >= 0 ? index : throw new Xunit.Sdk.XunitException("No row " + text + " in " + string.Join(" / ", Texts.Split('\n')));
-        }
-
-        static IEnumerable<Element> SurveyElements(Element e) => new[] { e }.Concat(e.LogicalChildren.SelectMany(SurveyElements));
     }
 }

@@ -47,9 +47,7 @@ namespace QuaveVan.Tests
             Harness.Type("EntryFor_ActionComplateNote", "Cable taped down");
             Harness.Type("EntryFor_WithWho", "Site Manager");
             Harness.Tap("BtnFor_ActionComplateSave");
-            Harness.Tap("Btn1");
-            Harness.Tap("Btn1_TakeAPicture");
-            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            Harness.TakePhoto();
             Harness.Tap("BtnFor_DrawDone");
             Harness.Type("EditorFor_Img1Note", "by the door");
             Harness.Tap("BtnFor_Done");

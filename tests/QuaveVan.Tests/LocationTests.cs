@@ -153,13 +153,9 @@ namespace QuaveVan.Tests
                 Until(() => Shown is View.Main_Page, "the main page");
                 Tap("BtnFor_Audits");
                 Until(() => Shown is Location01, "the location pick");
-                TapArrow("listView", "North Site");
-                Until(() => Shown is View.AuditPage, "the audits");
-                TapRow("ListViewFor_Audits", "Workplace Safety Inspection");
+                PickAudit("Workplace Safety Inspection");
                 Until(() => Shown is View.PreAndPostPage, "the pre-audit questions");
-                int before = Platform.Dialogs.Count;
-                Tap("ImgFor_Back");
-                NextDialog(before, "the warning").Answer(true);
+                Answered(() => Tap("ImgFor_Back"), what: "the warning");
                 Until(() => Shown is View.Main_Page, "the main page after abandoning");
                 Assert.False(NavParams.HHunter);
                 Tap("BtnFor_Audits");

@@ -61,7 +61,7 @@ namespace QuaveVan.Tests
         [Fact]
         public void SignInWithoutPasswordAsksForIt()
         {
-            StartBehindActivation();
+            Harness.StartBehindActivation();
             Harness.Type("EntryFor_Username", "auditor");
             Harness.Tap("ImgFor_Login");
             Harness.Until(() => Harness.Texts.Contains("Please enter your password"), "the password banner");
@@ -72,12 +72,8 @@ namespace QuaveVan.Tests
         [Fact]
         public void WrongPasswordIsRefused()
         {
-            StartBehindActivation();
-            int before = Platform.Dialogs.Count;
-            Harness.Type("EntryFor_Username", "auditor");
-            Harness.Type("EntryFor_Password", "wrong");
-            Harness.Tap("ImgFor_Login");
-            var dialog = Harness.NextDialog(before, "the not-valid message");
+            Harness.StartBehindActivation();
+            var dialog = LogIn("wrong", "the not-valid message");
             Assert.StartsWith("Sorry but your Username or Password is not valid", dialog.Message);
             dialog.Answer(true);
             Harness.Until(() => string.IsNullOrEmpty(Harness.Find<Entry>("EntryFor_Password").Text), "the password cleared");
@@ -94,20 +90,8 @@ namespace QuaveVan.Tests
             File.WriteAllText(store, seed.ToJsonString());
             using (var old = WebService.WebService.Start(store, 0))
             {
-                Harness.NewDevice();
-                Harness.BehindActivation();
-                using (var db = new LocalDB())
-                {
-                    db.DeleteAllServiceSettings();
-                    db.AddServiceSetting(new ServiceSetting { Address = old.BaseUrl.ToLower(), Name = "TEST0001" });
-                }
-                App.IsFreeMode = false;
-                Harness.Start();
-                int before = Platform.Dialogs.Count;
-                Harness.Type("EntryFor_Username", "auditor");
-                Harness.Type("EntryFor_Password", "Password1");
-                Harness.Tap("ImgFor_Login");
-                var dialog = Harness.NextDialog(before, "the version message");
+                Harness.StartBehindActivation(old.BaseUrl.ToLower());
+                var dialog = LogIn("Password1", "the version message");
                 Assert.Contains("minimum version required is " + App.MinWebApiVersion, dialog.Message);
                 dialog.Answer(true);
                 Assert.IsType<View.LoginPage>(Harness.Shown);
@@ -124,18 +108,12 @@ namespace QuaveVan.Tests
             Connectivity.SetNetworkAccess(NetworkAccess.None);
             try
             {
-                int before = Platform.Dialogs.Count;
-                Harness.Type("EntryFor_Username", "auditor");
-                Harness.Type("EntryFor_Password", "Wrong1");
-                Harness.Tap("ImgFor_Login");
-                var refused = Harness.NextDialog(before, "the refusal");
+                var refused = LogIn("Wrong1", "the refusal");
                 Assert.Contains("you do not have a Signal", refused.Message);
                 refused.Answer(true);
                 Assert.IsType<View.LoginPage>(Harness.Shown);
 
-                Harness.Type("EntryFor_Password", "Password1");
-                Harness.Tap("ImgFor_Login");
-                var allowed = Harness.NextDialog(before + 1, "the offline notice");
+                var allowed = LogIn("Password1", "the offline notice");
                 Assert.Contains("continue using the App with the current SETUP", allowed.Message);
                 allowed.Answer(true);
                 Harness.Until(() => Harness.Shown is Location01, "the location pick");
@@ -149,9 +127,7 @@ namespace QuaveVan.Tests
         {
             Harness.SignIn();
             Harness.Start();
-            Harness.Type("EntryFor_Username", "audits");
-            Harness.Type("EntryFor_Password", "audits");
-            Harness.Tap("ImgFor_Login");
+            Harness.LogIn("audits", "audits");
             Harness.Until(() => Harness.Find<Frame>("GFor_DisplayNamePopUp").IsVisible, "the new user's display-name popup", 60);
             using (var db = new LocalDB()) Assert.Equal("audits", db.GetSycronDetail().UserName);
         }
@@ -345,11 +321,9 @@ namespace QuaveVan.Tests
         [Fact]
         public void HiddenMenuSendsTheLocalDatabase()
         {
-            StartBehindActivation();
+            Harness.StartBehindActivation();
             for (int i = 0; i < 20; i++) Harness.Tap("LblFor_AntAds");
-            int before = Platform.Dialogs.Count;
-            Harness.Choose("Send Diagnostic Data");
-            Harness.NextDialog(before, "the confirmation").Answer(true);
+            Harness.Answered(() => Harness.Choose("Send Diagnostic Data"), what: "the confirmation");
             Harness.Until(() => Harness.Texts.Contains("Upload Result : Success"), "the upload result");
             byte[] sent = File.ReadAllBytes(Path.Combine(Harness.Web.FilesFolder, "LocalDb.jpg"));
             Assert.Equal("SQLite format 3", Encoding.ASCII.GetString(sent, 0, 15));
@@ -359,7 +333,7 @@ namespace QuaveVan.Tests
         [Fact]
         public void HiddenMenuSwitchesTheMode()
         {
-            StartBehindActivation();
+            Harness.StartBehindActivation();
             for (int i = 0; i < 20; i++) Harness.Tap("LblFor_AntAds");
             int before = Platform.Dialogs.Count;
             try
@@ -388,7 +362,7 @@ namespace QuaveVan.Tests
         [Fact]
         public void ConnectionLostAsTheUploadStartsShowsTheFailurePopup()
         {
-            StartBehindActivation();
+            Harness.StartBehindActivation();
             int before = Platform.Dialogs.Count;
             try
             {
@@ -408,23 +382,21 @@ namespace QuaveVan.Tests
         [Fact]
         public void SignInSubmitsTheErrorLogs()
         {
-            StartBehindActivation();
+            Harness.StartBehindActivation();
             string marker = "marker " + Guid.NewGuid().ToString("N");
             using (var fh = new FileHelper()) fh.WriteText(marker, "LoginTests");
-            Harness.Type("EntryFor_Username", "auditor");
-            Harness.Type("EntryFor_Password", "Password1");
-            Harness.Tap("ImgFor_Login");
+            Harness.LogIn("auditor", "Password1");
             Harness.Until(() => Harness.Shown is Location01, "the location pick", 60);
             Assert.Contains(Harness.Uploads("SubmitErrorReport"), r => $"{r.Value["ErrorDesc"]}".Contains(marker));
             using (var fh = new FileHelper()) Assert.DoesNotContain(fh.GetErrorLogs(), log => File.ReadAllText(log).Contains(marker));
         }
 
-        static void StartBehindActivation()
+        /// <summary>Signs in as the auditor with the password and gives the dialog it brings up, unanswered.</summary>
+        static Dialog LogIn(string password, string what)
         {
-            Harness.NewDevice();
-            Harness.BehindActivation();
-            App.IsFreeMode = false;
-            Harness.Start();
+            int before = Platform.Dialogs.Count;
+            Harness.LogIn("auditor", password);
+            return Harness.NextDialog(before, what);
         }
     }
 }

@@ -55,10 +55,7 @@ namespace QuaveVan.Tests
                 Assert.Equal(new[] { 703, 704 }, db.GetAllPrePostLookup().Where(l => l.IsSelected).Select(l => l.OriginNpk).OrderBy(n => n));
 
             Harness.ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.caption == "Photo of the hazard");
-            Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo();
-            Harness.Tap("Btn1_TakeAPicture");
-            Harness.Until(() => Visible("SPnlFor_ImageToDraw"), "the photo taken");
+            Harness.TakePhoto();
             Harness.Tap("BtnFor_DrawDone");
             var photo = Question(606);
             Assert.Equal("Photo selected", photo.CAnswer);
@@ -114,13 +111,8 @@ namespace QuaveVan.Tests
             Harness.OpenAudit("Hazard Spotting");
             Harness.Until(() => Harness.Shown is PreAndPostPage, "the pre questions");
             Harness.ChooseRow<Lweb_audit_setup_question>("ListViewFor_PreAndPost", q => q.caption == "Photo of the hazard");
-            Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo();
-            Harness.Tap("Btn1_TakeAPicture");
-            Harness.Until(() => Visible("SPnlFor_ImageToDraw"), "the photo taken");
-            int before = Platform.Dialogs.Count;
-            Harness.Tap("BtnFor_EditMobileMode");
-            Harness.NextDialog(before, "the edit choice").Answer(true);
+            Harness.TakePhoto();
+            Harness.Answered(() => Harness.Tap("BtnFor_EditMobileMode"), what: "the edit choice");
 
             var canvas = Harness.Find<SkiaSharp.Views.Forms.SKCanvasView>("CanvasView");
             Harness.Until(() => canvas.IsVisible, "the drawing canvas");

@@ -1,11 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using QuaveVan.Common;
 using QuaveVan.Model;
-using SignaturePad.Forms;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformStandIn;
 using Xunit;
 
 namespace QuaveVan.Tests
@@ -16,24 +13,9 @@ namespace QuaveVan.Tests
         /// <summary>Does what a person does, and answers the dialog it brings up; gives its title and message.</summary>
         static string Answered(System.Action act, bool accept = true)
         {
-            int before = Platform.Dialogs.Count;
-            act();
-            var dialog = Harness.NextDialog(before, "a dialog");
-            dialog.Answer(accept);
+            var dialog = Harness.Answered(act, accept);
             return (dialog.Title.Trim() + " " + dialog.Message).Trim();
         }
-
-        /// <summary>Signs the shown pad and saves it.</summary>
-        static void Sign(string name)
-        {
-            Harness.Find<SignaturePadView>("padView1").Points = new[] { new Point(2, 2), new Point(30, 18) };
-            Harness.Type("EntryFor_padView1", name);
-            Harness.Tap("BtnFor_SignatureSave");
-        }
-
-        /// <summary>The uploads of one kind that the web service stand-in keeps.</summary>
-        static JsonObject Uploaded(string kind) =>
-            JsonNode.Parse(File.ReadAllText(Harness.Web.StorePath))["Uploads"][kind]?.AsObject() ?? new JsonObject();
 
         static LSaved_Audit Saved()
         {
@@ -47,27 +29,27 @@ namespace QuaveVan.Tests
             Harness.ToSummary();
             Harness.Tap("BtnFor_Upload");
             Assert.Contains("Auditor signature\nName\nComments", Harness.Texts);
-            Sign("Ann Upload");
+            Harness.Sign("Ann Upload");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
 
             Assert.Equal("S", Saved().Status);
-            var (key, audit) = Uploaded("PostSavedAudit").Single(a => (string)a.Value["Signature1_Name"] == "Ann Upload");
-            Assert.Equal(new[] { "Yes", "Yes", "Yes", "Yes" }, Uploaded("PostSavedResult").Select(r => r.Value).Where(r => $"{r["nlink"]}" == key).Select(r => (string)r["canswer"]));
-            Assert.True(Uploaded("ProcessingAudit").ContainsKey(key));
+            var (key, audit) = Harness.Uploads("PostSavedAudit").Single(a => (string)a.Value["Signature1_Name"] == "Ann Upload");
+            Assert.Equal(new[] { "Yes", "Yes", "Yes", "Yes" }, Harness.Uploads("PostSavedResult").Select(r => r.Value).Where(r => $"{r["nlink"]}" == key).Select(r => (string)r["canswer"]));
+            Assert.True(Harness.Uploads("ProcessingAudit").ContainsKey(key));
             Assert.True(File.Exists(Path.Combine(Harness.Web.FilesFolder, (string)audit["Signature1"])), "the signature file");
         }
 
         [Fact]
         public void TheScoreAndTheColourFiltersShowTheAnswersAndModifyReturnsToTheSurveyOrTheActionPage()
         {
-            Harness.ToSummary(answers: ("Walkways", "No"));
+            Harness.ToSummary(answers: ("Walkways are clear of obstructions", "No"));
             Assert.Contains("Audit Score: 75%", Harness.Texts);
             Assert.Equal(new[] { "Housekeeping 50%", "Fire Safety 100%" }, Harness.ShownViews<ListView>().First().TemplatedItems.Select(c => ((TextCell)c).Text + " " + ((TextCell)c).Detail));
             Assert.Equal(("3", "1"), (Harness.Find<Button>("BtnFor_FlagFor_cmulti1_color").Text, Harness.Find<Button>("BtnFor_FlagFor_cmulti4_color").Text));
 
             Harness.Tap("BtnFor_FlagFor_cmulti1_color");
             Assert.Equal(new[] { "Extinguishers", "Handrails", "Fire exits" }.OrderBy(t => t), Harness.Find<ListView>("listViewFor_Slevel1").TemplatedItems.Select(c => ((TextCell)c).Text).OrderBy(t => t));
-            Harness.TapSummaryRow("listViewFor_Slevel1", "Handrails");
+            Harness.TapRow("listViewFor_Slevel1", "Handrails");
             Harness.Tap("BtnFor_Modify");
             Harness.Until(() => Harness.Shown is View.SurveyLevel1, "the survey");
             using (var db = new LocalDB())
@@ -77,7 +59,7 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is View.SummaryPage, "the summary again");
             Harness.Tap("BtnFor_FlagFor_cmulti4_color");
             Assert.Equal(new[] { "Walkways" }, Harness.Find<ListView>("listViewFor_Slevel1").TemplatedItems.Select(c => ((TextCell)c).Text));
-            Harness.TapSummaryRow("listViewFor_Slevel1", "Walkways");
+            Harness.TapRow("listViewFor_Slevel1", "Walkways");
             Harness.Tap("BtnFor_Modify");
             Harness.Until(() => Harness.Shown is View.ActionPage, "the corrective actions");
             Assert.Contains("Walkways are clear of obstructions", Harness.Texts);
@@ -86,18 +68,18 @@ namespace QuaveVan.Tests
         [Fact]
         public void WithTheConnectionOffTheSummaryHidesUploadAndContinueSavesTheSignedAuditForTheLoginPagesUpload()
         {
-            int uploads = Uploaded("PostSavedAudit").Count;
+            int uploads = Harness.Uploads("PostSavedAudit").Count;
             Assert.Equal("NO WIFI SIGNAL No Signal transfer later", Answered(() => Harness.ToSummary(offline: true)));
             Assert.False(Harness.Find<Button>("BtnFor_Upload").IsVisible);
 
             Harness.Tap("BtnFor_Continue");
             Assert.Contains("Auditor signature", Harness.Texts);
-            Assert.Equal("Saved Results stored to upload later", Answered(() => Sign("Ann Later")));
+            Assert.Equal("Saved Results stored to upload later", Answered(() => Harness.Sign("Ann Later")));
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
 
             var saved = Saved();
             Assert.Equal(("N", "Ann Later"), (saved.Status, saved.Signature1_Name));
-            Assert.Equal(uploads, Uploaded("PostSavedAudit").Count);
+            Assert.Equal(uploads, Harness.Uploads("PostSavedAudit").Count);
             Harness.Tap("BtnFor_Back");
             Harness.Until(() => Harness.Shown is Location01, "the location pick");
             Harness.Tap("ImgFor_Back");
@@ -128,7 +110,7 @@ namespace QuaveVan.Tests
             Harness.ToSummary("audits", "audits");
             Harness.Tap("BtnFor_Upload");
             Assert.Contains("How do you want the Report?", Harness.Texts);
-            Harness.TapSummaryButton("E-mail me");
+            Harness.Press("E-mail me");
 
             Harness.Type("EntrFor_EmailMe", "guest@example");
             Assert.Equal("Please check the E-Mail: 'guest@example' and try again.", Answered(() => Harness.LeaveEntry("EntrFor_EmailMe")));
@@ -143,7 +125,7 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
 
             Assert.Equal("S", Saved().Status);
-            Assert.Contains(Uploaded("PostSavedAudit"), a => (string)a.Value["Rules"] == "IsFreeMode:true|IsReportToEmail:true|IsReturnGeneratedReport:false|EmailAddress:guest@example.com");
+            Assert.Contains(Harness.Uploads("PostSavedAudit"), a => (string)a.Value["Rules"] == "IsFreeMode:true|IsReportToEmail:true|IsReturnGeneratedReport:false|EmailAddress:guest@example.com");
         }
 
         [Fact]
@@ -159,15 +141,15 @@ namespace QuaveVan.Tests
         {
             Harness.ToSummary("audits", "audits");
             Harness.Tap("BtnFor_Upload");
-            Harness.TapSummaryButton("Download");
+            Harness.Press("Download");
             Harness.Until(() => Harness.ShownViews<WebView>().Any(), "the report");
 
             string link = ((UrlWebViewSource)Harness.ShownViews<WebView>().Single().Source).Url;
             string key = link.Split("_npk=")[1];
             Assert.Equal(Harness.Web.BaseUrl + "Report?_npk=" + key, link);
-            Assert.Contains("IsReturnGeneratedReport:true", (string)Uploaded("PostSavedAudit")[key]["Rules"]);
+            Assert.Contains("IsReturnGeneratedReport:true", (string)Harness.Uploads("PostSavedAudit")[key]["Rules"]);
             Assert.Equal("S", Saved().Status);
-            Harness.TapSummaryButton("Close");
+            Harness.Press("Close");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
         }
     }

@@ -24,15 +24,10 @@ namespace QuaveVan.Tests
         static void Answer(string question, string choice)
         {
             Harness.TapQuestion(question);
-            Harness.TapButton(choice);
+            Harness.Press(choice);
         }
 
-        static void Confirm(string button)
-        {
-            int before = Platform.Dialogs.Count;
-            Harness.Tap(button);
-            Harness.NextDialog(before, "the confirmation").Answer(true);
-        }
+        static void Confirm(string button) => Harness.Answered(() => Harness.Tap(button), what: "the confirmation");
 
         [Fact]
         public void AnswersAreKeptOnTheirQuestionsAndColourTheirSections()
@@ -40,10 +35,7 @@ namespace QuaveVan.Tests
             Harness.OpenSurvey();
             Harness.TapQuestion("Housekeeping");
             Answer("Walkways are clear of obstructions", "Yes");
-            Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("walkway");
-            Harness.Tap("Btn1_PickAPicture");
-            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo picked");
+            Harness.TakePhoto("Btn1", "walkway", pick: true);
             Harness.Tap("BtnFor_DrawDone");
             Harness.Type("EditorFor_Img1Note", "Pallet moved");
             Harness.Tap("BtnFor_Done");
@@ -80,7 +72,7 @@ namespace QuaveVan.Tests
 
             Harness.Tap("BtnFor_GoBack");
             Harness.SurveyShown();
-            if (!Harness.Texts.Contains("Handrails are secure")) Harness.TapQuestion("Housekeeping");
+            Harness.ShowQuestion("Housekeeping", "Handrails are secure");
             Harness.TapQuestion("Handrails are secure");
             Harness.Until(() => Harness.Shown is View.ExistingAction, "the outstanding action");
             Assert.Contains("Repair the loose handrail on the mezzanine stairs", Harness.Texts);
@@ -97,7 +89,7 @@ namespace QuaveVan.Tests
 
             Harness.TapQuestion("Driver name");
             Harness.Type("NotepadFor_TextType", "Sam Driver");
-            Harness.TapButton("Continue");
+            Harness.Press("Continue");
             Harness.Tap("BtnFor_CustomDialog_Save");
             Harness.TapQuestion("Mileage reading");
             Harness.Type("EntrFor_NumericType", "48213");
@@ -107,14 +99,13 @@ namespace QuaveVan.Tests
             Harness.Find<DatePicker>("DPickerForQuestion").Date = new System.DateTime(2024, 3, 5);
             Harness.Tap("BtnFor_CustomDialog_Save");
             Harness.TapQuestion("Risk of the load shifting");
-            Harness.Find<ListView>("listViewFor_Severity").SelectedItem = Harness.Find<ListView>("listViewFor_Severity").ItemsSource.Cast<object>().First();
-            Harness.Find<ListView>("listViewFor_Likelihood").SelectedItem = Harness.Find<ListView>("listViewFor_Likelihood").ItemsSource.Cast<object>().First();
+            Harness.ChooseRow<object>("listViewFor_Severity", _ => true, select: true);
+            Harness.ChooseRow<object>("listViewFor_Likelihood", _ => true, select: true);
             Harness.Tap("BtnFor_RiskContinue");
             Harness.Tap("BtnFor_CustomDialog_Save");
             Harness.TapQuestion("Equipment carried");
-            var equipment = Harness.Find<ListView>("ListviewFor_MultiSelect");
             foreach (var option in new[] { "First aid kit", "Warning triangle" })
-                equipment.SelectedItem = equipment.ItemsSource.Cast<SelectableData<Lweb_audit_setup_lookup>>().First(o => o.Data.caption == option);
+                Harness.ChooseRow<SelectableData<Lweb_audit_setup_lookup>>("ListviewFor_MultiSelect", o => o.Data.caption == option, select: true);
             Harness.Tap("BtnFor_CustomDialog_Save");
 
             Assert.Equal(new[] { "Sam Driver", "48213", "05/03/2024", "Risk Rating [D]", "First aid kit-Warning triangle" },
@@ -125,8 +116,8 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Find<Editor>("EditorFor_AuditNote").IsVisible, "the audit note");
             Harness.Type("EditorFor_AuditNote", "Van parked at bay 3");
             Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("van");
-            Harness.TapButton("Take");
-            Harness.TapButton("CLOSE");
+            Harness.Press("Take");
+            Harness.Press("CLOSE");
             Harness.Until(() => NavParams.AuditNotes == "Van parked at bay 3", "the note kept");
             using (var db = new LocalDB())
                 Assert.True(File.Exists(db.GetSpecificAuditByNpk(3).AuditPhotoPath));
@@ -149,7 +140,7 @@ namespace QuaveVan.Tests
 
             Harness.TapQuestion("Driver name");
             Harness.Type("NotepadFor_TextType", "Sam");
-            Harness.TapButton("Continue");
+            Harness.Press("Continue");
             Confirm("BtnFor_TextClear");
             Harness.Tap("BtnFor_CustomDialog_Save");
             Assert.Equal("Please type Answer and hit save button", Harness.Find<Label>("LblFor_NotifyFor_TextType").Text);
@@ -178,10 +169,7 @@ namespace QuaveVan.Tests
             Harness.OpenSurvey();
             Harness.TapQuestion("Housekeeping");
             Answer("Walkways are clear of obstructions", "Yes");
-            Harness.Tap("Btn3");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("walkway");
-            Harness.Tap("Btn3_TakeAPicture");
-            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            Harness.TakePhoto("Btn3", "walkway");
             Harness.Tap("BtnFor_DrawDone");
             Harness.Tap("BtnFor_Done");
             Harness.Tap("BtnFor_CustomDialog_Save");
@@ -197,7 +185,7 @@ namespace QuaveVan.Tests
             }
             Assert.Equal("", Question(111).CAnswer);
 
-            Harness.TapQuestion("ListViewFor_Audits", "Workplace Safety Inspection");
+            Harness.TapRow("ListViewFor_Audits", "Workplace Safety Inspection");
             Harness.Until(() => Harness.Shown is View.PreAndPostPage, "the pre questions");
             Harness.Tap("BtnFor_AllComplated");
             Harness.SurveyShown();
@@ -242,21 +230,16 @@ namespace QuaveVan.Tests
             Harness.OpenSurvey("Vehicle Check");
             Harness.TapQuestion("Vehicle");
             Answer("Tyres are in good condition", "Yes");
-            Harness.Tap("Btn1");
-            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("tyre");
-            Harness.Tap("Btn1_TakeAPicture");
-            Harness.Until(() => Harness.Find<Xamarin.Forms.View>("SPnlFor_ImageToDraw").IsVisible, "the photo taken");
+            Harness.TakePhoto("Btn1", "tyre");
             Harness.Tap("BtnFor_DrawDone");
             Harness.Tap("BtnFor_Done");
             Harness.Tap("BtnFor_CustomDialog_Save");
             Harness.TapInQuestion("Records", "No");
             Harness.Tap("BtnFor_AuditNoteAndPhoto");
             Harness.Type("EditorFor_AuditNote", "Van 7");
-            Harness.TapButton("CLOSE");
+            Harness.Press("CLOSE");
 
-            int before = Platform.Dialogs.Count;
-            Harness.Tap("BtnFor_AllComplated");
-            Harness.NextDialog(before, "upload now or summary").Answer(true);
+            Harness.UploadNow();
             Assert.Contains("Driver signature", Harness.Texts);
             Harness.Type("EntryFor_padView1", "Sam Driver");
             Harness.Tap("BtnFor_SignatureSave");
@@ -287,18 +270,14 @@ namespace QuaveVan.Tests
             Harness.TapQuestion("Handrails are secure");
             Harness.FollowUpOutstandingActions("Handrail bolted");
             Harness.SurveyShown();
-            if (!Harness.Texts.Contains("Handrails are secure")) Harness.TapQuestion("Housekeeping");
+            Harness.ShowQuestion("Housekeeping", "Handrails are secure");
             Harness.TapInQuestion("Handrails are secure", "OK");
             Harness.TapQuestion("Fire Safety");
             Harness.TapInQuestion("Fire extinguishers are in date", "OK");
             Harness.TapInQuestion("Fire exits are signed and unlocked", "OK");
 
-            int before = Platform.Dialogs.Count;
-            Harness.Tap("BtnFor_AllComplated");
-            Harness.NextDialog(before, "upload now or summary").Answer(true);
-            Harness.Type("EntryFor_padView1", "Alex Auditor");
-            Harness.Find<SignaturePad.Forms.SignaturePadView>("padView1").Points = new[] { new Point(2, 2), new Point(30, 18) };
-            Harness.Tap("BtnFor_SignatureSave");
+            Harness.UploadNow();
+            Harness.Sign("Alex Auditor");
             Harness.Until(() => Harness.Shown is View.PreAndPostPage, "the post questions");
             Assert.Contains("Overall risk rating", Harness.Texts);
             using (var db = new LocalDB())
@@ -313,9 +292,7 @@ namespace QuaveVan.Tests
         public void AllCompletedWithoutAConnectionSavesTheAuditAndOpensTheSummary()
         {
             Harness.OpenSurvey("Vehicle Check");
-            Harness.TapQuestion("Vehicle");
-            Harness.TapInQuestion("Tyres are in good condition", "OK");
-            Harness.TapInQuestion("Records", "No");
+            Harness.AnswerVehicleCheck();
             Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
             Harness.Until(() => !App.IsConnected, "the connection lost");
             Harness.Tap("BtnFor_AllComplated");

@@ -10,10 +10,7 @@ namespace QuaveVan.Tests
         [Fact]
         public async Task SignInThroughUserLoginChecksThePassword()
         {
-            Harness.NewDevice();
-            Harness.BehindActivation();
-            App.IsFreeMode = false;
-            Harness.Start();
+            Harness.StartBehindActivation();
             // The setup download reads the credentials the user typed on the login page.
             Harness.Type("EntryFor_Username", "auditor");
             Harness.Type("EntryFor_Password", "Password1");
