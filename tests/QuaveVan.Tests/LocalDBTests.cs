@@ -41,8 +41,8 @@ namespace QuaveVan.Tests
                 Assert.DoesNotContain(old.npk, left);
                 Assert.Contains(recent.npk, left);
                 Assert.Contains(waiting.npk, left);
-                Assert.Empty(db.GetAllLSaved_Results().Where(r => r.nlink == old.npk));
-                Assert.Empty(db.GetAllLSaved_PrePosts().Where(p => p.nlink == old.npk));
+                Assert.DoesNotContain(db.GetAllLSaved_Results(), r => r.nlink == old.npk);
+                Assert.DoesNotContain(db.GetAllLSaved_PrePosts(), p => p.nlink == old.npk);
             }
         }
 
