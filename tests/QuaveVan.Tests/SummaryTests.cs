@@ -26,7 +26,7 @@ namespace QuaveVan.Tests
         [Fact]
         public void UploadAfterTheSignatureSendsTheAuditAndReturnsToTheAuditList()
         {
-            Harness.ToSummary();
+            Harness.ToSummary(answers: ("Walkways are clear of obstructions", "No"));
             Harness.Tap("BtnFor_Upload");
             Assert.Contains("Auditor signature\nName\nComments", Harness.Texts);
             Harness.Sign("Ann Upload");
@@ -34,7 +34,11 @@ namespace QuaveVan.Tests
 
             Assert.Equal("S", Saved().Status);
             var (key, audit) = Harness.Uploads("PostSavedAudit").Single(a => (string)a.Value["Signature1_Name"] == "Ann Upload");
-            Assert.Equal(new[] { "Yes", "Yes", "Yes", "Yes" }, Harness.Uploads("PostSavedResult").Select(r => r.Value).Where(r => $"{r["nlink"]}" == key).Select(r => (string)r["canswer"]));
+            var results = Harness.Uploads("PostSavedResult").Where(r => $"{r.Value["nlink"]}" == key).ToList();
+            Assert.Equal(new[] { "No", "Yes", "Yes", "Yes" }, results.Select(r => (string)r.Value["canswer"]).OrderBy(a => a));
+            // The corrective action raised on the negative answer goes up with its result.
+            string negative = results.Single(r => (string)r.Value["canswer"] == "No").Key;
+            Assert.Contains(Harness.Uploads("PostSavedAction"), a => $"{a.Value["nLink"]}" == negative && !string.IsNullOrEmpty((string)a.Value["cAction"]));
             Assert.True(Harness.Uploads("ProcessingAudit").ContainsKey(key));
             Assert.True(File.Exists(Path.Combine(Harness.Web.FilesFolder, (string)audit["Signature1"])), "the signature file");
         }
