@@ -50,8 +50,15 @@ namespace Xamarin.Forms.PlatformStandIn
         /// <summary>Raised when the app shows a dialog.</summary>
         public static event Action<Dialog> DialogShown;
 
+        /// <summary>Starts the app's process: the timers of a process started before it end with that process.</summary>
         public static void Init()
         {
+            lock (timers)
+            {
+                foreach (var timer in timers)
+                    timer.Dispose();
+                timers.Clear();
+            }
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -175,10 +182,13 @@ namespace Xamarin.Forms.PlatformStandIn
                 Timer timer = null;
                 timer = new Timer(_ =>
                 {
-                    if (callback())
-                        timer.Change(interval, Timeout.InfiniteTimeSpan);
-                    else
-                        lock (timers)
+                    var again = callback();
+                    lock (timers)
+                        if (!timers.Contains(timer))
+                            return; // its process has ended
+                        else if (again)
+                            timer.Change(interval, Timeout.InfiniteTimeSpan);
+                        else
                         {
                             timers.Remove(timer);
                             timer.Dispose();
