@@ -2065,17 +2065,17 @@ namespace QuaveVan.Common
         public void Delete_LApp_Breif(LApp_Breif _item) { Db.Delete(_item); }
         public void Add_LApp_Brief(LApp_Breif _item) { Db.Insert(_item); }
 
-        public IEnumerable<LAPP_TIER01> GetAll_LAPP_Tier01() { return Db.Table<LAPP_TIER01>().ToList(); }
+        public IEnumerable<LAPP_TIER01> GetAll_LAPP_Tier01() { return GetLocation01List(); }
         public void Delete_LAppTier01(LAPP_TIER01 _item) { Db.Delete(_item); }
         public void Add_LAppTier_01List(List<LAPP_TIER01> _list) { Db.InsertAll(_list, runInTransaction: true); }
 
-        public IEnumerable<LAPP_TIER02> GetAll_LAPP_Tier02() { return Db.Table<LAPP_TIER02>().ToList(); }
+        public IEnumerable<LAPP_TIER02> GetAll_LAPP_Tier02() { return GetLocation02List(); }
         public void Delete_LAppTier02(LAPP_TIER02 _item) { Db.Delete(_item); }
         public void Add_LAppTier_02List(List<LAPP_TIER02> _list) { Db.InsertAll(_list, runInTransaction: true); }
 
-        public IEnumerable<LAPP_TIER03> GetAll_LAPP_Tier03() { return Db.Table<LAPP_TIER03>().ToList(); }
+        public IEnumerable<LAPP_TIER03> GetAll_LAPP_Tier03() { return GetLocation03List(); }
         public void Delete_LAppTier03(LAPP_TIER03 _item) { Db.Delete(_item); }
-        public void Add_LAppTier_03List(List<LAPP_TIER03> _list) { Db.InsertAll(_list, runInTransaction: true); }
+        public void Add_LAppTier_03List(List<LAPP_TIER03> _list) { AddLocation03List(_list); }
 
         public IEnumerable<LApp_Audit> GetAll_LApp_Audit() { return Db.Table<LApp_Audit>().ToList(); }
         public void Delete_LAppAudit(LApp_Audit _item) { Db.Delete(_item); }
@@ -2106,7 +2106,7 @@ namespace QuaveVan.Common
             if (setting != null)
             {
                 setting.SyncTime = DateTime.Now;
-                Db.Update(setting);
+                UpdateAppSetting(setting);
             }
         }
         #endregion

@@ -120,9 +120,11 @@ namespace QuaveVan.View
 
         bool BParsed(string cpassed) => bool.TryParse(cpassed, out bool bParsed) && bParsed;
 
+        StackLayout[] LookupPanels => new[] { SPanelFor_LookupEntry1, SPanelFor_LookupEntry2, SPanelFor_LookupEntry3, SPanelFor_LookupEntry4, SPanelFor_LookupEntry5, SPanelFor_LookupEntry6, SPanelFor_LookupEntry7, SPanelFor_LookupEntry8, SPanelFor_LookupEntry9, SPanelFor_LookupEntry10 };
+
         void HideAswerButtons()
         {
-            foreach (var panel in new[] { SPanelFor_LookupEntry1, SPanelFor_LookupEntry2, SPanelFor_LookupEntry3, SPanelFor_LookupEntry4, SPanelFor_LookupEntry5, SPanelFor_LookupEntry6, SPanelFor_LookupEntry7, SPanelFor_LookupEntry8, SPanelFor_LookupEntry9, SPanelFor_LookupEntry10 })
+            foreach (var panel in LookupPanels)
                 panel.IsVisible = false;
         }
 
@@ -143,7 +145,7 @@ namespace QuaveVan.View
             SPanelFor_CNote.IsVisible = false;
             BtnFor_CustomDialog_Save.IsVisible = false;
 
-            var panels = new[] { SPanelFor_LookupEntry1, SPanelFor_LookupEntry2, SPanelFor_LookupEntry3, SPanelFor_LookupEntry4, SPanelFor_LookupEntry5, SPanelFor_LookupEntry6, SPanelFor_LookupEntry7, SPanelFor_LookupEntry8, SPanelFor_LookupEntry9, SPanelFor_LookupEntry10 };
+            var panels = LookupPanels;
             var entries = new[] { LookupEntry1, LookupEntry2, LookupEntry3, LookupEntry4, LookupEntry5, LookupEntry6, LookupEntry7, LookupEntry8, LookupEntry9, LookupEntry10 };
             var clears = new[] { BtnFor_Clear1, BtnFor_Clear2, BtnFor_Clear3, BtnFor_Clear4, BtnFor_Clear5, BtnFor_Clear6, BtnFor_Clear7, BtnFor_Clear8, BtnFor_Clear9, BtnFor_Clear10 };
             var ons = new[] { s.lmulti1_anson, s.lmulti2_anson, s.lmulti3_anson, s.lmulti4_anson, s.lmulti5_anson, s.lmulti6_anson, s.lmulti7_anson, s.lmulti8_anson, s.lmulti9_anson, s.lmulti10_anson };
