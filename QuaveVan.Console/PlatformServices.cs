@@ -27,9 +27,15 @@ namespace QuaveVan.Console
 
         public bool Exists(string filename) => File.Exists(Full(filename));
 
-        public void WriteText(string ExceptionName, string ExceptionPlace) =>
-            File.AppendAllText(Path.Combine(ErrorFolder, $"Error_{DateTime.Now:yyyyMMdd}.txt"),
-                $"{DateTime.Now:O} {ExceptionPlace}: {ExceptionName}{Environment.NewLine}");
+        static readonly object errorLog = new object();
+
+        // Threads may write at the same moment, and two appends at once keep one line: the log takes one at a time.
+        public void WriteText(string ExceptionName, string ExceptionPlace)
+        {
+            lock (errorLog)
+                File.AppendAllText(Path.Combine(ErrorFolder, $"Error_{DateTime.Now:yyyyMMdd}.txt"),
+                    $"{DateTime.Now:O} {ExceptionPlace}: {ExceptionName}{Environment.NewLine}");
+        }
 
         public string ReadText(string filename) => File.ReadAllText(Full(filename));
 

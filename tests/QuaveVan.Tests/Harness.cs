@@ -93,13 +93,19 @@ namespace QuaveVan.Tests
 
         public static T Find<T>(string name) where T : class => Shown.FindByName<T>(name);
 
-        /// <summary>Waits until the condition holds (the app's handlers run async work), or fails.</summary>
+        /// <summary>
+        /// Waits until the condition holds (the app's handlers run async work), or fails. The app changes its pages on
+        /// other threads, so a condition that throws, having read a page in the middle of a change, is read again.
+        /// </summary>
         public static void Until(Func<bool> condition, string what, int seconds = 20)
         {
             var end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
+            Exception error = null;
+            while (true)
             {
-                if (DateTime.Now > end) throw new Xunit.Sdk.XunitException("Timed out waiting for: " + what);
+                try { if (condition()) return; error = null; }
+                catch (Exception e) { error = e; }
+                if (DateTime.Now > end) throw new Xunit.Sdk.XunitException("Timed out waiting for: " + what, error);
                 Thread.Sleep(50);
             }
         }
