@@ -131,6 +131,8 @@ namespace QuaveVan.Common
 
                         foreach (var item in ResultItems)
                         {
+                            ListOfSavedResultNlink.Clear();
+
                             item.Status = "N";
                             ctx.UpdateSavedAudit(item);
 
@@ -215,6 +217,7 @@ namespace QuaveVan.Common
                                 catch (Exception ex)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Unsuccess!..", $"Uploading Pre or Post questions returned fail here is the detail" + ex.Message, "OK");
+                                    return "false";
                                 }
 
                                 //then reorder the save audit result || Work area Start
@@ -484,6 +487,7 @@ namespace QuaveVan.Common
                                             if (P2 == 1)
                                             {
                                                 await Application.Current.MainPage.DisplayAlert("Fail!...", $"While Uploading Saved_Action Error occured and Description of error is:{_Exp1.Message}", "OK");
+                                                return "false";
                                             }
 
                                             //ends of saved_actions
@@ -823,7 +827,7 @@ namespace QuaveVan.Common
 
                 using (var httpClient = new HttpClient())
                 {
-                    var httpResult = await httpClient.PostAsync($"{App.WebServiceUrl}/Post", content).ConfigureAwait(false);
+                    var httpResult = await httpClient.PostAsync($"{App.WebServiceUrl}/Post", content);
 
                     Status = httpResult.StatusCode.ToString() != "OK" ? "Fail" : "Success";
                 }
