@@ -21,7 +21,7 @@ namespace QuaveVan.Common
 
             try
             {
-                string tempPassword = string.Format("*{0}", Encrypt(Password.TrimEnd()));
+                string tempPassword = Uri.EscapeDataString(string.Format("*{0}", Encrypt(Password.TrimEnd())));
 
                 var client = new HttpClient();
 
@@ -52,7 +52,7 @@ namespace QuaveVan.Common
                         {
 
                             errorMessage = new LUser { Name = "Error", subtitle = "GetELNEBEXAuditLocations" };
-                            string getELNEBEXLocationResponse = await client.GetStringAsync(App.WebServiceUrl + "GetELNEBEXAuditLocations?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                            string getELNEBEXLocationResponse = await client.GetStringAsync(App.WebServiceUrl + "GetELNEBEXAuditLocations?UserID=" + userResponse.id + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
                             List<ELNEBEXAuditLocation> locationResponse = JsonConvert.DeserializeObject<List<ELNEBEXAuditLocation>>(getELNEBEXLocationResponse);
                             if (locationResponse.Count > 0)
@@ -66,7 +66,7 @@ namespace QuaveVan.Common
 
 
                         errorMessage = new LUser { Name = "Error", subtitle = "GetAuditEventList" };
-                        string getEventResponse = await client.GetStringAsync(App.WebServiceUrl + "GetUserEvents?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                        string getEventResponse = await client.GetStringAsync(App.WebServiceUrl + "GetUserEvents?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
                         List<AuditEvent> eventResponse = JsonConvert.DeserializeObject<List<AuditEvent>>(getEventResponse);
 
@@ -267,6 +267,7 @@ namespace QuaveVan.Common
                                     if (loc2Model != null)
                                     {
                                         loc2Model.OriginNpk = Sitem004.OriginNpk;
+                                        loc2Model.NLINK = Sitem004.NLINK;
                                         loc2Model.FIELD01 = Sitem004.FIELD01;
                                         loc2Model.FIELD02 = Sitem004.FIELD02;
                                         loc2Model.IsImageVisible = Sitem004.IsImageVisible;
@@ -308,6 +309,7 @@ namespace QuaveVan.Common
                                     if (loc3Model != null)
                                     {
                                         loc3Model.OriginNpk = Sitem005.OriginNpk;
+                                        loc3Model.NLINK = Sitem005.NLINK;
                                         loc3Model.FIELD01 = Sitem005.FIELD01;
                                         loc3Model.FIELD02 = Sitem005.FIELD02;
                                         loc3Model.IsImageVisible = Sitem005.IsImageVisible;
@@ -1249,6 +1251,12 @@ namespace QuaveVan.Common
                         if (GetSurveyActionTypes_V2.Count() > 0)
                         {
                             errorMessage = null;
+
+                            if (date != new DateTime(1900, 01, 01))
+                            {
+                                GetSurvey_Action_Types_V2 = await client.GetStringAsync(App.WebServiceUrl + "GetSurvey_Action_Types_V2?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                                GetSurveyActionTypes_V2 = JsonConvert.DeserializeObject<List<LSURVEY_ACTION_TYPES_V2>>(GetSurvey_Action_Types_V2);
+                            }
 
                             _localDb.DeleteAllSurvey_Action_Types2();
 
