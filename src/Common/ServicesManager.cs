@@ -129,7 +129,7 @@ namespace QuaveVan.Common
                 LUser Client = new LUser();
                 HttpClient httpClient = new HttpClient();
                 UserWithError = new LUser { Name = "Error", subtitle = "GetExisting_Actions" };
-                string EncryptedPassword = "*" + Encrypt(_Password.TrimEnd());
+                string EncryptedPassword = Uri.EscapeDataString("*" + Encrypt(_Password.TrimEnd()));
                 var responseMessage = await httpClient.GetStringAsync(App.WebServiceUrl + @"Login?Username=" + _UserName.Trim() + "&Password=" + EncryptedPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));//1900-01-01 00:00:00.000
 
                 Client = JsonConvert.DeserializeObject<LUser>(responseMessage);
@@ -177,7 +177,7 @@ namespace QuaveVan.Common
             //Get the webservice context
             LUser Client = new LUser();
             HttpClient httpClient = new HttpClient();
-            string EncryptedPassword = "*" + Encrypt(Password.TrimEnd());
+            string EncryptedPassword = Uri.EscapeDataString("*" + Encrypt(Password.TrimEnd()));
             try
             {
                 var responseMessage = await httpClient.GetStringAsync(App.WebServiceUrl + @"Login?Username=" + UName.Trim() + "&Password=" + EncryptedPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));//1900-01-01 00:00:00.000

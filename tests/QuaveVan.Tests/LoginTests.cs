@@ -132,6 +132,10 @@ namespace QuaveVan.Tests
             using (var db = new LocalDB()) Assert.Equal("audits", db.GetSycronDetail().UserName);
         }
 
+        // A password whose encoding holds "+" and "/" goes escaped in the query, so the service reads it back whole.
+        [Fact]
+        public void APasswordWhoseEncodingHoldsAPlusSignsIn() => Harness.SignIn("inspector", "Welcome1");
+
         // J3 and background: the user's rules are applied at sign-in; the AUTOLOGOUT countdown returns to the login page.
         [Fact]
         public void AutoLogOutRuleReturnsToTheLoginPage()
