@@ -121,7 +121,7 @@ namespace QuaveVan
             var SenderLabel = sender as Label;
 
             // A blank FIELD02 stops navigation here, so NavParams keeps whatever it held before.
-            if (string.IsNullOrWhiteSpace((SenderLabel!.BindingContext as LAPP_TIER02)!.FIELD02.TrimEnd()))
+            if (string.IsNullOrWhiteSpace((SenderLabel!.BindingContext as LAPP_TIER02)!.FIELD02?.TrimEnd()))
                 await DisplayAlert("", "Couldn't collect Tier2's FIELD02", "OK");
             else
             {
