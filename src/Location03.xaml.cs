@@ -81,12 +81,13 @@ namespace QuaveVan
             listView.ItemsSource = null;
             using (var lite = new LocalDB())
             {
-                // The filter runs on the whole tier 3 table and not only on the children of
-                // NavParams.Ltier02, so results can include items outside the chosen second level.
+                // The filter runs on the whole tier 3 table, so its results are narrowed to the
+                // children of NavParams.Ltier02 before they are shown.
                 var Tier03Lst = lite.GetFilteredTier03List(e.NewTextValue);
                 if (Tier03Lst != null)
                 {
-                    listView.ItemsSource = Tier03Lst.ToList();
+                    var childNpks = lite.GetLocation03List(NavParams.Ltier02).Select(p => p.NPK).ToList();
+                    listView.ItemsSource = Tier03Lst.Where(p => childNpks.Contains(p.NPK)).ToList();
                 }
             }
         }
@@ -204,7 +205,7 @@ namespace QuaveVan
             // The label's binding context is expected to be a LAPP_TIER03; a blank or
             // whitespace-only FIELD02 stops here with an alert, so the audit page never opens
             // without a tier 3 caption.
-            if (string.IsNullOrWhiteSpace((tappedLabel.BindingContext as LAPP_TIER03).FIELD02.TrimEnd()))
+            if (string.IsNullOrWhiteSpace((tappedLabel.BindingContext as LAPP_TIER03).FIELD02?.TrimEnd()))
             {
                 await DisplayAlert("", "Couldn't collect Tier3's FIELD02", "OK");
                 return;

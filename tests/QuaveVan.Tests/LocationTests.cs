@@ -27,6 +27,12 @@ namespace QuaveVan.Tests
             TapRow("listView", "Warehouse");
             Until(() => Shown is Location03, "tier 3");
             Assert.Contains("Select Area", Texts);
+            // The search keeps to the areas of the chosen department.
+            using (var db = new LocalDB())
+                db.AddAppTier3(new LAPP_TIER03 { NPK = 33, OriginNpk = 33, NLINK = 22, FIELD02 = "Paint Bay" });
+            Search("bay");
+            Assert.Equal(new[] { "Loading Bay >" }, Rows("listView"));
+            Search("");
             TapRow("listView", "Racking Aisles");
             Until(() => Shown is View.AuditPage, "the audits of the location");
             Assert.Equal((3, 32, "Racking Aisles"), (NavParams.LocationLevel, NavParams.LocationNPK.Value, Find<Xamarin.Forms.Label>("LblFor_Title").Text));
