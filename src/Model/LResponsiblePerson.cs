@@ -43,7 +43,7 @@ namespace QuaveVan.Model
                 Name = this.Name,
                 Role = this.Role,
                 IsSelected = this.IsSelected,
-                EMail = ""
+                EMail = this.EMail
             };
             return cln;
         }
