@@ -12,17 +12,17 @@ namespace QuaveVan.Model
         private readonly TimeSpan _timeSpan;
         private readonly Action _callback;
         /// <summary>
-        /// Static, so every instance shares one token source; constructing a new timer replaces the
-        /// source an earlier timer would cancel through Stop.
+        /// Per instance, so each timer holds its own token source and constructing another timer
+        /// leaves the source this timer cancels through Stop in place.
         /// </summary>
-        private static CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource;
 
         public LogOutTimer(TimeSpan timeSpan, Action callback)
         {
             _timeSpan = timeSpan;
             _callback = callback;
-            // Creating a timer replaces the shared source, so Stop on any instance cancels only
-            // the timer started after this point.
+            // Each timer owns its source, so Stop on this instance cancels only this timer's
+            // running callback.
             _cancellationTokenSource = new CancellationTokenSource();
         }
 
