@@ -83,7 +83,7 @@ namespace QuaveVan.View
                                     else if (SelectedActionDetails.DefaultNType_id <= 0 && PageVm.BtnTitleForActionBy != "Lookup")
                                     {
                                         SelectedActionDetails.ActionBy = PageVm.BtnTitleForActionBy;
-                                        SelectedActionDetails.nType_id = SelectedActionDetails.nType_id;
+                                        SelectedActionDetails.nType_id = SelectedActionBy != null ? (SelectedActionBy.OriginNPK > 0 ? SelectedActionBy.OriginNPK : 0) : SelectedActionDetails.nType_id;
                                     }
                                     else
                                     {
@@ -118,11 +118,13 @@ namespace QuaveVan.View
                                     else if (SelectedActionDetails.DefaultNtimebase <= 0 && PageVm.BtnTitleForDueDate != "Pick the date")
                                     {
                                         // If the user's due-date choice has no time base, the
-                                        // existing cDueDate is kept. Otherwise the picked
+                                        // picked date is stored as given. Otherwise the picked
                                         // frequency and time base are copied onto the action.
                                         if (SelectedDueDate.NTIMEBASE <= 0)
                                         {
-                                            SelectedActionDetails.cDueDate = SelectedActionDetails.cDueDate;
+                                            SelectedActionDetails.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                            SelectedActionDetails.nTimeBase = 0;
+                                            SelectedActionDetails.cDueDate = DateTime.ParseExact(SelectedActionDetails.ChoosenDueDate, "dd/MM/yyyy", null);
                                         }
                                         else
                                         {
@@ -220,9 +222,8 @@ namespace QuaveVan.View
 
                                             // For each new entry, a stored entry with the same
                                             // slot tag is replaced as text, in place. If that slot
-                                            // is empty, the whole new list is appended to the
-                                            // stored list. The same new entries can then be
-                                            // appended again for each slot that is missing.
+                                            // is empty, the new entry is appended to the stored
+                                            // list.
                                             foreach (var item in str1)
                                             {
                                                 if (item.StartsWith("{-1-}"))
@@ -237,8 +238,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -251,8 +252,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -265,8 +266,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto + "|" + item;
                                                     }
                                                 }
                                             }
@@ -309,8 +310,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-2-}"))
@@ -323,8 +324,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-3-}"))
@@ -337,8 +338,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                 }
@@ -381,8 +382,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-2-}"))
@@ -395,8 +396,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-3-}"))
@@ -409,8 +410,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                 }
@@ -643,8 +644,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        Insert.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        Insert.CPhoto = Insert.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -657,8 +658,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        Insert.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        Insert.CPhoto = Insert.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -671,8 +672,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        Insert.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        Insert.CPhoto = Insert.CPhoto + "|" + item;
                                                     }
                                                 }
                                             }
@@ -713,8 +714,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            Insert.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            Insert.PhotoNames = Insert.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-2-}"))
@@ -727,8 +728,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            Insert.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            Insert.PhotoNames = Insert.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-3-}"))
@@ -741,8 +742,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            Insert.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            Insert.PhotoNames = Insert.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                 }
@@ -785,8 +786,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            Insert.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            Insert.PhotoNotes = Insert.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-2-}"))
@@ -799,8 +800,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            Insert.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            Insert.PhotoNotes = Insert.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-3-}"))
@@ -813,8 +814,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            Insert.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            Insert.PhotoNotes = Insert.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                 }
@@ -905,7 +906,7 @@ namespace QuaveVan.View
                                     else if (SelectedActionDetails.DefaultNType_id <= 0 && PageVm.BtnTitleForActionBy != "Lookup")
                                     {
                                         SelectedActionDetails.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
-                                        SelectedActionDetails.nType_id = SelectedActionDetails.nType_id;
+                                        SelectedActionDetails.nType_id = SelectedActionBy != null ? (SelectedActionBy.OriginNPK > 0 ? SelectedActionBy.OriginNPK : 0) : SelectedActionDetails.nType_id;
                                     }
                                     else
                                     {
@@ -1020,8 +1021,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1034,8 +1035,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1048,8 +1049,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        SelectedActionDetails.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        SelectedActionDetails.CPhoto = SelectedActionDetails.CPhoto + "|" + item;
                                                     }
                                                 }
                                             }
@@ -1090,8 +1091,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-2-}"))
@@ -1104,8 +1105,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-3-}"))
@@ -1118,8 +1119,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_names_new);
-                                                            SelectedActionDetails.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNames = SelectedActionDetails.PhotoNames + "|" + item;
                                                         }
                                                     }
                                                 }
@@ -1162,8 +1163,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-2-}"))
@@ -1176,8 +1177,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                     else if (item.StartsWith("{-3-}"))
@@ -1190,8 +1191,8 @@ namespace QuaveVan.View
                                                         }
                                                         else
                                                         {
-                                                            CPrev_new.AddRange(str1_note_new);
-                                                            SelectedActionDetails.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                            CPrev_new.Add(item);
+                                                            SelectedActionDetails.PhotoNotes = SelectedActionDetails.PhotoNotes + "|" + item;
                                                         }
                                                     }
                                                 }
@@ -1396,8 +1397,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        ic.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.CPhoto = ic.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1410,8 +1411,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        ic.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.CPhoto = ic.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1424,8 +1425,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_new);
-                                                        ic.CPhoto = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.CPhoto = ic.CPhoto + "|" + item;
                                                     }
                                                 }
                                             }
@@ -1467,8 +1468,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_names_new);
-                                                        ic.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.PhotoNames = ic.PhotoNames + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1481,8 +1482,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_names_new);
-                                                        ic.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.PhotoNames = ic.PhotoNames + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1495,8 +1496,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_names_new);
-                                                        ic.PhotoNames = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.PhotoNames = ic.PhotoNames + "|" + item;
                                                     }
                                                 }
                                             }
@@ -1539,8 +1540,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_note_new);
-                                                        ic.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.PhotoNotes = ic.PhotoNotes + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1553,8 +1554,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_note_new);
-                                                        ic.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.PhotoNotes = ic.PhotoNotes + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1567,8 +1568,8 @@ namespace QuaveVan.View
                                                     }
                                                     else
                                                     {
-                                                        CPrev_new.AddRange(str1_note_new);
-                                                        ic.PhotoNotes = string.Join("|", CPrev_new.ToArray());
+                                                        CPrev_new.Add(item);
+                                                        ic.PhotoNotes = ic.PhotoNotes + "|" + item;
                                                     }
                                                 }
                                             }
