@@ -404,6 +404,9 @@ namespace QuaveVan.View
             catch (Exception e)
             {
                 string errorMessage = e.Message;
+                BaseVm.IsBusy = false;
+                DialogHelper.HideLoading();
+                DisplayAlert("Error", errorMessage, "OK");
             }
         }
 
