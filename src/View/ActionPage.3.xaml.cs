@@ -552,7 +552,7 @@ namespace QuaveVan.View
 
 						// This happens before the existence check, so the list points at the new
 						// path even if the file is not found.
-						_photoPaths = UpdatePhotoField(_photoPath, _num, _photoPaths);
+						_photoPaths = UpdatePhotoField(_photoPath, _num, (!string.IsNullOrWhiteSpace(_photoPaths) ? _photoPaths : ((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged)?.CPhoto ?? "")));
 
 						if (Fio.Exists(_photoPath))
 						{
@@ -902,8 +902,8 @@ namespace QuaveVan.View
 						}
 						else
 						{
-							existPhotoNotes.AddRange(newPhotoNotes);
-							_photoNotes = string.Join("|", existPhotoNotes);
+							existPhotoNotes.Add(np);
+							_photoNotes = _photoNotes + "|" + np;
 						}
 					}
 					else if (np.StartsWith("{-2-}"))
@@ -915,8 +915,8 @@ namespace QuaveVan.View
 						}
 						else
 						{
-							existPhotoNotes.AddRange(newPhotoNotes);
-							_photoNotes = string.Join("|", existPhotoNotes);
+							existPhotoNotes.Add(np);
+							_photoNotes = _photoNotes + "|" + np;
 						}
 					}
 					else if (np.StartsWith("{-3-}"))
@@ -928,8 +928,8 @@ namespace QuaveVan.View
 						}
 						else
 						{
-							existPhotoNotes.AddRange(newPhotoNotes);
-							_photoNotes = string.Join("|", existPhotoNotes);
+							existPhotoNotes.Add(np);
+							_photoNotes = _photoNotes + "|" + np;
 						}
 					}
 				}
