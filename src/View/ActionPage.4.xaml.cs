@@ -165,10 +165,9 @@ namespace QuaveVan.View
 
                         }
                     }
-                    // This only runs when the first entry of _photoPaths is non-blank. If the
-                    // string starts with an empty entry, for example after slot 1 was cleared
-                    // earlier, the slot's path is left in _photoPaths.
-                    if (!string.IsNullOrWhiteSpace(pics[0]))
+                    // This runs whenever _photoPaths is non-blank, so the slot's path is removed
+                    // even when the string starts with an empty entry.
+                    if (!string.IsNullOrWhiteSpace(_photoPaths))
                     {
                         string pic1 = pics.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                         if (!string.IsNullOrEmpty(pic1))
@@ -246,9 +245,8 @@ namespace QuaveVan.View
 
                         }
                     }
-                    // The same pics[0] condition applies here as for slot 1. A blank first entry
-                    // leaves the slot 2 path in _photoPaths.
-                    if (!string.IsNullOrWhiteSpace(pics[0]))
+                    // The same _photoPaths condition applies here as for slot 1.
+                    if (!string.IsNullOrWhiteSpace(_photoPaths))
                     {
                         string pic2 = pics.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
                         if (!string.IsNullOrEmpty(pic2))
@@ -324,9 +322,8 @@ namespace QuaveVan.View
 
                         }
                     }
-                    // The same pics[0] condition applies here as for slot 1. A blank first entry
-                    // leaves the slot 3 path in _photoPaths.
-                    if (!string.IsNullOrWhiteSpace(pics[0]))
+                    // The same _photoPaths condition applies here as for slot 1.
+                    if (!string.IsNullOrWhiteSpace(_photoPaths))
                     {
                         string pic3 = pics.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
                         if (!string.IsNullOrEmpty(pic3))
