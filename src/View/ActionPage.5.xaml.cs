@@ -83,6 +83,7 @@ namespace QuaveVan.View
                                 break;
                             case Device.Android:
                             case "Windows":
+                            case Device.UWP:
                                 ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                 ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                 Img1.Source = ImageSource.FromFile(file.Path);
@@ -129,6 +130,7 @@ namespace QuaveVan.View
                                 break;
                             case Device.Android:
                             case "Windows":
+                            case Device.UWP:
                                 ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                 ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                 Img2.Source = ImageSource.FromFile(file.Path);
@@ -170,6 +172,7 @@ namespace QuaveVan.View
                                 break;
                             case Device.Android:
                             case "Windows":
+                            case Device.UWP:
                                 ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                 ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                 Img3.Source = ImageSource.FromFile(file.Path);
@@ -234,6 +237,7 @@ namespace QuaveVan.View
                         file.Dispose();
                         break;
                     case "Windows":
+                    case Device.UWP:
                         file.Dispose();
                         break;
                     case Device.iOS: break;
@@ -321,6 +325,7 @@ namespace QuaveVan.View
 
                     case Device.Android:
                     case "Windows":
+                    case Device.UWP:
                         ImgToZoom.Source = ImageSource.FromFile(file.Path);
                         ImgToDraw.Source = ImageSource.FromFile(file.Path);
 
@@ -453,6 +458,7 @@ namespace QuaveVan.View
                         file.Dispose();
                         break;
                     case "Windows":
+                    case Device.UWP:
                         file.Dispose();
                         break;
                     case Device.iOS: break;
