@@ -140,10 +140,10 @@ namespace QuaveVan.View
                                     }
                                 }
 
-                                // The parent level-1 row gets App.Color002 while any survey level
-                                // still links to it, and "#949494" once none do.
+                                // The parent level-1 row gets App.Color002 while any level-2 question
+                                // of its group still carries App.Color001, and "#949494" once none do.
                                 var SL1_Obj = ctx.GetSurvey_Level1ByOriginNPK(SL2_Obj.NLINK);
-                                if (ctx.GetAllSurvey_Levels().Where(p => p.NLINK == SL1_Obj.NPK).Select(p => p).ToList().Count > 0)
+                                if (ctx.GetAllSurvey_Level2ByNpk(SL2_Obj.AuditNpk, SL1_Obj.OriginNPK).Where(p => p.CColor == App.Color001).Select(p => p).ToList().Count > 0)
                                 {
                                     SL1_Obj.CColor = App.Color002;
                                 }
