@@ -603,7 +603,15 @@ namespace QuaveVan.View
 
         public async void BtnFor_CustomDialog_Save_Clicked(object sender, EventArgs e)
         {
-            await InsertOrUpdate();
+            try
+            {
+                await InsertOrUpdate();
+            }
+            catch (Exception ex)
+            {
+                // A failed save keeps the dialog open and is shown to the user.
+                await DisplayAlert("Error", ex.Message, "OK");
+            }
             // Busy is reset after the save attempt completes, whatever its outcome.
             BaseVm.IsBusy = false;
         }

@@ -107,9 +107,8 @@ namespace QuaveVan.View
                     //Check for Audits
                     if (_laudit != null)
                     {
-                        // lCompleteAction is read with .Value, so a null flag on the stored audit
-                        // throws here. Nothing in this constructor catches it.
-                        PageVm.IsCompleteOnSiteOn = _laudit.lCompleteAction.Value;
+                        // A null lCompleteAction on the stored audit reads as false.
+                        PageVm.IsCompleteOnSiteOn = _laudit.lCompleteAction.GetValueOrDefault();
                      
                         EntryFor_CNote.BackgroundColor = Color.FromHex("#FFFFFF");
                         BtnFor_ActionCompleteOnSiteNo.BackgroundColor = Color.FromHex("#00BFFF");
@@ -126,7 +125,7 @@ namespace QuaveVan.View
                         //Check for BA/Common Areas
                         var _lba = db.GetAllLBAList().Where(p => p.OriginNPK == NavParams.AuditNpk).FirstOrDefault();
                         if (_lba != null)
-                        { PageVm.IsCompleteOnSiteOn = _lba.lCompleteAction.Value; }
+                        { PageVm.IsCompleteOnSiteOn = _lba.lCompleteAction.GetValueOrDefault(); }
                     }
                 }
             }
@@ -228,7 +227,7 @@ namespace QuaveVan.View
                 //Check for Audits
                 if (_laudit != null)
                 {
-                    PageVm.IsCompleteOnSiteOn = _laudit.lCompleteAction.Value;
+                    PageVm.IsCompleteOnSiteOn = _laudit.lCompleteAction.GetValueOrDefault();
 
                     EntryFor_CNote.BackgroundColor = Color.FromHex("#FFFFFF");
                     BtnFor_ActionCompleteOnSiteNo.BackgroundColor = Color.FromHex("#00BFFF");
@@ -485,10 +484,11 @@ namespace QuaveVan.View
             }
             catch (Exception)
             {
-                // Any failure during the save is swallowed. Only the loading and busy indicators
-                // are reset, and the caller is not told.
+                // Any failure during the save resets the loading and busy indicators and is then
+                // passed on to the caller.
                 DialogHelper.HideLoading();
                 BaseVm.IsBusy = false;
+                throw;
             }
         }
 
