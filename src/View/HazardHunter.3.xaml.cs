@@ -69,8 +69,7 @@ namespace QuaveVan.View
 
 
                 // Only entries starting with a slot tag are handled. Untagged pieces of the
-                // incoming string are ignored here, but they can still be appended through the
-                // else branches below.
+                // incoming string are ignored here.
                 foreach (string _item in _pictureNotes)
                 {
                     if (_item.StartsWith("{-1-}"))
@@ -80,17 +79,17 @@ namespace QuaveVan.View
                         string _pic_1_txt = LstPcNte.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                         if (!string.IsNullOrWhiteSpace(_pic_1_txt))
                         {
-                            // string.Replace swaps every occurrence of the old text, not just the
-                            // tagged slot. For example, with "{-1-}a|{-2-}b" and incoming
+                            // Only the tagged entry for this slot is swapped in the list, which is
+                            // then rejoined. For example, with "{-1-}a|{-2-}b" and incoming
                             // "{-1-}x", the result is "{-1-}x|{-2-}b".
-                            _photoNotes = _photoNotes.Replace(_pic_1_txt, _item);
+                            LstPcNte[LstPcNte.IndexOf(_pic_1_txt)] = _item;
+                            _photoNotes = string.Join("|", LstPcNte.ToArray());
                         }
                         else
                         {
-                            // No stored note exists for this slot, so the whole incoming list is
-                            // appended, including entries for other slots. The rejoined string can
-                            // then hold more than one entry per tag.
-                            LstPcNte.AddRange(LstPictureNoteFrom_Web);
+                            // No stored note exists for this slot, so only the incoming entry is
+                            // appended and the list is rejoined.
+                            LstPcNte.Add(_item);
                             _photoNotes = string.Join("|", LstPcNte.ToArray());
                         }
                     }
@@ -99,11 +98,12 @@ namespace QuaveVan.View
                         string _pic_2_txt = LstPcNte.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
                         if (!string.IsNullOrWhiteSpace(_pic_2_txt))
                         {
-                            _photoNotes = _photoNotes.Replace(_pic_2_txt, _item);
+                            LstPcNte[LstPcNte.IndexOf(_pic_2_txt)] = _item;
+                            _photoNotes = string.Join("|", LstPcNte.ToArray());
                         }
                         else
                         {
-                            LstPcNte.AddRange(LstPictureNoteFrom_Web);
+                            LstPcNte.Add(_item);
                             _photoNotes = string.Join("|", LstPcNte.ToArray());
                         }
                     }
@@ -112,11 +112,12 @@ namespace QuaveVan.View
                         string _pic_3_txt = LstPcNte.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
                         if (!string.IsNullOrWhiteSpace(_pic_3_txt))
                         {
-                            _photoNotes = _photoNotes.Replace(_pic_3_txt, _item);
+                            LstPcNte[LstPcNte.IndexOf(_pic_3_txt)] = _item;
+                            _photoNotes = string.Join("|", LstPcNte.ToArray());
                         }
                         else
                         {
-                            LstPcNte.AddRange(LstPictureNoteFrom_Web);
+                            LstPcNte.Add(_item);
                             _photoNotes = string.Join("|", LstPcNte.ToArray());
                         }
                     }
@@ -657,10 +658,9 @@ namespace QuaveVan.View
                     }
                     else
                     {
-                        ClearForm();
-                        // Thread.Sleep blocks the calling thread, here the UI thread, for five
-                        // seconds after the form is cleared.
-                        Thread.Sleep(5000);
+                        // The handler waits five seconds without blocking the UI thread, and the
+                        // entered data is kept so the missing fields can be filled in.
+                        await Task.Delay(5000);
 
 
                     }
@@ -885,6 +885,7 @@ namespace QuaveVan.View
         {
 
             BtnFor_Focus.Text = DefFocus;
+            Selected_SL1 = new SSurvey_LevelMerged();
 
             BtnFor_Responsible.Text = DefResponsible;
 
