@@ -98,7 +98,7 @@ namespace QuaveVan.View
             {
                 luser = mpnDB.GetUser();
                 var Lau = mpnDB.GetAllAuditList().Where(p => p.OriginNpk == NavParams.AuditNpk).FirstOrDefault();
-                if (Lau != null)
+                if (Lau != null && Lau.lCompleteAction.HasValue)
                 {
                     // The action-complete checkbox is shown only when the stored audit matching
                     // AuditNpk has lCompleteAction set; otherwise it keeps its markup default.
