@@ -351,8 +351,8 @@ namespace QuaveVan.View
             }
             catch (Exception e) {
                 // This runs after ConfigureAwait(false) when the post itself fails, so the alert
-                // can be raised off the UI thread.
-                await DisplayAlert("Signature upload has fail", "Error detail is :" + e.Message.ToString(), "OK");
+                // is sent to the UI thread.
+                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Signature upload has fail", "Error detail is :" + e.Message.ToString(), "OK"));
                 Status = "Fail"; 
             }
             return Status;
