@@ -79,6 +79,8 @@ namespace QuaveVan.View
 
                         foreach (var item in SavedAudits)
                         {
+                            ListOfSavedResultNlink.Clear();
+
                             if (item.isAuditPhotoOn && !String.IsNullOrWhiteSpace(item.AuditPhotoPath))
                             {
                                 // The server record carries only the file name. The photo file
@@ -742,6 +744,7 @@ namespace QuaveVan.View
                         NavParams.AuditNotes = "";
                         NavParams.IsQRPerson = false;
                         NavParams.SelectedEventID = -1;
+                        DialogHelper.HideLoading();
                         Application.Current.MainPage = new LoginPage();
                         return;
                     }
