@@ -27,7 +27,7 @@ namespace QuaveVan.View
 				}
 				if (!string.IsNullOrEmpty(EntryFor_Username.Text))
 				{
-					if (await AdminAccessProcess().ConfigureAwait(false))
+					if (await AdminAccessProcess())
 					{
 						return;
 					}
@@ -72,10 +72,13 @@ namespace QuaveVan.View
 						BaseVm.IsFreeMode = true;
 						EntryFor_Username.Text = "audits";
 						EntryFor_Password.Text = "audits";
+						if (luser != null)
+						{
 						luser.IsGuest = true;
 						using(var ctx=new LocalDB())
 						{
 						ctx.UpdateUser(luser);
+						}
 						}
 				}
 
@@ -399,6 +402,8 @@ namespace QuaveVan.View
 					{
 						objFO.WriteText(ex.Message, "LoginPage/ImgFor_Login_Clicked");
 					}
+					DialogHelper.HideLoading();
+					ImgFor_Login.IsEnabled = true;
 
 				}
 
@@ -451,10 +456,13 @@ namespace QuaveVan.View
 					BaseVm.IsFreeMode = true;
 					EntryFor_Username.Text = "audits";
 					EntryFor_Password.Text = "audits";
-					luser.IsGuest = true;
-					using (var ctx = new LocalDB())
+					if (luser != null)
 					{
-						ctx.UpdateUser(luser);
+						luser.IsGuest = true;
+						using (var ctx = new LocalDB())
+						{
+							ctx.UpdateUser(luser);
+						}
 					}
 				}
 
