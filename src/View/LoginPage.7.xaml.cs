@@ -149,7 +149,7 @@ if (_TappedKey == "Error Message")
                 using (FileHelper _file = new FileHelper())
                 using (LocalDB _localDB = new LocalDB())
 
-                    _file.WriteText(" Attantion of Admin.... The App Name: " + App.AppTitle + ", User Name: " + _localDB.GetUser().Name + " The sync button was clicked..", "QuaveVan/LoginPage/Tapped_Handler() 'Sync' was clicked..");
+                    _file.WriteText(" Attantion of Admin.... The App Name: " + App.AppTitle + ", User Name: " + _localDB.GetUser()?.Name + " The sync button was clicked..", "QuaveVan/LoginPage/Tapped_Handler() 'Sync' was clicked..");
 
 
 
@@ -206,7 +206,7 @@ if (_TappedKey == "Error Message")
                 using (FileHelper _file = new FileHelper())
                 using (LocalDB _localDB = new LocalDB())
 
-                    _file.WriteText(" Attantion of Admin.... The App Name: " + App.AppTitle + ", User Name: " + _localDB.GetUser().Name + " The login button was clicked..", "QuaveVan/LoginPage/Tapped_Handler() 'Login' was clicked..");
+                    _file.WriteText(" Attantion of Admin.... The App Name: " + App.AppTitle + ", User Name: " + _localDB.GetUser()?.Name + " The login button was clicked..", "QuaveVan/LoginPage/Tapped_Handler() 'Login' was clicked..");
 
                 DialogHelper.ShowLoading("", "Logging in to system..");
                 await System.Threading.Tasks.Task.Delay(2000);
