@@ -195,7 +195,7 @@ namespace QuaveVan.View
             {
                 // Matching is a case-insensitive prefix match against the trimmed caption, limited
                 // to the current question's lookups.
-                var lookups = db.GetAllPrePostLookup().Where(p => p.question_link == SelectedObj.OriginNpk && p.caption.Trim().StartsWith(searchText, StringComparison.CurrentCultureIgnoreCase)).OrderBy(p => p.caption).ToList();
+                var lookups = db.GetAllPrePostLookup().Where(p => p.question_link == SelectedObj.OriginNpk && p.caption != null && p.caption.Trim().StartsWith(searchText, StringComparison.CurrentCultureIgnoreCase)).OrderBy(p => p.caption).ToList();
                 if (lookups != null)
                     listViewFor_Lookup.ItemsSource = lookups.ToList();
             }
@@ -304,7 +304,7 @@ namespace QuaveVan.View
                                     // For type 7, the stored answer is PhotoNames from index 5
                                     // onward, then "|", then PhotoNotes. For example, PhotoNames
                                     // "abcdeX1" with note "ok" gives "X1|ok".
-                                    if (item.PhotoNames != null && item.PhotoNames != string.Empty && item.PhotoNames.Length >= 4)
+                                    if (item.PhotoNames != null && item.PhotoNames != string.Empty && item.PhotoNames.Length >= 5)
                                         item.CAnswer = $"{item.PhotoNames.Substring(5)}|{item.PhotoNotes}";
                                     break;
                                 case 8:
