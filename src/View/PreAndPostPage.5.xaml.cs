@@ -185,11 +185,11 @@ namespace QuaveVan.View
                             int nSeverityId = 0, nLikelihoodId = 0;
                             try { nSeverityId = Convert.ToInt32(list[1]); } catch { }
                             try { nLikelihoodId = Convert.ToInt32(list[2]); } catch { }
-                            if (SelectedSeverityObj == null && nSeverityId > 0)
+                            if (SelectedSeverityObj == null && nSeverityId > 0 && listViewFor_Severity.ItemsSource != null)
                             {
                                 SelectedSeverityObj = listViewFor_Severity.ItemsSource.OfType<LAudits_Risk_Severity>().Where(p => p.nId == nSeverityId).FirstOrDefault();
                             }
-                            if (SelectedLikelihoodObj == null && nLikelihoodId > 0)
+                            if (SelectedLikelihoodObj == null && nLikelihoodId > 0 && listViewFor_Likelihood.ItemsSource != null)
                             {
                                 SelectedLikelihoodObj = listViewFor_Likelihood.ItemsSource.OfType<LAudits_Risk_Likelihood>().Where(p => p.nId == nLikelihoodId).FirstOrDefault();
                             }
