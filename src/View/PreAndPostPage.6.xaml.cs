@@ -77,7 +77,7 @@ namespace QuaveVan.View
                                 db.AddHazardHunter(new LHazardHunter
                                 {
                                     Audit_Npk = lstObj.OriginNpk,
-                                    lCompleted = lstObj.lCompleteAction.Value ? true : false,
+                                    lCompleted = lstObj.lCompleteAction.GetValueOrDefault() ? true : false,
                                     PrePostData = photoAns,
                                 });
                                 DialogHelper.ShowLoading("Loading...");
