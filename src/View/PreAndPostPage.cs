@@ -215,21 +215,18 @@ namespace QuaveVan.View
                     {
                         using (var db = new LocalDB())
                         {
-                            // This runs only when IsitPrePost is false. Every stored lookup
-                            // flagged IsSelected is cleared first, for all questions, so only this
-                            // save's choices stay selected.
-                            if (!IsitPrePost)
-                            {
-                                var DeSelecte = db.GetAllPrePostLookup()
-                                                  .Where(p => p.IsSelected).ToList();
+                            // Every stored lookup of the shown list flagged IsSelected is cleared
+                            // first, so only this save's choices stay selected.
+                            var Shown = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Select(p => p.Data).ToList();
+                            var DeSelecte = db.GetAllPrePostLookup()
+                                              .Where(p => p.IsSelected && Shown.Any(s => s.npk == p.npk && s.OriginNpk == p.OriginNpk)).ToList();
 
-                                if (DeSelecte.Count() > 0)
+                            if (DeSelecte.Count() > 0)
+                            {
+                                foreach (var d in DeSelecte)
                                 {
-                                    foreach (var d in DeSelecte)
-                                    {
-                                        d.IsSelected = false;
-                                        db.UpdatePrePostLookup(d);
-                                    }
+                                    d.IsSelected = false;
+                                    db.UpdatePrePostLookup(d);
                                 }
                             }
 
