@@ -153,9 +153,8 @@ namespace QuaveVan.View
                 var Endp = PageVm.SSurvey_LevelMerged.Where(p1 =>
                 (p1.SurveyLevel == 2 && p1.NTYPE == 4) ||
                 (p1.SurveyLevel == 3 && p1.NTYPE == 3)).Select(p1 => p1).ToList();
-                // CAnswer.ToLower() throws on a null answer, and that is caught and shown as an
-                // error.
-                var END = PageVm.SSurvey_LevelMerged.Where(p1 => p1.CAnswer.ToLower().Contains("end fitting") && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
+                // Rows with an empty answer are skipped when matching the Level-1 answers.
+                var END = PageVm.SSurvey_LevelMerged.Where(p1 => !string.IsNullOrEmpty(p1.CAnswer) && p1.CAnswer.ToLower().Contains("end fitting") && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
                 var ENDct = Endp.Where(p1 => p1.CChoosenColor.ToLower() == "#2C3539".ToLower()).ToList();
                 // The same rule holds for each location panel: red when no Level-1 answer names
                 // the part, green when some matching Level-2/3 row has colour "#2C3539", else
@@ -166,7 +165,7 @@ namespace QuaveVan.View
                 var Hoursep = PageVm.SSurvey_LevelMerged.Where(p1 =>
                 (p1.SurveyLevel == 2 && p1.NTYPE == 5) ||
                 (p1.SurveyLevel == 3 && p1.NTYPE == 4)).Select(p1 => p1).ToList();
-                var Hourese = PageVm.SSurvey_LevelMerged.Where(p1 => p1.CAnswer.ToLower().Contains("hose") && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
+                var Hourese = PageVm.SSurvey_LevelMerged.Where(p1 => !string.IsNullOrEmpty(p1.CAnswer) && p1.CAnswer.ToLower().Contains("hose") && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
                 var Hoursect = Hoursep.Where(p1 => p1.CChoosenColor.ToLower() == "#2C3539".ToLower()).ToList();
                 PageVm.PanelHoseColor = Hourese.Any() ? (Hoursect.Any() ? "#008000" : "#2C3539") : "#FF0000";
 
@@ -174,7 +173,7 @@ namespace QuaveVan.View
                 var Cylp = PageVm.SSurvey_LevelMerged.Where(p1 =>
                 (p1.SurveyLevel == 2 && p1.NTYPE == 6) ||
                 (p1.SurveyLevel == 3 && p1.NTYPE == 5)).Select(p1 => p1).ToList();
-                var Cyle = PageVm.SSurvey_LevelMerged.Where(p1 => p1.CAnswer.ToLower().Contains("cylinder") && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
+                var Cyle = PageVm.SSurvey_LevelMerged.Where(p1 => !string.IsNullOrEmpty(p1.CAnswer) && p1.CAnswer.ToLower().Contains("cylinder") && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
                 var Cylct = Cylp.Where(p1 => p1.CChoosenColor.ToLower() == "#2C3539".ToLower()).ToList();
                 PageVm.PanelCylinderColor = Cyle.Any() ? (Cylct.Any() ? "#008000" : "#2C3539") : "#FF0000";
 
@@ -183,7 +182,7 @@ namespace QuaveVan.View
                 // Matching uses the text "fitings-swages" exactly as spelled here, so the stored
                 // answer has to contain that spelling.
                 var Fite = PageVm.SSurvey_LevelMerged.Where(p1 =>
-                p1.CAnswer.Trim().ToLower().Contains("fitings-swages".Trim().ToLower()) && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
+                !string.IsNullOrEmpty(p1.CAnswer) && p1.CAnswer.Trim().ToLower().Contains("fitings-swages".Trim().ToLower()) && p1.SurveyLevel == 1).Select(p1 => p1).ToList();
                 var Fitect = Fitp.Where(p1 => p1.CChoosenColor.ToLower() == "#2C3539".ToLower()).ToList();
                 PageVm.PanelFitingsColor = Fite.Any() ? (Fitect.Any() ? "#008000" : "#2C3539") : "#FF0000";
 
@@ -200,8 +199,9 @@ namespace QuaveVan.View
 
 
 
-                    // actions is used without a null check, so if no action row matches, this
-                    // throws into the catch.
+                    // The Level-3 colours are looked up only when an action row matches.
+                    if (actions != null)
+                    {
                     var hose = PageVm.SSurvey_LevelMerged.Where(p1 => p1.SurveyLevel == 3 && p1.NTYPE == 1 && (p1.CAnswer.ToLower() + "-" + p1.NPK).Contains(actions.OriginParent.ToLower().Trim().Replace(" ", "") + "-" + actions.ParentNPK)).FirstOrDefault();
                     if (hose != null)
                     {
@@ -228,6 +228,7 @@ namespace QuaveVan.View
                     {
                         PageVm.ActionColor = act.CChoosenColor;
 
+                    }
                     }
 
                 }
