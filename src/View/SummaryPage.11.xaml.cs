@@ -415,9 +415,8 @@ namespace QuaveVan.View
 									MethodForSelectedPhotoReSet(this.SelectedObj.CPhoto);
 								}
 
-								// EntrFor_Answer is filled after the choice chain. In the level-3
-								// unflagged path the order is the reverse: that path reads the
-								// entry back into the model.
+								// EntrFor_Answer is filled after the choice chain, as in the
+								// level-3 unflagged path.
 								this.EntrFor_Answer.Text = this.SelectedObj.CAnswer;
 								this.EntryFor_CNote.Text = this.SelectedObj.CNote;
 									
@@ -778,11 +777,9 @@ namespace QuaveVan.View
 									LetLookupEntryTrueFalse(10, true, false);
 								}
 								
-								// This writes the dialog's entry text back into the model object
-								// shown in the list. CAnswer becomes whatever EntrFor_Answer
-								// currently holds, which may be left over from an earlier tap, and
-								// CNote becomes the note just displayed.
-								this.SelectedObj.CAnswer = this.EntrFor_Answer.Text;
+								// The answer entry is filled from the stored answer, and CNote
+								// becomes the note just displayed.
+								this.EntrFor_Answer.Text = this.SelectedObj.CAnswer;
 								this.SelectedObj.CNote = this.EntryFor_CNote.Text;
 
 								if (!string.IsNullOrWhiteSpace(this.SelectedObj.CPhoto))
