@@ -220,7 +220,7 @@ namespace QuaveVan.View
                     }
                 }
                 Console.WriteLine(string.Format("ListOfSL1.Count :{0}", listOfLevelOneUnique.Count()));
-                foreach (var _item in listOfLevelOneUnique)
+                foreach (var _item in listOfLevelOneUnique.GroupBy(s => s?.OriginNPK).Select(g => g.First()).ToList())
                 {
                         using (var _sectionDB = new LocalDB())
                         {
@@ -254,9 +254,9 @@ namespace QuaveVan.View
                             {
                                 int _TT = 0;
                                 double O = Convert.ToDouble(_maxSumSection);
-                                // The same rounding on doubles: 3 of 8 gives 37.5 + 0.5 = 38.0, so
+                                // Halves round up on doubles: 3 of 8 gives 37.5, so
                                 // the result is 38%.
-                                _TT = Convert.ToInt32((((double)_actualSumSection / O) * 100) + 0.5);
+                                _TT = Convert.ToInt32(Math.Round(((double)_actualSumSection / O) * 100, MidpointRounding.AwayFromZero));
                                 listOfScoreTitlePercent.Add(new LScore() { Title = _item.CDESC, Score = string.Format("{0}%", _TT) });
                             }
                         }
@@ -274,10 +274,10 @@ namespace QuaveVan.View
 
                     // maxSum is above zero whenever countForDivd is, because only positive max
                     // scores are counted, so this division cannot be by zero. The sum is decimal
-                    // and Convert.ToInt32 rounds half to even after 0.5 is added. For example, 7
-                    // of 8 gives 87.5 + 0.5 = 88, and 1 of 3 gives 33.33 + 0.5 = 33.83, which
-                    // rounds to 34.
-                    var FinalAnswer = Convert.ToInt32((actualSum / maxSum * 100) + 0.5m);
+                    // and halves round up. For example, 7
+                    // of 8 gives 87.5, which rounds to 88, and 1 of 3 gives 33.33, which
+                    // rounds to 33.
+                    var FinalAnswer = Convert.ToInt32(Math.Round(actualSum / maxSum * 100, MidpointRounding.AwayFromZero));
                     LblFor_SummaryTitle.Text = "Audit Score: " + FinalAnswer + "%";
                 }
 
