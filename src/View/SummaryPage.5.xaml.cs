@@ -403,9 +403,9 @@ namespace QuaveVan.View
                     }
 
                     List<SSurvey_LevelMerged> lSurveyLevels = GetExpanded_SurveyLevels()
-                                            .Where(p => (p.AuditNpk == NavParams.AuditNpk
-                                            && p.SurveyLevel == 2)
-                                            || (p.SurveyLevel == 3 && p.lEAOn == true))
+                                            .Where(p => p.AuditNpk == NavParams.AuditNpk
+                                            && (p.SurveyLevel == 2
+                                            || (p.SurveyLevel == 3 && p.lEAOn == true)))
                                             .Select(p =>
                                             {
                                                 p.lEAOn = false;
