@@ -54,6 +54,8 @@ namespace QuaveVan.View
                         {
                             #region Saving Audit
 
+                            ListOfSavedResultNlink.Clear();
+
                             // The audit is stored as "N" before any network call. A failure
                             // anywhere below then leaves it selectable for a retry instead of
                             // stuck in "I".
