@@ -275,7 +275,7 @@ namespace QuaveVan.View
 
                 using (var httpClient = new HttpClient())
                 {
-                    var response = await httpClient.PostAsync(App.WebServiceUrl + "/Post", content).ConfigureAwait(false);
+                    var response = await httpClient.PostAsync(App.WebServiceUrl + "/Post", content);
                     // Only HTTP 200 counts as success. Any other status, including other 2xx
                     // codes, returns "Fail".
                     if (response.StatusCode.ToString() == "OK")
