@@ -43,10 +43,10 @@ namespace QuaveVan.View
                     var allSavedAudits = ctx.GetAllLSaved_Audits();
                     var CurrentAudit = ctx.GetSpecificAuditByNpk(NavParams.AuditNpk);
                     LSaved_Audit ExistingSavedAudit = null;
-                    // The filter matches any saved audit with status "I", or one with status "N"
-                    // whose Audit_Npk equals the current audit's OriginNpk; the first match is
-                    // taken, so an "I" row for another audit can be picked when several exist.
-                    if (allSavedAudits != null && allSavedAudits.Where(p => (p.Status == "I") || (p.Status == "N" && p.Audit_Npk == CurrentAudit.OriginNpk) == true) is var source && source.Count() > 0)
+                    // The filter matches a saved audit with status "I" for the current audit, or
+                    // one with status "N" whose Audit_Npk equals the current audit's OriginNpk;
+                    // the first match is taken.
+                    if (allSavedAudits != null && allSavedAudits.Where(p => (p.Status == "I" && p.Audit_Npk == NavParams.AuditNpk) || (p.Status == "N" && p.Audit_Npk == CurrentAudit.OriginNpk) == true) is var source && source.Count() > 0)
                     {
                         ExistingSavedAudit = source.FirstOrDefault();
                     }
@@ -271,7 +271,7 @@ namespace QuaveVan.View
                 var allSavedAudits = ctx.GetAllLSaved_Audits();
                 var CurrentAudit = ctx.GetSpecificAuditByNpk(NavParams.AuditNpk);
                 LSaved_Audit ExistingSavedAudit = null;
-                if (allSavedAudits != null && allSavedAudits.Where(p => (p.Status == "I") || (p.Status == "N" && p.Audit_Npk == CurrentAudit.OriginNpk) == true) is var source && source.Count() > 0)
+                if (allSavedAudits != null && allSavedAudits.Where(p => (p.Status == "I" && p.Audit_Npk == NavParams.AuditNpk) || (p.Status == "N" && p.Audit_Npk == CurrentAudit.OriginNpk) == true) is var source && source.Count() > 0)
                 {
                     ExistingSavedAudit = source.FirstOrDefault();
                 }
