@@ -311,7 +311,7 @@ namespace QuaveVan.View
                                     // check. Later ones are added only if no entry with the same
                                     // OriginNPK is already in the list, so each section is scored
                                     // once.
-                                    if (SL1List.Count() <= 0)
+                                    if (SL1List.Count() <= 0 && Sl1 != null)
                                     {
                                         SL1List.Add(Sl1);
                                     }
@@ -543,12 +543,16 @@ namespace QuaveVan.View
 
                         using (var dbManager = new LocalDB())
                         {
-                            // This filter is wider than the one in OnTimerTickForUploadLater.
-                            // Every "I" audit is included whatever its audit, location or user;
-                            // only "N" rows are limited to the current audit.
+                            // This filter is the same as the one in OnTimerTickForUploadLater.
+                            // Only this user's "I" or "N" audits for the current audit and
+                            // location are included.
                             var dataset = (from p in dbManager.GetAllLSaved_Audits()
 
-                                           where (p.Status == "I" || (p.Status == "N" && p.Audit_Npk == NavParams.AuditNpk))
+                                           where (p.Status == "I" || p.Status == "N")
+                                           && p.Tier_Npk == Location_NPK
+                                           && p.Tier_Level == NavParams.LocationLevel
+                                           && p.Audit_Npk == NavParams.AuditNpk
+                                           && p.User_Npk == luser.UserID
                                            select p).ToList();
                             if (dataset.Count() > 0)
                             {
