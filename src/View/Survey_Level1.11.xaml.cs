@@ -57,6 +57,8 @@ namespace QuaveVan.View
                         }
                         foreach (LSaved_Audit itemInLSaved_Audit in LSavedList)
                         {
+                            ListOfSavedResultNlink.Clear();
+
                             // Stamped before posting, so the server copy carries the send time.
                             itemInLSaved_Audit.SendDateTime = DateTime.Now;
                             // A positive return is the server key for the audit. Any other value
@@ -65,9 +67,10 @@ namespace QuaveVan.View
                             if (ReturnedAuditNPK > 0)
                             {
                                 // Pre/post checks are uploaded only when both signatures have a
-                                // name and data, and both uploads return "Success". Otherwise they
-                                // are skipped without a message, and results and actions still go
-                                // up.
+                                // name and data, and both uploads return "Success". A signature
+                                // upload that returns anything else goes to login, and the audit
+                                // stays at "I". A missing signature skips them without a message,
+                                // and results and actions still go up.
                                 if (!string.IsNullOrWhiteSpace(itemInLSaved_Audit.Signature1) && !string.IsNullOrWhiteSpace(itemInLSaved_Audit.Signature1Base64))
                                 {
                                     // Remove drops the last four characters of the file name, so
@@ -136,16 +139,28 @@ namespace QuaveVan.View
                                                 }
                                                 catch (Exception exc)
                                                 {
-                                                    // A pre/post failure only shows an alert. Unlike
-                                                    // action failures, the upload then carries on.
+                                                    // A pre/post failure shows an alert. Like action
+                                                    // failures, the upload then goes to login.
                                                     ableToPost = 1;
                                                 }
                                                 if (ableToPost == 1)
                                                 {
                                                     await DisplayAlert("Fail!...", "Uploading Saved_PrePost returned fail press OK to continue", "OK");
+                                                    NavToLoginPage();
+                                                    return;
                                                 }
                                             }
+                                            else
+                                            {
+                                                NavToLoginPage();
+                                                return;
+                                            }
                                         }
+                                    }
+                                    else
+                                    {
+                                        NavToLoginPage();
+                                        return;
                                     }
                                 }
                                 try
