@@ -80,10 +80,10 @@ namespace QuaveVan.View
                                     else
                                     {
                                         // When the stored string has no entry for this slot, the
-                                        // whole incoming list is appended and the stored string is
-                                        // rebuilt from the list.
-                                        CombinePhotopaths_List.AddRange(photoPaths_List);
-                                        _SL2.CPhoto = string.Join("|", CombinePhotopaths_List.ToArray());
+                                        // incoming entry is appended to the stored string and to
+                                        // the list.
+                                        CombinePhotopaths_List.Add(item);
+                                        _SL2.CPhoto = _SL2.CPhoto + "|" + item;
                                     }
                                 }
                                 else if (item.StartsWith("{-2-}"))
@@ -96,8 +96,8 @@ namespace QuaveVan.View
                                     }
                                     else
                                     {
-                                        CombinePhotopaths_List.AddRange(photoPaths_List);
-                                        _SL2.CPhoto = string.Join("|", CombinePhotopaths_List.ToArray());
+                                        CombinePhotopaths_List.Add(item);
+                                        _SL2.CPhoto = _SL2.CPhoto + "|" + item;
                                     }
                                 }
                                 else if (item.StartsWith("{-3-}"))
@@ -110,8 +110,8 @@ namespace QuaveVan.View
                                     }
                                     else
                                     {
-                                        CombinePhotopaths_List.AddRange(photoPaths_List);
-                                        _SL2.CPhoto = string.Join("|", CombinePhotopaths_List.ToArray());
+                                        CombinePhotopaths_List.Add(item);
+                                        _SL2.CPhoto = _SL2.CPhoto + "|" + item;
                                     }
                                 }
                             }
@@ -150,7 +150,7 @@ namespace QuaveVan.View
                                 foreach (var item in photoNames)
                                 {
                                     // Same slot matching as for paths: the stored entry with this
-                                    // tag is replaced, or the incoming names are appended.
+                                    // tag is replaced, or the incoming name is appended.
                                     if (item.StartsWith("{-1-}"))
                                     {
                                         var SL2PhotoNames_List2 = SL2PhotoNames_List.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
@@ -161,8 +161,8 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            SL2PhotoNames_List.AddRange(photoNames_List);
-                                            _SL2.PhotoNames = string.Join("|", SL2PhotoNames_List.ToArray());
+                                            SL2PhotoNames_List.Add(item);
+                                            _SL2.PhotoNames = _SL2.PhotoNames + "|" + item;
                                         }
                                     }
                                     else if (item.StartsWith("{-2-}"))
@@ -175,8 +175,8 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            SL2PhotoNames_List.AddRange(photoNames_List);
-                                            _SL2.PhotoNames = string.Join("|", SL2PhotoNames_List.ToArray());
+                                            SL2PhotoNames_List.Add(item);
+                                            _SL2.PhotoNames = _SL2.PhotoNames + "|" + item;
                                         }
                                     }
                                     else if (item.StartsWith("{-3-}"))
@@ -189,8 +189,8 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            SL2PhotoNames_List.AddRange(photoNames_List);
-                                            _SL2.PhotoNames = string.Join("|", SL2PhotoNames_List.ToArray());
+                                            SL2PhotoNames_List.Add(item);
+                                            _SL2.PhotoNames = _SL2.PhotoNames + "|" + item;
                                         }
                                     }
                                 }
@@ -227,7 +227,7 @@ namespace QuaveVan.View
                                 foreach (var item in photoNotes)
                                 {
                                     // Same slot matching as for paths: the stored entry with this
-                                    // tag is replaced, or the incoming notes are appended.
+                                    // tag is replaced, or the incoming note is appended.
                                     if (item.StartsWith("{-1-}"))
                                     {
                                         var photoNotes_List2 = SL2PhotoNotes_List.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
@@ -238,8 +238,8 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            SL2PhotoNotes_List.AddRange(photoNotes_List);
-                                            _SL2.PhotoNotes = string.Join("|", SL2PhotoNotes_List.ToArray());
+                                            SL2PhotoNotes_List.Add(item);
+                                            _SL2.PhotoNotes = _SL2.PhotoNotes + "|" + item;
                                         }
                                     }
                                     else if (item.StartsWith("{-2-}"))
@@ -252,8 +252,8 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            SL2PhotoNotes_List.AddRange(photoNotes_List);
-                                            _SL2.PhotoNotes = string.Join("|", SL2PhotoNotes_List.ToArray());
+                                            SL2PhotoNotes_List.Add(item);
+                                            _SL2.PhotoNotes = _SL2.PhotoNotes + "|" + item;
                                         }
                                     }
                                     else if (item.StartsWith("{-3-}"))
@@ -266,8 +266,8 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            SL2PhotoNotes_List.AddRange(photoNotes_List);
-                                            _SL2.PhotoNotes = string.Join("|", SL2PhotoNotes_List.ToArray());
+                                            SL2PhotoNotes_List.Add(item);
+                                            _SL2.PhotoNotes = _SL2.PhotoNotes + "|" + item;
                                         }
                                     }
                                 }
