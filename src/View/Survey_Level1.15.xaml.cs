@@ -49,7 +49,7 @@ namespace QuaveVan.View {
                             }
                             // Each incoming entry is matched to a stored entry by its slot prefix
                             // ({-1-}, {-2-} or {-3-}). A match is swapped in place; a slot with no
-                            // stored entry gets the whole incoming list appended. Example: stored
+                            // stored entry gets that incoming entry appended. Example: stored
                             // "{-1-}a|{-2-}b" and incoming "{-2-}c" gives "{-1-}a|{-2-}c". Stored
                             // "{-1-}a" and incoming "{-3-}c" gives "{-1-}a|{-3-}c".
                             foreach (var item in Splt_CPhotoList) {
@@ -61,8 +61,8 @@ namespace QuaveVan.View {
                                         // not only the one at that slot.
                                         _SL3_Current.CPhoto = _SL3_Current.CPhoto.Replace(_NeededPhoto, item);
                                     } else {
-                                        Cur_CPhotoList.AddRange(CPhotoList);
-                                        _SL3_Current.CPhoto = (string.Join("|", Cur_CPhotoList.ToArray()));
+                                        Cur_CPhotoList.Add(item);
+                                        _SL3_Current.CPhoto = _SL3_Current.CPhoto + "|" + item;
                                     }
 
                                 } else if (item.StartsWith("{-2-}")) {
@@ -70,16 +70,16 @@ namespace QuaveVan.View {
                                     if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                         _SL3_Current.CPhoto = _SL3_Current.CPhoto.Replace(_NeededPhoto, item);
                                     } else {
-                                        Cur_CPhotoList.AddRange(CPhotoList);
-                                        _SL3_Current.CPhoto = (string.Join("|", Cur_CPhotoList.ToArray()));
+                                        Cur_CPhotoList.Add(item);
+                                        _SL3_Current.CPhoto = _SL3_Current.CPhoto + "|" + item;
                                     }
                                 } else if (item.StartsWith("{-3-}")) {
                                     var _NeededPhoto = Cur_CPhotoList.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
                                     if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                         _SL3_Current.CPhoto = _SL3_Current.CPhoto.Replace(_NeededPhoto, item);
                                     } else {
-                                        Cur_CPhotoList.AddRange(CPhotoList);
-                                        _SL3_Current.CPhoto = (string.Join("|", Cur_CPhotoList.ToArray()));
+                                        Cur_CPhotoList.Add(item);
+                                        _SL3_Current.CPhoto = _SL3_Current.CPhoto + "|" + item;
                                     }
                                 }
                             }
@@ -110,8 +110,8 @@ namespace QuaveVan.View {
                                         if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                             _SL3_Current.PhotoNames = _SL3_Current.PhotoNames.Replace(_NeededPhoto, item);
                                         } else {
-                                            Cur_PhotoNamesList.AddRange(PhotoNamesList);
-                                            _SL3_Current.PhotoNames = (string.Join("|", Cur_PhotoNamesList.ToArray()));
+                                            Cur_PhotoNamesList.Add(item);
+                                            _SL3_Current.PhotoNames = _SL3_Current.PhotoNames + "|" + item;
                                         }
 
                                     } else if (item.StartsWith("{-2-}")) {
@@ -119,16 +119,16 @@ namespace QuaveVan.View {
                                         if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                             _SL3_Current.PhotoNames = _SL3_Current.PhotoNames.Replace(_NeededPhoto, item);
                                         } else {
-                                            Cur_PhotoNamesList.AddRange(PhotoNamesList);
-                                            _SL3_Current.PhotoNames = (string.Join("|", Cur_PhotoNamesList.ToArray()));
+                                            Cur_PhotoNamesList.Add(item);
+                                            _SL3_Current.PhotoNames = _SL3_Current.PhotoNames + "|" + item;
                                         }
                                     } else if (item.StartsWith("{-3-}")) {
                                         var _NeededPhoto = Cur_PhotoNamesList.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
                                         if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                             _SL3_Current.PhotoNames = _SL3_Current.PhotoNames.Replace(_NeededPhoto, item);
                                         } else {
-                                            Cur_PhotoNamesList.AddRange(PhotoNamesList);
-                                            _SL3_Current.PhotoNames = (string.Join("|", Cur_PhotoNamesList.ToArray()));
+                                            Cur_PhotoNamesList.Add(item);
+                                            _SL3_Current.PhotoNames = _SL3_Current.PhotoNames + "|" + item;
                                         }
                                     }
                                 }
@@ -158,8 +158,8 @@ namespace QuaveVan.View {
                                         if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                             _SL3_Current.PhotoNotes = _SL3_Current.PhotoNotes.Replace(_NeededPhoto, item);
                                         } else {
-                                            Cur_PhotoNotesList.AddRange(PhotoNotesList);
-                                            _SL3_Current.PhotoNotes = (string.Join("|", Cur_PhotoNotesList.ToArray()));
+                                            Cur_PhotoNotesList.Add(item);
+                                            _SL3_Current.PhotoNotes = _SL3_Current.PhotoNotes + "|" + item;
                                         }
 
                                     } else if (item.StartsWith("{-2-}")) {
@@ -167,16 +167,16 @@ namespace QuaveVan.View {
                                         if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                             _SL3_Current.PhotoNotes = _SL3_Current.PhotoNotes.Replace(_NeededPhoto, item);
                                         } else {
-                                            Cur_PhotoNotesList.AddRange(PhotoNotesList);
-                                            _SL3_Current.PhotoNotes = (string.Join("|", Cur_PhotoNotesList.ToArray()));
+                                            Cur_PhotoNotesList.Add(item);
+                                            _SL3_Current.PhotoNotes = _SL3_Current.PhotoNotes + "|" + item;
                                         }
                                     } else if (item.StartsWith("{-3-}")) {
                                         var _NeededPhoto = Cur_PhotoNotesList.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
                                         if (!string.IsNullOrWhiteSpace(_NeededPhoto)) {
                                             _SL3_Current.PhotoNotes = _SL3_Current.PhotoNotes.Replace(_NeededPhoto, item);
                                         } else {
-                                            Cur_PhotoNotesList.AddRange(PhotoNotesList);
-                                            _SL3_Current.PhotoNotes = (string.Join("|", Cur_PhotoNotesList.ToArray()));
+                                            Cur_PhotoNotesList.Add(item);
+                                            _SL3_Current.PhotoNotes = _SL3_Current.PhotoNotes + "|" + item;
                                         }
                                     }
                                 }
