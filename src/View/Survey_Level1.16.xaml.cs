@@ -184,12 +184,10 @@ namespace QuaveVan.View
 
                                                     ctx.UpdateSurvey_Levels(item_3);
 
-                                                    // Actions are matched on the level 2 parent's
-                                                    // OriginNPK, not on the level 3 question. The same
-                                                    // red actions are therefore fetched and reset once
-                                                    // for every level 3 child. Each fetch reads the
+                                                    // Actions are matched on the level 3 question's
+                                                    // OriginNPK. Each fetch reads the
                                                     // whole action table.
-                                                    var sl3_action = ctx.GetAllSurvey_Level3_Actions().Where(p => p.NLINK == item.OriginNPK && p.Color == "#FF0000").ToList();
+                                                    var sl3_action = ctx.GetAllSurvey_Level3_Actions().Where(p => p.NLINK == item_3.OriginNPK && p.Color == "#FF0000").ToList();
 
                                                     if (sl3_action.Count() > 0)
                                                     {
