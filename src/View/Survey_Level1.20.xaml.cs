@@ -408,8 +408,8 @@ namespace QuaveVan.View
                         SPnlFor_Btn3.IsVisible = false;
                         SPanelFor_CNote.IsVisible = false;
 
-                        // The two "no options" checks are independent and neither returns. Both
-                        // alerts can show, and the lookup entries are still filled in afterwards.
+                        // The two "no options" checks are independent and each returns after its
+                        // alert, so the lookup entries are not filled in for such a question.
                         if (string.IsNullOrWhiteSpace(SelectedObj.CMULTI1)
                                 && string.IsNullOrWhiteSpace(SelectedObj.CMULTI2)
                                 && string.IsNullOrWhiteSpace(SelectedObj.CMULTI3)
@@ -424,6 +424,7 @@ namespace QuaveVan.View
                             DisplayAlert("There are no options to select", "", "OK");
                             listViewFor_Slevels.IsVisible = true;
                             CustomDialog.IsVisible = false;
+                            return;
                         }
 
 
@@ -443,6 +444,7 @@ namespace QuaveVan.View
                             DisplayAlert("There are no options to select", "", "OK");
                             listViewFor_Slevels.IsVisible = true;
                             CustomDialog.IsVisible = false;
+                            return;
                         }
 
                         LookupEntry1.IsVisible = SelectedObj.lmulti1_anson == true;
