@@ -166,10 +166,10 @@ namespace QuaveVan.View
                     case 12:
                         _isAnswerHandled = true;
                         QuaveVan.Model.NavParams.ChoosenAnswerColor = "#F2FAAA";
-                        // Unlike the other types, this copies the trimmed text onto the button and
-                        // not into EntrFor_Answer. ChoosenAnswer therefore takes whatever
-                        // EntrFor_Answer already holds.
+                        // Unlike the other types, this copies the trimmed text onto the button as
+                        // well as into EntrFor_Answer, so ChoosenAnswer takes the entered text.
                         BtnFor_TextType.Text = EntrFor_TextType.Text.TrimEnd();
+                        EntrFor_Answer.Text = BtnFor_TextType.Text;
                         QuaveVan.Model.NavParams.ChoosenAnswer = EntrFor_Answer.Text;
                         break;
                     case 13:
