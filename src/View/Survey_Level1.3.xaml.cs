@@ -233,13 +233,13 @@ namespace QuaveVan.View
 				// handler. Both are given the "FromActionOrSummery" source tag.
 				if (SL1AsParent.LPROMPT)
 				{
-					// The factory task finishes as soon as the async handler returns its Task, so
-					// this wait covers only the handler's work up to its first await.
-					Task.WaitAll(Task.Factory.StartNew(() => YesButtonClickedAsync(SL1AsParent, "FromActionOrSummery")));
+					// The handler runs on the calling thread up to its first await, and the rest
+					// continues without blocking this method.
+					YesButtonClickedAsync(SL1AsParent, "FromActionOrSummery");
 				}
 				else
 				{
-					Task.WaitAll(Task.Factory.StartNew(() => ListViewFor_Slevels_TappedAsync(SL1AsParent, "FromActionOrSummery")));	
+					ListViewFor_Slevels_TappedAsync(SL1AsParent, "FromActionOrSummery");
 				}
 			}
 			return _isLastSelectedSL1Exists;
@@ -253,12 +253,12 @@ namespace QuaveVan.View
 		async void AnswerProcess(int _answerNum, bool TurnToTrue, bool TurnToFalse)
 		{
 			// On iOS a numeric answer is converted before any flow runs. Text that is not a number
-			// throws here, so none of the flows below run.
+			// stops here, so none of the flows below run.
 			if (Device.RuntimePlatform == Device.iOS)
 			{
                 if (AnsweringFor == "Numeric answer")
                 { 
-                    var ans = Convert.ToDecimal(Convert.ToDecimal(EntrFor_NumericType.Text));
+                    if (EntrFor_NumericType.Text != null && !decimal.TryParse(EntrFor_NumericType.Text, out var ans)) return;
 				}
 			}					        
    
@@ -312,7 +312,8 @@ namespace QuaveVan.View
 						}	
 						// Copies the comment box back onto the question. The box was emptied by
 						// the reset unless the comment flow filled it.
-						SelectedObj.CNote = EntryFor_CNote.Text;
+						if (SelectedObj != null)
+							SelectedObj.CNote = EntryFor_CNote.Text;
 					}			 								
 					break;
 				case 2:
@@ -740,16 +741,15 @@ namespace QuaveVan.View
 									}
 								}							
 
-								// CPhotoNote1 is trimmed, so it must be non-null whenever slot 1
-								// has a path.
-								objSurvey_Level3DetailsWeb.PhotoNote1 = sSurvey_level3.CPhotoNote1.Trim();
+								// A null CPhotoNote1 is read as an empty note.
+								objSurvey_Level3DetailsWeb.PhotoNote1 = (sSurvey_level3.CPhotoNote1 ?? "").Trim();
 								if (sSurvey_level2.CSurveyPhotoUrl1 is null)
 								{
 									_pic1Note = "";
 								}
 								else
 								{
-									_pic1Note = sSurvey_level3.CPhotoNote1.Trim();
+									_pic1Note = (sSurvey_level3.CPhotoNote1 ?? "").Trim();
 								}
 							}
 							else
@@ -793,12 +793,11 @@ namespace QuaveVan.View
 									else
 									{
 										// A missing file in slots 2 and 3 clears the fields on
-										// SelectedObj, not on the child row the paths were read
-										// from.
+										// the child row the paths were read from.
 										_img2 = @"Images\cameraMediumm.png";
 										Img2.IsVisible = false;
-										SelectedObj.CSurveyPhotoUrl2 = null;
-										SelectedObj.CPhotoName2 = null;
+										sSurvey_level3.CSurveyPhotoUrl2 = null;
+										sSurvey_level3.CPhotoName2 = null;
 									}
 								}							
 
@@ -824,8 +823,8 @@ namespace QuaveVan.View
 									{
 										_img2 = @"Images\cameraMediumm.png";
 										Img2.IsVisible = false;
-										SelectedObj.CSurveyPhotoUrl2 = null;
-										SelectedObj.CPhotoName2 = null;
+										sSurvey_level3.CSurveyPhotoUrl2 = null;
+										sSurvey_level3.CPhotoName2 = null;
 									}
 								}							
 
@@ -846,8 +845,8 @@ namespace QuaveVan.View
 									{
 										_img3 = @"Images\cameraMediumm.png";
 										Img3.IsVisible = false;
-										SelectedObj.CSurveyPhotoUrl3 = null;
-										SelectedObj.CPhotoName3 = null;
+										sSurvey_level3.CSurveyPhotoUrl3 = null;
+										sSurvey_level3.CPhotoName3 = null;
 									}
 								}							
 
@@ -873,8 +872,8 @@ namespace QuaveVan.View
 									{
 										_img3 = @"Images\cameraMediumm.png";
 										Img3.IsVisible = false;
-										SelectedObj.CSurveyPhotoUrl3 = null;
-										SelectedObj.CPhotoName3 = null;
+										sSurvey_level3.CSurveyPhotoUrl3 = null;
+										sSurvey_level3.CPhotoName3 = null;
 									}
 								}							
 
@@ -954,16 +953,16 @@ namespace QuaveVan.View
 								}
 							}						
 
-							// CPhotoNote1 is trimmed whenever slot 1 has a path, so the note must
-							// be non-null in that case.
-							objSurvey_Level3DetailsWeb.PhotoNote1 = SelectedObj.CPhotoNote1.Trim();
+							// CPhotoNote1 is trimmed whenever slot 1 has a path, and a null note is
+							// read as empty.
+							objSurvey_Level3DetailsWeb.PhotoNote1 = (SelectedObj.CPhotoNote1 ?? "").Trim();
 							if (SelectedObj.CSurveyPhotoUrl1 is null)
 							{
 								_pic1Note = "";
 							}
 							else
 							{
-								_pic1Note = SelectedObj.CPhotoNote1.Trim();
+								_pic1Note = (SelectedObj.CPhotoNote1 ?? "").Trim();
 							}
 						}
 						else
@@ -1096,7 +1095,7 @@ namespace QuaveVan.View
 						objSurvey_Level3DetailsWeb.PhotoNote3 = _pic3Note;
 						// End                       
 
-						objSurvey_Level3DetailsWeb.PhotoNote1 = SelectedObj.CPhotoNote1.Trim();
+						objSurvey_Level3DetailsWeb.PhotoNote1 = _pic1Note;
 						objSurvey_Level3DetailsWeb.MainPhotoIsVisible = true;
 						objSurvey_Level3DetailsWeb.CPaddingLeftOfTopQuestion = 10;
 						objSurvey_Level3DetailsWeb.DisplayText = String.Concat("Question no ", SelectedObj.QuestionNo, ":", SelectedObj.CQuestion);
