@@ -44,12 +44,13 @@ namespace QuaveVan.View
                     if (aSavedAudits.Count() > 0)
                     {
                         // Before the old copy is removed, its audit photo path is carried onto the
-                        // current audit when the photo option was on, so a photo taken in an
+                        // current audit when the photo option was on and the current audit has no
+                        // photo path of its own, so a photo taken in an
                         // earlier session survives the replacement and is picked up by the new
                         // saved row.
                         foreach (LSaved_Audit item in aSavedAudits)
                         {
-                            if (item.isAuditPhotoOn && !string.IsNullOrWhiteSpace(item.AuditPhotoPath))
+                            if (item.isAuditPhotoOn && !string.IsNullOrWhiteSpace(item.AuditPhotoPath) && string.IsNullOrWhiteSpace(currentAudit.AuditPhotoPath))
                                 currentAudit.AuditPhotoPath = item.AuditPhotoPath;
 
                             #region Deleting LSaved_Result -> LSaved_Actions
