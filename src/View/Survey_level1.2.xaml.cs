@@ -153,10 +153,9 @@ namespace QuaveVan.View
                                                       }).FirstOrDefault();
                             }
 
-                            // For a level 3 question with a grey result, both the top parent and
-                            // the direct level 2 parent are saved. In every other case only
-                            // UpdateComplt is saved.
-                            if (Bctx.SurveyLevel == 3 && UpdateComplt.CColor == "#949494")
+                            // For a level 3 question, both the top parent and the direct level 2
+                            // parent are saved. In every other case only UpdateComplt is saved.
+                            if (Bctx.SurveyLevel == 3)
                             {
                                 UpdateComplt.QRPerson = "";
                                 context.UpdateSurvey_Levels(UpdateComplt);
@@ -225,14 +224,13 @@ namespace QuaveVan.View
                     switch (_lvl)
                     {
                         case 2:
-                            // An open action is any type other than S or I, and it is tried first.
-                            // A completed C action is used only when no open one exists. Because C
-                            // is neither S nor I, a C action already matches the first query.
-                            CurrentExistingAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType != "S" && p.cActionType != "I" && p.NLevel2 == _value && p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
+                            // An open action is any type other than S, I or C, and it is tried first.
+                            // A completed C action is used only when no open one exists.
+                            CurrentExistingAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType != "S" && p.cActionType != "I" && p.cActionType != "C" && p.NLevel2 == _value && p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
                             CompletedExistingAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType == "C" && p.NLevel2 == _value && p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
                             break;
                         case 3:
-                            CurrentExistingAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType != "S" && p.cActionType != "I" && p.NLevel3 == _value && p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
+                            CurrentExistingAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType != "S" && p.cActionType != "I" && p.cActionType != "C" && p.NLevel3 == _value && p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
                             CompletedExistingAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType == "C" && p.NLevel3 == _value && p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel && p.Audit_Npk == NavParams.AuditNpk).FirstOrDefault();
                             break;
                     }
