@@ -684,16 +684,23 @@ namespace QuaveVan.ViewModel
             }
         }
         /// <summary>
-        /// Removes the current file before capturing its replacement. TakeAPicture is started
-        /// without waiting, so the flag is set as soon as capture begins.
+        /// Removes the previous file once its replacement has been captured. TakeAPicture is
+        /// awaited, so a cancelled capture keeps the current photo and flag.
         /// </summary>
-        private void ReTakeAuditPhoto_Tapped(object _sender)
+        private async void ReTakeAuditPhoto_Tapped(object _sender)
         {
             try
             {
-                DeletePicture();
-                TakeAPicture();
-                IsDisplayAuditPhotoOn = true;
+                var _OldPhotoPath = AuditPhotoSource;
+                await TakeAPicture();
+                if (!string.IsNullOrWhiteSpace(_OldPhotoPath) && _OldPhotoPath != AuditPhotoSource)
+                {
+                    using (FileHelper fio = new FileHelper())
+                    {
+                        fio.Delete(_OldPhotoPath);
+                    }
+                }
+                IsDisplayAuditPhotoOn = !string.IsNullOrWhiteSpace(AuditPhotoSource);
             }
             catch (Exception ex)
             {
