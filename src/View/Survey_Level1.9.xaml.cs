@@ -239,11 +239,9 @@ namespace QuaveVan.View
                         }
                         else
                         {
-                            // When the tag is new, the whole incoming list is appended, not just
-                            // this segment, so an input holding several segments is added once per
-                            // untagged segment it contains.
-                            listOfStrings_ArrayTwo.AddRange(listOfStrings_ArrayOne);
-                            _photoNotes = string.Join("|", listOfStrings_ArrayTwo.ToArray());
+                            // When the tag is new, only this segment is appended.
+                            listOfStrings_ArrayTwo.Add(Note);
+                            _photoNotes = _photoNotes + "|" + Note;
                         }
                     }
                     else if (Note.StartsWith("{-2-}"))
@@ -255,8 +253,8 @@ namespace QuaveVan.View
                         }
                         else
                         {
-                            listOfStrings_ArrayTwo.AddRange(listOfStrings_ArrayOne);
-                            _photoNotes = string.Join("|", listOfStrings_ArrayTwo.ToArray());
+                            listOfStrings_ArrayTwo.Add(Note);
+                            _photoNotes = _photoNotes + "|" + Note;
                         }
                     }
                     else if (Note.StartsWith("{-3-}"))
@@ -268,8 +266,8 @@ namespace QuaveVan.View
                         }
                         else
                         {
-                            listOfStrings_ArrayTwo.AddRange(listOfStrings_ArrayOne);
-                            _photoNotes = string.Join("|", listOfStrings_ArrayTwo.ToArray());
+                            listOfStrings_ArrayTwo.Add(Note);
+                            _photoNotes = _photoNotes + "|" + Note;
                         }
                     }
                 }
