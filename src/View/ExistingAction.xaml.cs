@@ -634,7 +634,7 @@ namespace QuaveVan.View
 
         /// <summary>
         /// Merges "{-n-}"-tagged notes into _photoNotes. An existing note for the same slot is
-        /// replaced in place. Otherwise the new notes are appended with "|". If nothing is stored
+        /// replaced in place. Otherwise the new note is appended with "|". If nothing is stored
         /// yet, the input becomes the whole value.
         /// </summary>
         public void ProcessFor_PhotoNotes(string PaternetPictureNote)
@@ -669,8 +669,8 @@ namespace QuaveVan.View
                         }
                         else
                         {
-                            tempArrNote.AddRange(Container);
-                            _photoNotes = string.Join("|", tempArrNote.ToArray());
+                            tempArrNote.Add(item);
+                            _photoNotes = _photoNotes + "|" + item;
                         }
                     }
                     else if (item.StartsWith("{-2-}"))
@@ -682,8 +682,8 @@ namespace QuaveVan.View
                         }
                         else
                         {
-                            tempArrNote.AddRange(Container);
-                            _photoNotes = string.Join("|", tempArrNote.ToArray());
+                            tempArrNote.Add(item);
+                            _photoNotes = _photoNotes + "|" + item;
                         }
                     }
                     else if (item.StartsWith("{-3-}"))
@@ -695,8 +695,8 @@ namespace QuaveVan.View
                         }
                         else
                         {
-                            tempArrNote.AddRange(Container);
-                            _photoNotes = string.Join("|", tempArrNote.ToArray());
+                            tempArrNote.Add(item);
+                            _photoNotes = _photoNotes + "|" + item;
                         }
                     }
                 }
