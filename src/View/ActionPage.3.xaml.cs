@@ -296,6 +296,7 @@ namespace QuaveVan.View
 									});
 									break;
 								case "Windows":
+								case Device.UWP:
 									Device.BeginInvokeOnMainThread(() =>
 									{
 										if (ImgToDraw.Source != null)
@@ -379,6 +380,7 @@ namespace QuaveVan.View
 									});
 									break;
 								case "Windows":
+								case Device.UWP:
 									Device.BeginInvokeOnMainThread(() =>
 									{
 										if (ImgToDraw.Source != null)
@@ -462,6 +464,7 @@ namespace QuaveVan.View
 									});
 									break;
 								case "Windows":
+								case Device.UWP:
 									Device.BeginInvokeOnMainThread(() =>
 									{
 										if (ImgToDraw.Source != null)
@@ -797,6 +800,7 @@ namespace QuaveVan.View
 						}
 						break;
 					case "Windows":
+					case Device.UWP:
 						switch (LblFor_ImageProcessTitle.Text.Substring(LblFor_ImageProcessTitle.Text.Length - 1, 1))
 						{
 							case "1":

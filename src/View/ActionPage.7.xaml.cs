@@ -161,6 +161,7 @@ namespace QuaveVan.View
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                             case "Windows":
+                            case Device.UWP:
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -193,6 +194,7 @@ namespace QuaveVan.View
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                             case "Windows":
+                            case Device.UWP:
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -224,6 +226,7 @@ namespace QuaveVan.View
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                             case "Windows":
+                            case Device.UWP:
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -356,6 +359,7 @@ namespace QuaveVan.View
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                             case "Windows":
+                            case Device.UWP:
                                 Img1.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -386,6 +390,7 @@ namespace QuaveVan.View
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                             case "Windows":
+                            case Device.UWP:
                                 Img2.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }
@@ -416,6 +421,7 @@ namespace QuaveVan.View
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                             case "Windows":
+                            case Device.UWP:
                                 Img3.Source = ImageSource.FromFile(photoInMergedString.Substring(5));
                                 break;
                         }

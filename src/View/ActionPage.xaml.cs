@@ -630,6 +630,7 @@ namespace QuaveVan.View
                                 break;
                             case "Android":
                             case "Windows":
+                            case Device.UWP:
                                 ((GFor_DisplayAuditPhoto.Children[0] as Frame).Content as Image)
                                     .Source = ImageSource.FromFile(PageVm.AuditPhotoSource);
                                 break;

@@ -131,6 +131,7 @@ namespace QuaveVan.View
                                 break;
                             case Device.Android:
                             case "Windows":
+                            case Device.UWP:
                                 (((Frame)GFor_DisplayAuditPhoto.Children[0]).Content as Image).Source = ImageSource.FromFile(PageVm.AuditPhotoSource);
                                 break;
                         }
@@ -756,6 +757,7 @@ namespace QuaveVan.View
                     break;
                 case Device.Android:
                 case "Windows":
+                case Device.UWP:
                     ImgToZoom.Source = ImageSource.FromFile(file.Path);
                     ImgToDraw.Source = ImageSource.FromFile(file.Path);
                     break;
@@ -803,6 +805,7 @@ namespace QuaveVan.View
                     file.Dispose();
                     break;
                 case "Windows":
+                case Device.UWP:
                     file.Dispose();
                     break;
                 case Device.iOS:
@@ -854,6 +857,7 @@ namespace QuaveVan.View
                             break;
                         case Device.Android:
                         case "Windows":
+                        case Device.UWP:
                             ImgToZoom.Source = ImageSource.FromFile(file.Path);
                             ImgToDraw.Source = ImageSource.FromFile(file.Path);
                             break;
@@ -893,6 +897,7 @@ namespace QuaveVan.View
                         file.Dispose();
                         break;
                     case "Windows":
+                    case Device.UWP:
                         file.Dispose();
                         break;
                     case Device.iOS:
@@ -1073,6 +1078,7 @@ namespace QuaveVan.View
                     case Device.iOS:
                     case Device.Android:
                     case "Windows":
+                    case Device.UWP:
                         // The note is saved only for slot 1, and is stored with its "{-1-}" tag.
                         if (LblFor_ImageProcessTitle.Text.Substring(LblFor_ImageProcessTitle.Text.Length - 1, 1) == "1")
                         {

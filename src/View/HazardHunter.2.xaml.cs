@@ -105,6 +105,7 @@ namespace QuaveVan.View
                 {
                     case "Android":
                     case "Windows":
+                    case Device.UWP:
                     case "iOS":
                         // The slot number is read from the last character of the title, such as
                         // "Photo Note 2" set when the photo was loaded. Changing that title text
@@ -271,6 +272,7 @@ namespace QuaveVan.View
                                 break;
                             case "Android":
                             case "Windows":
+                            case Device.UWP:
                                 // On Android and Windows the sources read from the file path, so
                                 // the media file can be disposed once the paths are recorded.
                                 ImgToZoom.Source = ImageSource.FromFile(file.Path);
@@ -310,6 +312,7 @@ namespace QuaveVan.View
                                 break;
                             case "Android":
                             case "Windows":
+                            case Device.UWP:
                                 ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                 ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                 break;
@@ -342,6 +345,7 @@ namespace QuaveVan.View
                                 break;
                             case "Android":
                             case "Windows":
+                            case Device.UWP:
                                 ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                 ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                 break;
@@ -392,6 +396,7 @@ namespace QuaveVan.View
                         file.Dispose();
                         break;
                     case "Windows":
+                    case Device.UWP:
                         file.Dispose();
                         break;
                     case "iOS":
@@ -475,6 +480,7 @@ namespace QuaveVan.View
                         break;
                     case "Android":
                     case "Windows":
+                    case Device.UWP:
                         // Image - multi Image
                         ImgToZoom.Source = ImageSource.FromFile(file.Path);
                         ImgToDraw.Source = ImageSource.FromFile(file.Path);
@@ -558,6 +564,7 @@ namespace QuaveVan.View
                         file.Dispose();
                         break;
                     case "Windows":
+                    case Device.UWP:
                         file.Dispose();
                         break;
                     case "iOS":

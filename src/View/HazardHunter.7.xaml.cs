@@ -241,6 +241,7 @@ namespace QuaveVan.View
                                                                         break;
 
                                                                     case "Windows":
+                                                                    case Device.UWP:
 
                                                                         var res3 = await UploadImage(new FileHelper().GetStream(p.Substring(5)), imgPathName.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault());
                                                                         if (res3 != "Success")
@@ -286,6 +287,7 @@ namespace QuaveVan.View
                                                                         break;
 
                                                                     case "Windows":
+                                                                    case Device.UWP:
                                                                         var res3 = await UploadImage(new FileHelper().GetStream(p.Substring(5)), imgPathName.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault());
                                                                         if (res3 != "Success")
                                                                         { await DisplayAlert("Fail", "There is no signal. The record has been saved to transfer later ", "Continue"); this.GridFor_DialogWindow.IsVisible = false; LblFor_DiaogTitle.Text = ""; LblFor_DiaogContent.Text = ""; Activityor_DialogWindow.IsRunning = false;
@@ -330,6 +332,7 @@ namespace QuaveVan.View
                                                                         break;
 
                                                                     case "Windows":
+                                                                    case Device.UWP:
                                                                         var res3 = await UploadImage(new FileHelper().GetStream(p.Substring(5)), imgPathName.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault());
                                                                         if (res3 != "Success")
                                                                         { await DisplayAlert("Fail", "There is no signal. The record has been saved to transfer later ", "Continue"); this.GridFor_DialogWindow.IsVisible = false; LblFor_DiaogTitle.Text = ""; LblFor_DiaogContent.Text = ""; Activityor_DialogWindow.IsRunning = false;

@@ -418,6 +418,7 @@ namespace QuaveVan.View
                                 _status = "Fail";
                             break;
                         case "Windows":
+                        case Device.UWP:
                             if (await UploadImage(new FileHelper().GetStream(_Path), _Name) == "Success")
                                 _status = "Success";
                             else

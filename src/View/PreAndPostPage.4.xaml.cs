@@ -434,6 +434,7 @@ namespace QuaveVan.View
 
                     case "Android":
                     case "Windows":
+                    case Device.UWP:
                         ImgToZoom.Source = ImageSource.FromFile(aaAI.Path);
                         ImgToDraw.Source = ImageSource.FromFile(aaAI.Path);
                         break;
@@ -476,6 +477,7 @@ namespace QuaveVan.View
                 {
                     case "Android":
                     case "Windows":
+                    case Device.UWP:
                         aaAI.Dispose();
                         break;
                     case "iOS":
@@ -554,6 +556,7 @@ namespace QuaveVan.View
 
                     case "Android":
                     case "Windows": 
+                    case Device.UWP:
                         ImgToZoom.Source = ImageSource.FromFile(aaAI.Path);
                         ImgToDraw.Source = ImageSource.FromFile(aaAI.Path);
                         break;
@@ -599,6 +602,7 @@ namespace QuaveVan.View
                 {
                     case "Android":
                     case "Windows":
+                    case Device.UWP:
                         aaAI.Dispose();
                         break;
                     case "iOS":
@@ -701,6 +705,7 @@ namespace QuaveVan.View
                                 break;
                             case "Android":
                             case "Windows":
+                            case Device.UWP:
                                 Image aImgL = (GFor_DisplayAuditPhoto.Children[0] as Frame).Content as Image;
                                 aImgL.Source = ImageSource.FromFile(PageVm.AuditPhotoSource);
                                 break;

@@ -335,6 +335,7 @@ namespace QuaveVan.View
                                 break;
                             case Device.Android:
                             case "Windows":
+                            case Device.UWP:
                                 (((GFor_DisplayAuditPhoto.Children[0] as Frame).Content as Image)).Source =
                                      ImageSource.FromFile(this.PageVm.AuditPhotoSource);
                                 break;
@@ -986,6 +987,7 @@ namespace QuaveVan.View
 
                             break;
                         case "Windows":
+                        case Device.UWP:
                             // On Windows the path is assigned directly, through an implicit
                             // string-to-ImageSource conversion, and without an existence check.
                             Device.BeginInvokeOnMainThread(() =>
@@ -1014,6 +1016,7 @@ namespace QuaveVan.View
                             }
                             break;
                         case "Windows":
+                        case Device.UWP:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 Img2.Source = PhotoInMergedString.Substring(5);
@@ -1041,6 +1044,7 @@ namespace QuaveVan.View
                             }
                             break;
                         case "Windows":
+                        case Device.UWP:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 Img3.Source = PhotoInMergedString.Substring(5);

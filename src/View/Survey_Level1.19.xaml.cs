@@ -62,6 +62,7 @@ namespace QuaveVan.View
                             }
                             break;
                         case "Windows":
+                        case Device.UWP:
                             // On Windows the stored path is used directly as the image source, set
                             // on the main thread.
                             Device.BeginInvokeOnMainThread(() => Img1.Source = PhotoInMergedString.Substring(5));
@@ -86,6 +87,7 @@ namespace QuaveVan.View
                             }
                             break;
                         case "Windows":
+                        case Device.UWP:
                             Device.BeginInvokeOnMainThread(() => Img2.Source = PhotoInMergedString.Substring(5));
                             break;
                     }
@@ -106,6 +108,7 @@ namespace QuaveVan.View
                             }
                             break;
                         case "Windows":
+                        case Device.UWP:
                             Device.BeginInvokeOnMainThread(() => Img3.Source = PhotoInMergedString.Substring(5));
                             break;
                     }

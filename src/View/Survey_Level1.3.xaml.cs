@@ -1199,6 +1199,7 @@ namespace QuaveVan.View
 							case "iOS":
 							case "Android":
 							case "Windows":
+							case Device.UWP:
 								// A second FileHelper supplies the stream; it is not the one
 								// disposed by the using block.
 								if (await UploadImage(new FileHelper().GetStream(_Path), _Name) == "Success")

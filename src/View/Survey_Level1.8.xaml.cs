@@ -476,6 +476,7 @@ namespace QuaveVan.View
                                 // Photo 2 also lists "Windows" among the platforms that save the
                                 // drawing.
                                 case "Windows":
+                                case Device.UWP:
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
                                     if (ImgToDraw.Source != null)

@@ -346,6 +346,7 @@ namespace QuaveVan.View
 
                         case "Android":
                         case "Windows":
+                        case Device.UWP:
                             switch (ImgNumber)
                             {
                                 case 1:
@@ -463,6 +464,7 @@ namespace QuaveVan.View
                             break;
 
                         case "Windows":
+                        case Device.UWP:
                             file.Dispose();
                             break;
 
@@ -538,6 +540,7 @@ namespace QuaveVan.View
 
                                 case "Android":
                                 case "Windows":
+                                case Device.UWP:
                                     ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                     ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                     Img1.Source = ImageSource.FromFile(file.Path);
@@ -582,6 +585,7 @@ namespace QuaveVan.View
 
                                 case "Android":
                                 case "Windows":
+                                case Device.UWP:
                                     ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                     ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                     Img2.Source = ImageSource.FromFile(file.Path);
@@ -621,6 +625,7 @@ namespace QuaveVan.View
 
                                 case "Android":
                                 case "Windows":
+                                case Device.UWP:
                                     ImgToZoom.Source = ImageSource.FromFile(file.Path);
                                     ImgToDraw.Source = ImageSource.FromFile(file.Path);
                                     Img3.Source = ImageSource.FromFile(file.Path);
@@ -675,6 +680,7 @@ namespace QuaveVan.View
                             break;
 
                         case "Windows":
+                        case Device.UWP:
                             file.Dispose();
                             break;
 

@@ -485,6 +485,7 @@ namespace QuaveVan.ViewModel
                         case Device.iOS:
                         case Device.Android:
                         case "Windows":
+                        case Device.UWP:
                             using (FileHelper fio = new FileHelper())
                             {
                                

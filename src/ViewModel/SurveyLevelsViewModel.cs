@@ -1620,6 +1620,7 @@ namespace QuaveVan.ViewModel
                           
                             break;
                         case "Windows":
+                        case Device.UWP:
                             using (FileHelper filehelper = new FileHelper())
                             {
 
