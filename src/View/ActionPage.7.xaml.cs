@@ -264,9 +264,8 @@ namespace QuaveVan.View
                 var ThisAuditData = ldb.GetSpecificAuditByNpk(NavParams.AuditNpk);
                 if (ThisAuditData != null)
                 {
-                    // This reads Value on the nullable lCompleteAction, which throws
-                    // InvalidOperationException if the stored flag is null.
-                    PageVm.IsCompleteOnSiteOn = ThisAuditData.lCompleteAction.Value;
+                    // A null lCompleteAction on the stored audit reads as false.
+                    PageVm.IsCompleteOnSiteOn = ThisAuditData.lCompleteAction.GetValueOrDefault();
 
                     // The colour test is an exact string match on "#FF0000", so "#ff0000" or "Red"
                     // fall through to the neutral colours. The pink note and the highlighted Yes
