@@ -15,7 +15,7 @@ namespace QuaveVan.Tests
     /// <summary>The login page's jobs, from the program's start on the platform stand-in.</summary>
     public class LoginTests
     {
-        // J1: the access code goes to the activation server, which can't be had, so the attempt fails.
+        // The access code goes to the activation server, which can't be had, so the attempt fails.
         [Fact]
         public void ActivationWithAnAccessCodeFailsHere()
         {
@@ -35,7 +35,7 @@ namespace QuaveVan.Tests
             }
         }
 
-        // J2: the welcome panel's guest path writes the built-in guest user and turns free mode on.
+        // The welcome panel's guest path writes the built-in guest user and turns free mode on.
         [Fact]
         public void GuestPathSetsTheGuestUserAndFreeMode()
         {
@@ -57,7 +57,7 @@ namespace QuaveVan.Tests
             }
         }
 
-        // J3: an empty password is asked for before anything goes to the server.
+        // An empty password is asked for before anything goes to the server.
         [Fact]
         public void SignInWithoutPasswordAsksForIt()
         {
@@ -68,7 +68,7 @@ namespace QuaveVan.Tests
             Assert.IsType<View.LoginPage>(Harness.Shown);
         }
 
-        // J3: a wrong password is refused and cleared.
+        // A wrong password is refused and cleared.
         [Fact]
         public void WrongPasswordIsRefused()
         {
@@ -80,7 +80,7 @@ namespace QuaveVan.Tests
             Assert.IsType<View.LoginPage>(Harness.Shown);
         }
 
-        // J3: a web service older than App.MinWebApiVersion blocks the sign-in.
+        // A web service older than App.MinWebApiVersion blocks the sign-in.
         [Fact]
         public void OldWebServiceVersionBlocksSignIn()
         {
@@ -99,7 +99,7 @@ namespace QuaveVan.Tests
             }
         }
 
-        // J3: with the connection off, the setup and credentials of the last online sign-in let the user in.
+        // With the connection off, the setup and credentials of the last online sign-in let the user in.
         [Fact]
         public void OfflineSignInUsesTheStoredSetupAndCredentials()
         {
@@ -121,7 +121,7 @@ namespace QuaveVan.Tests
             finally { Connectivity.SetNetworkAccess(NetworkAccess.Internet); }
         }
 
-        // J3: another user's sign-in drops the stored setup (the Syncronisation row names its user) and downloads theirs.
+        // Another user's sign-in drops the stored setup (the Syncronisation row names its user) and downloads theirs.
         [Fact]
         public void AnotherUsersSignInReplacesTheStoredSetup()
         {
@@ -136,7 +136,7 @@ namespace QuaveVan.Tests
         [Fact]
         public void APasswordWhoseEncodingHoldsAPlusSignsIn() => Harness.SignIn("inspector", "Welcome1");
 
-        // J3 and background: the user's rules are applied at sign-in; the AUTOLOGOUT countdown returns to the login page.
+        // The user's rules are applied at sign-in; the AUTOLOGOUT countdown returns to the login page.
         [Fact]
         public void AutoLogOutRuleReturnsToTheLoginPage()
         {
@@ -150,7 +150,7 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is View.LoginPage, "the log-out");
         }
 
-        // J4: the sign-in service can't be had; its deep link back signs the user in through the web service.
+        // The sign-in service can't be had; its deep link back signs the user in through the web service.
         [Fact]
         public void SingleSignOnOpensTheSignInAddressAndTheDeepLinkSignsIn()
         {
@@ -180,7 +180,7 @@ namespace QuaveVan.Tests
             Harness.Until(() => Launcher.LastOpened?.ToString().Contains("/Customer/TEST0001/Azure/Saml/Login") == true, "the sign-in address opened");
         }
 
-        // J5: an audit broken off after NavParams.SaveNavParams is offered at the next start; OK reopens it, Ignore clears it.
+        // An audit broken off after NavParams.SaveNavParams is offered at the next start; OK reopens it, Ignore clears it.
         [Fact]
         public void InterruptedAuditIsOfferedAgain()
         {
@@ -208,7 +208,7 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is View.SurveyLevel1, "the survey reopened");
         }
 
-        // J3 and the FREEMODE rule: the guest signs in as the built-in user, in free mode, and names itself first.
+        // The FREEMODE rule: the guest signs in as the built-in user, in free mode, and names itself first.
         [Fact]
         public void GuestSignsInInFreeModeAfterGivingADisplayName()
         {
@@ -229,7 +229,7 @@ namespace QuaveVan.Tests
             using (var db = new LocalDB()) Assert.Equal(("audits", "Guest Tester"), (db.GetUser().Name, db.GetUser().cDisplay_name));
         }
 
-        // J6: a saved audit goes up with its answers; the waiting banner counted it and it is marked sent.
+        // A saved audit goes up with its answers; the waiting banner counted it and it is marked sent.
         [Fact]
         public void SavedAuditIsUploadedFromTheLoginPage()
         {
@@ -255,7 +255,7 @@ namespace QuaveVan.Tests
             Assert.True(Harness.Uploads("ProcessingAudit").ContainsKey(audit.Key));
         }
 
-        // J6: with no audit waiting, hazards go up, then the completed existing actions.
+        // With no audit waiting, hazards go up, then the completed existing actions.
         [Fact]
         public void HazardsThenExistingActionsAreUploadedFromTheLoginPage()
         {
@@ -287,7 +287,7 @@ namespace QuaveVan.Tests
             using (var db = new LocalDB()) Assert.Equal("S", db.GetAllHazardHunter().Single().Status);
         }
 
-        // J7: twenty quick taps on the version label open the menu with the device's state; its wipes ask first.
+        // Twenty quick taps on the version label open the menu with the device's state; its wipes ask first.
         [Fact]
         public void HiddenMenuShowsTheDeviceStateAndWipesOnConfirm()
         {
@@ -321,7 +321,7 @@ namespace QuaveVan.Tests
             using (var db = new LocalDB()) Assert.Equal((null, null, null), (db.GetUser(), db.GetAppSettings(), db.GetServiceAdress().Address));
         }
 
-        // J7: "Send Diagnostic Data" sends the local database to the web service.
+        // "Send Diagnostic Data" sends the local database to the web service.
         [Fact]
         public void HiddenMenuSendsTheLocalDatabase()
         {
@@ -333,7 +333,7 @@ namespace QuaveVan.Tests
             Assert.Equal("SQLite format 3", Encoding.ASCII.GetString(sent, 0, 15));
         }
 
-        // J7: "Mode" switches to Beta, whose address is empty, and back to Live, each after a warning.
+        // "Mode" switches to Beta, whose address is empty, and back to Live, each after a warning.
         [Fact]
         public void HiddenMenuSwitchesTheMode()
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace QuaveVan.Tests
 {
-    /// <summary>J9: the pre and post questions of an audit (PreAndPostPage).</summary>
+    /// <summary>The pre and post questions of an audit (PreAndPostPage).</summary>
     public class PreAndPostTests
     {
         static Lweb_audit_setup_question Question(int npk)

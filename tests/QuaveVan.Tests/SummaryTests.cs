@@ -7,7 +7,7 @@ using Xunit;
 
 namespace QuaveVan.Tests
 {
-    /// <summary>J16 and J17: the summary of a completed audit, its upload, save for later, abandon and free-mode report.</summary>
+    /// <summary>The summary of a completed audit, its upload, save for later, abandon and free-mode report.</summary>
     public class SummaryTests
     {
         /// <summary>Does what a person does, and answers the dialog it brings up; gives its title and message.</summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace QuaveVan.Tests
 {
     /// <summary>
-    /// Conducting an audit on SurveyLevel1 (J10), pausing it (J12), abandoning it (J18) and completing it (J14).
+    /// Conducting an audit on SurveyLevel1, pausing it, abandoning it and completing it.
     /// Audit 1 "Workplace Safety Inspection" has pre and post questions and an outstanding action; audit 3
     /// "Vehicle Check" has none of them, a yes/no section of typed questions and one signature.
     /// </summary>
