@@ -11,7 +11,7 @@ namespace QuaveVan.View
 {
     /// <summary>
     /// The fields and methods the other parts of this page call but none of them holds
-    /// (Survey_Level1.3 is another program's file; the members of it this page calls are here).
+    /// (SurveyLevel1.AnswerPromptFlows.cs is another program's file; the members of it this page calls are here).
     /// </summary>
     public partial class SurveyLevel1 : ContentPage
     {

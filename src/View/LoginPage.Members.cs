@@ -10,7 +10,7 @@ using Xamarin.Forms;
 namespace QuaveVan.View
 {
     /// <summary>
-    /// Members of LoginPage that its other parts call but that were missing.
+    /// Fields and helper members of LoginPage that its other parts call.
     /// </summary>
     public partial class LoginPage : ContentPage
     {
