@@ -509,20 +509,20 @@ namespace QuaveVan.Common
                                         var ActionResults = ctx.GetAllLSaved_Existing_Actions().Where(p => p.Status < 3).ToList();
                                         if (ActionResults.Count() > 0)
                                         {
-                                            foreach (var OnjForExActions in ActionResults)
+                                            foreach (var objForExAction in ActionResults)
                                             {
-                                                if (!string.IsNullOrWhiteSpace(OnjForExActions.Photo))
+                                                if (!string.IsNullOrWhiteSpace(objForExAction.Photo))
                                                 {
-                                                    OnjForExActions.PhotoName = (!string.IsNullOrWhiteSpace(OnjForExActions.PhotoName)) ? OnjForExActions.PhotoName : "";
-                                                    OnjForExActions.PhotoNote = (!string.IsNullOrWhiteSpace(OnjForExActions.PhotoNote)) ? OnjForExActions.PhotoNote : "";
+                                                    objForExAction.PhotoName = (!string.IsNullOrWhiteSpace(objForExAction.PhotoName)) ? objForExAction.PhotoName : "";
+                                                    objForExAction.PhotoNote = (!string.IsNullOrWhiteSpace(objForExAction.PhotoNote)) ? objForExAction.PhotoNote : "";
 
-                                                    var linesForNames = OnjForExActions.PhotoName.Split('|');
-                                                    var linesForNotes = OnjForExActions.PhotoNote.Split('|');
-                                                    var linesForAll = OnjForExActions.Photo.Split('|');
+                                                    var linesForNames = objForExAction.PhotoName.Split('|');
+                                                    var linesForNotes = objForExAction.PhotoNote.Split('|');
+                                                    var linesForAll = objForExAction.Photo.Split('|');
 
                                                     foreach (var PhotoInMergedString in linesForAll)
                                                     {
-                                                        if (OnjForExActions.Photo != null && PhotoInMergedString.StartsWith("{-1-}") && OnjForExActions.Photo != "")
+                                                        if (objForExAction.Photo != null && PhotoInMergedString.StartsWith("{-1-}") && objForExAction.Photo != "")
                                                         {
                                                             var Upload = (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success");
                                                         }
@@ -531,19 +531,19 @@ namespace QuaveVan.Common
                                                     var _img1 = linesForNames.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                                                     var _img1Notes = linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
 
-                                                    OnjForExActions.Photo = "";
+                                                    objForExAction.Photo = "";
                                                     if (_img1 != null && _img1.Length > 6)
                                                     {
-                                                        OnjForExActions.Photo = _img1;
+                                                        objForExAction.Photo = _img1;
                                                         if (_img1Notes != null && _img1Notes.Length > 1)
-                                                            OnjForExActions.Photo = OnjForExActions.Photo + "|" + _img1Notes;
+                                                            objForExAction.Photo = objForExAction.Photo + "|" + _img1Notes;
                                                     }
 
                                                 }
 
-                                                if (await new ServicesManager().PostExistingAction(OnjForExActions) > 0)
+                                                if (await new ServicesManager().PostExistingAction(objForExAction) > 0)
                                                 {
-                                                    ListOfExistingActions.Add(OnjForExActions);
+                                                    ListOfExistingActions.Add(objForExAction);
                                                 }
                                             }
                                         }

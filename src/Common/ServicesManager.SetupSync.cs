@@ -212,9 +212,9 @@ namespace QuaveVan.Common
                             MessagingCenter.Send(new MessageModel() { Title = "Checking Updates", SubTitle = "Please Wait...", Count = userHas, Percentage = total }, "Mes001", "GetApp_Tier01List");
 
                             errorMessage = new LUser { Name = "Error", subtitle = "GetApp_Tier01List" };
-                            string errorMessageGetApp_Tier01List = await client.GetStringAsync(App.WebServiceUrl + "GetApp_Tier01List?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                            string tier01Response = await client.GetStringAsync(App.WebServiceUrl + "GetApp_Tier01List?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                            List<LAPP_TIER01> Locations01 = JsonConvert.DeserializeObject<List<LAPP_TIER01>>(errorMessageGetApp_Tier01List);
+                            List<LAPP_TIER01> Locations01 = JsonConvert.DeserializeObject<List<LAPP_TIER01>>(tier01Response);
 
                             if (Locations01.Count > 0)
                             {
@@ -253,9 +253,9 @@ namespace QuaveVan.Common
                             MessagingCenter.Send(new MessageModel() { Title = "Checking Updates", SubTitle = "Please Wait...", Count = userHas, Percentage = total }, "Mes001", "GetApp_Tier02List");
 
                             errorMessage = new LUser { Name = "Error", subtitle = "GetApp_Tier02List" };
-                            string errorMessageGetApp_Tier2List = await client.GetStringAsync(App.WebServiceUrl + "GetApp_Tier02List?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                            string tier02Response = await client.GetStringAsync(App.WebServiceUrl + "GetApp_Tier02List?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                            List<LAPP_TIER02> Locations02 = JsonConvert.DeserializeObject<List<LAPP_TIER02>>(errorMessageGetApp_Tier2List);
+                            List<LAPP_TIER02> Locations02 = JsonConvert.DeserializeObject<List<LAPP_TIER02>>(tier02Response);
 
                             if (Locations02.Count() > 0)
                             {
@@ -295,9 +295,9 @@ namespace QuaveVan.Common
                             MessagingCenter.Send(new MessageModel() { Title = "Checking Updates", SubTitle = "Please Wait...", Count = userHas, Percentage = total }, "Mes001", "GetApp_Tier03List");
 
                             errorMessage = new LUser { Name = "Error", subtitle = "GetApp_Tier03List" };
-                            string errorMessageGetApp_Tier3List = await client.GetStringAsync(App.WebServiceUrl + "GetApp_Tier03List?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                            string tier03Response = await client.GetStringAsync(App.WebServiceUrl + "GetApp_Tier03List?UserID=" + userResponse.id + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                            List<LAPP_TIER03> Locations03 = JsonConvert.DeserializeObject<List<LAPP_TIER03>>(errorMessageGetApp_Tier3List);
+                            List<LAPP_TIER03> Locations03 = JsonConvert.DeserializeObject<List<LAPP_TIER03>>(tier03Response);
 
                             if (Locations03.Count() > 0)
                             {

@@ -269,7 +269,7 @@ namespace QuaveVan.View
         /// arranges rows from the current audit. If the question has no actions yet, it opens a new
         /// action form.
         /// </summary>
-        private void GetActionsAsync(int _QuestionLevel)//ie Once a question has been clicked the actions for that question are diplayed
+        private void LoadActions(int _QuestionLevel)//ie Once a question has been clicked the actions for that question are diplayed
         {
             try
             {
@@ -411,7 +411,7 @@ namespace QuaveVan.View
         }
 
         /// <summary>
-        /// Uses PageVm, so this must run after GetActionsAsync has assigned it.
+        /// Uses PageVm, so this must run after LoadActions has assigned it.
         /// </summary>
         private void ProcessFor_Resx()
         {

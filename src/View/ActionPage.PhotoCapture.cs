@@ -482,16 +482,16 @@ namespace QuaveVan.View
         /// </summary>
         private async Task<string> ConvertToBse64(MediaFile _File)
         {
-            using (Stream HollyStream = _File.GetStream())
+            using (Stream fileStream = _File.GetStream())
             {
-                Byte[] bytes = new Byte[HollyStream.Length];
+                Byte[] bytes = new Byte[fileStream.Length];
                 // A single ReadAsync call is not guaranteed to fill the buffer, so the return
                 // value decides whether every byte was read.
-                await HollyStream.ReadAsync(bytes, 0, (int)HollyStream.Length);
+                await fileStream.ReadAsync(bytes, 0, (int)fileStream.Length);
 
                 // The using block would dispose the stream anyway. The explicit call only has to
                 // come before return, and it does.
-                HollyStream.Dispose();
+                fileStream.Dispose();
 
                 return System.Convert.ToBase64String(bytes);
             }

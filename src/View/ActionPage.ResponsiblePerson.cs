@@ -136,7 +136,7 @@ namespace QuaveVan.View
                 DeviceAndPlatformOptimisation ();
             }
         }
-        async void ack(MessageModel model, string args)
+        async void OnNotificationMessage(MessageModel model, string args)
         {
             await Messager (model.Title, model.SubTitle, model.Count);
         }

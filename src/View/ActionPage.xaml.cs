@@ -142,7 +142,7 @@ namespace QuaveVan.View
                     await Messager(model.Title, model.SubTitle, model.Count);
                 });
 
-            GetActionsAsync(NavParams.SLvl);
+            LoadActions(NavParams.SLvl);
             ProcessFor_Resx();
         }
 

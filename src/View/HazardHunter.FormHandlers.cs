@@ -236,14 +236,14 @@ namespace QuaveVan.View
             this.ListViewFor_Responsible.ItemsSource = null;
 
             string _SrchText = args.NewTextValue;
-            SearchBookForText(_SrchText);
+            SearchResponsibleForText(_SrchText);
         }
         private void OnSearchBarButtonPressed(object sender, EventArgs args)
         {
             string _SrchText = SearchBar.Text;
-            SearchBookForText(_SrchText);
+            SearchResponsibleForText(_SrchText);
         }
-        private void SearchBookForText(string searchText)
+        private void SearchResponsibleForText(string searchText)
         {
             using (LocalDB dB = new LocalDB())
             {

@@ -581,14 +581,14 @@ namespace QuaveVan.View
         }
         async Task<string> ConvertToBse64(MediaFile _File)
         {
-            using (Stream HollyStream = _File.GetStream())
+            using (Stream fileStream = _File.GetStream())
             {
                 // Reads the whole stream into one array sized by its length. The cast to int
                 // limits this to files under 2 GB, and a single ReadAsync may return fewer bytes
                 // than asked.
-                byte[] bytes = new byte[HollyStream.Length];
-                await HollyStream.ReadAsync(bytes, 0, (int)HollyStream.Length);
-                HollyStream.Dispose();
+                byte[] bytes = new byte[fileStream.Length];
+                await fileStream.ReadAsync(bytes, 0, (int)fileStream.Length);
+                fileStream.Dispose();
                 return Convert.ToBase64String(bytes);
             }
         }

@@ -141,8 +141,8 @@ namespace QuaveVan.View
                                                         // too.
                                                         if (uploadedPhotos.IndexOf("{" + imgMarkUpURL + "}") == -1)
                                                         {
-                                                            string uploadedpath = await UploadImage(new FileHelper().GetStream(imgDataURL), imgMarkUpURL);
-                                                            if (uploadedpath == "Success")
+                                                            string uploadResult = await UploadImage(new FileHelper().GetStream(imgDataURL), imgMarkUpURL);
+                                                            if (uploadResult == "Success")
                                                             {
                                                                 imgd = imgMarkUpURL;
                                                                 uploadedPhotos = uploadedPhotos + "{" + imgMarkUpURL + "}";

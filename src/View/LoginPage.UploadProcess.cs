@@ -408,12 +408,12 @@ namespace QuaveVan.View
                                                             // run are already "S", and this audit stays "N", so
                                                             // its results will be posted again on the next
                                                             // attempt.
-                                                            int iCounter = await new ServicesManager().PostFor_SavedActions(itemForSavedAction);
+                                                            int ReturnedActionNPK = await new ServicesManager().PostFor_SavedActions(itemForSavedAction);
 
-                                                            if (iCounter <= 0)
+                                                            if (ReturnedActionNPK <= 0)
                                                             {
                                                                 DialogHelper.HideLoading();
-                                                                await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + iCounter.ToString(), "OK");
+                                                                await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + ReturnedActionNPK.ToString(), "OK");
                                                                 using (FileHelper objFileHelper = new FileHelper())
                                                                 {
                                                                     objFileHelper.WriteText("PostFor_SavedActions 'Sl2 action' return unsuccess", "LoginPage/PostFor_SavedActions");
@@ -505,12 +505,12 @@ namespace QuaveVan.View
 
                                                             // A failure here aborts the run in the same way as
                                                             // the level 2 branch above.
-                                                            int iCounter = await new ServicesManager().PostFor_SavedActions(itemForSavedAction);
+                                                            int ReturnedActionNPK = await new ServicesManager().PostFor_SavedActions(itemForSavedAction);
 
-                                                            if (iCounter <= 0)
+                                                            if (ReturnedActionNPK <= 0)
                                                             {
                                                                 DialogHelper.HideLoading();
-                                                                await DisplayAlert("Action Upload Result", " Action Sl3 Upload Result : FailResult Num :" + iCounter.ToString(), "OK");
+                                                                await DisplayAlert("Action Upload Result", " Action Sl3 Upload Result : FailResult Num :" + ReturnedActionNPK.ToString(), "OK");
                                                                 using (FileHelper objFileHelper = new FileHelper())
                                                                 {
                                                                     objFileHelper.WriteText("PostFor_SavedActions 'Sl3 Action' return unsuccess", "LoginPage/PostFor_SavedActions");
@@ -754,8 +754,7 @@ namespace QuaveVan.View
 
                     if (SavedHazards.Count() > 0)
                     {
-                        // nDecrease here counts hazards that succeeded, not audits remaining.
-                        int nDecrease = 0;
+                        int nHazardsUploaded = 0;
                         int nFailureCount = 0; //since we count failures from upload we can later upload these guys as newfresh again with the upload button
                         string UploadResult = "";
 
@@ -946,7 +945,7 @@ namespace QuaveVan.View
                                 // returns is not read.
                                 CurrentHazardHunter.Status = "S";
                                 ctx.UpdateHazardHunter(CurrentHazardHunter);
-                                nDecrease += 1;
+                                nHazardsUploaded += 1;
                             }
                             else
                             {
@@ -957,7 +956,7 @@ namespace QuaveVan.View
 
                         // Every pass reaches this summary, including one where all hazards failed.
                         ImgFor_Upload.IsEnabled = false;
-                        string strMessageToUploadUser = nDecrease.ToString() + " Hazards Uploaded";
+                        string strMessageToUploadUser = nHazardsUploaded.ToString() + " Hazards Uploaded";
                         if (nFailureCount > 0)
                         {
                             strMessageToUploadUser += "\n" + nFailureCount.ToString() + " Hazard Uploads Failed.\n\nPlease upload again from the Login Screen.";
@@ -984,44 +983,44 @@ namespace QuaveVan.View
                                 // The Where repeats the filter above and does not change the set.
                                 foreach (var itemtodelete in ListOfExistingAction.Where(p => p.cActionType == "S").ToList())
                                 {
-                                    LSaved_Existing_Action OnjForExActions = ctx.GetSpecificSavedExistingAction(itemtodelete.Act_Npk);
+                                    LSaved_Existing_Action objForExAction = ctx.GetSpecificSavedExistingAction(itemtodelete.Act_Npk);
 
-                                    if (OnjForExActions != null)
+                                    if (objForExAction != null)
                                     {
-                                        if (!String.IsNullOrWhiteSpace(OnjForExActions.Photo))
+                                        if (!String.IsNullOrWhiteSpace(objForExAction.Photo))
                                         {
-                                            OnjForExActions.PhotoName = !string.IsNullOrWhiteSpace(OnjForExActions.PhotoName) ? OnjForExActions.PhotoName : "";
-                                            OnjForExActions.PhotoNote = !string.IsNullOrWhiteSpace(OnjForExActions.PhotoNote) ? OnjForExActions.PhotoNote : "";
-                                            string[] lNames1 = System.Text.RegularExpressions.Regex.Split(OnjForExActions.PhotoName, "\\|");
-                                            string[] lNotes1 = System.Text.RegularExpressions.Regex.Split(OnjForExActions.PhotoNote, "\\|");
-                                            string[] lines1 = System.Text.RegularExpressions.Regex.Split(OnjForExActions.Photo, "\\|");
+                                            objForExAction.PhotoName = !string.IsNullOrWhiteSpace(objForExAction.PhotoName) ? objForExAction.PhotoName : "";
+                                            objForExAction.PhotoNote = !string.IsNullOrWhiteSpace(objForExAction.PhotoNote) ? objForExAction.PhotoNote : "";
+                                            string[] lNames1 = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoName, "\\|");
+                                            string[] lNotes1 = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoNote, "\\|");
+                                            string[] lines1 = System.Text.RegularExpressions.Regex.Split(objForExAction.Photo, "\\|");
 
                                             foreach (string line in lines1)
                                             {
-                                                if (OnjForExActions.Photo != null && line.StartsWith("{-1-}") && (OnjForExActions.Photo != ""))
+                                                if (objForExAction.Photo != null && line.StartsWith("{-1-}") && (objForExAction.Photo != ""))
                                                 {
                                                     _ = await PhotoUploader(line.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
                                                 }
                                             }
                                             string tLine11 = lNames1.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                                             string tNote11 = lNotes1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
-                                            OnjForExActions.Photo = "";
+                                            objForExAction.Photo = "";
                                             if (tLine11 != null && tLine11.Length > 6)
                                             {
-                                                OnjForExActions.Photo = tLine11;
+                                                objForExAction.Photo = tLine11;
                                                 if (tNote11 != null && tNote11.Length > 1)
                                                 {
-                                                    OnjForExActions.Photo += "|" + tNote11;
+                                                    objForExAction.Photo += "|" + tNote11;
                                                 }
                                             }
                                         }
 
                                         //again server check here
-                                        int iCounter1 = await new ServicesManager().PostExistingAction(OnjForExActions);
+                                        int ReturnedExistingActionNPK = await new ServicesManager().PostExistingAction(objForExAction);
                                         // Any rejected post returns at once. datainserted is
                                         // therefore true only if at least one matched action was
                                         // posted and none failed.
-                                        if (iCounter1 > 0)
+                                        if (ReturnedExistingActionNPK > 0)
                                         {
                                             datainserted = true;
                                         }
@@ -1062,12 +1061,12 @@ namespace QuaveVan.View
                                     // after the server has confirmed.
                                     foreach (var itemtodelete in ListOfExistingAction.Where(p => p.cActionType == "S").ToList())
                                     {
-                                        LSaved_Existing_Action OnjForExActions = ctx.GetSpecificSavedExistingAction(itemtodelete.Act_Npk);
+                                        LSaved_Existing_Action objForExAction = ctx.GetSpecificSavedExistingAction(itemtodelete.Act_Npk);
 
-                                        if (OnjForExActions != null)
+                                        if (objForExAction != null)
                                         {
                                             ctx.DeleteSpecific_LExisting_Action(itemtodelete);
-                                            ctx.DeleteSpecificLSaved_Existing_Action(OnjForExActions);
+                                            ctx.DeleteSpecificLSaved_Existing_Action(objForExAction);
                                         }
                                     }
                                     DialogHelper.HideLoading();

@@ -218,31 +218,31 @@ namespace QuaveVan.View
                             // Every stored lookup of the shown list flagged IsSelected is cleared
                             // first, so only this save's choices stay selected.
                             var Shown = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Select(p => p.Data).ToList();
-                            var DeSelecte = db.GetAllPrePostLookup()
+                            var previouslySelected = db.GetAllPrePostLookup()
                                               .Where(p => p.IsSelected && Shown.Any(s => s.npk == p.npk && s.OriginNpk == p.OriginNpk)).ToList();
 
-                            if (DeSelecte.Count() > 0)
+                            if (previouslySelected.Count() > 0)
                             {
-                                foreach (var d in DeSelecte)
+                                foreach (var d in previouslySelected)
                                 {
                                     d.IsSelected = false;
                                     db.UpdatePrePostLookup(d);
                                 }
                             }
 
-                            var GetSelectedOnce = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Selected).ToList();
+                            var selectedRows = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Selected).ToList();
 
                             // The chosen captions are joined with "|" and kept in PhotoNames, for
                             // example "Yes|No". CAnswer only shows the count, such as "2,
                             // Selected".
-                            string JoinedOne = string.Join("|", ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Selected).Select(p => p.Data.caption).ToList());
+                            string selectedCaptions = string.Join("|", ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Selected).Select(p => p.Data.caption).ToList());
 
                             var itemToReplace = PageVm.Items.Where(p => p.OriginNpk == SelectedObj.OriginNpk)
                                                .Select(p =>
                                                {
                                                    p.color = "#a9d668";
-                                                   p.PhotoNames = JoinedOne;
-                                                   p.CAnswer = GetSelectedOnce.Count().ToString() + ", Selected";
+                                                   p.PhotoNames = selectedCaptions;
+                                                   p.CAnswer = selectedRows.Count().ToString() + ", Selected";
                                                    return p;
                                                }).FirstOrDefault();
 
@@ -251,7 +251,7 @@ namespace QuaveVan.View
                             PageVm.Items.Insert(index, itemToReplace);
                             db.UpdatePrePostQuestion(itemToReplace);
 
-                            foreach (var item in GetSelectedOnce)
+                            foreach (var item in selectedRows)
                             {
                                 // A new lookup object is built with IsSelected set to true. The
                                 // values of the shown item are copied field by field rather than
@@ -344,7 +344,7 @@ namespace QuaveVan.View
 
         void EntryFor_SearchLookup_TextChanced(object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            SearchBookForText(e.NewTextValue);
+            SearchLookupsForText(e.NewTextValue);
         }
     }
 }

@@ -189,7 +189,7 @@ namespace QuaveVan.View
             }
 
         }
-        private void SearchBookForText(string searchText)
+        private void SearchLookupsForText(string searchText)
         {
             using (var db = new LocalDB())
             {

@@ -158,7 +158,7 @@ namespace QuaveVan.View
                 
                 // The Select lambda updates the matching item in place; FirstOrDefault runs it for
                 // the first match only, because the query is lazy.
-                Lweb_audit_setup_question aaVM = PageVm.Items.Where(p => p.OriginNpk == SelectedObj.OriginNpk).Select(p =>
+                Lweb_audit_setup_question answeredItem = PageVm.Items.Where(p => p.OriginNpk == SelectedObj.OriginNpk).Select(p =>
                     {
                         p.color = "#a9d668";
                         p.CAnswer = "Photo selected";
@@ -170,17 +170,17 @@ namespace QuaveVan.View
                     }).FirstOrDefault();
 
                 // Removing and reinserting at the same index makes the list raise change events so
-                // the row redraws. If no item matched, aaVM is null and IndexOf returns -1.
-                int index = PageVm.Items.IndexOf(aaVM);
+                // the row redraws. If no item matched, answeredItem is null and IndexOf returns -1.
+                int index = PageVm.Items.IndexOf(answeredItem);
 
-                PageVm.Items.Remove(aaVM);
+                PageVm.Items.Remove(answeredItem);
                 
-                PageVm.Items.Insert(index, aaVM);
+                PageVm.Items.Insert(index, answeredItem);
                 // The item is saved locally right away, so the answer survives if the page is
                 // rebuilt.
                 using (LocalDB aDB = new LocalDB())
                 {
-                    aDB.UpdatePrePostQuestion(aaVM);    
+                    aDB.UpdatePrePostQuestion(answeredItem);    
                 }
                 
                 ListViewFor_PreAndPost.ItemsSource = PageVm.Items;
@@ -238,9 +238,9 @@ namespace QuaveVan.View
                 // With a saved photo on the question, both the list item and its database row are
                 // reset to unanswered; without one, only the photo not yet saved in this panel is
                 // removed.
-                string aaFlLc = SelectedObj.CPhoto;
-                if (!string.IsNullOrWhiteSpace(aaFlLc)){
-                    DeleteImage(aaFlLc.Substring(5)); //original
+                string savedPhoto = SelectedObj.CPhoto;
+                if (!string.IsNullOrWhiteSpace(savedPhoto)){
+                    DeleteImage(savedPhoto.Substring(5)); //original
 
                     if (!string.IsNullOrWhiteSpace(SelectedObj.PhotoNames))
                     {
@@ -259,19 +259,19 @@ namespace QuaveVan.View
 
                         // Reads the database row again by npk and resets that copy, so the stored
                         // row is cleared whatever state the list item is in.
-                        Lweb_audit_setup_question aaVMF = aDB.GetAllPrePostQuestions().Where(p => p.npk == SelectedObj.npk).FirstOrDefault();
+                        Lweb_audit_setup_question storedQuestion = aDB.GetAllPrePostQuestions().Where(p => p.npk == SelectedObj.npk).FirstOrDefault();
 
-                        aaVMF.CAnswer = "";
-                        aaVMF.color = "Red";
-                        aaVMF.CPhoto = "";
-                        aaVMF.PhotoNames = "";
-                        aaVMF.PhotoNotes = "";
-                        aaVMF.CPhotoShowHide = false;
+                        storedQuestion.CAnswer = "";
+                        storedQuestion.color = "Red";
+                        storedQuestion.CPhoto = "";
+                        storedQuestion.PhotoNames = "";
+                        storedQuestion.PhotoNotes = "";
+                        storedQuestion.CPhotoShowHide = false;
 
                         Base64For_Img1 = "";
                         _photoPaths = "";
 
-                        aDB.UpdatePrePostQuestion(aaVMF);
+                        aDB.UpdatePrePostQuestion(storedQuestion);
 
                         // Remove and reinsert at the same index so the list view redraws the reset
                         // row.
@@ -297,15 +297,15 @@ namespace QuaveVan.View
 
         private void DeleteImage(string _path)
         {
-            using (FileHelper aaFIO = new FileHelper())
+            using (FileHelper fileHelper = new FileHelper())
             {
                 string _filename = _path;
 
                 // delete file
-                aaFIO.Delete(_filename);
+                fileHelper.Delete(_filename);
 
                 // check if file exists
-                aaFIO.Exists(_filename);
+                fileHelper.Exists(_filename);
             }
         }
 
@@ -393,7 +393,7 @@ namespace QuaveVan.View
                 // name.
                 string _PhotoName = luser.Name + "-P-" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff");
 
-                MediaFile aaAI = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                MediaFile photoFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     Name = _PhotoName,
                     SaveToAlbum = true,
@@ -402,7 +402,7 @@ namespace QuaveVan.View
                 });
 
                 // A null result means the user cancelled the camera, so nothing on screen changes.
-                if (aaAI == null){
+                if (photoFile == null){
                     return;
                 }
                 
@@ -418,29 +418,29 @@ namespace QuaveVan.View
                         ImgToZoom.Source = ImageSource.FromStream(() =>
                         {
                             //Display the photo that has been taken
-                            return aaAI.GetStream();
+                            return photoFile.GetStream();
                         });
                         ImgToDraw.Source = ImageSource.FromStream(() =>
                         {
                             //Display the photo that has been taken
-                            return aaAI.GetStream();
+                            return photoFile.GetStream();
                         });
                         Img1.Source = ImageSource.FromStream(() =>
                         {
                             //Display the photo that has been taken
-                            return aaAI.GetStream();
+                            return photoFile.GetStream();
                         });
                         break;
 
                     case "Android":
                     case "Windows":
                     case Device.UWP:
-                        ImgToZoom.Source = ImageSource.FromFile(aaAI.Path);
-                        ImgToDraw.Source = ImageSource.FromFile(aaAI.Path);
+                        ImgToZoom.Source = ImageSource.FromFile(photoFile.Path);
+                        ImgToDraw.Source = ImageSource.FromFile(photoFile.Path);
                         break;
                 }
 
-                thePath = aaAI.Path.Insert(0, "{-1-}");  // = "{-1-}" + theOriginalPath
+                thePath = photoFile.Path.Insert(0, "{-1-}");  // = "{-1-}" + theOriginalPath
                 Base64For_Img1 = thePath;
                 thePathName = _PhotoName.Insert(0, "{-1-}");
 
@@ -478,7 +478,7 @@ namespace QuaveVan.View
                     case "Android":
                     case "Windows":
                     case Device.UWP:
-                        aaAI.Dispose();
+                        photoFile.Dispose();
                         break;
                     case "iOS":
                         break;
@@ -508,13 +508,13 @@ namespace QuaveVan.View
                     return;
                 }
 
-                MediaFile aaAI = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                MediaFile photoFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                     {
                         PhotoSize = App.ImagePhotoSize,
                         CompressionQuality = App.ImageCompressionLevel,  // A number between 1 (low quality) to 100 (high quality);
                     });
                     
-                if (aaAI == null){
+                if (photoFile == null){
                     return;
                 }
 
@@ -524,9 +524,9 @@ namespace QuaveVan.View
                 string thePath = "";
                 string thePathName = "";
                
-                using (FileHelper aaFIO = new FileHelper())
+                using (FileHelper fileHelper = new FileHelper())
                 {
-                    if (!aaFIO.SaveImage(aaAI.GetStream(), aaAI.Path))
+                    if (!fileHelper.SaveImage(photoFile.GetStream(), photoFile.Path))
                     {
                         await DisplayAlert("Unsuccess", "Saving a photo unsuccess, Please try again", "OK");
                     }
@@ -541,15 +541,15 @@ namespace QuaveVan.View
                         {
                             ImgToDraw.Source = ImageSource.FromStream(() =>
                             {
-                                return aaAI.GetStream();
+                                return photoFile.GetStream();
                             });
                             ImgToZoom.Source = ImageSource.FromStream(() =>
                             {
-                                return aaAI.GetStream();
+                                return photoFile.GetStream();
                             });
                             Img1.Source = ImageSource.FromStream(() =>
                             {   //Display the photo that has been taken
-                                return aaAI.GetStream();
+                                return photoFile.GetStream();
                             });
                         });
                         break;
@@ -557,14 +557,14 @@ namespace QuaveVan.View
                     case "Android":
                     case "Windows": 
                     case Device.UWP:
-                        ImgToZoom.Source = ImageSource.FromFile(aaAI.Path);
-                        ImgToDraw.Source = ImageSource.FromFile(aaAI.Path);
+                        ImgToZoom.Source = ImageSource.FromFile(photoFile.Path);
+                        ImgToDraw.Source = ImageSource.FromFile(photoFile.Path);
                         break;
                 }
 
                 Img1.IsVisible = true;
 
-                thePath = aaAI.Path.Insert(0, "{-1-}");  // = "{-1-}" + theOriginalPath
+                thePath = photoFile.Path.Insert(0, "{-1-}");  // = "{-1-}" + theOriginalPath
                 Base64For_Img1 = thePath;
                 thePathName = _PhotoName.Insert(0, "{-1-}");
 
@@ -603,7 +603,7 @@ namespace QuaveVan.View
                     case "Android":
                     case "Windows":
                     case Device.UWP:
-                        aaAI.Dispose();
+                        photoFile.Dispose();
                         break;
                     case "iOS":
                         break;
@@ -770,10 +770,10 @@ namespace QuaveVan.View
                         List<LAuditList> lAuditList = aDB.GetAllAuditList().ToList();
                         if (lAuditList.Count() > 0)
                         {
-                            var aCand = lAuditList.Where(p => p.nSpecificType == 3);
-                            if (aCand.Count() > 0)
+                            var hazardAudits = lAuditList.Where(p => p.nSpecificType == 3);
+                            if (hazardAudits.Count() > 0)
                             {
-                                if (aCand.Any(p => p.LTIER_L1ON == true || p.LTIER_L2ON == true || p.LTIER_L3ON == true))
+                                if (hazardAudits.Any(p => p.LTIER_L1ON == true || p.LTIER_L2ON == true || p.LTIER_L3ON == true))
                                 {
                                     NavParams.HHunter = false;
                                 }

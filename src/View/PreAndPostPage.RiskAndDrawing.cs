@@ -561,11 +561,11 @@ namespace QuaveVan.View
         /// </summary>
         private async Task<string> ConvertToBse64(MediaFile _File)
         {
-            using (Stream HollyStream = _File.GetStream())
+            using (Stream fileStream = _File.GetStream())
             {
-                byte[] bytes = new byte[HollyStream.Length];
-                await HollyStream.ReadAsync(bytes, 0, (int)HollyStream.Length);
-                HollyStream.Dispose();
+                byte[] bytes = new byte[fileStream.Length];
+                await fileStream.ReadAsync(bytes, 0, (int)fileStream.Length);
+                fileStream.Dispose();
                 return Convert.ToBase64String(bytes);
             }
         }//end ConvertToBse64

@@ -576,22 +576,22 @@ namespace QuaveVan.View
 
                                         if (AllSavedExActionsRelatedToAuditAndResult.Count() > 0)
                                         {
-                                            foreach (var OnjForExActions in AllSavedExActionsRelatedToAuditAndResult)
+                                            foreach (var objForExAction in AllSavedExActionsRelatedToAuditAndResult)
                                             {
-                                                if (!string.IsNullOrWhiteSpace(OnjForExActions.Photo))
+                                                if (!string.IsNullOrWhiteSpace(objForExAction.Photo))
                                                 {
-                                                    OnjForExActions.PhotoName = !string.IsNullOrWhiteSpace(OnjForExActions.PhotoName) ? OnjForExActions.PhotoName : "";
-                                                    OnjForExActions.PhotoNote = !string.IsNullOrWhiteSpace(OnjForExActions.PhotoNote) ? OnjForExActions.PhotoNote : "";
+                                                    objForExAction.PhotoName = !string.IsNullOrWhiteSpace(objForExAction.PhotoName) ? objForExAction.PhotoName : "";
+                                                    objForExAction.PhotoNote = !string.IsNullOrWhiteSpace(objForExAction.PhotoNote) ? objForExAction.PhotoNote : "";
                                                     // In this block, linesForNotes holds the split
                                                     // PhotoName and linesForNames holds the split
                                                     // PhotoNote. Only slot {-1-} is handled.
-                                                    linesForNotes = System.Text.RegularExpressions.Regex.Split(OnjForExActions.PhotoName, @"\|");
-                                                    linesForNames = System.Text.RegularExpressions.Regex.Split(OnjForExActions.PhotoNote, @"\|");
-                                                    string[] F1Lines = System.Text.RegularExpressions.Regex.Split(OnjForExActions.Photo, @"\|");
+                                                    linesForNotes = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoName, @"\|");
+                                                    linesForNames = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoNote, @"\|");
+                                                    string[] F1Lines = System.Text.RegularExpressions.Regex.Split(objForExAction.Photo, @"\|");
                                                     foreach (var aMergedItem in F1Lines)
                                                     {
                                                         #region Cphoto block
-                                                        if (OnjForExActions.Photo != null && aMergedItem.StartsWith("{-1-}") && OnjForExActions.Photo != "")
+                                                        if (objForExAction.Photo != null && aMergedItem.StartsWith("{-1-}") && objForExAction.Photo != "")
                                                         {
                                                             if (await PhotoUploader(aMergedItem.Substring(5), linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
                                                             {
@@ -605,22 +605,22 @@ namespace QuaveVan.View
                                                     // "{-1-}name".
                                                     string newPhoto1 = linesForNotes.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                                                     string newNote1 = linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
-                                                    OnjForExActions.Photo = "";
+                                                    objForExAction.Photo = "";
                                                     if (newPhoto1 != null && newPhoto1.Length > 6)
                                                     {
-                                                        OnjForExActions.Photo = newPhoto1;
+                                                        objForExAction.Photo = newPhoto1;
                                                         if (newNote1 != null && newNote1.Length > 1)
-                                                            OnjForExActions.Photo = OnjForExActions.Photo + "|" + newNote1;
+                                                            objForExAction.Photo = objForExAction.Photo + "|" + newNote1;
                                                     }
                                                 }
 
                                                 // Only the existing actions the server accepted are
                                                 // collected. They are marked status 3 after the
                                                 // audit has been processed.
-                                                int returnedVal = await new ServicesManager().PostExistingAction(OnjForExActions);
+                                                int returnedVal = await new ServicesManager().PostExistingAction(objForExAction);
                                                 if (returnedVal > 0)
                                                 {
-                                                    ListOfExistingActions.Add(OnjForExActions);
+                                                    ListOfExistingActions.Add(objForExAction);
                                                 }
                                             }
                                         }

@@ -50,7 +50,7 @@ namespace QuaveVan.View
         /// fault in Messager is raised on the UI context. A null model throws before anything is
         /// shown, so the sender must always supply one.
         /// </summary>
-        private async void dtb(MessageModel model,string args)=>await Messager(model.Title, model.SubTitle,model.Count);
+        private async void OnNotificationMessage(MessageModel model,string args)=>await Messager(model.Title, model.SubTitle,model.Count);
 
         #endregion        
         }

@@ -59,12 +59,12 @@ namespace QuaveVan.View
         {
             // The using block disposes the stream it is given, so a caller must not read or reuse
             // that stream after this call returns.
-            using (System.IO.Stream HollyStream = input)
+            using (System.IO.Stream imageStream = input)
             {
                 // The buffer is sized from Stream.Length, so the input must be a seekable stream
                 // that reports its length. The int cast limits one image to about 2 GB.
-                byte[] bytes = new byte[HollyStream.Length];
-                await HollyStream.ReadAsync(bytes, 0, (int)HollyStream.Length);
+                byte[] bytes = new byte[imageStream.Length];
+                await imageStream.ReadAsync(bytes, 0, (int)imageStream.Length);
                 // The signature image is kept as Base64 text, so it can be stored in the
                 // saved-audit row and later passed to UploadSignature, which decodes it again.
                 return Convert.ToBase64String(bytes);

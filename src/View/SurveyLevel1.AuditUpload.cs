@@ -17,7 +17,7 @@ namespace QuaveVan.View
         /// Uploads every saved audit still at status "I" for the current NavParams.AuditNpk, with
         /// all its child records, then asks the server to process it. This is async void, so
         /// callers cannot await it, and any exception not handled inside is caught at the outer
-        /// catch, which sends the user to login.
+        /// catch, which sends the user to the summary.
         /// </summary>
         private async void UploadProcess()
         {
@@ -43,7 +43,7 @@ namespace QuaveVan.View
                     List<int> ListOfSavedResultNlink = new List<int>();
                     List<LSaved_Existing_Action> ListOfExistingActions = new List<LSaved_Existing_Action>();
 
-                    // Only audits still at "I" are picked up. Line 523 sets an audit to "S" once
+                    // Only audits still at "I" are picked up. The end of the loop sets an audit to "S" once
                     // it is fully sent, which stops it being picked up again. If the list is
                     // empty, nothing runs, including ClearSurveyLevels.
                     List<LSaved_Audit> LSavedList = ctx.GetAllLSaved_Audits().Where(p => p.Status == "I" && p.Audit_Npk == NavParams.AuditNpk).Select(p => p).ToList();
@@ -62,31 +62,31 @@ namespace QuaveVan.View
                             // Stamped before posting, so the server copy carries the send time.
                             itemInLSaved_Audit.SendDateTime = DateTime.Now;
                             // A positive return is the server key for the audit. Any other value
-                            // sends the user to login at line 486, and the audit stays at "I".
+                            // sends the user to the summary (the else branch below), and the audit stays at "I".
                             ReturnedAuditNPK = await new ServicesManager().PostFor_SavedAudits(itemInLSaved_Audit);
                             if (ReturnedAuditNPK > 0)
                             {
                                 // Pre/post checks are uploaded only when both signatures have a
                                 // name and data, and both uploads return "Success". A signature
-                                // upload that returns anything else goes to login, and the audit
+                                // upload that returns anything else goes to the summary, and the audit
                                 // stays at "I". A missing signature skips them without a message,
                                 // and results and actions still go up.
                                 if (!string.IsNullOrWhiteSpace(itemInLSaved_Audit.Signature1) && !string.IsNullOrWhiteSpace(itemInLSaved_Audit.Signature1Base64))
                                 {
                                     // Remove drops the last four characters of the file name, so
                                     // "sig1.png" becomes "sig1". A name shorter than four
-                                    // characters throws, and the outer catch then goes to login.
+                                    // characters throws, and the outer catch then goes to the summary.
                                     if (await UploadSignature(itemInLSaved_Audit.Signature1Base64, itemInLSaved_Audit.Signature1.Remove(itemInLSaved_Audit.Signature1.Length - 4)) == "Success")
                                     {
                                         if (!string.IsNullOrWhiteSpace(itemInLSaved_Audit.Signature2) && !string.IsNullOrWhiteSpace(itemInLSaved_Audit.Signature2Base64))
                                         {
                                             if (await UploadSignature(itemInLSaved_Audit.Signature2Base64, itemInLSaved_Audit.Signature2.Remove(itemInLSaved_Audit.Signature2.Length - 4)) == "Success")
                                             {
-                                                int ableToPost = 0;
+                                                int postFailed = 0;
                                                 try
                                                 {
                                                     // Filtered by the local audit npk. The nlink values
-                                                    // are only re-pointed to the server key at line 94,
+                                                    // are only re-pointed to the server key in the loop below,
                                                     // after this query has run.
                                                     List<LSaved_PrePost> localList = ctx.GetAllLSaved_PrePosts().Where(p => p.nlink == itemInLSaved_Audit.npk).ToList();
                                                     if (localList.Count() > 0)
@@ -140,26 +140,26 @@ namespace QuaveVan.View
                                                 catch (Exception exc)
                                                 {
                                                     // A pre/post failure shows an alert. Like action
-                                                    // failures, the upload then goes to login.
-                                                    ableToPost = 1;
+                                                    // failures, the upload then goes to the summary.
+                                                    postFailed = 1;
                                                 }
-                                                if (ableToPost == 1)
+                                                if (postFailed == 1)
                                                 {
                                                     await DisplayAlert("Fail!...", "Uploading Saved_PrePost returned fail press OK to continue", "OK");
-                                                    NavToLoginPage();
+                                                    NavToSummaryPageOffline();
                                                     return;
                                                 }
                                             }
                                             else
                                             {
-                                                NavToLoginPage();
+                                                NavToSummaryPageOffline();
                                                 return;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        NavToLoginPage();
+                                        NavToSummaryPageOffline();
                                         return;
                                     }
                                 }
@@ -167,7 +167,7 @@ namespace QuaveVan.View
                                 {
                                     // Results are also matched by the local audit npk.
                                     // objForResult.npk itself is never changed, which is why the
-                                    // action queries at lines 212 and 306 can still find their
+                                    // level-2 and level-3 action queries below can still find their
                                     // children by it.
                                     List<LSaved_Result> localListForResult = ctx.GetAllLSaved_Results().Where(p => p.nlink == itemInLSaved_Audit.npk).ToList();
                                     if (localListForResult.Count() > 0)
@@ -185,7 +185,7 @@ namespace QuaveVan.View
                                             objForResult.nmaxscore = 0m;
                                             // The level 3 key is preferred when it is positive,
                                             // otherwise the level 2 key is used. These keys drive
-                                            // the deletion of new SL2/SL3 actions at line 499.
+                                            // the deletion of new SL2/SL3 actions once the audit is processed.
                                             // Value throws if the key is null.
                                             if (objForResult.sl3_npk.Value > 0)
                                             {
@@ -283,11 +283,11 @@ namespace QuaveVan.View
                                                 objForResult.Photo_Base64For_Img3 = "";
                                             }
                                             // A positive key is needed as nLink for this result's
-                                            // actions. Any other value goes to login at line 415.
+                                            // actions. Any other value goes to the summary (the else branch below).
                                             ReturnedAuditResultNPK = await new ServicesManager().PostFor_SavedResults(objForResult);
                                             if (ReturnedAuditResultNPK > 0)
                                             {
-                                                int ableToPost = 0;
+                                                int postFailed = 0;
                                                 Exception actionError = null;
                                                 try
                                                 {
@@ -388,13 +388,13 @@ namespace QuaveVan.View
                                                             }
                                                             int PostActionRt = await new ServicesManager().PostFor_SavedActions(itemForSavedAction2);
                                                             // A failed action post aborts the whole upload and
-                                                            // goes to login. The audit stays at "I", so this
+                                                            // goes to the summary. The audit stays at "I", so this
                                                             // audit and everything already posted for it will be
-                                                            // picked up again at line 39.
+                                                            // picked up again by the "I" query at the top.
                                                             if (PostActionRt <= 0)
                                                             {
                                                                 await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + PostActionRt.ToString(), "OK");
-                                                                NavToLoginPage();
+                                                                NavToSummaryPageOffline();
                                                                 return;
                                                             }
                                                         }
@@ -490,7 +490,7 @@ namespace QuaveVan.View
                                                             if (PostActionRt <= 0)
                                                             {
                                                                 await DisplayAlert("Action Upload(SLA3) Result", " Action Upload Result : Un-SuccessResult num :" + PostActionRt.ToString(), "OK");
-                                                                NavToLoginPage();
+                                                                NavToSummaryPageOffline();
                                                                 return;
                                                             }
                                                         }
@@ -498,22 +498,22 @@ namespace QuaveVan.View
                                                 }
                                                 catch (Exception exc)
                                                 {
-                                                    // Kept so the alert at line 408 can show the
+                                                    // Kept so the alert below can show the
                                                     // message. The flag is only set here, so actionError
                                                     // is never null when it is read.
                                                     actionError = exc;
-                                                    ableToPost = 1;
+                                                    postFailed = 1;
                                                 }
-                                                if (ableToPost == 1)
+                                                if (postFailed == 1)
                                                 {
                                                     await DisplayAlert("Fail!...", "While Uploading Saved_Action Error occurred and description of error is:" + actionError.Message, "OK");
-                                                    NavToLoginPage();
+                                                    NavToSummaryPageOffline();
                                                     return;
                                                 }
                                             }
                                             else
                                             {
-                                                NavToLoginPage();
+                                                NavToSummaryPageOffline();
                                                 return;
                                             }
                                         }
@@ -521,26 +521,26 @@ namespace QuaveVan.View
                                     // Existing-action updates are taken from all rows with Status
                                     // below 3, not only those belonging to this audit. They are
                                     // sent again for each audit in the loop until they are marked.
-                                    int ableToPostExisting = 0;
+                                    int existingPostFailed = 0;
                                     Exception existingActionError = null;
                                     try
                                     {
                                         List<LSaved_Existing_Action> localListExActions = ctx.GetAllLSaved_Existing_Actions().Where(p => p.Status < 3).ToList();
                                         if (localListExActions.Count() > 0)
                                         {
-                                            foreach (LSaved_Existing_Action OnjForExActions in localListExActions)
+                                            foreach (LSaved_Existing_Action objForExAction in localListExActions)
                                             {
-                                                if (!string.IsNullOrWhiteSpace(OnjForExActions.Photo))
+                                                if (!string.IsNullOrWhiteSpace(objForExAction.Photo))
                                                 {
-                                                    OnjForExActions.PhotoName = !string.IsNullOrWhiteSpace(OnjForExActions.PhotoName) ? OnjForExActions.PhotoName : "";
-                                                    OnjForExActions.PhotoNote = !string.IsNullOrWhiteSpace(OnjForExActions.PhotoNote) ? OnjForExActions.PhotoNote : "";
-                                                    string[] linesForNames = Regex.Split(OnjForExActions.PhotoName, @"\|");
-                                                    string[] linesForNotes = Regex.Split(OnjForExActions.PhotoNote, @"\|");
-                                                    string[] linesForMainString = Regex.Split(OnjForExActions.Photo, @"\|");
+                                                    objForExAction.PhotoName = !string.IsNullOrWhiteSpace(objForExAction.PhotoName) ? objForExAction.PhotoName : "";
+                                                    objForExAction.PhotoNote = !string.IsNullOrWhiteSpace(objForExAction.PhotoNote) ? objForExAction.PhotoNote : "";
+                                                    string[] linesForNames = Regex.Split(objForExAction.PhotoName, @"\|");
+                                                    string[] linesForNotes = Regex.Split(objForExAction.PhotoNote, @"\|");
+                                                    string[] linesForMainString = Regex.Split(objForExAction.Photo, @"\|");
                                                     foreach (string PhotoInMergedString in linesForMainString)
                                                     {
                                                         // only if tag exists in the string
-                                                        if (OnjForExActions.Photo != null && PhotoInMergedString.StartsWith("{-1-}") && OnjForExActions.Photo != "")
+                                                        if (objForExAction.Photo != null && PhotoInMergedString.StartsWith("{-1-}") && objForExAction.Photo != "")
                                                         {
                                                             if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
                                                             { }
@@ -550,22 +550,22 @@ namespace QuaveVan.View
                                                     Tag1 = linesForNames.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                                                     Note1 = linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
 
-                                                    OnjForExActions.Photo = "";
+                                                    objForExAction.Photo = "";
                                                     if (Tag1 != null && Tag1.Length > 6)
                                                     {
-                                                        OnjForExActions.Photo = Tag1;
+                                                        objForExAction.Photo = Tag1;
                                                         if (Note1 != null && Note1.Length > 1)
                                                         {
-                                                            OnjForExActions.Photo = OnjForExActions.Photo + "|" + Note1;
+                                                            objForExAction.Photo = objForExAction.Photo + "|" + Note1;
                                                         }
                                                     }
                                                 }
                                                 // Only updates the server accepted are collected.
                                                 // The rest keep their status and are retried on a
                                                 // later upload.
-                                                if (await new ServicesManager().PostExistingAction(OnjForExActions) > 0)
+                                                if (await new ServicesManager().PostExistingAction(objForExAction) > 0)
                                                 {
-                                                    ListOfExistingActions.Add(OnjForExActions);
+                                                    ListOfExistingActions.Add(objForExAction);
                                                 }
                                             }
                                         }
@@ -573,32 +573,32 @@ namespace QuaveVan.View
                                     catch (Exception exc)
                                     {
                                         existingActionError = exc;
-                                        ableToPostExisting = 1;
+                                        existingPostFailed = 1;
                                     }
-                                    if (ableToPostExisting == 1)
+                                    if (existingPostFailed == 1)
                                     {
                                         await DisplayAlert("Error occurred.", "Description of Existing Action error is: " + existingActionError.Message, "OK");
-                                        NavToLoginPage();
+                                        NavToSummaryPageOffline();
                                         return;
                                     }
                                 }
                                 catch (Exception)
                                 {
-                                    NavToLoginPage();
+                                    NavToSummaryPageOffline();
                                     return;
                                 }
                             }
                             else
                             {
-                                NavToLoginPage();
+                                NavToSummaryPageOffline();
                                 return;
                             }
                             // The reply is compared with quotes included, because the text
-                            // returned is "OK" wrapped in quotes. Any other reply goes to login
+                            // returned is "OK" wrapped in quotes. Any other reply goes to the summary
                             // before anything local is cleaned up.
                             if (await new ServicesManager().PostFor_ProcessAudit(ReturnedAuditNPK) != "\"OK\"")
                             {
-                                NavToLoginPage();
+                                NavToSummaryPageOffline();
                                 return;
                             }
 
@@ -632,7 +632,7 @@ namespace QuaveVan.View
                             {
                                 foreach (var itemIN in  ListOfExistingActions)
                                 {
-                                    // Status 3 excludes these rows from the query at line 424.
+                                    // Status 3 excludes these rows from the existing-action query above.
                                     // They are marked only after the audit was processed, so a
                                     // failure before that point leaves them to be sent again.
                                     itemIN.Status = 3;
@@ -640,7 +640,7 @@ namespace QuaveVan.View
                                 }
                             }
                             // Saving "S" is the last step, so any earlier failure leaves the audit
-                            // eligible at line 39.
+                            // eligible for the "I" query at the top.
                             itemInLSaved_Audit.Status = "S";
                             ctx.UpdateSavedAudit(itemInLSaved_Audit);
                             // Cleared after each audit, not once for the whole batch.
@@ -652,16 +652,16 @@ namespace QuaveVan.View
                         {
                             return;
                         }
-                        // Clears the levels filtered at line 21.
+                        // Clears the levels filtered at the top of this method.
                         ClearSurveyLevels(PageVm.SurveyLevelsList.ToList());
                     }
                 }
             }
             catch (Exception exc)
             {
-                // Any uncaught failure goes straight to login with no message. Whatever was posted
+                // Any uncaught failure goes straight to the summary with no message. Whatever was posted
                 // before that point stays on the server, and the audit stays at "I".
-                NavToLoginPage();
+                NavToSummaryPageOffline();
             }
         }
     }

@@ -10,7 +10,7 @@ namespace QuaveVan.View
 {
     public partial class SurveyLevel1 : ContentPage
     {
-        private void Survey_Level3_SelectedAsync(SSurvey_LevelMerged selectedObj, string WhereFrom)
+        private void Survey_Level3_Selected(SSurvey_LevelMerged selectedObj, string WhereFrom)
         {
             SelectedObj = selectedObj;
             CustomDialog.BindingContext = SelectedObj;
@@ -142,7 +142,7 @@ namespace QuaveVan.View
                         {
                             MethodForSelectedPhotoReSet(SelectedObj.CPhoto);
                             // Unlike the text case, the photo panel is shown here only when a
-                            // photo exists. Line 144 then shows it in every case anyway.
+                            // photo exists. The panel is then shown below in every case anyway.
                             SPnlFor_Image.IsVisible = true;
                         }
                     }
@@ -209,7 +209,7 @@ namespace QuaveVan.View
                     // Select is lazy, so ToList is what actually runs the lambda. Each severity
                     // item is reset in place to unselected grey. The resulting list is discarded.
                     PageVm.SeverityList.Select(p => { p.IsSelected = false; p.Color = "#CCCCCC"; return p; }).ToList<LAudits_Risk_Severity>();
-                    // The binding context must be set before lines 203-204 read ItemsSource.
+                    // The binding context must be set before the lookups below read ItemsSource.
                     // Otherwise the lookups run against the previous binding.
                     listViewFor_Severity.BindingContext = PageVm;
                     PageVm.LikelihoodList.Select(p => { p.IsSelected = false; p.Color = "#CCCCCC"; return p; }).ToList<LAudits_Risk_Likelihood>();
@@ -258,8 +258,8 @@ namespace QuaveVan.View
                     }
                     else
                     {
-                        // When unanswered, the matrix button takes the neutral yellow. Line 236
-                        // copies that colour as the chosen colour.
+                        // When unanswered, the matrix button takes the neutral yellow. The chosen
+                        // colour below is copied from it.
                         BtnFor_SelectedRiskMatrix.BackgroundColor = Color.FromHex("#F7DC73");
                         BtnFor_SelectedRiskMatrix.IsVisible = false;
                         SPanelFor_AnsweredRiskMatrix.IsVisible = false;
@@ -274,7 +274,7 @@ namespace QuaveVan.View
                     BtnFor_CustomDialog_Save.IsVisible = true;
                     SelectedObj.FlagForBlack = false;
                     SelectedObj.FlagFor_CChoosenColor = true;
-                    // This must stay after lines 219-229. The chosen colour is read from the
+                    // This must stay after the answered/unanswered branch above. The chosen colour is read from the
                     // matrix button, so it reflects either the recalculated risk colour or the
                     // unanswered default.
                     SelectedObj.CChoosenColor = BtnFor_SelectedRiskMatrix.BackgroundColor.ToHex();

@@ -126,7 +126,7 @@ namespace QuaveVan.View
                                     {
                                         _photoPaths = sl3Obj.CPhoto;
                                     }
-                                    Survey_Level3_SelectedAsync(sl3Obj, "FromActionOrSummery");
+                                    Survey_Level3_Selected(sl3Obj, "FromActionOrSummery");
                                 }
                             }
                             break;

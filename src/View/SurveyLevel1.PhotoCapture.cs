@@ -112,13 +112,13 @@ namespace QuaveVan.View
         }
         private async Task<string> ConvertToBse64(MediaFile _File)
         {
-            using (var HollyStream = _File.GetStream())
+            using (var fileStream = _File.GetStream())
             {
                 // The whole file is buffered at once, and the length is cast to int for the read,
                 // so the file has to fit in one array.
-                byte[] bytes = new byte[HollyStream.Length];
-                await HollyStream.ReadAsync(bytes, 0, (int)HollyStream.Length);
-                HollyStream.Dispose();
+                byte[] bytes = new byte[fileStream.Length];
+                await fileStream.ReadAsync(bytes, 0, (int)fileStream.Length);
+                fileStream.Dispose();
                 return Convert.ToBase64String(bytes);
             }
         }

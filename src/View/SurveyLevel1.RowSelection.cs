@@ -305,7 +305,7 @@ namespace QuaveVan.View {
                                 return;
                             }
                         }
-                        Survey_Level3_SelectedAsync(SelectedObj, WhereFrom);
+                        Survey_Level3_Selected(SelectedObj, WhereFrom);
 
                         #endregion
                         break;

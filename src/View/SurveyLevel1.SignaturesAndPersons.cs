@@ -25,7 +25,7 @@ namespace QuaveVan.View
 {
     public partial class SurveyLevel1 : ContentPage
     {
-        private async void NavToLoginPage()
+        private async void NavToSummaryPageOffline()
         {
             App.IsConnected = false;
 
@@ -39,13 +39,13 @@ namespace QuaveVan.View
 
         private async Task<string> ReadFully(Stream input)
         {
-            using (Stream HollyStream = input)
+            using (Stream imageStream = input)
             {
                 // The buffer is sized from Length, so the stream must support Length. The using
                 // block disposes the caller's stream once it has been read.
-                byte[] bytes = new byte[HollyStream.Length];
+                byte[] bytes = new byte[imageStream.Length];
 
-                await HollyStream.ReadAsync(bytes, 0, (int)HollyStream.Length);
+                await imageStream.ReadAsync(bytes, 0, (int)imageStream.Length);
 
                 return Convert.ToBase64String(bytes);
             }

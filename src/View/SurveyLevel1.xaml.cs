@@ -38,11 +38,11 @@ namespace QuaveVan.View
                         using (var db = new LocalDB())
                         {
                             // Counts this audit's saved rows still at status "I"; any such row
-                            // sends the user back to login instead of re-checking the connection.
+                            // sends the user to the summary instead of re-checking the connection.
                             var UnFinishedAudits = db.GetAllLSaved_Audits().Where(p => p.Audit_Npk == NavParams.AuditNpk && p.Status == "I").ToList().Count();
                             if (UnFinishedAudits > 0)
                             {
-                                NavToLoginPage();
+                                NavToSummaryPageOffline();
                                 return;
                             }
                             else
