@@ -333,11 +333,11 @@ namespace QuaveVan.View
                         {
                             // The presets are loaded but left hidden. The date button decides
                             // later whether to show them or the picker.
-                            var element = GetSurveyActionTimesList().Where(p => p.NLINK == NavParams.AuditNpk).ToList();
+                            var dueDateList = GetSurveyActionTimesList().Where(p => p.NLINK == NavParams.AuditNpk).ToList();
 
-                            if (element.Count() > 0)
+                            if (dueDateList.Count() > 0)
                             {
-                                listViewFor_Date.ItemsSource = element;
+                                listViewFor_Date.ItemsSource = dueDateList;
                                 PageVm.BtnTitleForDueDate = "Pick the date";
                                 PageVm.IsListOfDueDateOn = false;
                                 PageVm.IsDueDateOn = true;

@@ -65,21 +65,21 @@ namespace QuaveVan.View
                 selectedItem.PhotoNames = !string.IsNullOrWhiteSpace(selectedItem.PhotoNames) ? selectedItem.PhotoNames : "";
                 selectedItem.PhotoNotes = !string.IsNullOrWhiteSpace(selectedItem.PhotoNotes) ? selectedItem.PhotoNotes : "";
 
-                string[] notes = Regex.Split(selectedItem.PhotoNames, @"\|");
-                string[] titles = Regex.Split(selectedItem.PhotoNotes, @"\|");
+                string[] names = Regex.Split(selectedItem.PhotoNames, @"\|");
+                string[] notes = Regex.Split(selectedItem.PhotoNotes, @"\|");
                 string[] photos = Regex.Split(selectedItem.CPhoto, @"\|");
                 // Each pipe-separated entry carries a five-character slot tag such as "{-1-}".
                 // Matching on that tag, not on the position in the array, finds a slot's photo,
                 // name and note even after earlier slots have been removed.
                 P1Photo = photos.Where(p => p.StartsWith("{-1-}")).FirstOrDefault()!;
-                P1Name = notes.Where(p => p.StartsWith("{-1-}")).FirstOrDefault()!;
-                P1Note = titles.Where(p => p.StartsWith("{-1-}")).FirstOrDefault()!;
+                P1Name = names.Where(p => p.StartsWith("{-1-}")).FirstOrDefault()!;
+                P1Note = notes.Where(p => p.StartsWith("{-1-}")).FirstOrDefault()!;
                 P2Photo = photos.Where(p => p.StartsWith("{-2-}")).FirstOrDefault()!;
-                P2Name = notes.Where(p => p.StartsWith("{-2-}")).FirstOrDefault()!;
-                P2Note = titles.Where(p => p.StartsWith("{-2-}")).FirstOrDefault()!;
+                P2Name = names.Where(p => p.StartsWith("{-2-}")).FirstOrDefault()!;
+                P2Note = notes.Where(p => p.StartsWith("{-2-}")).FirstOrDefault()!;
                 P3Photo = photos.Where(p => p.StartsWith("{-3-}")).FirstOrDefault()!;
-                P3Name = notes.Where(p => p.StartsWith("{-3-}")).FirstOrDefault()!;
-                P3Note = titles.Where(p => p.StartsWith("{-3-}")).FirstOrDefault()!;
+                P3Name = names.Where(p => p.StartsWith("{-3-}")).FirstOrDefault()!;
+                P3Note = notes.Where(p => p.StartsWith("{-3-}")).FirstOrDefault()!;
             }
 
             switch (Pnum)

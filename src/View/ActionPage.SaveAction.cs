@@ -148,17 +148,17 @@ namespace QuaveVan.View
                                         // other time base leaves the due date equal to today.
                                         if (SelectedActionDetails.nTimeBase > 0)
                                         {
-                                            DateTime Today = DateTime.Today;
+                                            DateTime dueDate = DateTime.Today;
                                             switch (SelectedActionDetails.nTimeBase)
                                             {
                                                 case 1:
                                                     {
-                                                        Today = Today.AddDays(SelectedActionDetails.nFreq);
+                                                        dueDate = dueDate.AddDays(SelectedActionDetails.nFreq);
                                                         break;
                                                     }
                                                 case 2:
                                                     {
-                                                        Today = Today.AddDays(SelectedActionDetails.nFreq * 7);
+                                                        dueDate = dueDate.AddDays(SelectedActionDetails.nFreq * 7);
                                                         break;
                                                     }
                                                 case 3:
@@ -166,16 +166,16 @@ namespace QuaveVan.View
                                                         // AddMonths clamps to the last day of the target
                                                         // month. For example, 31 Jan plus 1 month gives 28
                                                         // or 29 Feb.
-                                                        Today = Today.AddMonths(SelectedActionDetails.nFreq);
+                                                        dueDate = dueDate.AddMonths(SelectedActionDetails.nFreq);
                                                         break;
                                                     }
                                                 case 4:
                                                     {
-                                                        Today = Today.AddYears(SelectedActionDetails.nFreq);
+                                                        dueDate = dueDate.AddYears(SelectedActionDetails.nFreq);
                                                         break;
                                                     }
                                             }
-                                            SelectedActionDetails.cDueDate = Today;
+                                            SelectedActionDetails.cDueDate = dueDate;
                                         }                                       
                                     }
                                     else
@@ -527,31 +527,31 @@ namespace QuaveVan.View
                                         
                                         if (Insert.nTimeBase >0)
                                         {
-                                            DateTime Today = DateTime.Today;
+                                            DateTime dueDate = DateTime.Today;
                                             switch (Insert.nTimeBase)
                                             {
                                                 case 1:
                                                     {
-                                                        Today = Today.AddDays(Insert.nFreq);
+                                                        dueDate = dueDate.AddDays(Insert.nFreq);
                                                         break;
                                                     }
                                                 case 2:
                                                     {
-                                                        Today = Today.AddDays(Insert.nFreq * 7);
+                                                        dueDate = dueDate.AddDays(Insert.nFreq * 7);
                                                         break;
                                                     }
                                                 case 3:
                                                     {
-                                                        Today = Today.AddMonths(Insert.nFreq);
+                                                        dueDate = dueDate.AddMonths(Insert.nFreq);
                                                         break;
                                                     }
                                                 case 4:
                                                     {
-                                                        Today = Today.AddYears(Insert.nFreq);
+                                                        dueDate = dueDate.AddYears(Insert.nFreq);
                                                         break;
                                                     }
                                             }
-                                            Insert.cDueDate = Today;
+                                            Insert.cDueDate = dueDate;
                                         }
                                         else
                                         {
@@ -948,33 +948,33 @@ namespace QuaveVan.View
                                         }
                                         catch { }
 
-                                        DateTime Today = DateTime.Today;
+                                        DateTime dueDate = DateTime.Today;
                                         if (SelectedActionDetails.nTimeBase > 0)
                                         {                                            
                                             switch (SelectedActionDetails.nTimeBase)
                                             {
                                                 case 1:
                                                     {
-                                                        Today = Today.AddDays(SelectedActionDetails.nFreq);
+                                                        dueDate = dueDate.AddDays(SelectedActionDetails.nFreq);
                                                         break;
                                                     }
                                                 case 2:
                                                     {
-                                                        Today = Today.AddDays(SelectedActionDetails.nFreq * 7);
+                                                        dueDate = dueDate.AddDays(SelectedActionDetails.nFreq * 7);
                                                         break;
                                                     }
                                                 case 3:
                                                     {
-                                                        Today = Today.AddMonths(SelectedActionDetails.nFreq);
+                                                        dueDate = dueDate.AddMonths(SelectedActionDetails.nFreq);
                                                         break;
                                                     }
                                                 case 4:
                                                     {
-                                                        Today = Today.AddYears(SelectedActionDetails.nFreq);
+                                                        dueDate = dueDate.AddYears(SelectedActionDetails.nFreq);
                                                         break;
                                                     }
                                             }
-                                            SelectedActionDetails.cDueDate = Today;
+                                            SelectedActionDetails.cDueDate = dueDate;
                                         }
                                     }
                                     else
@@ -1264,11 +1264,11 @@ namespace QuaveVan.View
                                     // This is a new level-3 action. Here the completion comment is
                                     // checked before the responsible party and the due date, which
                                     // is a different order from level 2.
-                                    LSurvey_LevelsActionsMerged ic = new LSurvey_LevelsActionsMerged();
+                                    LSurvey_LevelsActionsMerged newItem = new LSurvey_LevelsActionsMerged();
                                     if (lCompletedActionChecked)
                                     {
                                       
-                                        ic.cActionStatus = "COMPLETE";
+                                        newItem.cActionStatus = "COMPLETE";
                                         if (string.IsNullOrWhiteSpace(EntryFor_CNote.Text))
                                         {
                                             DialogHelper.HideLoading();
@@ -1277,23 +1277,23 @@ namespace QuaveVan.View
                                         }
                                         else
                                         {
-                                            ic.cNote = EntryFor_CNote.Text;
+                                            newItem.cNote = EntryFor_CNote.Text;
                                         }
                                     }
                                     else
                                     {
-                                        ic.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                        newItem.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
                                     }
 
                                     if (App.OverrideActionBy != string.Empty)
                                     {
-                                        ic.ActionBy = App.OverrideActionBy;
-                                        ic.nType_id = 0;
+                                        newItem.ActionBy = App.OverrideActionBy;
+                                        newItem.nType_id = 0;
                                     }
                                     else if (PageVm.BtnTitleForActionBy != "Lookup")
                                     {
-                                        ic.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
-                                        ic.nType_id = SelectedActionBy.OriginNPK > 0 ? SelectedActionBy.OriginNPK : 0;
+                                        newItem.ActionBy = PageVm.BtnTitleForActionBy.TrimEnd();
+                                        newItem.nType_id = SelectedActionBy.OriginNPK > 0 ? SelectedActionBy.OriginNPK : 0;
                                     }
 
                                     else
@@ -1306,41 +1306,41 @@ namespace QuaveVan.View
 
                                     if (PageVm.BtnTitleForDueDate != "Pick the date")
                                     {                                       
-                                        ic.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
-                                        ic.nTimeBase = SelectedDueDate.NTIMEBASE > 0 ? SelectedDueDate.NTIMEBASE : 0;
-                                        ic.nFreq = SelectedDueDate.NFREQ > 0 ? SelectedDueDate.NFREQ : 0;
+                                        newItem.ChoosenDueDate = PageVm.BtnTitleForDueDate.TrimEnd();
+                                        newItem.nTimeBase = SelectedDueDate.NTIMEBASE > 0 ? SelectedDueDate.NTIMEBASE : 0;
+                                        newItem.nFreq = SelectedDueDate.NFREQ > 0 ? SelectedDueDate.NFREQ : 0;
 
-                                        if (ic.nTimeBase > 0)
+                                        if (newItem.nTimeBase > 0)
                                         {
-                                            DateTime Today = DateTime.Today;
-                                            switch (ic.nTimeBase)
+                                            DateTime dueDate = DateTime.Today;
+                                            switch (newItem.nTimeBase)
                                             {
                                                 case 1:
                                                     {
-                                                        Today = Today.AddDays(ic.nFreq);
+                                                        dueDate = dueDate.AddDays(newItem.nFreq);
                                                         break;
                                                     }
                                                 case 2:
                                                     {
-                                                        Today = Today.AddDays(ic.nFreq * 7);
+                                                        dueDate = dueDate.AddDays(newItem.nFreq * 7);
                                                         break;
                                                     }
                                                 case 3:
                                                     {
-                                                        Today = Today.AddMonths(ic.nFreq);
+                                                        dueDate = dueDate.AddMonths(newItem.nFreq);
                                                         break;
                                                     }
                                                 case 4:
                                                     {
-                                                        Today = Today.AddYears(ic.nFreq);
+                                                        dueDate = dueDate.AddYears(newItem.nFreq);
                                                         break;
                                                     }
                                             }
-                                            ic.cDueDate = Today;
+                                            newItem.cDueDate = dueDate;
                                         }
                                         else
                                         {
-                                            ic.cDueDate = DateTime.ParseExact(ic.ChoosenDueDate, "dd/MM/yyyy", null);
+                                            newItem.cDueDate = DateTime.ParseExact(newItem.ChoosenDueDate, "dd/MM/yyyy", null);
                                         }
                                     }
                                     else
@@ -1352,23 +1352,23 @@ namespace QuaveVan.View
                                     }
 
 
-                                    ic.OriginNpk = 0;
-                                    ic.NLINK = NavParams.SLNpk;
-                                    ic.CDESC = EntrFor_NewAction.Text;
-                                    ic.MACTION = EntrFor_NewAction.Text;                                   
-                                    ic.nSub_act_list = 0;
-                                    ic.nscore = 0;                                    
-                                    ic.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
-                                    ic.IsNew = true;
-                                    ic.Color = "#FF0000";
-                                    ic.FontIcon = "--";
+                                    newItem.OriginNpk = 0;
+                                    newItem.NLINK = NavParams.SLNpk;
+                                    newItem.CDESC = EntrFor_NewAction.Text;
+                                    newItem.MACTION = EntrFor_NewAction.Text;                                   
+                                    newItem.nSub_act_list = 0;
+                                    newItem.nscore = 0;                                    
+                                    newItem.cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "";
+                                    newItem.IsNew = true;
+                                    newItem.Color = "#FF0000";
+                                    newItem.FontIcon = "--";
 
                                     // In this branch only the path merge sits inside the
                                     // _photoPaths check. Names, notes and Base64 images are merged
                                     // even when no new paths were captured.
                                     if (!string.IsNullOrWhiteSpace(_photoPaths))
                                     {
-                                        ic.CPhotoShowHide = true;
+                                        newItem.CPhotoShowHide = true;
                                         string[] str1 = Regex.Split(_photoPaths, @"\|");
                                         List<string> str1_new = new List<string>();
                                         foreach (var st in str1)
@@ -1376,9 +1376,9 @@ namespace QuaveVan.View
                                             str1_new.Add(st);
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.CPhoto))
+                                        if (!string.IsNullOrWhiteSpace(newItem.CPhoto))
                                         {
-                                            string[] CPrev = Regex.Split(ic.CPhoto, @"\|");
+                                            string[] CPrev = Regex.Split(newItem.CPhoto, @"\|");
                                             List<string> CPrev_new = new List<string>();
                                             foreach (var st in CPrev)
                                             {
@@ -1393,12 +1393,12 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_1))
                                                     {
-                                                        ic.CPhoto = ic.CPhoto.Replace(act_path_pic_1, item);
+                                                        newItem.CPhoto = newItem.CPhoto.Replace(act_path_pic_1, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.CPhoto = ic.CPhoto + "|" + item;
+                                                        newItem.CPhoto = newItem.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1407,12 +1407,12 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_2))
                                                     {
-                                                        ic.CPhoto = ic.CPhoto.Replace(act_path_pic_2, item);
+                                                        newItem.CPhoto = newItem.CPhoto.Replace(act_path_pic_2, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.CPhoto = ic.CPhoto + "|" + item;
+                                                        newItem.CPhoto = newItem.CPhoto + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1421,19 +1421,19 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_3))
                                                     {
-                                                        ic.CPhoto = ic.CPhoto.Replace(act_path_pic_3, item);
+                                                        newItem.CPhoto = newItem.CPhoto.Replace(act_path_pic_3, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.CPhoto = ic.CPhoto + "|" + item;
+                                                        newItem.CPhoto = newItem.CPhoto + "|" + item;
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            ic.CPhoto = _photoPaths;
+                                            newItem.CPhoto = _photoPaths;
                                         }
                                     }
 
@@ -1447,9 +1447,9 @@ namespace QuaveVan.View
                                             str1_names_new.Add(st);
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNames))
+                                        if (!string.IsNullOrWhiteSpace(newItem.PhotoNames))
                                         {
-                                            string[] CPrev = Regex.Split(ic.PhotoNames, @"\|");
+                                            string[] CPrev = Regex.Split(newItem.PhotoNames, @"\|");
                                             List<string> CPrev_new = new List<string>();
                                             foreach (var st in CPrev)
                                             {
@@ -1464,12 +1464,12 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_1))
                                                     {
-                                                        ic.PhotoNames = ic.PhotoNames.Replace(act_path_pic_1, item);
+                                                        newItem.PhotoNames = newItem.PhotoNames.Replace(act_path_pic_1, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.PhotoNames = ic.PhotoNames + "|" + item;
+                                                        newItem.PhotoNames = newItem.PhotoNames + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1478,12 +1478,12 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_2))
                                                     {
-                                                        ic.PhotoNames = ic.PhotoNames.Replace(act_path_pic_2, item);
+                                                        newItem.PhotoNames = newItem.PhotoNames.Replace(act_path_pic_2, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.PhotoNames = ic.PhotoNames + "|" + item;
+                                                        newItem.PhotoNames = newItem.PhotoNames + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1492,19 +1492,19 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_3))
                                                     {
-                                                        ic.PhotoNames = ic.PhotoNames.Replace(act_path_pic_3, item);
+                                                        newItem.PhotoNames = newItem.PhotoNames.Replace(act_path_pic_3, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.PhotoNames = ic.PhotoNames + "|" + item;
+                                                        newItem.PhotoNames = newItem.PhotoNames + "|" + item;
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            ic.PhotoNames = _photoNames;
+                                            newItem.PhotoNames = _photoNames;
                                         }
                                     }
                                     /*  END PHOTONAMES  */
@@ -1519,9 +1519,9 @@ namespace QuaveVan.View
                                             str1_note_new.Add(st);
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNotes))
+                                        if (!string.IsNullOrWhiteSpace(newItem.PhotoNotes))
                                         {
-                                            string[] CPrev = Regex.Split(ic.PhotoNotes, @"\|");
+                                            string[] CPrev = Regex.Split(newItem.PhotoNotes, @"\|");
                                             List<string> CPrev_new = new List<string>();
                                             foreach (var st in CPrev)
                                             {
@@ -1536,12 +1536,12 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_1))
                                                     {
-                                                        ic.PhotoNotes = ic.PhotoNotes.Replace(act_path_pic_1, item);
+                                                        newItem.PhotoNotes = newItem.PhotoNotes.Replace(act_path_pic_1, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.PhotoNotes = ic.PhotoNotes + "|" + item;
+                                                        newItem.PhotoNotes = newItem.PhotoNotes + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-2-}"))
@@ -1550,12 +1550,12 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_2))
                                                     {
-                                                        ic.PhotoNotes = ic.PhotoNotes.Replace(act_path_pic_2, item);
+                                                        newItem.PhotoNotes = newItem.PhotoNotes.Replace(act_path_pic_2, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.PhotoNotes = ic.PhotoNotes + "|" + item;
+                                                        newItem.PhotoNotes = newItem.PhotoNotes + "|" + item;
                                                     }
                                                 }
                                                 else if (item.StartsWith("{-3-}"))
@@ -1564,56 +1564,56 @@ namespace QuaveVan.View
 
                                                     if (!string.IsNullOrWhiteSpace(act_path_pic_3))
                                                     {
-                                                        ic.PhotoNotes = ic.PhotoNotes.Replace(act_path_pic_3, item);
+                                                        newItem.PhotoNotes = newItem.PhotoNotes.Replace(act_path_pic_3, item);
                                                     }
                                                     else
                                                     {
                                                         CPrev_new.Add(item);
-                                                        ic.PhotoNotes = ic.PhotoNotes + "|" + item;
+                                                        newItem.PhotoNotes = newItem.PhotoNotes + "|" + item;
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            ic.PhotoNotes = _photoNotes;
+                                            newItem.PhotoNotes = _photoNotes;
                                         }
                                     }
                                     /*  END PHOTONOTES  */
 
                                     if (!string.IsNullOrWhiteSpace(Base64For_Img1))
                                     {
-                                        ic.Photo_Base64For_Img1 = Base64For_Img1;
+                                        newItem.Photo_Base64For_Img1 = Base64For_Img1;
                                     }
 
                                     if (!string.IsNullOrWhiteSpace(Base64For_Img2))
                                     {
-                                        ic.Photo_Base64For_Img2 = Base64For_Img2;
+                                        newItem.Photo_Base64For_Img2 = Base64For_Img2;
                                     }
 
                                     if (!string.IsNullOrWhiteSpace(Base64For_Img3))
                                     {
-                                        ic.Photo_Base64For_Img3 = Base64For_Img3;
+                                        newItem.Photo_Base64For_Img3 = Base64For_Img3;
                                     }
 
                                     DateTime Cd = new DateTime(1900, 1, 1);
-                                    Cd = ic.cDueDate;
+                                    Cd = newItem.cDueDate;
 
-                                    LSURVEY_LEVEL3_ACTIONS Survey_Level2_Actions = new LSURVEY_LEVEL3_ACTIONS
+                                    LSURVEY_LEVEL3_ACTIONS NewAction = new LSURVEY_LEVEL3_ACTIONS
                                     {
                                         OriginNpk = 0,
-                                        cActionStatus = ic.cActionStatus,
+                                        cActionStatus = newItem.cActionStatus,
                                         NLINK = NavParams.SLNpk,
                                         CDESC = EntrFor_NewAction.Text,
                                         MACTION = EntrFor_NewAction.Text,
-                                        nFreq = ic.nFreq,
-                                        nTimeBase = ic.nTimeBase,
-                                        nType_id = ic.nType_id,
-                                        ChoosenDueDate = ic.ChoosenDueDate,                                    
+                                        nFreq = newItem.nFreq,
+                                        nTimeBase = newItem.nTimeBase,
+                                        nType_id = newItem.nType_id,
+                                        ChoosenDueDate = newItem.ChoosenDueDate,                                    
                                         nSub_act_list = 0,
                                         nscore = 0,
                                         cDueDate = Cd,
-                                        ActionBy = ic.ActionBy,
+                                        ActionBy = newItem.ActionBy,
                                         cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
                                         IsNew = true,
                                         Color = "#FF0000",
@@ -1623,41 +1623,41 @@ namespace QuaveVan.View
                                     // Photo names, notes and images are copied to the new row only
                                     // when paths are present. This keeps image data from being
                                     // saved without its path entry.
-                                    if (!string.IsNullOrWhiteSpace(ic.CPhoto))
+                                    if (!string.IsNullOrWhiteSpace(newItem.CPhoto))
                                     {
-                                        Survey_Level2_Actions.CPhoto = ic.CPhoto;
+                                        NewAction.CPhoto = newItem.CPhoto;
 
-                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNotes))
+                                        if (!string.IsNullOrWhiteSpace(newItem.PhotoNotes))
                                         {
-                                            Survey_Level2_Actions.PhotoNotes = ic.PhotoNotes;
+                                            NewAction.PhotoNotes = newItem.PhotoNotes;
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.PhotoNames))
+                                        if (!string.IsNullOrWhiteSpace(newItem.PhotoNames))
                                         {
-                                            Survey_Level2_Actions.PhotoNames = ic.PhotoNames;
+                                            NewAction.PhotoNames = newItem.PhotoNames;
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.Photo_Base64For_Img1))
+                                        if (!string.IsNullOrWhiteSpace(newItem.Photo_Base64For_Img1))
                                         {
-                                            Survey_Level2_Actions.Photo_Base64For_Img1 = ic.Photo_Base64For_Img1;
+                                            NewAction.Photo_Base64For_Img1 = newItem.Photo_Base64For_Img1;
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.Photo_Base64For_Img2))
+                                        if (!string.IsNullOrWhiteSpace(newItem.Photo_Base64For_Img2))
                                         {
-                                            Survey_Level2_Actions.Photo_Base64For_Img2 = ic.Photo_Base64For_Img2;
+                                            NewAction.Photo_Base64For_Img2 = newItem.Photo_Base64For_Img2;
                                         }
 
-                                        if (!string.IsNullOrWhiteSpace(ic.Photo_Base64For_Img3))
+                                        if (!string.IsNullOrWhiteSpace(newItem.Photo_Base64For_Img3))
                                         {
-                                            Survey_Level2_Actions.Photo_Base64For_Img3 = ic.Photo_Base64For_Img3;
+                                            NewAction.Photo_Base64For_Img3 = newItem.Photo_Base64For_Img3;
                                         }
                                     }
 
-                                    // The return value is not used. ic.NPK is read from the object
+                                    // The return value is not used. newItem.NPK is read from the object
                                     // after the insert.
-                                    Db.AddNewSurvey_Action3(Survey_Level2_Actions);
-                                    ic.NPK = Survey_Level2_Actions.NPK;
-                                    PageVm.ActionList.Insert(0, ic);
+                                    Db.AddNewSurvey_Action3(NewAction);
+                                    newItem.NPK = NewAction.NPK;
+                                    PageVm.ActionList.Insert(0, newItem);
                                     listViewFor_Actions.ItemsSource = PageVm.ActionList;
                                 }
                                 break;

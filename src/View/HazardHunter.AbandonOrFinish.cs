@@ -37,10 +37,10 @@ namespace QuaveVan.View
                     {
                         // Only rows whose default prompt is on but was switched off are written
                         // back, so untouched rows cost no database update.
-                        var _SSurvey_LevelMerged = items.HHunterList.Where(p => p.Def_LPROMPT && p.LPROMPT == false).ToList();
-                        if (_SSurvey_LevelMerged.Count() > 0)
+                        var switchedOffPrompts = items.HHunterList.Where(p => p.Def_LPROMPT && p.LPROMPT == false).ToList();
+                        if (switchedOffPrompts.Count() > 0)
                         {
-                            foreach (var item in _SSurvey_LevelMerged)
+                            foreach (var item in switchedOffPrompts)
                             {
                                 item.LPROMPT = item.Def_LPROMPT;
                                 _DBase.UpdateSurvey_Level1(item);
@@ -58,15 +58,15 @@ namespace QuaveVan.View
                     // Answered questions are recognised by their green colour; they are set back
                     // to "Red" with an empty answer so the pre/post page shows them as unanswered
                     // again.
-                    var _Data = _DBase.GetAllPrePostQuestions().Where(p => p.color == "#a9d668").Select(p =>
+                    var answeredQuestions = _DBase.GetAllPrePostQuestions().Where(p => p.color == "#a9d668").Select(p =>
                     {
                         p.color = "Red";
                         p.CAnswer = "";
                         return p;
                     }).ToList(); ;
-                    if (_Data.Count > 0)
+                    if (answeredQuestions.Count > 0)
                     {
-                        foreach (var item in _Data)
+                        foreach (var item in answeredQuestions)
                         {
                             _DBase.UpdatePrePostQuestion(item);
                         }

@@ -199,7 +199,7 @@ namespace QuaveVan.View
                                             model.PhotoName = (!string.IsNullOrWhiteSpace(model.PhotoName)) ? model.PhotoName : "";
                                             model.PhotoNotes = (!string.IsNullOrWhiteSpace(model.PhotoNotes)) ? model.PhotoNotes : "";
                                             string[] imgPathName = System.Text.RegularExpressions.Regex.Split(model.PhotoName, @"\|");
-                                            string[] photos1 = System.Text.RegularExpressions.Regex.Split(model.PhotoNotes, @"\|");
+                                            string[] photoNoteItems = System.Text.RegularExpressions.Regex.Split(model.PhotoNotes, @"\|");
                                             string[] photos = System.Text.RegularExpressions.Regex.Split(model.CPhoto, @"\|");
                                             foreach (string p in photos)
                                             {
@@ -354,11 +354,11 @@ namespace QuaveVan.View
                                             // characters after the five-character tag, and a note
                                             // must be longer than one character.
                                             string preImage = imgPathName.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
-                                            string preImageNote = photos1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
+                                            string preImageNote = photoNoteItems.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
                                             string postImage = imgPathName.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
-                                            string postImageNote = photos1.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault();
+                                            string postImageNote = photoNoteItems.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault();
                                             string supportImage = imgPathName.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
-                                            string supportImageNote = photos1.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault();
+                                            string supportImageNote = photoNoteItems.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault();
 
                                             // CPhoto is rebuilt as tagged names with an optional
                                             // "|note" after each. For example, "{-1-}p.jpg" with

@@ -34,16 +34,16 @@ namespace QuaveVan.View
                         {
                             foreach (var _logName in errorLogs)
                             {
-                                var word = _fileHelper.ReadText(_logName);
+                                var logText = _fileHelper.ReadText(_logName);
 
                                 // Empty or whitespace-only logs are skipped and never deleted, so
                                 // they stay on the device.
-                                if (!string.IsNullOrWhiteSpace(word))
+                                if (!string.IsNullOrWhiteSpace(logText))
                                 {
                                     //success error submission
                                     if (await new ServicesManager().SubmitError(new ErrorStruct()
                                     {
-                                        ErrorDesc = word,
+                                        ErrorDesc = logText,
                                         AppName = App.AppTitle,
                                         Version = $"v{App.VersionNumber_OnClient}",
                                         WebServ = App.WebServiceUrl,

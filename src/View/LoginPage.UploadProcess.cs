@@ -316,11 +316,11 @@ namespace QuaveVan.View
                                                     // Level 2 actions belong to this result through its
                                                     // local npk. nLink is overwritten below, so the
                                                     // query has to read the local key first.
-                                                    List<LSaved_Actions> ListOfAction = ctx.GetAllLSaved_Actions().Where(p => p.nLink == objForResult.npk && p.nActionLevel == 2).Select(p => p).ToList();
+                                                    List<LSaved_Actions> ListOfLevel2Actions = ctx.GetAllLSaved_Actions().Where(p => p.nLink == objForResult.npk && p.nActionLevel == 2).Select(p => p).ToList();
 
-                                                    if (ListOfAction.Count() > 0)
+                                                    if (ListOfLevel2Actions.Count() > 0)
                                                     {
-                                                        foreach (var itemForSavedAction in ListOfAction)
+                                                        foreach (var itemForSavedAction in ListOfLevel2Actions)
                                                         {
                                                             // A key of 0 lets the server assign a new one. nLink
                                                             // moves from the local result key to the server
@@ -424,11 +424,11 @@ namespace QuaveVan.View
                                                         }
                                                     }
                                                     //Action Upload (Level3)
-                                                    List<LSaved_Actions> ListOfAction1 = ctx.GetAllLSaved_Actions().Where(p => p.nLink == objForResult.npk && p.nActionLevel == 3).Select(p => p).ToList();
+                                                    List<LSaved_Actions> ListOfLevel3Actions = ctx.GetAllLSaved_Actions().Where(p => p.nLink == objForResult.npk && p.nActionLevel == 3).Select(p => p).ToList();
 
-                                                    if (ListOfAction1.Count() > 0)
+                                                    if (ListOfLevel3Actions.Count() > 0)
                                                     {
-                                                        foreach (var itemForSavedAction in ListOfAction1)
+                                                        foreach (var itemForSavedAction in ListOfLevel3Actions)
                                                         {
                                                             itemForSavedAction.npk = 0;
                                                             itemForSavedAction.nLink = ReturnedAuditResultNPK;

@@ -149,12 +149,12 @@ namespace QuaveVan.View
                     p.CAnswer = "Not Applicable";
                     return p;
                 }).FirstOrDefault();
-            int fetch = PageVm.Items.IndexOf(updatedItem);
+            int itemIndex = PageVm.Items.IndexOf(updatedItem);
 
             // Removing and reinserting the item at the same index raises collection-change
             // notifications, so the list redraws the row with its new values.
             PageVm.Items.Remove(updatedItem);
-            PageVm.Items.Insert(fetch, updatedItem);
+            PageVm.Items.Insert(itemIndex, updatedItem);
 
             using (LocalDB db = new LocalDB())
             {

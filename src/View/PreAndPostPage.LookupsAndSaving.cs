@@ -318,11 +318,11 @@ namespace QuaveVan.View
                             // This is an upsert keyed on the saved audit and the question. Saving
                             // the same audit again updates the stored answer and does not add a
                             // duplicate row.
-                            var chkSite = db.GetAllLSaved_PrePosts().Where(p => p.nlink == NpkOfSavedAudit && p.nquestion_link == item.OriginNpk).FirstOrDefault();
-                            if (chkSite != null)//Update
+                            var savedAnswer = db.GetAllLSaved_PrePosts().Where(p => p.nlink == NpkOfSavedAudit && p.nquestion_link == item.OriginNpk).FirstOrDefault();
+                            if (savedAnswer != null)//Update
                             {
-                                chkSite.canswer = item.CAnswer;
-                                db.UpdateSavedPrePostQuestion(chkSite);
+                                savedAnswer.canswer = item.CAnswer;
+                                db.UpdateSavedPrePostQuestion(savedAnswer);
                             }
                             else
                             {

@@ -434,10 +434,10 @@ namespace QuaveVan.View
                                                         #endregion
                                                         // A rejected action only shows an alert. The
                                                         // remaining actions and results are still posted.
-                                                        int _objResultOfSaved_ResultForPost = await new ServicesManager().PostFor_SavedActions(objForSavedAction);
-                                                        if (_objResultOfSaved_ResultForPost <= 0)
+                                                        int actionPostResult = await new ServicesManager().PostFor_SavedActions(objForSavedAction);
+                                                        if (actionPostResult <= 0)
                                                         {
-                                                            await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + _objResultOfSaved_ResultForPost.ToString(), "OK");
+                                                            await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + actionPostResult.ToString(), "OK");
                                                         }
                                                     };
                                                 }
@@ -538,10 +538,10 @@ namespace QuaveVan.View
                                                         #endregion
                                                         // A rejected action only shows an alert. The loop
                                                         // continues.
-                                                        int _objResultOfSaved_ResultForPost = await new ServicesManager().PostFor_SavedActions(objForSavedAction);
-                                                        if (_objResultOfSaved_ResultForPost <= 0)
+                                                        int actionPostResult = await new ServicesManager().PostFor_SavedActions(objForSavedAction);
+                                                        if (actionPostResult <= 0)
                                                         {
-                                                            await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + _objResultOfSaved_ResultForPost.ToString(), "OK");
+                                                            await DisplayAlert("Action Upload Result", " Action Upload Result : FailResult Num :" + actionPostResult.ToString(), "OK");
                                                         }
                                                     }
                                                 }
@@ -572,28 +572,26 @@ namespace QuaveVan.View
 
                                         // Every existing action with Status below 3 is selected,
                                         // with no filter on this audit or result.
-                                        var AllSavedExActionsRelatedToAuditAndResult = ctx.GetAllLSaved_Existing_Actions().Where(p => p.Status < 3).ToList();
+                                        var pendingExistingActions = ctx.GetAllLSaved_Existing_Actions().Where(p => p.Status < 3).ToList();
 
-                                        if (AllSavedExActionsRelatedToAuditAndResult.Count() > 0)
+                                        if (pendingExistingActions.Count() > 0)
                                         {
-                                            foreach (var objForExAction in AllSavedExActionsRelatedToAuditAndResult)
+                                            foreach (var objForExAction in pendingExistingActions)
                                             {
                                                 if (!string.IsNullOrWhiteSpace(objForExAction.Photo))
                                                 {
                                                     objForExAction.PhotoName = !string.IsNullOrWhiteSpace(objForExAction.PhotoName) ? objForExAction.PhotoName : "";
                                                     objForExAction.PhotoNote = !string.IsNullOrWhiteSpace(objForExAction.PhotoNote) ? objForExAction.PhotoNote : "";
-                                                    // In this block, linesForNotes holds the split
-                                                    // PhotoName and linesForNames holds the split
-                                                    // PhotoNote. Only slot {-1-} is handled.
-                                                    linesForNotes = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoName, @"\|");
-                                                    linesForNames = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoNote, @"\|");
+                                                    // Only slot {-1-} is handled.
+                                                    linesForNames = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoName, @"\|");
+                                                    linesForNotes = System.Text.RegularExpressions.Regex.Split(objForExAction.PhotoNote, @"\|");
                                                     string[] F1Lines = System.Text.RegularExpressions.Regex.Split(objForExAction.Photo, @"\|");
                                                     foreach (var aMergedItem in F1Lines)
                                                     {
                                                         #region Cphoto block
                                                         if (objForExAction.Photo != null && aMergedItem.StartsWith("{-1-}") && objForExAction.Photo != "")
                                                         {
-                                                            if (await PhotoUploader(aMergedItem.Substring(5), linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
+                                                            if (await PhotoUploader(aMergedItem.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
                                                             {
 
                                                             }
@@ -603,8 +601,8 @@ namespace QuaveVan.View
                                                     // The name keeps its tag and the note is stripped,
                                                     // so the rebuilt value is "{-1-}name|note" or just
                                                     // "{-1-}name".
-                                                    string newPhoto1 = linesForNotes.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
-                                                    string newNote1 = linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
+                                                    string newPhoto1 = linesForNames.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+                                                    string newNote1 = linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault();
                                                     objForExAction.Photo = "";
                                                     if (newPhoto1 != null && newPhoto1.Length > 6)
                                                     {

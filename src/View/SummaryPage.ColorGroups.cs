@@ -36,17 +36,17 @@ namespace QuaveVan.View
                     // && binds tighter than ||, so this matches level-2 items of type 4 or level-3
                     // items of type 3; the same type code means a different answer kind at each
                     // level, which is why every category below pairs two codes.
-                    List<SSurvey_LevelMerged> Maps = _obj.Where(p => p.SurveyLevel == 2 && p.NTYPE == 4 || p.SurveyLevel == 3 && p.NTYPE == 3).Select(p => p).ToList();
-                    if (Maps != null && Maps.Count() > 0)
+                    List<SSurvey_LevelMerged> TextBased = _obj.Where(p => p.SurveyLevel == 2 && p.NTYPE == 4 || p.SurveyLevel == 3 && p.NTYPE == 3).Select(p => p).ToList();
+                    if (TextBased != null && TextBased.Count() > 0)
                     {
                         // The button carries the first matching item as its context, for use when
                         // it is tapped; only the count is shown.
-                        BtnFor_TextBasedAnswers.BindingContext = Maps.Select(p => p).FirstOrDefault();
+                        BtnFor_TextBasedAnswers.BindingContext = TextBased.Select(p => p).FirstOrDefault();
                         // The frame takes the button's current background colour, so any change to
                         // the button colour must happen before this line or the border will not
                         // follow it.
                         FrameFor_TextBasedAnswers.BorderColor = BtnFor_TextBasedAnswers.BackgroundColor;
-                        BtnFor_TextBasedAnswers.Text = Maps.Select(p => p).ToList().Count().ToString();
+                        BtnFor_TextBasedAnswers.Text = TextBased.Select(p => p).ToList().Count().ToString();
                         // Text is always a count of at least one inside this branch, so these
                         // checks only matter if the count is rewritten; when the list is empty the
                         // branch is skipped and visibility keeps whatever it had before.

@@ -174,16 +174,16 @@ namespace QuaveVan.View
 
                 foreach (var item in answeredList)
                 {
-                    var getScore = ProcessManager.GetMaxScore(item);
+                    var maxScore = ProcessManager.GetMaxScore(item);
                     var getActualScore = ProcessManager.GetActualScore(item);
-                    if (getScore > 0)
+                    if (maxScore > 0)
                     {                     
                         
                         // Negative earned or max scores are left out of both sums and the divisor
                         // count, so the two sums always grow together.
-                        if (getActualScore > -1 && getScore > -1)
+                        if (getActualScore > -1 && maxScore > -1)
                         {
-                            maxSum += getScore;
+                            maxSum += maxScore;
                             actualSum += getActualScore;
                             countForDivd++;
                         }
@@ -252,12 +252,12 @@ namespace QuaveVan.View
                             // and a positive max total, so a section scoring 0 gets no row at all.
                             if (_actualSumSection > 0 && _maxSumSection > 0)
                             {
-                                int _TT = 0;
+                                int sectionPercent = 0;
                                 double O = Convert.ToDouble(_maxSumSection);
                                 // Halves round up on doubles: 3 of 8 gives 37.5, so
                                 // the result is 38%.
-                                _TT = Convert.ToInt32(Math.Round(((double)_actualSumSection / O) * 100, MidpointRounding.AwayFromZero));
-                                listOfScoreTitlePercent.Add(new LScore() { Title = _item.CDESC, Score = string.Format("{0}%", _TT) });
+                                sectionPercent = Convert.ToInt32(Math.Round(((double)_actualSumSection / O) * 100, MidpointRounding.AwayFromZero));
+                                listOfScoreTitlePercent.Add(new LScore() { Title = _item.CDESC, Score = string.Format("{0}%", sectionPercent) });
                             }
                         }
                     

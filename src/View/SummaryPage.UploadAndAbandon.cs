@@ -152,10 +152,10 @@ namespace QuaveVan.View
                         // With no audits, or none of type 3, HHunter keeps its previous value.
                         if (allAudits.Count() > 0)
                         {
-                            var SelectedAudit = allAudits.Where(p => p.nSpecificType == 3);
-                            if (SelectedAudit.Count() > 0)
+                            var hazardAudits = allAudits.Where(p => p.nSpecificType == 3);
+                            if (hazardAudits.Count() > 0)
                             {
-                                if (SelectedAudit.Any(p => p.LTIER_L1ON == true || p.LTIER_L2ON == true || p.LTIER_L3ON == true))
+                                if (hazardAudits.Any(p => p.LTIER_L1ON == true || p.LTIER_L2ON == true || p.LTIER_L3ON == true))
                                 {
                                     NavParams.HHunter = false;
                                 }

@@ -107,10 +107,10 @@ namespace QuaveVan.View
                     // Looks for an unfinished ("I") saved audit for this audit, tier level and
                     // location; its npk loads people already chosen for it, and 0 is used when
                     // there is none.
-                    var Objtemp = ctx.GetAllLSaved_Audits().Where(p => p.Audit_Npk == NavParams.AuditNpk && p.Tier_Level == NavParams.LocationLevel && p.Tier_Npk == Location_NPK && p.Status == "I").FirstOrDefault();
-                    if (Objtemp != null)
+                    var unfinishedSave = ctx.GetAllLSaved_Audits().Where(p => p.Audit_Npk == NavParams.AuditNpk && p.Tier_Level == NavParams.LocationLevel && p.Tier_Npk == Location_NPK && p.Status == "I").FirstOrDefault();
+                    if (unfinishedSave != null)
                     {
-                        GetMultiListDataForRPerson(Objtemp.npk, Location_NPK, NavParams.LocationLevel);
+                        GetMultiListDataForRPerson(unfinishedSave.npk, Location_NPK, NavParams.LocationLevel);
                     }
                     else
                     {
@@ -143,11 +143,11 @@ namespace QuaveVan.View
                 // uploading run.
                 SPanelFor_ComplateButton.IsVisible = false;
                 //Check if Pre Post Assesses exist
-                int PrePostSounter = ctx.GetAllPrePostQuestions().Where(p => (p.mode == 2 || p.mode == 1) && p.audit_link == NavParams.AuditNpk).ToList().Count();
+                int prePostCount = ctx.GetAllPrePostQuestions().Where(p => (p.mode == 2 || p.mode == 1) && p.audit_link == NavParams.AuditNpk).ToList().Count();
                 // When any pre or post assessment question (mode 1 or 2) is linked to this audit,
                 // the audit is saved and the app goes to the assessment page with the saved npk
                 // instead of uploading here.
-                if (PrePostSounter > 0)
+                if (prePostCount > 0)
                 {
                     await FuncForCustomDialog("Please Wait!..", "Generating Assessments this could take some minutes depending on the number of photos being uploaded");
                     // Saved_Audit must run before the page switch so ReturnedNpkOfSavedAudit holds

@@ -94,10 +94,10 @@ namespace QuaveVan.View
                         {
                             case 2:
                                 //update action
-                                var temp = database.GetAllSurvey_Level2_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK).Select(p => p);
-                                if (temp.Count() > 0)
+                                var redSl2Actions = database.GetAllSurvey_Level2_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK).Select(p => p);
+                                if (redSl2Actions.Count() > 0)
                                 {
-                                    foreach (var sl2_res in temp)
+                                    foreach (var sl2_res in redSl2Actions)
                                     {
                                         if (sl2_res.IsNew)
                                         {
@@ -139,10 +139,10 @@ namespace QuaveVan.View
                                 break;
                             case 3:
                                 //update action
-                                var temp2 = database.GetAllSurvey_Level3_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK).Select(p => p);
-                                if (temp2.Count() > 0)
+                                var redSl3Actions = database.GetAllSurvey_Level3_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK).Select(p => p);
+                                if (redSl3Actions.Count() > 0)
                                 {
-                                    foreach (var sl3_res in temp2)
+                                    foreach (var sl3_res in redSl3Actions)
                                     {
                                         if (sl3_res.IsNew)
                                         {

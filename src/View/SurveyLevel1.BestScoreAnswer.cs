@@ -415,18 +415,18 @@ namespace QuaveVan.View
                             // The first check finds any action for this child whose type is
                             // neither S nor I, on the same tier, level and audit. It matches the
                             // child either as a level-2 or a level-3 key.
-                            var isExistingDataExist = ctx.GetAllExisting_Actions().Where(p => p.cActionType != "S" && p.cActionType != "I")
+                            var openAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType != "S" && p.cActionType != "I")
                                                                                  .Where(p => p.NLevel2 == subSec_item.OriginNPK || p.NLevel3 == subSec_item.OriginNPK)
                                                                                  .Where(p => p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel)
                                                                                  .Where(p => p.Audit_Npk == ctx.GetAllAuditList().Where(A => A.OriginNpk == NavParams.AuditNpk).Select(A => A.OriginNpk).FirstOrDefault()).FirstOrDefault();
                             // The second check finds actions of type C only, with the same
                             // filters. A child is answered only when both checks come back empty.
-                            var isExistingDataExist2 = ctx.GetAllExisting_Actions().Where(p => p.cActionType == "C")
+                            var completedAction = ctx.GetAllExisting_Actions().Where(p => p.cActionType == "C")
                                                                                   .Where(p => p.NLevel2 == subSec_item.OriginNPK || p.NLevel3 == subSec_item.OriginNPK)
                                                                                   .Where(p => p.Tier_Npk == TierNpk && p.Tier == NavParams.LocationLevel)
                                                                                   .Where(p => p.Audit_Npk == ctx.GetAllAuditList().Where(A => A.OriginNpk == NavParams.AuditNpk).Select(A => A.OriginNpk).FirstOrDefault()).FirstOrDefault();
 
-                            if (isExistingDataExist == null && isExistingDataExist2 == null)
+                            if (openAction == null && completedAction == null)
                             {
 
                                 // Only children with lOKOn set are answered here. Others keep

@@ -245,9 +245,9 @@ namespace QuaveVan.View
                         // the likelihood id. For "x|3|2" that gives severity 3 and likelihood 2.
                         // Fewer than three parts throws an index error, and a non-numeric part
                         // throws a format error.
-                        string[] _as = SelectedObj.PhotoNames.Split('|');
-                        SeverityId = Convert.ToInt32(_as[1]);
-                        LikelihoodId = Convert.ToInt32(_as[2]);
+                        string[] riskIdParts = SelectedObj.PhotoNames.Split('|');
+                        SeverityId = Convert.ToInt32(riskIdParts[1]);
+                        LikelihoodId = Convert.ToInt32(riskIdParts[2]);
 
                         // An id of 0 means nothing was picked, so no lookup is made and the
                         // selection stays null.

@@ -96,25 +96,25 @@ namespace QuaveVan.View
                         // Finds the parent to reset. Level 2 answers reset their level 1 parent
                         // through NLINK. Level 3 answers go up two steps: first the level 2 row
                         // whose OriginNPK is this NLINK, then that row's own NLINK. Any other
-                        // level leaves UpdateComplt as a fresh object, which is still non-null.
-                        SSurvey_LevelMerged UpdateComplt = new SSurvey_LevelMerged();
+                        // level leaves parentToReset as a fresh object, which is still non-null.
+                        SSurvey_LevelMerged parentToReset = new SSurvey_LevelMerged();
                         switch (Bctx.SurveyLevel)
                         {
                             case 2:
-                                UpdateComplt = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == Bctx.NLINK && p.SurveyLevel == 1).Select(p => p).FirstOrDefault();
+                                parentToReset = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == Bctx.NLINK && p.SurveyLevel == 1).Select(p => p).FirstOrDefault();
                                 break;
                             case 3:
-                                var l3 = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == Bctx.NLINK && p.SurveyLevel == 2).FirstOrDefault();
-                                if (l3 != null)
+                                var sl2Parent = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == Bctx.NLINK && p.SurveyLevel == 2).FirstOrDefault();
+                                if (sl2Parent != null)
                                 {
-                                    // This repeats the level 2 lookup from l3 inside the
+                                    // This repeats the level 2 lookup from sl2Parent inside the
                                     // predicate. The inner query runs again for each row scanned.
-                                    UpdateComplt = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == PageVm.SurveyLevelsList.Where(t => t.OriginNPK == Bctx.NLINK && t.SurveyLevel == 2).Select(t => t.NLINK).FirstOrDefault()).Select(p => p).FirstOrDefault();
+                                    parentToReset = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == PageVm.SurveyLevelsList.Where(t => t.OriginNPK == Bctx.NLINK && t.SurveyLevel == 2).Select(t => t.NLINK).FirstOrDefault()).Select(p => p).FirstOrDefault();
                                 }
                                 break;
                         }
 
-                        if (UpdateComplt != null)
+                        if (parentToReset != null)
                         {
                             // If any sibling under the same NLINK still holds App.Color001, the
                             // parent stays expanded and gets App.Color002. Otherwise it is greyed
@@ -122,13 +122,13 @@ namespace QuaveVan.View
                             // completed.
                             if (PageVm.SurveyLevelsList.Where(p => p.NLINK == Bctx.NLINK && p.CColor == App.Color001).ToList().Count >= 1)
                             {
-                                UpdateComplt.QRPerson = "";
-                                UpdateComplt.IsCompleted = false;
-                                UpdateComplt.IsExpanded = true;
-                                UpdateComplt.CColor = App.Color002;
+                                parentToReset.QRPerson = "";
+                                parentToReset.IsCompleted = false;
+                                parentToReset.IsExpanded = true;
+                                parentToReset.CColor = App.Color002;
                                 // Only the first row whose OriginNPK equals Bctx.NLINK is changed,
                                 // so for level 3 this is the level 2 row. For level 2 it is the
-                                // same parent as UpdateComplt.
+                                // same parent as parentToReset.
                                 PageVm.SurveyLevelsList.Where(p => p.OriginNPK == Bctx.NLINK)
                                                        .Select(p =>
                                                        {
@@ -139,10 +139,10 @@ namespace QuaveVan.View
                             }
                             else
                             {
-                                UpdateComplt.QRPerson = "";
-                                UpdateComplt.IsExpanded = false;
-                                UpdateComplt.IsCompleted = false;
-                                UpdateComplt.CColor = "#949494";
+                                parentToReset.QRPerson = "";
+                                parentToReset.IsExpanded = false;
+                                parentToReset.IsCompleted = false;
+                                parentToReset.CColor = "#949494";
                                 PageVm.SurveyLevelsList.Where(p => p.OriginNPK == Bctx.NLINK)
                                                       .Select(p =>
                                                       {
@@ -154,19 +154,19 @@ namespace QuaveVan.View
                             }
 
                             // For a level 3 question, both the top parent and the direct level 2
-                            // parent are saved. In every other case only UpdateComplt is saved.
+                            // parent are saved. In every other case only parentToReset is saved.
                             if (Bctx.SurveyLevel == 3)
                             {
-                                UpdateComplt.QRPerson = "";
-                                context.UpdateSurvey_Levels(UpdateComplt);
+                                parentToReset.QRPerson = "";
+                                context.UpdateSurvey_Levels(parentToReset);
                                 context.UpdateSurvey_Levels(PageVm.SurveyLevelsList.Where(t => t.OriginNPK == Bctx.NLINK).Select(t => t).FirstOrDefault());
                             }
                             else
                             {
-                                UpdateComplt.QRPerson = "";
-                                context.UpdateSurvey_Levels(UpdateComplt);
+                                parentToReset.QRPerson = "";
+                                context.UpdateSurvey_Levels(parentToReset);
                             }
-                            UpdateComplt = null;
+                            parentToReset = null;
                         }
                     }
                 }

@@ -240,7 +240,7 @@ namespace QuaveVan.View
                     }
 
                     luser = dB.GetUser();
-                    var SurveyLevelIfo = dB.GetSpecificAuditByNpk(NavParams.AuditNpk);
+                    var currentAudit = dB.GetSpecificAuditByNpk(NavParams.AuditNpk);
                     LSaved_Audit Audit = new LSaved_Audit()
                     {
                         AuditEventID = App.IsEventModeOn ? NavParams.SelectedEventID : -1,
@@ -258,26 +258,26 @@ namespace QuaveVan.View
                         Audit_Notes = !string.IsNullOrWhiteSpace(NavParams.AuditNotes) ? NavParams.AuditNotes : "",
                         Audit_Photo = "",
                         Version = Device.RuntimePlatform + " " + App.VersionNumber_OnClient,
-                        nRunningScore = SurveyLevelIfo.nRunningScore
+                        nRunningScore = currentAudit.nRunningScore
                     };
 
                     // A signature is copied only when that signature slot is switched on and
                     // actually holds data; otherwise the saved audit keeps its defaults for those
                     // fields.
-                    if (SurveyLevelIfo.LSIG1_ON && !string.IsNullOrWhiteSpace(SurveyLevelIfo.Signature1))
+                    if (currentAudit.LSIG1_ON && !string.IsNullOrWhiteSpace(currentAudit.Signature1))
                     {
-                        Audit.Signature1 = SurveyLevelIfo.Signature1;
-                        Audit.Signature1Base64 = SurveyLevelIfo.Signature1Base64;
+                        Audit.Signature1 = currentAudit.Signature1;
+                        Audit.Signature1Base64 = currentAudit.Signature1Base64;
                         Audit.Signature1_Name = !string.IsNullOrWhiteSpace(EntryFor_padView1.Text) ? EntryFor_padView1.Text : "";
-                        Audit.Signature1_Comments = !string.IsNullOrWhiteSpace(SurveyLevelIfo.Signature1_Comments) ? SurveyLevelIfo.Signature1_Comments : "";
+                        Audit.Signature1_Comments = !string.IsNullOrWhiteSpace(currentAudit.Signature1_Comments) ? currentAudit.Signature1_Comments : "";
                     }
 
-                    if (SurveyLevelIfo.LSIG2_ON && !string.IsNullOrWhiteSpace(SurveyLevelIfo.Signature2))
+                    if (currentAudit.LSIG2_ON && !string.IsNullOrWhiteSpace(currentAudit.Signature2))
                     {
-                        Audit.Signature2 = SurveyLevelIfo.Signature2;
-                        Audit.Signature2Base64 = SurveyLevelIfo.Signature2Base64;
+                        Audit.Signature2 = currentAudit.Signature2;
+                        Audit.Signature2Base64 = currentAudit.Signature2Base64;
                         Audit.Signature2_Name = !string.IsNullOrWhiteSpace(EntryFor_padView2.Text) ? EntryFor_padView2.Text : "";
-                        Audit.Signature2_Comments = !string.IsNullOrWhiteSpace(SurveyLevelIfo.Signature2_Comments) ? SurveyLevelIfo.Signature2_Comments : "";
+                        Audit.Signature2_Comments = !string.IsNullOrWhiteSpace(currentAudit.Signature2_Comments) ? currentAudit.Signature2_Comments : "";
                     }
 
                     ReturnedNpkOfSavedAudit = dB.AddLSaved_Audits(Audit);
@@ -287,15 +287,15 @@ namespace QuaveVan.View
                     // signatures.
                     if (ReturnedNpkOfSavedAudit > 0)
                     {
-                        SurveyLevelIfo.Signature1 = "";
-                        SurveyLevelIfo.Signature1_Name = "";
-                        SurveyLevelIfo.Signature1Base64 = "";
-                        SurveyLevelIfo.Signature1_Comments = "";
-                        SurveyLevelIfo.Signature2 = "";
-                        SurveyLevelIfo.Signature2_Name = "";
-                        SurveyLevelIfo.Signature2Base64 = "";
-                        SurveyLevelIfo.Signature2_Comments = "";
-                        dB.UpdateSpecificAudit(SurveyLevelIfo);
+                        currentAudit.Signature1 = "";
+                        currentAudit.Signature1_Name = "";
+                        currentAudit.Signature1Base64 = "";
+                        currentAudit.Signature1_Comments = "";
+                        currentAudit.Signature2 = "";
+                        currentAudit.Signature2_Name = "";
+                        currentAudit.Signature2Base64 = "";
+                        currentAudit.Signature2_Comments = "";
+                        dB.UpdateSpecificAudit(currentAudit);
                     }
 
                     var returned_LBA = dB.GetAllLBAList().Where(p => p.n_Stier_id == NavParams.LocationNPK).FirstOrDefault();
@@ -334,7 +334,7 @@ namespace QuaveVan.View
                 using (LocalDB dB = new LocalDB())
                 {
                     luser = dB.GetUser();
-                    LAuditList SurveyLevelIfo = dB.GetSpecificAuditByNpk(NavParams.AuditNpk);
+                    LAuditList currentAudit = dB.GetSpecificAuditByNpk(NavParams.AuditNpk);
                     List<LSaved_Audit> Checkifitemexist = dB.GetAllLSaved_Audits().Where(p => p.Tier_Npk == Location_NPK
                                                                                     && p.Tier_Level == NavParams.LocationLevel
                                                                                     && p.Audit_Npk == NavParams.AuditNpk
@@ -367,10 +367,10 @@ namespace QuaveVan.View
                     var result = dB.AddLSaved_Audits(new LSaved_Audit()
                     {
                         Audit_Notes = NavParams.AuditNotes,
-                        isAuditNotesOn = SurveyLevelIfo.isAuditNotesOn,
-                        isAuditPhotoOn = SurveyLevelIfo.isAuditPhotoOn,
-                        AuditPhotoName = SurveyLevelIfo.AuditPhotoName,
-                        AuditPhotoPath = SurveyLevelIfo.AuditPhotoPath,
+                        isAuditNotesOn = currentAudit.isAuditNotesOn,
+                        isAuditPhotoOn = currentAudit.isAuditPhotoOn,
+                        AuditPhotoName = currentAudit.AuditPhotoName,
+                        AuditPhotoPath = currentAudit.AuditPhotoPath,
                         AuditEventID = App.IsEventModeOn ? NavParams.SelectedEventID : -1,
                         Tier_Npk = Location_NPK,
                         Tier_Level = NavParams.LocationLevel,

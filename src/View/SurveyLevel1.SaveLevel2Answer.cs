@@ -230,11 +230,11 @@ namespace QuaveVan.View
                                     // tag is replaced, or the incoming note is appended.
                                     if (item.StartsWith("{-1-}"))
                                     {
-                                        var photoNotes_List2 = SL2PhotoNotes_List.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
+                                        var storedNoteEntry = SL2PhotoNotes_List.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
 
-                                        if (!string.IsNullOrWhiteSpace(photoNotes_List2))
+                                        if (!string.IsNullOrWhiteSpace(storedNoteEntry))
                                         {
-                                            _SL2.PhotoNotes = _SL2.PhotoNotes.Replace(photoNotes_List2, item);
+                                            _SL2.PhotoNotes = _SL2.PhotoNotes.Replace(storedNoteEntry, item);
                                         }
                                         else
                                         {
@@ -244,11 +244,11 @@ namespace QuaveVan.View
                                     }
                                     else if (item.StartsWith("{-2-}"))
                                     {
-                                        var photoNotes_List2 = SL2PhotoNotes_List.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
+                                        var storedNoteEntry = SL2PhotoNotes_List.Where(p => p.StartsWith("{-2-}")).FirstOrDefault();
 
-                                        if (!string.IsNullOrWhiteSpace(photoNotes_List2))
+                                        if (!string.IsNullOrWhiteSpace(storedNoteEntry))
                                         {
-                                            _SL2.PhotoNotes = _SL2.PhotoNotes.Replace(photoNotes_List2, item);
+                                            _SL2.PhotoNotes = _SL2.PhotoNotes.Replace(storedNoteEntry, item);
                                         }
                                         else
                                         {
@@ -258,11 +258,11 @@ namespace QuaveVan.View
                                     }
                                     else if (item.StartsWith("{-3-}"))
                                     {
-                                        var photoNotes_List2 = SL2PhotoNotes_List.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
+                                        var storedNoteEntry = SL2PhotoNotes_List.Where(p => p.StartsWith("{-3-}")).FirstOrDefault();
 
-                                        if (!string.IsNullOrWhiteSpace(photoNotes_List2))
+                                        if (!string.IsNullOrWhiteSpace(storedNoteEntry))
                                         {
-                                            _SL2.PhotoNotes = _SL2.PhotoNotes.Replace(photoNotes_List2, item);
+                                            _SL2.PhotoNotes = _SL2.PhotoNotes.Replace(storedNoteEntry, item);
                                         }
                                         else
                                         {
@@ -321,15 +321,15 @@ namespace QuaveVan.View
                     db.UpdateSurvey_Levels(_SL2);
 
                     // The parent is the level 1 row whose OriginNPK equals this row's NLINK.
-                    var x = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == _SL2.NLINK && p.SurveyLevel == 1).Select(p => p).FirstOrDefault();
+                    var parentSl1 = PageVm.SurveyLevelsList.Where(p => p.OriginNPK == _SL2.NLINK && p.SurveyLevel == 1).Select(p => p).FirstOrDefault();
 
                     // The parent stays expanded in Color002 while any sibling at level 2 under the
                     // same NLINK is still "White". Once none is left, the parent collapses, is
                     // marked completed and takes Color001.
                     if (PageVm.SurveyLevelsList.Where(p => p.NLINK == _SL2.NLINK && p.SurveyLevel == 2 && p.CColor == "White").Select(p => p).ToList().Count() > 0)
                     {
-                        x.CColor = App.Color002;
-                        x.IsExpanded = true;
+                        parentSl1.CColor = App.Color002;
+                        parentSl1.IsExpanded = true;
 
                         // Select with ToList is used only to run the colour assignment on every
                         // matching parent row in the list.
@@ -337,15 +337,15 @@ namespace QuaveVan.View
                     }
                     else
                     {
-                        x.IsExpanded = false;
-                        x.IsCompleted = true;
-                        x.CColor = App.Color001;
+                        parentSl1.IsExpanded = false;
+                        parentSl1.IsCompleted = true;
+                        parentSl1.CColor = App.Color001;
                         PageVm.SurveyLevelsList.Where(p => p.OriginNPK == _SL2.NLINK && p.SurveyLevel == 1).Select(p => { p.CColor = App.Color001; return p; }).ToList();
                     }
 
                     // The parent's new colour, expansion and completion are saved as well as the
                     // sub-question.
-                    db.UpdateSurvey_Levels(x);
+                    db.UpdateSurvey_Levels(parentSl1);
 
                     // The answer fields are copied onto the level 1 rows that share this record's
                     // OriginNPK. This overrides the colour and expansion set on the parent above

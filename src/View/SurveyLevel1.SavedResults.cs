@@ -456,7 +456,7 @@ namespace QuaveVan.View
                         {
                             // The level 1 key of a level 3 item is the parent level 2 row's NLINK,
                             // found by looking up that parent through the item's NLINK.
-                            int sl2Parent = localDB.GetSurvey_Level2ByOriginNPK(SL3Obj.NLINK).NLINK;
+                            int sl1Parent = localDB.GetSurvey_Level2ByOriginNPK(SL3Obj.NLINK).NLINK;
 
                             LSaved_Result saved_Result = new LSaved_Result
                             {
@@ -464,7 +464,7 @@ namespace QuaveVan.View
                                 nmaxscore = QuaveVan.Common.ProcessManager.GetMaxScore(SL3Obj),
                                 NTYPE = SL3Obj.NTYPE,
                                 nlink = NpkOfSaved_Audit,
-                                sl1_npk = sl2Parent,
+                                sl1_npk = sl1Parent,
                                 sl2_npk = SL3Obj.NLINK,
                                 sl3_npk = SL3Obj.OriginNPK,
                                 canswer = !string.IsNullOrWhiteSpace(SL3Obj.CAnswer) ? SL3Obj.CAnswer : "",
