@@ -229,11 +229,6 @@ namespace QuaveVan.Common
                                     foreach (var objForResult in _ResultForSaveResults)
                                     {
                                         objForResult.nlink = ReturnedAuditNPK;
-                                        objForResult.cnotes = objForResult.cnotes;
-                                        objForResult.canswer = objForResult.canswer;
-                                        objForResult.sl1_npk = objForResult.sl1_npk;
-                                        objForResult.sl2_npk = objForResult.sl2_npk;
-                                        objForResult.sl3_npk = objForResult.sl3_npk;
                                         objForResult.nscore = 0;
                                         objForResult.nmaxscore = 0;
 
@@ -317,13 +312,10 @@ namespace QuaveVan.Common
                                                     {
                                                         var itemForSavedAction = ItemActions;
                                                         itemForSavedAction.npk = 0;
-                                                        itemForSavedAction.IsNew = itemForSavedAction.IsNew;
                                                         itemForSavedAction.nLink = ReturnedAuditResultNPK;
                                                         itemForSavedAction.nActionLevel = 2;
-                                                        itemForSavedAction.nAction_Npk = itemForSavedAction.nAction_Npk;
                                                         itemForSavedAction.cAction = !string.IsNullOrWhiteSpace(itemForSavedAction.cAction) ? itemForSavedAction.cAction : "";
                                                         itemForSavedAction.cNotes = !string.IsNullOrWhiteSpace(itemForSavedAction.cNotes) ? itemForSavedAction.cNotes : "";
-                                                        itemForSavedAction.cDueBy = itemForSavedAction.cDueBy;
                                                         itemForSavedAction.cResponsible = !string.IsNullOrWhiteSpace(itemForSavedAction.cResponsible) ? itemForSavedAction.cResponsible : "";
                                                         itemForSavedAction.cActionStatus = !string.IsNullOrWhiteSpace(itemForSavedAction.cActionStatus) ? itemForSavedAction.cActionStatus : "";
                                                         if (!string.IsNullOrWhiteSpace(itemForSavedAction.cPhoto))
@@ -405,10 +397,8 @@ namespace QuaveVan.Common
                                                         itemForSavedAction.npk = 0;
                                                         itemForSavedAction.nLink = ReturnedAuditResultNPK;
                                                         itemForSavedAction.nActionLevel = 3;
-                                                        itemForSavedAction.nAction_Npk = itemForSavedAction.nAction_Npk;
                                                         itemForSavedAction.cAction = !string.IsNullOrWhiteSpace(itemForSavedAction.cAction) ? itemForSavedAction.cAction : "";
                                                         itemForSavedAction.cNotes = !string.IsNullOrWhiteSpace(itemForSavedAction.cNotes) ? itemForSavedAction.cNotes : "";
-                                                        itemForSavedAction.cDueBy = itemForSavedAction.cDueBy;
                                                         itemForSavedAction.cResponsible = !string.IsNullOrWhiteSpace(itemForSavedAction.cResponsible) ? itemForSavedAction.cResponsible : "";
                                                         itemForSavedAction.cActionStatus = !string.IsNullOrWhiteSpace(itemForSavedAction.cActionStatus) ? itemForSavedAction.cActionStatus : "";
                                                         if (!string.IsNullOrWhiteSpace(itemForSavedAction.cPhoto))

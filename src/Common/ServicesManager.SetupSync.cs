@@ -361,8 +361,7 @@ namespace QuaveVan.Common
                         // Getting Audit Lists from Api to notify user that the download complete
                         errorMessage = new LUser { Name = "Error", subtitle = "GetAuditList" };
                         string responseLoadGetAuditList = await client.GetStringAsync(App.WebServiceUrl + "GetAuditList?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                        string jsonLoadGetAuditList = responseLoadGetAuditList;
-                        List<LAuditList> audits = JsonConvert.DeserializeObject<List<LAuditList>>(jsonLoadGetAuditList);
+                        List<LAuditList> audits = JsonConvert.DeserializeObject<List<LAuditList>>(responseLoadGetAuditList);
                         if (audits.Count() > 0)
                         {
                             // some values in _localDb must keep it same (Questions, Actions, Actions Types and Times)
@@ -388,8 +387,7 @@ namespace QuaveVan.Common
                                 {
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetRiskMatrix" };
                                     string responseGetRiskMatrix = await client.GetStringAsync(App.WebServiceUrl + "GetRiskMatrix?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string jsonGetRiskMatrix = responseGetRiskMatrix;
-                                    List<LAudits_Risk_Matrix> rmResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Matrix>>(jsonGetRiskMatrix);
+                                    List<LAudits_Risk_Matrix> rmResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Matrix>>(responseGetRiskMatrix);
 
                                     if (rmResponse.Count() > 0)
                                     {
@@ -413,8 +411,7 @@ namespace QuaveVan.Common
                                     // GetRiskSeverity
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetRiskSeverity" };
                                     string responseGetRiskSeverity = await client.GetStringAsync(App.WebServiceUrl + "GetRiskSeverity?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string jsonGetRiskSeverity = responseGetRiskSeverity;
-                                    List<LAudits_Risk_Severity> rsResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Severity>>(jsonGetRiskSeverity);
+                                    List<LAudits_Risk_Severity> rsResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Severity>>(responseGetRiskSeverity);
 
                                     if (rsResponse.Count() > 0)
                                     {
@@ -438,8 +435,7 @@ namespace QuaveVan.Common
                                     // GetRiskLikelihood
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetRiskLikelihood" };
                                     string responseGetRiskLikelihood = await client.GetStringAsync(App.WebServiceUrl + "GetRiskLikelihood?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string jsonGetRiskLikelihood = responseGetRiskLikelihood;
-                                    List<LAudits_Risk_Likelihood> rlResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Likelihood>>(jsonGetRiskLikelihood);
+                                    List<LAudits_Risk_Likelihood> rlResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Likelihood>>(responseGetRiskLikelihood);
 
                                     if (rlResponse.Count() > 0)
                                     {
@@ -532,8 +528,7 @@ namespace QuaveVan.Common
 
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetAllSurveyLevels" };
                                     string SurveyLevels = await client.GetStringAsync(App.WebServiceUrl + "GetAllSurveyLevels?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string responseValueSurveyResultTemplate = SurveyLevels;
-                                    List<SSurvey_LevelMerged> SurveyLevelsResponse = JsonConvert.DeserializeObject<List<SSurvey_LevelMerged>>(responseValueSurveyResultTemplate);
+                                    List<SSurvey_LevelMerged> SurveyLevelsResponse = JsonConvert.DeserializeObject<List<SSurvey_LevelMerged>>(SurveyLevels);
 
                                     if (SurveyLevelsResponse.Count() > 0)
                                     {
@@ -1093,8 +1088,7 @@ namespace QuaveVan.Common
                                     //ADD NEW
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetRiskMatrix" };
                                     string responseGetRiskMatrix = await client.GetStringAsync(App.WebServiceUrl + "GetRiskMatrix?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string jsonGetRiskMatrix = responseGetRiskMatrix;
-                                    List<LAudits_Risk_Matrix> rmResponseNew = JsonConvert.DeserializeObject<List<LAudits_Risk_Matrix>>(jsonGetRiskMatrix);
+                                    List<LAudits_Risk_Matrix> rmResponseNew = JsonConvert.DeserializeObject<List<LAudits_Risk_Matrix>>(responseGetRiskMatrix);
 
                                     if (rmResponseNew.Count() > 0)
                                     {
@@ -1118,8 +1112,7 @@ namespace QuaveVan.Common
                                     // GetRiskSeverity
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetRiskSeverity" };
                                     string responseGetRiskSeverity = await client.GetStringAsync(App.WebServiceUrl + "GetRiskSeverity?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string jsonGetRiskSeverity = responseGetRiskSeverity;
-                                    List<LAudits_Risk_Severity> rsResponseNew = JsonConvert.DeserializeObject<List<LAudits_Risk_Severity>>(jsonGetRiskSeverity);
+                                    List<LAudits_Risk_Severity> rsResponseNew = JsonConvert.DeserializeObject<List<LAudits_Risk_Severity>>(responseGetRiskSeverity);
 
                                     if (rsResponseNew.Count() > 0)
                                     {
@@ -1143,8 +1136,7 @@ namespace QuaveVan.Common
                                     // GetRiskLikelihood
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetRiskLikelihood" };
                                     string responseGetRiskLikelihood = await client.GetStringAsync(App.WebServiceUrl + "GetRiskLikelihood?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                    string jsonGetRiskLikelihood = responseGetRiskLikelihood;
-                                    List<LAudits_Risk_Likelihood> rlResponseNew = JsonConvert.DeserializeObject<List<LAudits_Risk_Likelihood>>(jsonGetRiskLikelihood);
+                                    List<LAudits_Risk_Likelihood> rlResponseNew = JsonConvert.DeserializeObject<List<LAudits_Risk_Likelihood>>(responseGetRiskLikelihood);
 
                                     if (rlResponseNew.Count() > 0)
                                     {
@@ -1472,8 +1464,7 @@ namespace QuaveVan.Common
                             errorMessage.Name = "Error";
                             errorMessage.subtitle = "GetAuditList";
                             string response = await client.GetStringAsync(App.WebServiceUrl + "GetAuditList?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                            string json = response;
-                            List<LAuditList> audits = JsonConvert.DeserializeObject<List<LAuditList>>(json);
+                            List<LAuditList> audits = JsonConvert.DeserializeObject<List<LAuditList>>(response);
                             if (audits.Count > 0)
                             {
                                 errorMessage = null;
@@ -1499,8 +1490,7 @@ namespace QuaveVan.Common
                             MessagingCenter.Send(new MessageModel() { Title = "Downloading", SubTitle = "Initial Setup", Count = 3, Percentage = total }, "Mes001", "Apps");
                             errorMessage = new LUser { Name = "Error", subtitle = "GetAllSurveyLevels" };
                             string SurveyLevels = await client.GetStringAsync(App.WebServiceUrl + "GetAllSurveyLevels?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                            string responseValueSurveyResultTemplate = SurveyLevels;
-                            List<SSurvey_LevelMerged> SurveyLevelsResponse = JsonConvert.DeserializeObject<List<SSurvey_LevelMerged>>(responseValueSurveyResultTemplate);
+                            List<SSurvey_LevelMerged> SurveyLevelsResponse = JsonConvert.DeserializeObject<List<SSurvey_LevelMerged>>(SurveyLevels);
 
                             if (SurveyLevelsResponse.Count() > 0)
                             {
@@ -1713,8 +1703,7 @@ namespace QuaveVan.Common
                             // GetRiskMatrix
                             errorMessage = new LUser { Name = "Error", subtitle = "GetRiskMatrix" };
                             string responseGetRiskMatrix = await client.GetStringAsync(App.WebServiceUrl + "GetRiskMatrix?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                            string jsonGetRiskMatrix = responseGetRiskMatrix;
-                            List<LAudits_Risk_Matrix> rmResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Matrix>>(jsonGetRiskMatrix);
+                            List<LAudits_Risk_Matrix> rmResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Matrix>>(responseGetRiskMatrix);
                             if (rmResponse != null)
                             {
                                 errorMessage = null;
@@ -1725,8 +1714,7 @@ namespace QuaveVan.Common
 
                                 // GetRiskSeverity
                                 string responseGetRiskSeverity = await client.GetStringAsync(App.WebServiceUrl + "GetRiskSeverity?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                string jsonGetRiskSeverity = responseGetRiskSeverity;
-                                List<LAudits_Risk_Severity> rsResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Severity>>(jsonGetRiskSeverity);
+                                List<LAudits_Risk_Severity> rsResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Severity>>(responseGetRiskSeverity);
 
                                 if (rsResponse.Count() > 0)
                                 {
@@ -1735,8 +1723,7 @@ namespace QuaveVan.Common
 
                                 // GetRiskLikelihood
                                 string responseGetRiskLikelihood = await client.GetStringAsync(App.WebServiceUrl + "GetRiskLikelihood?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                string jsonGetRiskLikelihood = responseGetRiskLikelihood;
-                                List<LAudits_Risk_Likelihood> rlResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Likelihood>>(jsonGetRiskLikelihood);
+                                List<LAudits_Risk_Likelihood> rlResponse = JsonConvert.DeserializeObject<List<LAudits_Risk_Likelihood>>(responseGetRiskLikelihood);
 
                                 if (rlResponse.Count() > 0)
                                 {

@@ -254,7 +254,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 1) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 1);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -263,7 +263,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 1) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 1);
 												}
 											}
 										}
@@ -280,7 +280,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 1) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 1);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -289,7 +289,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 1) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 1);
 												}
 											}
 										}
@@ -307,7 +307,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 1) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 1);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -316,7 +316,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 1) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 1);
 												}
 											}
 										}
@@ -338,7 +338,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 2) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 2);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -347,7 +347,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 2) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 2);
 												}
 											}
 										}
@@ -364,7 +364,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 2) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 2);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -373,7 +373,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 2) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 2);
 												}
 											}
 										}
@@ -391,7 +391,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 2) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 2);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -400,7 +400,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 2) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 2);
 												}
 											}
 										}
@@ -422,7 +422,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 3) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 3);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -431,7 +431,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 3) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 3);
 												}
 											}
 										}
@@ -448,7 +448,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 3) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 3);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -457,7 +457,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 3) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 3);
 												}
 											}
 										}
@@ -475,7 +475,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 3) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 3);
 												}
 											}
 											else if (listViewFor_Actions.SelectedItem != null && !string.IsNullOrWhiteSpace((listViewFor_Actions.SelectedItem as LSurvey_LevelsActionsMerged).CPhoto))
@@ -484,7 +484,7 @@ namespace QuaveVan.View
 
 												if (!string.IsNullOrWhiteSpace(_cPhoto))
 												{
-													bool IsSuccess = (TakeAScreenshot(_cPhoto.Substring(5), 3) == "Success" ? true : false);
+													TakeAScreenshot(_cPhoto.Substring(5), 3);
 												}
 											}
 										}
@@ -876,11 +876,6 @@ namespace QuaveVan.View
 		{
 			string[] _newPhotoNotes = Regex.Split(PaternetPictureNote, @"\|");
 
-			List<string> newPhotoNotes = new List<string>();
-			foreach (string notesP in _newPhotoNotes)
-			{
-				newPhotoNotes.Add(notesP);
-			}
 
 			if (!string.IsNullOrWhiteSpace(_photoNotes))
 			{

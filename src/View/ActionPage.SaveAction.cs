@@ -205,11 +205,6 @@ namespace QuaveVan.View
                                         // with a slot tag "{-1-}", "{-2-}" or "{-3-}", which marks
                                         // one of up to three photos.
                                         string[] str1 = Regex.Split(_photoPaths, @"\|");
-                                        List<string> str1_new = new List<string>();
-                                        foreach (var st in str1)
-                                        {
-                                            str1_new.Add(st);
-                                        }
 
                                         if (!string.IsNullOrWhiteSpace(SelectedActionDetails.CPhoto))
                                         {
@@ -283,11 +278,6 @@ namespace QuaveVan.View
                                         if (!string.IsNullOrWhiteSpace(_photoNames))
                                         {
                                             string[] str1_names = Regex.Split(_photoNames, @"\|");
-                                            List<string> str1_names_new = new List<string>();
-                                            foreach (var st in str1_names)
-                                            {
-                                                str1_names_new.Add(st);
-                                            }
 
                                             if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNames))
                                             {
@@ -355,11 +345,6 @@ namespace QuaveVan.View
                                         if (!string.IsNullOrWhiteSpace(_photoNotes))
                                         {
                                             string[] str1_note = Regex.Split(_photoNotes, @"\|");
-                                            List<string> str1_note_new = new List<string>();
-                                            foreach (var st in str1_note)
-                                            {
-                                                str1_note_new.Add(st);
-                                            }
 
                                             if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNotes))
                                             {
@@ -439,10 +424,6 @@ namespace QuaveVan.View
                                         }
                                     }
                                     
-                                    // The 1900 value is overwritten at once by the action's due
-                                    // date.
-                                    DateTime Cd = new DateTime(1900, 1, 1);
-                                    Cd = SelectedActionDetails.cDueDate;
 
                                     // The update writes a fresh row object with the same NPK.
                                     // CDESC and MACTION come from the read-only label, not from
@@ -463,7 +444,7 @@ namespace QuaveVan.View
                                         DefaultNType_id= SelectedActionDetails.DefaultNType_id,                      
                                         nSub_act_list = SelectedActionDetails.nSub_act_list,
                                         nscore = SelectedActionDetails.nscore,
-                                        cDueDate = Cd,
+                                        cDueDate = SelectedActionDetails.cDueDate,
                                         ActionBy = SelectedActionDetails.ActionBy,
                                         cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
                                         IsNew = SelectedActionDetails.IsNew,
@@ -613,11 +594,6 @@ namespace QuaveVan.View
                                     {
                                         Insert.CPhotoShowHide = true;
                                         string[] str1 = Regex.Split(_photoPaths, @"\|");
-                                        List<string> str1_new = new List<string>();
-                                        foreach (var st in str1)
-                                        {
-                                            str1_new.Add(st);
-                                        }
 
                                         // Insert is a new object, so its CPhoto is normally empty
                                         // and the else branch stores _photoPaths directly. The
@@ -687,11 +663,6 @@ namespace QuaveVan.View
                                         if (!string.IsNullOrWhiteSpace(_photoNames))
                                         {
                                             string[] str1_names = Regex.Split(_photoNames, @"\|");
-                                            List<string> str1_names_new = new List<string>();
-                                            foreach (var st in str1_names)
-                                            {
-                                                str1_names_new.Add(st);
-                                            }
 
                                             if (!string.IsNullOrWhiteSpace(Insert.PhotoNames))
                                             {
@@ -759,11 +730,6 @@ namespace QuaveVan.View
                                         if (!string.IsNullOrWhiteSpace(_photoNotes))
                                         {
                                             string[] str1_note = Regex.Split(_photoNotes, @"\|");
-                                            List<string> str1_note_new = new List<string>();
-                                            foreach (var st in str1_note)
-                                            {
-                                                str1_note_new.Add(st);
-                                            }
 
                                             if (!string.IsNullOrWhiteSpace(Insert.PhotoNotes))
                                             {
@@ -844,8 +810,6 @@ namespace QuaveVan.View
                                     }
 
                                    
-                                    DateTime Cd = new DateTime(1900, 1, 1);
-                                    Cd = Insert.cDueDate;
 
                                     LSURVEY_LEVEL2_ACTIONS NewAction = new LSURVEY_LEVEL2_ACTIONS 
                                     {
@@ -862,7 +826,7 @@ namespace QuaveVan.View
                                         ChoosenDueDate = Insert.ChoosenDueDate,
                                         nSub_act_list = 0,
                                         nscore = 0,                                       
-                                        cDueDate = Cd,
+                                        cDueDate = Insert.cDueDate,
                                         ActionBy = Insert.ActionBy,
                                         cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
                                         IsNew = true,
@@ -994,11 +958,6 @@ namespace QuaveVan.View
                                     {
                                         SelectedActionDetails.CPhotoShowHide = true;
                                         string[] str1 = Regex.Split(_photoPaths, @"\|");
-                                        List<string> str1_new = new List<string>();
-                                        foreach (var st in str1)
-                                        {
-                                            str1_new.Add(st);
-                                        }
 
                                         if (!string.IsNullOrWhiteSpace(SelectedActionDetails.CPhoto))
                                         {
@@ -1064,11 +1023,6 @@ namespace QuaveVan.View
                                         if (!string.IsNullOrWhiteSpace(_photoNames))
                                         {
                                             string[] str1_names = Regex.Split(_photoNames, @"\|");
-                                            List<string> str1_names_new = new List<string>();
-                                            foreach (var st in str1_names)
-                                            {
-                                                str1_names_new.Add(st);
-                                            }
 
                                             if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNames))
                                             {
@@ -1136,11 +1090,6 @@ namespace QuaveVan.View
                                         if (!string.IsNullOrWhiteSpace(_photoNotes))
                                         {
                                             string[] str1_note = Regex.Split(_photoNotes, @"\|");
-                                            List<string> str1_note_new = new List<string>();
-                                            foreach (var st in str1_note)
-                                            {
-                                                str1_note_new.Add(st);
-                                            }
 
                                             if (!string.IsNullOrWhiteSpace(SelectedActionDetails.PhotoNotes))
                                             {
@@ -1220,8 +1169,6 @@ namespace QuaveVan.View
                                         }
                                     }
 
-                                    DateTime Cd = new DateTime(1900, 1, 1);
-                                    Cd = SelectedActionDetails.cDueDate;
                                     
                                     Db.UpdateSurvey_Level3_Actions(new LSURVEY_LEVEL3_ACTIONS
                                     {
@@ -1239,7 +1186,7 @@ namespace QuaveVan.View
                                         DefaultNType_id = SelectedActionDetails.DefaultNType_id,
                                         nSub_act_list = SelectedActionDetails.nSub_act_list,
                                         nscore = SelectedActionDetails.nscore,
-                                        cDueDate = Cd,
+                                        cDueDate = SelectedActionDetails.cDueDate,
                                         ActionBy = SelectedActionDetails.ActionBy,
                                         cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
                                         IsNew = SelectedActionDetails.IsNew,
@@ -1370,11 +1317,6 @@ namespace QuaveVan.View
                                     {
                                         newItem.CPhotoShowHide = true;
                                         string[] str1 = Regex.Split(_photoPaths, @"\|");
-                                        List<string> str1_new = new List<string>();
-                                        foreach (var st in str1)
-                                        {
-                                            str1_new.Add(st);
-                                        }
 
                                         if (!string.IsNullOrWhiteSpace(newItem.CPhoto))
                                         {
@@ -1441,11 +1383,6 @@ namespace QuaveVan.View
                                     if (!string.IsNullOrWhiteSpace(_photoNames))
                                     {
                                         string[] str1_names = Regex.Split(_photoNames, @"\|");
-                                        List<string> str1_names_new = new List<string>();
-                                        foreach (var st in str1_names)
-                                        {
-                                            str1_names_new.Add(st);
-                                        }
 
                                         if (!string.IsNullOrWhiteSpace(newItem.PhotoNames))
                                         {
@@ -1513,11 +1450,6 @@ namespace QuaveVan.View
                                     if (!string.IsNullOrWhiteSpace(_photoNotes))
                                     {
                                         string[] str1_note = Regex.Split(_photoNotes, @"\|");
-                                        List<string> str1_note_new = new List<string>();
-                                        foreach (var st in str1_note)
-                                        {
-                                            str1_note_new.Add(st);
-                                        }
 
                                         if (!string.IsNullOrWhiteSpace(newItem.PhotoNotes))
                                         {
@@ -1596,8 +1528,6 @@ namespace QuaveVan.View
                                         newItem.Photo_Base64For_Img3 = Base64For_Img3;
                                     }
 
-                                    DateTime Cd = new DateTime(1900, 1, 1);
-                                    Cd = newItem.cDueDate;
 
                                     LSURVEY_LEVEL3_ACTIONS NewAction = new LSURVEY_LEVEL3_ACTIONS
                                     {
@@ -1612,7 +1542,7 @@ namespace QuaveVan.View
                                         ChoosenDueDate = newItem.ChoosenDueDate,                                    
                                         nSub_act_list = 0,
                                         nscore = 0,
-                                        cDueDate = Cd,
+                                        cDueDate = newItem.cDueDate,
                                         ActionBy = newItem.ActionBy,
                                         cNote = !string.IsNullOrWhiteSpace(EntryFor_CNote.Text) ? EntryFor_CNote.Text : "",
                                         IsNew = true,

@@ -641,11 +641,6 @@ namespace QuaveVan.View
         public void ProcessFor_PhotoNotes(string PaternetPictureNote)
         {
             var PicNoteArray = Regex.Split(PaternetPictureNote, "\\|");
-            List<string> Container = new List<string>();
-            foreach (var item in PicNoteArray)
-            {
-                Container.Add(item);
-            }
 
             if (!string.IsNullOrWhiteSpace(_photoNotes))
             {

@@ -46,13 +46,6 @@ namespace QuaveVan.View
         {
             string[] _pictureNotes = Regex.Split(PaternetPictureNote, @"\|");
 
-            List<string> LstPictureNoteFrom_Web = new List<string>();
-            LstPictureNoteFrom_Web.Clear();
-
-            foreach (var _item in _pictureNotes)
-            {
-                LstPictureNoteFrom_Web.Add(_item);
-            }
 
             if (!string.IsNullOrWhiteSpace(_photoNotes))
             {

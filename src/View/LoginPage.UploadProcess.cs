@@ -196,13 +196,7 @@ namespace QuaveVan.View
                                         foreach (var objForResult in ListOfResults)
                                         {
                                             objForResult.nlink = ReturnedAuditNPK;
-                                            // Scores are zeroed before posting. The
-                                            // self-assignments leave the other fields unchanged.
-                                            objForResult.cnotes = objForResult.cnotes;
-                                            objForResult.canswer = objForResult.canswer;
-                                            objForResult.sl1_npk = objForResult.sl1_npk;
-                                            objForResult.sl2_npk = objForResult.sl2_npk;
-                                            objForResult.sl3_npk = objForResult.sl3_npk;
+                                            // Scores are zeroed before posting.
                                             objForResult.nscore = 0;
                                             objForResult.nmaxscore = 0;
                                             // Remembers the level key of each result so its new
@@ -328,13 +322,11 @@ namespace QuaveVan.View
                                                             itemForSavedAction.npk = 0;
                                                             itemForSavedAction.nLink = ReturnedAuditResultNPK;
                                                             itemForSavedAction.nActionLevel = 2;
-                                                            itemForSavedAction.nAction_Npk = itemForSavedAction.nAction_Npk;
                                                             // Null or blank text fields are sent as empty
                                                             // strings. cDueBy and nAction_Npk pass through as
                                                             // they are.
                                                             itemForSavedAction.cAction = !string.IsNullOrWhiteSpace(itemForSavedAction.cAction) ? itemForSavedAction.cAction : "";
                                                             itemForSavedAction.cNotes = !string.IsNullOrWhiteSpace(itemForSavedAction.cNotes) ? itemForSavedAction.cNotes : "";
-                                                            itemForSavedAction.cDueBy = itemForSavedAction.cDueBy;
                                                             itemForSavedAction.cResponsible = !string.IsNullOrWhiteSpace(itemForSavedAction.cResponsible) ? itemForSavedAction.cResponsible : "";
                                                             itemForSavedAction.cActionStatus = !string.IsNullOrWhiteSpace(itemForSavedAction.cActionStatus) ? itemForSavedAction.cActionStatus : "";
                                                             if (!string.IsNullOrWhiteSpace(itemForSavedAction.cPhoto))
@@ -433,10 +425,8 @@ namespace QuaveVan.View
                                                             itemForSavedAction.npk = 0;
                                                             itemForSavedAction.nLink = ReturnedAuditResultNPK;
                                                             itemForSavedAction.nActionLevel = 3;
-                                                            itemForSavedAction.nAction_Npk = itemForSavedAction.nAction_Npk;
                                                             itemForSavedAction.cAction = !string.IsNullOrWhiteSpace(itemForSavedAction.cAction) ? itemForSavedAction.cAction : "";
                                                             itemForSavedAction.cNotes = !string.IsNullOrWhiteSpace(itemForSavedAction.cNotes) ? itemForSavedAction.cNotes : "";
-                                                            itemForSavedAction.cDueBy = itemForSavedAction.cDueBy;
                                                             itemForSavedAction.cResponsible = !string.IsNullOrWhiteSpace(itemForSavedAction.cResponsible) ? itemForSavedAction.cResponsible : "";
                                                             itemForSavedAction.cActionStatus = !string.IsNullOrWhiteSpace(itemForSavedAction.cActionStatus) ? itemForSavedAction.cActionStatus : "";
 

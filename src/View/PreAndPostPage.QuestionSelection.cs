@@ -398,7 +398,7 @@ namespace QuaveVan.View
                 {  
                     // Rows are matched by caption, not identity, so two lookup rows with the same
                     // caption would resolve to the first one only.
-                    var originalItem = ((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Data.caption == SelectedItem.Data.caption).Select(p =>
+                    var originalItem = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Data.caption == SelectedItem.Data.caption).Select(p =>
                     {
                         p.Selected = true;
                         p.Data.IsSelected = p.Selected;
@@ -407,44 +407,44 @@ namespace QuaveVan.View
 
 
 
-                    var myIndex = (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().IndexOf(originalItem);
+                    var myIndex = (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().IndexOf(originalItem);
 
-                    (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Remove(originalItem);
+                    (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Remove(originalItem);
 
-                    (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Insert(myIndex, originalItem);
+                    (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Insert(myIndex, originalItem);
 
                     ListviewFor_MultiSelect.BindingContext = MultiSelectlist;
 
                     // Assigning a fresh list forces the ListView to redraw the changed row; the
                     // ToList calls above work on throwaway copies and leave ItemsSource untouched.
-                    ListviewFor_MultiSelect.ItemsSource = ((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>().ToList();
+                    ListviewFor_MultiSelect.ItemsSource = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().ToList();
 
                 }
                 else
                 {
 
                     
-                    var originalItem = ((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Data.caption == SelectedItem.Data.caption).Select(p =>
+                    var originalItem = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().Where(p => p.Data.caption == SelectedItem.Data.caption).Select(p =>
                     {
                         p.Selected = false;
                         p.Data.IsSelected = p.Selected;
                         return p;
                     }).FirstOrDefault();
-                    var myIndex = (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().IndexOf(originalItem);
+                    var myIndex = (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().IndexOf(originalItem);
 
-                    (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Remove(originalItem);
+                    (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Remove(originalItem);
 
-                    (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Insert(myIndex, originalItem);
+                    (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>()).ToList().Insert(myIndex, originalItem);
 
                     ListviewFor_MultiSelect.BindingContext = MultiSelectlist;
 
-                    ListviewFor_MultiSelect.ItemsSource = ((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>().ToList();
+                    ListviewFor_MultiSelect.ItemsSource = ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().ToList();
 
                 }
 
                 // The Save/Back buttons are shown only while at least one option is selected, so
                 // an empty multi-select cannot be saved.
-                if (((System.Collections.IEnumerable)ListviewFor_MultiSelect.ItemsSource).OfType<SelectableData<Lweb_audit_setup_lookup>>().ToList().Where(p => p.Selected).Count() > 0)
+                if (ListviewFor_MultiSelect.ItemsSource.OfType<SelectableData<Lweb_audit_setup_lookup>>().ToList().Where(p => p.Selected).Count() > 0)
                 {
                     SPanelFor_Buttons.IsVisible = true;
                 }

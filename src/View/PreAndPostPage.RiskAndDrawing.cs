@@ -478,8 +478,7 @@ namespace QuaveVan.View
                                     var nPhoto = x.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                                     if (!string.IsNullOrWhiteSpace(nPhoto))
                                     {
-                                        var y = TakeAScreenshot(nPhoto.Substring(5), 1);
-                                        bool isGood = (y == "Success");
+                                        TakeAScreenshot(nPhoto.Substring(5), 1);
                                     }
                                 }
                                 else
@@ -490,8 +489,7 @@ namespace QuaveVan.View
                                         var nPhoto = x.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
                                         if (!string.IsNullOrWhiteSpace(nPhoto))
                                         {
-                                            var y = TakeAScreenshot(nPhoto.Substring(5), 1);
-                                            bool isGood = (y == "Success");
+                                            TakeAScreenshot(nPhoto.Substring(5), 1);
                                         }
                                     }
                                 }//end else

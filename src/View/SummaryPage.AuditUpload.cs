@@ -211,11 +211,6 @@ namespace QuaveVan.View
                                     foreach (var objForResult in AllSaved_ResultForUpload)
                                     {
                                         objForResult.nlink = ReturnedAuditNPK;
-                                        objForResult.cnotes = objForResult.cnotes;
-                                        objForResult.canswer = objForResult.canswer;
-                                        objForResult.sl1_npk = objForResult.sl1_npk;
-                                        objForResult.sl2_npk = objForResult.sl2_npk;
-                                        objForResult.sl3_npk = objForResult.sl3_npk;
                                         // Scores are zeroed before sending.
                                         objForResult.nscore = 0;
                                         objForResult.nmaxscore = 0;
@@ -346,15 +341,12 @@ namespace QuaveVan.View
                                                         // The local row object is modified in place but is
                                                         // not saved back here.
                                                         objForSavedAction.npk = 0;
-                                                        objForSavedAction.IsNew = objForSavedAction.IsNew;
                                                         // The action is relinked to the server result key.
                                                         objForSavedAction.nLink = ReturnedAuditResultNPK;
                                                         objForSavedAction.nActionLevel = 2;
-                                                        objForSavedAction.nAction_Npk = objForSavedAction.nAction_Npk;
                                                         // Blank text fields are sent as "" rather than null.
                                                         objForSavedAction.cAction = !string.IsNullOrWhiteSpace(objForSavedAction.cAction) ? objForSavedAction.cAction : "";
                                                         objForSavedAction.cNotes = !string.IsNullOrWhiteSpace(objForSavedAction.cNotes) ? objForSavedAction.cNotes : "";
-                                                        objForSavedAction.cDueBy = objForSavedAction.cDueBy;
                                                         objForSavedAction.cResponsible = !string.IsNullOrWhiteSpace(objForSavedAction.cResponsible) ? objForSavedAction.cResponsible : "";
                                                         objForSavedAction.cActionStatus = !string.IsNullOrWhiteSpace(objForSavedAction.cActionStatus) ? objForSavedAction.cActionStatus : "";
 
@@ -459,10 +451,8 @@ namespace QuaveVan.View
                                                         // nActionLevel is set to 3, since this list holds
                                                         // only level 3 actions.
                                                         objForSavedAction.nActionLevel = 3;
-                                                        objForSavedAction.nAction_Npk = objForSavedAction.nAction_Npk;
                                                         objForSavedAction.cAction = !string.IsNullOrWhiteSpace(objForSavedAction.cAction) ? objForSavedAction.cAction : "";
                                                         objForSavedAction.cNotes = !string.IsNullOrWhiteSpace(objForSavedAction.cNotes) ? objForSavedAction.cNotes : "";
-                                                        objForSavedAction.cDueBy = objForSavedAction.cDueBy;
                                                         objForSavedAction.cResponsible = !string.IsNullOrWhiteSpace(objForSavedAction.cResponsible) ? objForSavedAction.cResponsible : "";
                                                         objForSavedAction.cActionStatus = !string.IsNullOrWhiteSpace(objForSavedAction.cActionStatus) ? objForSavedAction.cActionStatus : "";
 

@@ -137,7 +137,7 @@ namespace QuaveVan.View
                                 // Rows created during this inspection are deleted, and rows that
                                 // came from setup are put back to their defaults so they stay
                                 // available for the next run.
-                                var lStSurvey_Level2_Actions = ctx.GetAllSurvey_Level2_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK).Select(p => p as LSURVEY_LEVEL2_ACTIONS);
+                                var lStSurvey_Level2_Actions = ctx.GetAllSurvey_Level2_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK);
                                 if (lStSurvey_Level2_Actions.Count() > 0)
                                 {
                                     foreach (LSURVEY_LEVEL2_ACTIONS item in lStSurvey_Level2_Actions)
@@ -178,7 +178,7 @@ namespace QuaveVan.View
                             case 3:
                                 // Same rule as level 2: new red actions are deleted and existing
                                 // ones are reset to their defaults.
-                                var lStSurvey_Level3_Actions = ctx.GetAllSurvey_Level3_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK).Select(p => p as LSURVEY_LEVEL3_ACTIONS);
+                                var lStSurvey_Level3_Actions = ctx.GetAllSurvey_Level3_Actions().Where(p => p.Color == "#FF0000" && p.NLINK == SLevel.OriginNPK);
                                 if (lStSurvey_Level3_Actions.Count() > 0)
                                 {
                                     foreach (LSURVEY_LEVEL3_ACTIONS item in lStSurvey_Level3_Actions)

@@ -175,11 +175,6 @@ namespace QuaveVan.View
                                         foreach (LSaved_Result objForResult in localListForResult)
                                         {
                                             objForResult.nlink = ReturnedAuditNPK;
-                                            objForResult.cnotes = objForResult.cnotes;
-                                            objForResult.canswer = objForResult.canswer;
-                                            objForResult.sl1_npk = objForResult.sl1_npk;
-                                            objForResult.sl2_npk = objForResult.sl2_npk;
-                                            objForResult.sl3_npk = objForResult.sl3_npk;
                                             // Scores are always sent as zero.
                                             objForResult.nscore = 0m;
                                             objForResult.nmaxscore = 0m;
@@ -304,10 +299,8 @@ namespace QuaveVan.View
                                                             itemForSavedAction2.npk = 0;
                                                             itemForSavedAction2.nLink = ReturnedAuditResultNPK;
                                                             itemForSavedAction2.nActionLevel = 2;
-                                                            itemForSavedAction2.nAction_Npk = itemForSavedAction2.nAction_Npk;
                                                             itemForSavedAction2.cAction = !string.IsNullOrWhiteSpace(itemForSavedAction2.cAction) ? itemForSavedAction2.cAction : "";
                                                             itemForSavedAction2.cNotes = !string.IsNullOrWhiteSpace(itemForSavedAction2.cNotes) ? itemForSavedAction2.cNotes : "";
-                                                            itemForSavedAction2.cDueBy = itemForSavedAction2.cDueBy;
                                                             itemForSavedAction2.cResponsible = !string.IsNullOrWhiteSpace(itemForSavedAction2.cResponsible) ? itemForSavedAction2.cResponsible : "";
                                                             itemForSavedAction2.cActionStatus = !string.IsNullOrWhiteSpace(itemForSavedAction2.cActionStatus) ? itemForSavedAction2.cActionStatus : "";
                                                             if (!string.IsNullOrWhiteSpace(itemForSavedAction2.cPhoto))
@@ -409,10 +402,8 @@ namespace QuaveVan.View
                                                             itemForSavedAction3.npk = 0;
                                                             itemForSavedAction3.nLink = ReturnedAuditResultNPK;
                                                             itemForSavedAction3.nActionLevel = 3;
-                                                            itemForSavedAction3.nAction_Npk = itemForSavedAction3.nAction_Npk;
                                                             itemForSavedAction3.cAction = !string.IsNullOrWhiteSpace(itemForSavedAction3.cAction) ? itemForSavedAction3.cAction : "";
                                                             itemForSavedAction3.cNotes = !string.IsNullOrWhiteSpace(itemForSavedAction3.cNotes) ? itemForSavedAction3.cNotes : "";
-                                                            itemForSavedAction3.cDueBy = itemForSavedAction3.cDueBy;
                                                             itemForSavedAction3.cResponsible = !string.IsNullOrWhiteSpace(itemForSavedAction3.cResponsible) ? itemForSavedAction3.cResponsible : "";
                                                             itemForSavedAction3.cActionStatus = !string.IsNullOrWhiteSpace(itemForSavedAction3.cActionStatus) ? itemForSavedAction3.cActionStatus : "";
                                                             if (!string.IsNullOrWhiteSpace(itemForSavedAction3.cPhoto))

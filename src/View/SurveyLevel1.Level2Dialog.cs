@@ -79,7 +79,7 @@ namespace QuaveVan.View
 			#region shows/hide - based on form type
 			LblFor_SubTitle.IsVisible = true;
             // The subtitle shows the long description without trailing spaces.
-            LblFor_SubTitle.Text = SelectedObj.mdesc_long.ToString().TrimEnd();
+            LblFor_SubTitle.Text = SelectedObj.mdesc_long.TrimEnd();
 
             // The back image is hidden for every type except folders (type 1).
             if (SelectedObj.NTYPE != 1)

@@ -62,7 +62,7 @@ namespace QuaveVan.View
             #endregion
             LblFor_SubTitle.IsVisible = true;
             // mdesc_long must be non-null, because ToString is called on it directly.
-            LblFor_SubTitle.Text = SelectedObj.mdesc_long.ToString().TrimEnd();
+            LblFor_SubTitle.Text = SelectedObj.mdesc_long.TrimEnd();
             ImgFor_Back.IsVisible = false;
 
             if (string.IsNullOrWhiteSpace(SelectedObj.MGUIDANCE)) { SPanelFor_Guidance.IsVisible = false; }

@@ -263,7 +263,7 @@ public partial class SurveyLevel1 : ContentPage
             // The next line reaches a fixed child position: GFor_DisplayAuditPhoto.Children[1]
             // must be a Frame whose content is a Grid.
             GFor_AuditPhoto.HeightRequest = 80;
-            (((GFor_DisplayAuditPhoto.Children[1] as Frame).Content as Grid) as Xamarin.Forms.View).HeightRequest = 50;
+            ((GFor_DisplayAuditPhoto.Children[1] as Frame).Content as Grid).HeightRequest = 50;
             GFor_DisplayAuditPhoto.HeightRequest = 50;
 
             BtnFor_AuditNoteAndPhoto.WidthRequest = 80;
@@ -424,7 +424,7 @@ public partial class SurveyLevel1 : ContentPage
                 ImageFor_ImageProcessAuditGuidance.WidthRequest = 71;
             }
 
-            (((GFor_DisplayAuditPhoto.Children[1] as Frame).Content as Grid) as Xamarin.Forms.View).HeightRequest = 100;
+            ((GFor_DisplayAuditPhoto.Children[1] as Frame).Content as Grid).HeightRequest = 100;
             GFor_AuditPhoto.HeightRequest = 160;
             GFor_DisplayAuditPhoto.HeightRequest = 100;
 

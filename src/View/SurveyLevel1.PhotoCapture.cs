@@ -205,11 +205,6 @@ namespace QuaveVan.View
             string[] photoNotes_ArrayOne = Regex.Split(PaternetPictureNote, @"\|");
             // Each segment keeps its "{-n-}" tag, so "{-1-}a|{-2-}b" becomes two entries that are
             // matched to stored notes by tag alone.
-            List<string> listOfStrings_ArrayOne = new List<string>();
-            foreach (string str in photoNotes_ArrayOne)
-            {
-                listOfStrings_ArrayOne.Add(str);
-            }
 
             // An empty or whitespace store takes the input as it stands, with no splitting or tag
             // checks.

@@ -45,11 +45,6 @@ namespace QuaveVan.View
                         // to. For example, "{-1-}a.jpg|{-3-}c.jpg" fills slots 1 and 3.
                         string[] photoPaths = Regex.Split(_photoPaths, @"\|");
 
-                        List<string> photoPaths_List = new List<string>();
-                        foreach (var item in photoPaths)
-                        {
-                            photoPaths_List.Add(item);
-                        }
 
                         if (!string.IsNullOrWhiteSpace(_SL2.CPhoto))
                         {
@@ -131,11 +126,6 @@ namespace QuaveVan.View
                         {
                             string[] photoNames = Regex.Split(_photoNames, @"\|");
 
-                            List<string> photoNames_List = new List<string>();
-                            foreach (var item in photoNames)
-                            {
-                                photoNames_List.Add(item);
-                            }
 
                             if (!string.IsNullOrWhiteSpace(_SL2.PhotoNames))
                             {
@@ -208,11 +198,6 @@ namespace QuaveVan.View
                         {
                             string[] photoNotes = Regex.Split(_photoNotes, @"\|");
 
-                            List<string> photoNotes_List = new List<string>();
-                            foreach (var item in photoNotes)
-                            {
-                                photoNotes_List.Add(item);
-                            }
 
                             if (!string.IsNullOrWhiteSpace(_SL2.PhotoNotes))
                             {

@@ -36,10 +36,6 @@ namespace QuaveVan.View {
                         // Photo fields are '|'-separated entries, each prefixed with its slot tag,
                         // so up to three photos can be tracked and replaced one at a time.
                         string[] Splt_CPhotoList = _photoPaths.Split('|');
-                        List<string> CPhotoList = new List<string>();
-                        foreach (var photo in Splt_CPhotoList) {
-                            CPhotoList.Add(photo);
-                        }
 
                         if (!string.IsNullOrWhiteSpace(_SL3_Current.CPhoto)) {
                             string[] SplID_CPhoto_Current = _SL3_Current.CPhoto.Split('|');
@@ -93,10 +89,6 @@ namespace QuaveVan.View {
                         // check.
                         if (!string.IsNullOrWhiteSpace(_photoNames)) {
                             string[] Splt_PhotoNamesList = _photoNames.Split('|');
-                            List<string> PhotoNamesList = new List<string>();
-                            foreach (var photo in Splt_PhotoNamesList) {
-                                PhotoNamesList.Add(photo);
-                            }
 
                             if (!string.IsNullOrWhiteSpace(_SL3_Current.PhotoNames)) {
                                 string[] SplID_PhotoNamesList = _SL3_Current.PhotoNames.Split('|');
@@ -140,10 +132,6 @@ namespace QuaveVan.View {
 
                         if (!string.IsNullOrWhiteSpace(_photoNotes)) {
                             string[] Splt_PhotoNotesList = _photoNotes.Split('|');
-                            List<string> PhotoNotesList = new List<string>();
-                            foreach (var photo in Splt_PhotoNotesList) {
-                                PhotoNotesList.Add(photo);
-                            }
 
                             if (!string.IsNullOrWhiteSpace(_SL3_Current.PhotoNotes)) {
                                 string[] SplID_PhotoNotesList = _SL3_Current.PhotoNotes.Split('|');
