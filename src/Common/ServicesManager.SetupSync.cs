@@ -334,9 +334,9 @@ namespace QuaveVan.Common
                         }
 
                         errorMessage = new LUser { Name = "Error", Password = "DynamicGetAppSettings" };
-                        string loc12 = await client.GetStringAsync(App.WebServiceUrl + "DynamicGetAppSettings?cpasskey=YOUR_PASSKEY");
+                        string appSettingsResponse = await client.GetStringAsync(App.WebServiceUrl + "DynamicGetAppSettings?cpasskey=YOUR_PASSKEY");
 
-                        LAppSettings DynamicGetAppSettings = JsonConvert.DeserializeObject<LAppSettings>(loc12);
+                        LAppSettings DynamicGetAppSettings = JsonConvert.DeserializeObject<LAppSettings>(appSettingsResponse);
 
                         if (DynamicGetAppSettings != null)
                         {
@@ -367,9 +367,9 @@ namespace QuaveVan.Common
                             // some values in _localDb must keep it same (Questions, Actions, Actions Types and Times)
                             errorMessage = null;
 
-                            IEnumerable<LSURVEY_LEVEL2_ACTIONS> Sitem8 = _localDb.GetAllSurvey_Level2_Actions();
+                            IEnumerable<LSURVEY_LEVEL2_ACTIONS> localLevel2Actions = _localDb.GetAllSurvey_Level2_Actions();
 
-                            IEnumerable<LSURVEY_LEVEL3_ACTIONS> Sitem10 = _localDb.GetAllSurvey_Level3_Actions();
+                            IEnumerable<LSURVEY_LEVEL3_ACTIONS> localLevel3Actions = _localDb.GetAllSurvey_Level3_Actions();
 
                             foreach (LAuditList item in audits)
                             {
@@ -766,31 +766,31 @@ namespace QuaveVan.Common
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetSurvey_Action_Types" };
                                     string GetSurvey_Action_Types = await client.GetStringAsync(App.WebServiceUrl + "GetSurvey_Action_Types?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                                    List<LSURVEY_ACTION_TYPES> Sitem005 = JsonConvert.DeserializeObject<List<LSURVEY_ACTION_TYPES>>(GetSurvey_Action_Types);
+                                    List<LSURVEY_ACTION_TYPES> actionTypes = JsonConvert.DeserializeObject<List<LSURVEY_ACTION_TYPES>>(GetSurvey_Action_Types);
 
                                     _localDb.DeleteSurvey_Action_TypesByAuditNpk(sitem1.OriginNpk);
 
-                                    if (Sitem005.Count() > 0)
+                                    if (actionTypes.Count() > 0)
                                     {
                                         errorMessage = null;
 
-                                        foreach (LSURVEY_ACTION_TYPES Sitem006 in Sitem005)
+                                        foreach (LSURVEY_ACTION_TYPES Sitem006 in actionTypes)
                                         {
 
-                                            LSURVEY_ACTION_TYPES question = _localDb.GetAllSurvey_Action_Types().Where(p => p.OriginNPK == Sitem006.OriginNPK).FirstOrDefault();
+                                            LSURVEY_ACTION_TYPES actionType = _localDb.GetAllSurvey_Action_Types().Where(p => p.OriginNPK == Sitem006.OriginNPK).FirstOrDefault();
 
-                                            if (question != null)
+                                            if (actionType != null)
                                             {
 
-                                                question.OriginNPK = Sitem006.OriginNPK;
-                                                question.NLINK = Sitem006.NLINK;
-                                                question.CDESC = Sitem006.CDESC;
-                                                question.NID = Sitem006.NID;
-                                                question.TCREATION_DTIME = Sitem006.TCREATION_DTIME;
-                                                question.TUPDATE_DTIME = Sitem006.TUPDATE_DTIME;
-                                                question.CUPDATE_USER = Sitem006.CUPDATE_USER;
-                                                question.cEmail_address = Sitem006.cEmail_address;
-                                                _localDb.UpdateSurvey_Action_Types(question);
+                                                actionType.OriginNPK = Sitem006.OriginNPK;
+                                                actionType.NLINK = Sitem006.NLINK;
+                                                actionType.CDESC = Sitem006.CDESC;
+                                                actionType.NID = Sitem006.NID;
+                                                actionType.TCREATION_DTIME = Sitem006.TCREATION_DTIME;
+                                                actionType.TUPDATE_DTIME = Sitem006.TUPDATE_DTIME;
+                                                actionType.CUPDATE_USER = Sitem006.CUPDATE_USER;
+                                                actionType.cEmail_address = Sitem006.cEmail_address;
+                                                _localDb.UpdateSurvey_Action_Types(actionType);
                                             }
                                             else
                                             {
@@ -816,24 +816,24 @@ namespace QuaveVan.Common
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetSurvey_Action_Times" };
                                     string GetSurvey_Action_Times = await client.GetStringAsync(App.WebServiceUrl + "GetSurvey_Action_Times?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                                    List<LSURVEY_ACTION_TIMES> value4 = JsonConvert.DeserializeObject<List<LSURVEY_ACTION_TIMES>>(GetSurvey_Action_Times);
+                                    List<LSURVEY_ACTION_TIMES> actionTimes = JsonConvert.DeserializeObject<List<LSURVEY_ACTION_TIMES>>(GetSurvey_Action_Times);
 
-                                    if (value4.Count() > 0)
+                                    if (actionTimes.Count() > 0)
                                     {
                                         errorMessage = null;
-                                        foreach (LSURVEY_ACTION_TIMES Sitem007 in value4)
+                                        foreach (LSURVEY_ACTION_TIMES Sitem007 in actionTimes)
                                         {
 
-                                            LSURVEY_ACTION_TIMES question = _localDb.GetAllSurvey_Action_Times().Where(p => p.OriginNPK == Sitem007.OriginNPK).FirstOrDefault();
+                                            LSURVEY_ACTION_TIMES actionTime = _localDb.GetAllSurvey_Action_Times().Where(p => p.OriginNPK == Sitem007.OriginNPK).FirstOrDefault();
 
-                                            if (question != null)
+                                            if (actionTime != null)
                                             {
-                                                question.OriginNPK = Sitem007.OriginNPK;
-                                                question.NLINK = Sitem007.NLINK;
-                                                question.NTIMEBASE = Sitem007.NTIMEBASE;
-                                                question.NFREQ = Sitem007.NFREQ;
-                                                question.CDESC = Sitem007.CDESC;
-                                                _localDb.UpdateSurvey_Action_Times(question);
+                                                actionTime.OriginNPK = Sitem007.OriginNPK;
+                                                actionTime.NLINK = Sitem007.NLINK;
+                                                actionTime.NTIMEBASE = Sitem007.NTIMEBASE;
+                                                actionTime.NFREQ = Sitem007.NFREQ;
+                                                actionTime.CDESC = Sitem007.CDESC;
+                                                _localDb.UpdateSurvey_Action_Times(actionTime);
                                             }
                                             else
                                             {
@@ -854,16 +854,16 @@ namespace QuaveVan.Common
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetSurvey_Level2Actions" };
                                     string GetSurvey_Level2Actions = await client.GetStringAsync(App.WebServiceUrl + "GetSurvey_Level2Actions?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                                    List<LSURVEY_LEVEL2_ACTIONS> value5 = JsonConvert.DeserializeObject<List<LSURVEY_LEVEL2_ACTIONS>>(GetSurvey_Level2Actions);
+                                    List<LSURVEY_LEVEL2_ACTIONS> level2Actions = JsonConvert.DeserializeObject<List<LSURVEY_LEVEL2_ACTIONS>>(GetSurvey_Level2Actions);
 
-                                    if (value5.Count() > 0)
+                                    if (level2Actions.Count() > 0)
                                     {
                                         errorMessage = null;
 
                                         var newSurveyLevel2Actions = new List<LSURVEY_LEVEL2_ACTIONS>();
                                         var newSurveyLevel2ActionsToInsert = new List<LSURVEY_LEVEL2_ACTIONS>();
-                                        var existingSurveyLevel2Actions = Sitem8.ToDictionary(action => action.OriginNpk);
-                                        foreach (var newValue in value5)
+                                        var existingSurveyLevel2Actions = localLevel2Actions.ToDictionary(action => action.OriginNpk);
+                                        foreach (var newValue in level2Actions)
                                         {
                                             if (existingSurveyLevel2Actions.ContainsKey(newValue.NPK))
                                             {
@@ -908,17 +908,17 @@ namespace QuaveVan.Common
                                     errorMessage = new LUser { Name = "Error", subtitle = "GetSurvey_Level3Actions" };
                                     string GetSurvey_Level3Actions = await client.GetStringAsync(App.WebServiceUrl + "GetSurvey_Level3Actions?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                                    List<LSURVEY_LEVEL3_ACTIONS> value6 = JsonConvert.DeserializeObject<List<LSURVEY_LEVEL3_ACTIONS>>(GetSurvey_Level3Actions);
+                                    List<LSURVEY_LEVEL3_ACTIONS> level3Actions = JsonConvert.DeserializeObject<List<LSURVEY_LEVEL3_ACTIONS>>(GetSurvey_Level3Actions);
 
-                                    if (value6.Count() > 0)
+                                    if (level3Actions.Count() > 0)
                                     {
                                         errorMessage = null;
 
 
                                         var newSurveyLevel3Actions = new List<LSURVEY_LEVEL3_ACTIONS>();
                                         var newSurveyLevel3ActionsToInsert = new List<LSURVEY_LEVEL3_ACTIONS>();
-                                        var existingSurveyLevel3Actions = Sitem10.ToDictionary(action => action.OriginNpk);
-                                        foreach (var newValue in value6)
+                                        var existingSurveyLevel3Actions = localLevel3Actions.ToDictionary(action => action.OriginNpk);
+                                        foreach (var newValue in level3Actions)
                                         {
                                             if (existingSurveyLevel3Actions.ContainsKey(newValue.NPK))
                                             {
@@ -1001,14 +1001,14 @@ namespace QuaveVan.Common
                                         {
 
                                             // check existing in _localDb
-                                            var appSettingsModel = _localDb.GetAllPrePostQuestions().Where(p => p.OriginNpk == Sitem12.OriginNpk).FirstOrDefault();
+                                            var prePostQuestion = _localDb.GetAllPrePostQuestions().Where(p => p.OriginNpk == Sitem12.OriginNpk).FirstOrDefault();
 
                                             // update
-                                            if (appSettingsModel != null)
+                                            if (prePostQuestion != null)
                                             {
-                                                if (appSettingsModel.type != 9)
+                                                if (prePostQuestion.type != 9)
                                                 {
-                                                    _localDb.UpdatePrePostQuestion(appSettingsModel);
+                                                    _localDb.UpdatePrePostQuestion(prePostQuestion);
                                                 }
                                             }
                                             else
@@ -1198,26 +1198,26 @@ namespace QuaveVan.Common
 
                         }
 
-                        // loading action properties - GetApp_Settings
+                        // loading action properties - GetResxList
                         userHas++;
 
                         MessagingCenter.Send(new MessageModel() { Title = ((audits.Count > 0) ? "Updating  Resorces" : "Checking Updates"), SubTitle = ((audits.Count > 0) ? "Resorces" : "Please Wait..."), Count = userHas, Percentage = total }, "Mes001", "GetResxList");
                         errorMessage = new LUser { Name = "Error", subtitle = "GetResxList" };
-                        string GetApp_Settings = await client.GetStringAsync(App.WebServiceUrl + "GetResxList?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                        string resxListResponse = await client.GetStringAsync(App.WebServiceUrl + "GetResxList?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + syncData.SyncTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                        List<LAppSetting> value = JsonConvert.DeserializeObject<List<LAppSetting>>(GetApp_Settings);
+                        List<LAppSetting> resxList = JsonConvert.DeserializeObject<List<LAppSetting>>(resxListResponse);
 
                         // clear resx from server
-                        if (value.Count() > 0)
+                        if (resxList.Count() > 0)
                         {
                             errorMessage = null;
                             _localDb.DeleteAllResxList();
-                            _localDb.AddAppSetting(value);
+                            _localDb.AddAppSetting(resxList);
                         }
                         else
                         {
                             _localDb.DeleteAllResxList();
-                            _localDb.AddAppSetting(value);
+                            _localDb.AddAppSetting(resxList);
                         }
 
                         // loading action properties - GetSurvey_Action_Types_V2
@@ -1278,37 +1278,37 @@ namespace QuaveVan.Common
                         errorMessage = new LUser { Name = "Error", subtitle = "GetExisting_Actions" };
                         string GetExisting_Actions = await client.GetStringAsync(App.WebServiceUrl + "GetExisting_Actions?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                        List<LExisting_Actions> value18 = JsonConvert.DeserializeObject<List<LExisting_Actions>>(GetExisting_Actions);
+                        List<LExisting_Actions> existingActions = JsonConvert.DeserializeObject<List<LExisting_Actions>>(GetExisting_Actions);
                         _localDb.DeleteAllExisting_Actions();
 
-                        if (value18.Count() > 0)
+                        if (existingActions.Count() > 0)
                         {
                             errorMessage = null;
 
-                            foreach (LExisting_Actions Sitem12 in value18)
+                            foreach (LExisting_Actions Sitem12 in existingActions)
                             {
 
-                                LExisting_Actions question = _localDb.GetSpecificExisting_ActionByNpk(Sitem12.Act_Npk);
+                                LExisting_Actions existingAction = _localDb.GetSpecificExisting_ActionByNpk(Sitem12.Act_Npk);
 
-                                if (question != null)
+                                if (existingAction != null)
                                 {
-                                    question.Act_Npk = Sitem12.Act_Npk;
-                                    question.Tier_Npk = Sitem12.Tier_Npk;
-                                    question.Tier = Sitem12.Tier;
-                                    question.Audit_Npk = Sitem12.Audit_Npk;
-                                    question.NLevel1 = Sitem12.NLevel1;
-                                    question.NLevel2 = Sitem12.NLevel2;
-                                    question.NLevel3 = Sitem12.NLevel3;
-                                    question.CActions = Sitem12.CActions;
-                                    question.CAction_Notes = Sitem12.CAction_Notes;
-                                    question.IOnHold = Sitem12.IOnHold;
-                                    question.DTForUndertaken = Sitem12.DTForUndertaken;
-                                    question.ActionUndertaken = Sitem12.ActionUndertaken;
-                                    question.cActionType = Sitem12.cActionType;
-                                    question.cActionType_Temp = Sitem12.cActionType_Temp;
-                                    question.DACTION_BY = Sitem12.DACTION_BY;
-                                    question.ActionRef = Sitem12.ActionRef ?? "";
-                                    _localDb.UpdateSpecificExisting_Action(question);
+                                    existingAction.Act_Npk = Sitem12.Act_Npk;
+                                    existingAction.Tier_Npk = Sitem12.Tier_Npk;
+                                    existingAction.Tier = Sitem12.Tier;
+                                    existingAction.Audit_Npk = Sitem12.Audit_Npk;
+                                    existingAction.NLevel1 = Sitem12.NLevel1;
+                                    existingAction.NLevel2 = Sitem12.NLevel2;
+                                    existingAction.NLevel3 = Sitem12.NLevel3;
+                                    existingAction.CActions = Sitem12.CActions;
+                                    existingAction.CAction_Notes = Sitem12.CAction_Notes;
+                                    existingAction.IOnHold = Sitem12.IOnHold;
+                                    existingAction.DTForUndertaken = Sitem12.DTForUndertaken;
+                                    existingAction.ActionUndertaken = Sitem12.ActionUndertaken;
+                                    existingAction.cActionType = Sitem12.cActionType;
+                                    existingAction.cActionType_Temp = Sitem12.cActionType_Temp;
+                                    existingAction.DACTION_BY = Sitem12.DACTION_BY;
+                                    existingAction.ActionRef = Sitem12.ActionRef ?? "";
+                                    _localDb.UpdateSpecificExisting_Action(existingAction);
                                 }
                                 else
                                 {
@@ -1733,18 +1733,18 @@ namespace QuaveVan.Common
                             }
 
 
-                            // loading action properties - GetApp_Settings
+                            // loading action properties - GetResxList
                             MessagingCenter.Send(new MessageModel() { Title = "Downloading", SubTitle = "Initial Setup", Count = 16, Percentage = total }, "Mes001", "GetResxList");
                             errorMessage = new LUser { Name = "Error", subtitle = "GetResxList" };
-                            string GetApp_Settings = await client.GetStringAsync(App.WebServiceUrl + "GetResxList?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                            string resxListResponse = await client.GetStringAsync(App.WebServiceUrl + "GetResxList?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                            List<LAppSetting> value = JsonConvert.DeserializeObject<List<LAppSetting>>(GetApp_Settings);
+                            List<LAppSetting> resxList = JsonConvert.DeserializeObject<List<LAppSetting>>(resxListResponse);
 
                             // clear resx from server
-                            if (value.Count() > 0)
+                            if (resxList.Count() > 0)
                             {
                                 errorMessage = null;
-                                _localDb.AddAppSetting(value);
+                                _localDb.AddAppSetting(resxList);
                             }
 
 
@@ -1758,12 +1758,12 @@ namespace QuaveVan.Common
                             errorMessage = new LUser { Name = "Error", subtitle = "GetExisting_Actions" };
                             string GetExisting_Actions = await client.GetStringAsync(App.WebServiceUrl + "GetExisting_Actions?Username=" + UName + "&Password=" + tempPassword + "&EntegrationTime=" + new DateTime(1900, 01, 01).ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-                            List<LExisting_Actions> value18 = JsonConvert.DeserializeObject<List<LExisting_Actions>>(GetExisting_Actions);
+                            List<LExisting_Actions> existingActions = JsonConvert.DeserializeObject<List<LExisting_Actions>>(GetExisting_Actions);
 
-                            if (value18.Count() > 0)
+                            if (existingActions.Count() > 0)
                             {
                                 errorMessage = null;
-                                _localDb.AddExisting_Action(value18);
+                                _localDb.AddExisting_Action(existingActions);
 
                             }
 

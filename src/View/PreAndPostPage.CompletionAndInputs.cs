@@ -136,12 +136,12 @@ namespace QuaveVan.View
 
         private void BtnFor_DateNotApplicable_Clicked(object sender, EventArgs e)
         {
-            var SelectedObj = ((sender as Button).BindingContext as Lweb_audit_setup_question);
+            var dateQuestion = ((sender as Button).BindingContext as Lweb_audit_setup_question);
 
             // Select runs only on the first match because FirstOrDefault stops the enumeration
             // there. It mutates the shared item in place: green colour, a 1900-01-01 sentinel
             // timestamp in PhotoNames, and the "Not Applicable" answer.
-            var updatedItem = PageVm.Items.Where(p => p.OriginNpk == SelectedObj.OriginNpk).Select(
+            var updatedItem = PageVm.Items.Where(p => p.OriginNpk == dateQuestion.OriginNpk).Select(
                 p =>
                 {
                     p.color = "#a9d668";

@@ -381,9 +381,9 @@ namespace QuaveVan.View
             {
                 // Errors are only logged to a file under this tag. The list view keeps whatever it
                 // showed before.
-                using (var db = new FileHelper())
+                using (var fileHelper = new FileHelper())
                 {
-                    db.WriteText(Ex.Message, "Survey_Level1/GetMultiListData");
+                    fileHelper.WriteText(Ex.Message, "Survey_Level1/GetMultiListData");
                 }
             }
         }
@@ -426,9 +426,9 @@ namespace QuaveVan.View
             }
             catch (Exception Ex)
             {
-                using (var db = new FileHelper())
+                using (var fileHelper = new FileHelper())
                 {
-                    db.WriteText(Ex.Message, "Survey_Level1/ListviewFor_MultiSelect_ItemSelected");
+                    fileHelper.WriteText(Ex.Message, "Survey_Level1/ListviewFor_MultiSelect_ItemSelected");
                 }
             }
         }

@@ -354,13 +354,13 @@ namespace QuaveVan.View
                 {
                     // Select changes both Selected and Data.IsSelected on the matched item itself.
                     // FirstOrDefault runs the lambda only once it takes the first match.
-                    var SelectedObj = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>()
+                    var tappedPerson = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>()
                               .Where(p => p.Data.ID == SelectedObjFor_RPerson.Data.ID)
                               .Select(p => { p.Selected = false; p.Data.IsSelected = false; return p; }).FirstOrDefault();
 
-                    var Index = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().IndexOf(SelectedObj);
-                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Remove(SelectedObj);
-                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Insert(Index, SelectedObj);
+                    var Index = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().IndexOf(tappedPerson);
+                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Remove(tappedPerson);
+                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Insert(Index, tappedPerson);
 
 
                     LViewFor_RPerson.BindingContext = MSelectRPersonlist;
@@ -373,19 +373,19 @@ namespace QuaveVan.View
                 }
                 else
                 {
-                    var SelectedObj = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>()
+                    var tappedPerson = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>()
                              .Where(p => p.Data.ID == SelectedObjFor_RPerson.Data.ID)
                              .Select(p => { p.Selected = true; p.Data.IsSelected = true; return p; }).FirstOrDefault();
 
-                    var Index = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().IndexOf(SelectedObj);
-                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Remove(SelectedObj);
-                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Insert(Index, SelectedObj);
+                    var Index = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().IndexOf(tappedPerson);
+                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Remove(tappedPerson);
+                    LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList().Insert(Index, tappedPerson);
 
                     LViewFor_RPerson.BindingContext = MSelectRPersonlist;
                     LViewFor_RPerson.ItemsSource = LViewFor_RPerson.ItemsSource.OfType<SelectableData<LResponsiblePerson>>().ToList();
                     BtnFor_RPersonAdd.Text = "Update";
-                    TbxFor_RPersonName.Text = SelectedObj.Data.Name;
-                    TbxFor_RPersonRole.Text = SelectedObj.Data.Role;
+                    TbxFor_RPersonName.Text = tappedPerson.Data.Name;
+                    TbxFor_RPersonRole.Text = tappedPerson.Data.Role;
                 }
 
                 // Clearing the row highlight lets the same row be tapped again to toggle it.
@@ -393,9 +393,9 @@ namespace QuaveVan.View
             }
             catch (Exception ex)
             {
-                using (var ctx = new FileHelper())
+                using (var fileHelper = new FileHelper())
                 {
-                    ctx.WriteText(ex.Message, "Survey_Level1.xaml.cs/LViewFor_RPerson_ItemSelected");
+                    fileHelper.WriteText(ex.Message, "Survey_Level1.xaml.cs/LViewFor_RPerson_ItemSelected");
                 }
             }
         }
@@ -457,9 +457,9 @@ namespace QuaveVan.View
             }
             catch (Exception ex)
             {
-                using (var ctx = new FileHelper())
+                using (var fileHelper = new FileHelper())
                 {
-                    ctx.WriteText(ex.Message, "Survey_Level1.xaml.cs/GetMultiListDataForRPerson");
+                    fileHelper.WriteText(ex.Message, "Survey_Level1.xaml.cs/GetMultiListDataForRPerson");
                 }
             }
         }
