@@ -81,13 +81,11 @@ namespace QuaveVan
             listView.ItemsSource = null;
             using (var lite = new LocalDB())
             {
-                // The filter runs on the whole tier 3 table, so its results are narrowed to the
-                // children of NavParams.Ltier02 before they are shown.
-                var Tier03Lst = lite.GetFilteredTier03List(e.NewTextValue);
+                // Only the children of NavParams.Ltier02 are searched, as on the tier 2 page.
+                var Tier03Lst = lite.GetFilteredTier03List(NavParams.Ltier02, e.NewTextValue);
                 if (Tier03Lst != null)
                 {
-                    var childNpks = lite.GetLocation03List(NavParams.Ltier02).Select(p => p.NPK).ToList();
-                    listView.ItemsSource = Tier03Lst.Where(p => childNpks.Contains(p.NPK)).ToList();
+                    listView.ItemsSource = Tier03Lst.ToList();
                 }
             }
         }

@@ -1604,9 +1604,9 @@ namespace QuaveVan.Common
         {
             return Db.Table<LAPP_TIER02>().Where(t => t.NLINK == _Tier01ID && t.FIELD02.ToLower().Contains(_SearchText.ToLower())).OrderBy(p => p.FIELD02).ToList();
         }
-        public IEnumerable<LAPP_TIER03> GetFilteredTier03List(string _SearchText)
+        public IEnumerable<LAPP_TIER03> GetFilteredTier03List(int _Tier02ID, string _SearchText)
         {
-            return Db.Table<LAPP_TIER03>().Where(t => t.FIELD02.ToLower().Contains(_SearchText.ToLower())).OrderBy(p => p.FIELD02).ToList();
+            return Db.Table<LAPP_TIER03>().Where(t => t.NLINK == _Tier02ID && t.FIELD02.ToLower().Contains(_SearchText.ToLower())).OrderBy(p => p.FIELD02).ToList();
         }
 
         public IEnumerable<LAPP_TIER01> GetLocation01List()
