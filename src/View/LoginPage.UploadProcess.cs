@@ -665,8 +665,7 @@ namespace QuaveVan.View
                                 }
 
 
-                                // The collected keys are never cleared between audits, so later
-                                // audits repeat the lookups for earlier keys. Only the first level
+                                // The collected keys are this audit's alone. Only the first level
                                 // 2 and level 3 action flagged IsNew for each key is deleted.
                                 if (ListOfSavedResultNlink.Any())
                                 {

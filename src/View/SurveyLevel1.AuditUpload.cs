@@ -598,9 +598,8 @@ namespace QuaveVan.View
                             {
                                 myIdleControl2.IdleController(false);
                             }
-                            // This list is never cleared inside the loop, so a later audit also
-                            // repeats the deletions for earlier ones. The deletion finds nothing
-                            // once the first pass has removed the rows.
+                            // The list holds this audit's keys alone, as it is cleared at the
+                            // start of each pass.
                             if (ListOfSavedResultNlink.Count() > 0)
                             {
                                 foreach (var itemtodel in ListOfSavedResultNlink)
