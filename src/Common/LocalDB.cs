@@ -422,7 +422,7 @@ namespace QuaveVan.Common
 
         public void UpdateSurvey_Level1(List<SSurvey_LevelMerged> lSurveyLevel1list)
         {
-            Db.Update(lSurveyLevel1list);
+            Db.UpdateAll(lSurveyLevel1list);
         }
         public void UpdateSurvey_Level1(SSurvey_LevelMerged lSurveyLevel1list)
         {
@@ -1139,7 +1139,7 @@ namespace QuaveVan.Common
 
         public void UpdatePrePostQuestions(List<Lweb_audit_setup_question> lPrePostQuestions)
         {
-            Db.Update(lPrePostQuestions);
+            Db.UpdateAll(lPrePostQuestions);
         }
 
         public void UpdateAllPrePostQuestion(List<Lweb_audit_setup_question> lPrePostQuestion)
@@ -1643,7 +1643,7 @@ namespace QuaveVan.Common
 
         public void UpdateLocations01(List<LAPP_TIER01> locations01)
         {
-            Db.Update(locations01);
+            Db.UpdateAll(locations01);
         }
 
         public void UpdateAppTier1(LAPP_TIER01 _lAppTier1)
@@ -1714,7 +1714,7 @@ namespace QuaveVan.Common
 
         public void UpdateLocations02(List<LAPP_TIER02> locations02)
         {
-            Db.Update(locations02);
+            Db.UpdateAll(locations02);
         }
 
         public void UpdateAppTier2(LAPP_TIER02 _lAppTier2)
@@ -1778,7 +1778,7 @@ namespace QuaveVan.Common
 
         public void UpdateLocations03(List<LAPP_TIER03> locations03)
         {
-            Db.Update(locations03);
+            Db.UpdateAll(locations03);
         }
 
         public void UpdateAppTier3(LAPP_TIER03 _lAppTier3)

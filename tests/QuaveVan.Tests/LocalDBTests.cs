@@ -47,6 +47,19 @@ namespace QuaveVan.Tests
         }
 
         [Fact]
+        public void AListOfLocationsIsUpdatedRowByRow()
+        {
+            using (var db = new LocalDB())
+            {
+                db.AddLocation01List(new[] { new LAPP_TIER01 { NPK = 1, FIELD01 = "North" }, new LAPP_TIER01 { NPK = 2, FIELD01 = "South" } });
+                var sites = db.GetAll_LAPP_Tier01().ToList();
+                sites.ForEach(l => l.FIELD01 += " Site");
+                db.UpdateLocations01(sites);
+                Assert.Equal(new[] { "North Site", "South Site" }, db.GetAll_LAPP_Tier01().OrderBy(l => l.NPK).Select(l => l.FIELD01));
+            }
+        }
+
+        [Fact]
         public void StoredServiceAddressIsTheFirstNonEmptyOne()
         {
             using (var db = new LocalDB())
