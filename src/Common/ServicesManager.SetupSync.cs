@@ -395,11 +395,12 @@ namespace QuaveVan.Common
                                         foreach (var RiskMatrix in rmResponse)
                                         {
 
-                                            LAudits_Risk_Matrix riskMatrix = _localDb.GetAllLAudits_Risk_Matrix().Where(p => p.nAuditNpk == RiskMatrix.nAuditNpk).FirstOrDefault();
+                                            LAudits_Risk_Matrix riskMatrix = _localDb.GetAllLAudits_Risk_Matrix().Where(p => p.nAuditNpk == RiskMatrix.nAuditNpk && p.nSeverity == RiskMatrix.nSeverity && p.nLikelihood == RiskMatrix.nLikelihood).FirstOrDefault();
 
                                             if (riskMatrix != null)
                                             {
-                                                _localDb.UpdateLAudits_Risk_Matrix(riskMatrix);
+                                                RiskMatrix.npk = riskMatrix.npk;
+                                                _localDb.UpdateLAudits_Risk_Matrix(RiskMatrix);
                                             }
                                             else
                                             {
@@ -419,11 +420,12 @@ namespace QuaveVan.Common
                                         foreach (var RiskSeverity in rsResponse)
                                         {
 
-                                            LAudits_Risk_Severity riskSeverity = _localDb.GetAllLAudits_Risk_Severity().Where(p => p.nAuditNpk == RiskSeverity.nAuditNpk).FirstOrDefault();
+                                            LAudits_Risk_Severity riskSeverity = _localDb.GetAllLAudits_Risk_Severity().Where(p => p.nAuditNpk == RiskSeverity.nAuditNpk && p.nId == RiskSeverity.nId).FirstOrDefault();
 
                                             if (riskSeverity != null)
                                             {
-                                                _localDb.UpdateLAudits_Risk_Severity(riskSeverity);
+                                                RiskSeverity.npk = riskSeverity.npk;
+                                                _localDb.UpdateLAudits_Risk_Severity(RiskSeverity);
                                             }
                                             else
                                             {
@@ -443,11 +445,12 @@ namespace QuaveVan.Common
                                         foreach (var RiskLikelihood in rlResponse)
                                         {
 
-                                            LAudits_Risk_Likelihood riskLikelihood = _localDb.GetAllLAudits_Risk_Likelihood().Where(p => p.nAuditNpk == RiskLikelihood.nAuditNpk).FirstOrDefault();
+                                            LAudits_Risk_Likelihood riskLikelihood = _localDb.GetAllLAudits_Risk_Likelihood().Where(p => p.nAuditNpk == RiskLikelihood.nAuditNpk && p.nId == RiskLikelihood.nId).FirstOrDefault();
 
                                             if (riskLikelihood != null)
                                             {
-                                                _localDb.UpdateLAudits_Risk_Likelihood(riskLikelihood);
+                                                RiskLikelihood.npk = riskLikelihood.npk;
+                                                _localDb.UpdateLAudits_Risk_Likelihood(RiskLikelihood);
                                             }
                                             else
                                             {
@@ -1008,6 +1011,11 @@ namespace QuaveVan.Common
                                             {
                                                 if (prePostQuestion.type != 9)
                                                 {
+                                                    prePostQuestion.audit_link = Sitem12.audit_link;
+                                                    prePostQuestion.mode = Sitem12.mode;
+                                                    prePostQuestion.type = Sitem12.type;
+                                                    prePostQuestion.caption = Sitem12.caption;
+                                                    prePostQuestion.color = Sitem12.color;
                                                     _localDb.UpdatePrePostQuestion(prePostQuestion);
                                                 }
                                             }
@@ -1096,11 +1104,12 @@ namespace QuaveVan.Common
                                         foreach (var RiskMatrix in rmResponseNew)
                                         {
 
-                                            LAudits_Risk_Matrix riskMatrix = _localDb.GetAllLAudits_Risk_Matrix().Where(p => p.nAuditNpk == RiskMatrix.nAuditNpk).FirstOrDefault();
+                                            LAudits_Risk_Matrix riskMatrix = _localDb.GetAllLAudits_Risk_Matrix().Where(p => p.nAuditNpk == RiskMatrix.nAuditNpk && p.nSeverity == RiskMatrix.nSeverity && p.nLikelihood == RiskMatrix.nLikelihood).FirstOrDefault();
 
                                             if (riskMatrix != null)
                                             {
-                                                _localDb.UpdateLAudits_Risk_Matrix(riskMatrix);
+                                                RiskMatrix.npk = riskMatrix.npk;
+                                                _localDb.UpdateLAudits_Risk_Matrix(RiskMatrix);
                                             }
                                             else
                                             {
@@ -1120,11 +1129,12 @@ namespace QuaveVan.Common
                                         foreach (var RiskSeverity in rsResponseNew)
                                         {
 
-                                            LAudits_Risk_Severity riskSeverity = _localDb.GetAllLAudits_Risk_Severity().Where(p => p.nAuditNpk == RiskSeverity.nAuditNpk).FirstOrDefault();
+                                            LAudits_Risk_Severity riskSeverity = _localDb.GetAllLAudits_Risk_Severity().Where(p => p.nAuditNpk == RiskSeverity.nAuditNpk && p.nId == RiskSeverity.nId).FirstOrDefault();
 
                                             if (riskSeverity != null)
                                             {
-                                                _localDb.UpdateLAudits_Risk_Severity(riskSeverity);
+                                                RiskSeverity.npk = riskSeverity.npk;
+                                                _localDb.UpdateLAudits_Risk_Severity(RiskSeverity);
                                             }
                                             else
                                             {
@@ -1144,11 +1154,12 @@ namespace QuaveVan.Common
                                         foreach (var RiskLikelihood in rlResponseNew)
                                         {
 
-                                            LAudits_Risk_Likelihood riskLikelihood = _localDb.GetAllLAudits_Risk_Likelihood().Where(p => p.nAuditNpk == RiskLikelihood.nAuditNpk).FirstOrDefault();
+                                            LAudits_Risk_Likelihood riskLikelihood = _localDb.GetAllLAudits_Risk_Likelihood().Where(p => p.nAuditNpk == RiskLikelihood.nAuditNpk && p.nId == RiskLikelihood.nId).FirstOrDefault();
 
                                             if (riskLikelihood != null)
                                             {
-                                                _localDb.UpdateLAudits_Risk_Likelihood(riskLikelihood);
+                                                RiskLikelihood.npk = riskLikelihood.npk;
+                                                _localDb.UpdateLAudits_Risk_Likelihood(RiskLikelihood);
                                             }
                                             else
                                             {
@@ -1211,11 +1222,6 @@ namespace QuaveVan.Common
                         if (resxList.Count() > 0)
                         {
                             errorMessage = null;
-                            _localDb.DeleteAllResxList();
-                            _localDb.AddAppSetting(resxList);
-                        }
-                        else
-                        {
                             _localDb.DeleteAllResxList();
                             _localDb.AddAppSetting(resxList);
                         }

@@ -88,7 +88,7 @@ namespace QuaveVan.Model
 
                 new Customer(){Id = 5,Name = "jalviroenterprise_devws",AppTitle = "jalviroenterprise_devws",WebApiUrlFor_Dev = "http://203.0.113.10/JalviroEnterprise_devWs/api/",WebApiUrlFor_Live= "http://203.0.113.10/JalviroEnterprise_devWs/api/",Version = this.CurentBuildNumber,SecureDFor_Dev = 1649,SecureDFor_Live = 1649,Status = true,ChromeColor= "#1D2024",AppBarBackground= "#3C3F42" },
               
-                new Customer(){Id = 6,Name = "jalviroenterprisews",AppTitle = "jalviroenterprisews",WebApiUrlFor_Dev = "http://203.0.113.10/JalviroEnterprise_devWs/api/",WebApiUrlFor_Live = "http://203.0.113.10/JalviroEnterprise_devWs/api/",Version = this.CurentBuildNumber,SecureDFor_Dev = 1639,SecureDFor_Live = 1639,Status = true,ChromeColor= "#1D2024",AppBarBackground= "#3C3F42" },
+                new Customer(){Id = 6,Name = "jalviroenterprisews",AppTitle = "jalviroenterprisews",WebApiUrlFor_Dev = "http://203.0.113.10/JalviroEnterprise_devWs/api/",WebApiUrlFor_Live = "http://203.0.113.10/JalviroEnterpriseWs/api/",Version = this.CurentBuildNumber,SecureDFor_Dev = 1639,SecureDFor_Live = 1639,Status = true,ChromeColor= "#1D2024",AppBarBackground= "#3C3F42" },
 
                 new Customer(){Id = 7,Name = "alvifen_devws",AppTitle = "alvifen_devws",WebApiUrlFor_Dev = "http://203.0.113.10/Alvifen_devWs/Api/",WebApiUrlFor_Live = "http://203.0.113.10/Alvifen_devWs/Api/",Version = this.CurentBuildNumber,SecureDFor_Dev = 1679,SecureDFor_Live = 1679,Status = true,ChromeColor= "#1D2024",AppBarBackground= "#3C3F42" }
             };
