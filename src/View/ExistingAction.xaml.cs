@@ -207,7 +207,7 @@ namespace QuaveVan.View
                 //Has more Existing Action
                 if (exAct != null) 
                 {
-                    BindingContext = new ExistingActionViewModel(exAct);
+                    BindingContext = PageVm = new ExistingActionViewModel(exAct);
                     _existingAction = exAct;
                     switch (_existingAction.cActionType)
                     {
@@ -1304,6 +1304,8 @@ namespace QuaveVan.View
                 // deleted with its prefix stripped.
                 _photoPaths = _photoPaths.Replace(returnedPhotos.Where(p => p.StartsWith("{-1-}")).FirstOrDefault(), "");
                 DeleteImage(returnedPhotos.Where(p => p.StartsWith("{-1-}")).FirstOrDefault());
+                _photoNames = string.Join("|", Regex.Split(_photoNames ?? "", "\\|").Where(p => !p.StartsWith("{-1-}")));
+                _photoNotes = string.Join("|", Regex.Split(_photoNotes ?? "", "\\|").Where(p => !p.StartsWith("{-1-}")));
             }
 
             Img1.Source = null;
@@ -1452,9 +1454,9 @@ namespace QuaveVan.View
                         var _Sl1 = _ioc.GetAllSurvey_Levels().Where(p => p.OriginNPK == SelectedObj.NLINK && p.SurveyLevel == 1 && p.ShowHide)
                             .Select(p => { return p; }).FirstOrDefault();
 
-                        // _Sl1 is dereferenced inside this query before the null checks below, so
-                        // a level-2 question must have a visible level-1 parent.
-                        var _Sl2NotCwhite = _ioc.GetAllSurvey_Levels().Where(p => p.AuditNpk == SelectedObj.AuditNpk && p.NLINK == _Sl1.OriginNPK && p.SurveyLevel == 2 && p.CColor == "White")
+                        // Without a visible level-1 parent no sibling matches, and the null
+                        // checks below skip the recolouring.
+                        var _Sl2NotCwhite = _ioc.GetAllSurvey_Levels().Where(p => p.AuditNpk == SelectedObj.AuditNpk && p.NLINK == _Sl1?.OriginNPK && p.SurveyLevel == 2 && p.CColor == "White")
                         .Select(p => { return p; })
                         .ToList();
 
@@ -1479,8 +1481,8 @@ namespace QuaveVan.View
                         }
                         break;
                     case 3:
-                        // A level-3 question walks up two levels. Both Sl2_ and Sl1_ are used in
-                        // the queries before their null checks.
+                        // A level-3 question walks up two levels. Sl2_ is used in the queries
+                        // before its null check.
                         var Sl2_ = _ioc.GetAllSurvey_Levels()
                             .Where(p => p.OriginNPK == SelectedObj.NLINK && p.SurveyLevel == 2)
                             .Select(p => { return p; })
@@ -1526,7 +1528,7 @@ namespace QuaveVan.View
                             // The level-1 section counts as finished only when none of its level-2
                             // children are still "White" or Color002.
                             var l = _ioc.GetAllSurvey_Levels()
-                                .Where(p => p.NLINK == Sl1_.OriginNPK && p.SurveyLevel == 2 && (p.CColor == "White" || p.CColor == App.Color002))
+                                .Where(p => p.NLINK == Sl1_?.OriginNPK && p.SurveyLevel == 2 && (p.CColor == "White" || p.CColor == App.Color002))
                                 .Select(p => { return p; })
                                 .ToList();
 

@@ -31,6 +31,13 @@ namespace QuaveVan.Tests
             Harness.OpenOutstandingAction();
             Assert.Contains("Repair the loose handrail on the mezzanine stairs", Harness.Texts);
             Assert.False(Save.IsVisible);
+            // A photo deleted and taken again is stored once.
+            Harness.TakePhoto("Btn1", "rail");
+            Harness.Tap("BtnFor_DrawDone");
+            Harness.Answered(() => Harness.Tap("BtnFor_Delete"), what: "the delete question");
+            Harness.TakePhoto("Btn1", "rail again");
+            Harness.Tap("BtnFor_DrawDone");
+            Harness.Tap("BtnFor_Done");
             Harness.Type("EditorFor_What_was_Undertaken", "Handrail re-fixed");
             Assert.True(Save.IsVisible && Abandon.IsVisible);
             Harness.Tap("BtnFor_Save");
@@ -39,11 +46,15 @@ namespace QuaveVan.Tests
             Harness.Until(() => Title == "Action - Certify", "the action to certify");
             Assert.Equal(new[] { "Certify Reject", "Certify" }, new[] { Abandon.Text, Save.Text });
             Assert.False(Save.IsVisible);
+            Harness.Tap("BtnFor_AuditNoteAndPhoto");
+            Harness.Until(() => Harness.Find<Frame>("FrmFor_AuditNoteContainer").IsVisible, "the audit note of the next action");
+            Harness.Press("CLOSE");
             Harness.Type("EditorFor_CertifiersComment", "Checked on site");
             Harness.Tap("BtnFor_Save");
             Harness.Until(() => Harness.Shown is View.SurveyLevel1, "the survey");
 
             Assert.Equal((1, "Handrail re-fixed"), (Saved(301).Status.Value, Saved(301).Comment));
+            Assert.DoesNotContain("|", Saved(301).PhotoName);
             Assert.Equal((2, "Checked on site"), (Saved(302).Status.Value, Saved(302).Comment));
             Assert.Equal("Test Auditor", Saved(302).Display_Name);
             Assert.Equal(new[] { "S", "S" }, new[] { Action(301).cActionType, Action(302).cActionType });
