@@ -1188,7 +1188,7 @@ namespace QuaveVan.Common
 
                         if (ResultQ.Count() > 0)
                         {
-                            var _lookListOfTrnL = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true).ToList();
+                            var _lookListOfTrnL = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && ResultQ.Any(q => q.OriginNpk == p.question_link)).ToList();
                             if (_lookListOfTrnL.Count() > 0)
                             {
                                 foreach (var item in _lookListOfTrnL)
@@ -1410,7 +1410,7 @@ namespace QuaveVan.Common
                             }
                         }
 
-                        var ResultL = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true).ToList();
+                        var ResultL = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && ctx.GetAllPrePostQuestions().Any(q => q.audit_link == NavParams.AuditNpk && q.OriginNpk == p.question_link)).ToList();
                         if (ResultL.Any())
                         {
                             foreach (var itemForL in ResultL)

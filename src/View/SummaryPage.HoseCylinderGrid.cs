@@ -358,9 +358,9 @@ namespace QuaveVan.View
 
                     var CurrentAudit = db.GetSpecificAuditByNpk(NavParams.AuditNpk);
 
-                    // Takes the first audit in status "I", or in status "N" linked to the current
-                    // audit's OriginNpk.
-                    var AuditToChange = db.GetAllLSaved_Audits().Where(p => p.Status == "I" || (p.Status == "N" && p.Audit_Npk == CurrentAudit.OriginNpk)).FirstOrDefault();
+                    // Takes the first audit in status "I" or "N" linked to the current audit's
+                    // OriginNpk.
+                    var AuditToChange = db.GetAllLSaved_Audits().Where(p => (p.Status == "I" || p.Status == "N") && p.Audit_Npk == CurrentAudit.OriginNpk).FirstOrDefault();
                     if (AuditToChange != null)
                     {
                         // The rules string asks the server to return the generated report and not

@@ -1086,9 +1086,9 @@ namespace QuaveVan.View
                     return;
                 };
                 var Check_CurrentAudit = ctx.GetSpecificAuditByNpk(NavParams.AuditNpk) ;
-                // Picks the first saved audit that is in progress, or one with status "N" that
-                // belongs to this audit.
-                var CurrentAudit = ctx.GetAllLSaved_Audits().Where(p=>p.Status=="I" || (p.Status=="N"&& p.Audit_Npk == Check_CurrentAudit.OriginNpk)).FirstOrDefault();
+                // Picks the first saved audit of this audit that is in progress or has status
+                // "N".
+                var CurrentAudit = ctx.GetAllLSaved_Audits().Where(p=>(p.Status=="I" || p.Status=="N") && p.Audit_Npk == Check_CurrentAudit.OriginNpk).FirstOrDefault();
                 if (CurrentAudit != null)
                 {
                     SPnlFor_SignaturePad.IsVisible = false;

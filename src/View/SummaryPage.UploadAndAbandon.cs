@@ -127,9 +127,8 @@ namespace QuaveVan.View
                         }
                         ctx.UpdatePrePostQuestion(_Q);
                     }
-                    // Resets selected lookup options across all audits, not only the current one,
-                    // because no audit filter is applied.
-                    var LookupSelectedOptions = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true).ToList();
+                    // Resets the selected lookup options of this audit's questions.
+                    var LookupSelectedOptions = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && ctx.GetAllPrePostQuestions().Any(q => q.audit_link == NavParams.AuditNpk && q.OriginNpk == p.question_link)).ToList();
                     if (LookupSelectedOptions.Count() > 0)
                     {
                         foreach (var PPL in LookupSelectedOptions)

@@ -184,7 +184,7 @@ namespace QuaveVan.View
                         if (ListTemp.Count() > 0)
                         {
                             //Lookups(Multi-check type)
-                            List<Lweb_audit_setup_lookup> PpLookups = database.GetAllPrePostLookup().Where(p => p.IsSelected).ToList();
+                            List<Lweb_audit_setup_lookup> PpLookups = database.GetAllPrePostLookup().Where(p => p.IsSelected && ListTemp.Any(q => q.OriginNpk == p.question_link)).ToList();
                             if (PpLookups.Count() > 0)
                             {
                                 foreach (var _l in PpLookups)

@@ -847,9 +847,7 @@ namespace QuaveVan.ViewModel
                     IsAuditNoteAndPhotoBtnOn = false;
                     OpenAuditNote = new Command<string>(OpenAuditNote_Tapped);
                     CloseAuditNote = new Command<string>(CloseAuditNote_Tapped);
-                    // The note is read from NavParams before the restore below writes the saved
-                    // note into NavParams.AuditNotes, so a restored note reaches NavParams but not
-                    // this property.
+                    // The restore below sets the note again from the saved audit.
                     AuditNote = !string.IsNullOrWhiteSpace(NavParams.AuditNotes) ? NavParams.AuditNotes : "";
                     // When App.DeviceType is false the larger sizes apply (320, 195, 570). When it
                     // is true the smaller ones apply (180, 122, 340).
@@ -919,7 +917,7 @@ namespace QuaveVan.ViewModel
                         // and the outer catch then ends the whole constructor with only the
                         // message logged.
                         NavParams.AuditStartTime = (DateTime)IncompleteAudit.AuditDateTimeStart;
-                        NavParams.AuditNotes = !string.IsNullOrWhiteSpace(IncompleteAudit.Audit_Notes) ? IncompleteAudit.Audit_Notes : "";
+                        AuditNote = NavParams.AuditNotes = !string.IsNullOrWhiteSpace(IncompleteAudit.Audit_Notes) ? IncompleteAudit.Audit_Notes : "";
                         AuditPhotoSource = !string.IsNullOrWhiteSpace(IncompleteAudit.AuditPhotoPath) ? IncompleteAudit.AuditPhotoPath : "";
 
                         // Saved results hang off the saved audit through nlink == npk. They are
@@ -1800,10 +1798,13 @@ namespace QuaveVan.ViewModel
         {
             try
             {
-                // The old file is deleted before the camera opens. If the capture is then
-                // cancelled, the old file is gone while the audit still stores its path.
-                DeletePicture();
+                // The old file is deleted only once a new photo has replaced it, so a
+                // cancelled capture keeps it.
+                string OldPhotoSource = AuditPhotoSource;
                 await TakeAPicture();
+                if (AuditPhotoSource != OldPhotoSource && !string.IsNullOrWhiteSpace(OldPhotoSource))
+                    using (FileHelper helper = new FileHelper())
+                        if (helper.Exists(OldPhotoSource)) helper.Delete(OldPhotoSource);
             }
             catch (Exception)
             {
@@ -1909,10 +1910,9 @@ namespace QuaveVan.ViewModel
                 using (LocalDB ctx = new LocalDB())
                 {
                     var CurrentAudit = ctx.GetSpecificAuditByNpk(NavParams.AuditNpk);
-                    // The first saved audit with status "I" matches whatever its audit key. A
-                    // status "N" row matches only when its audit key equals the current audit's
-                    // OriginNpk.
-                    var SavedAudit = ctx.GetAllLSaved_Audits().Where(p =>p.Status =="I" || (p.Status == "N" && p.Audit_Npk== CurrentAudit.OriginNpk)).FirstOrDefault();
+                    // The first saved audit with status "I" or "N" whose audit key equals the
+                    // current audit's OriginNpk.
+                    var SavedAudit = ctx.GetAllLSaved_Audits().Where(p =>(p.Status =="I" || p.Status == "N") && p.Audit_Npk== CurrentAudit.OriginNpk).FirstOrDefault();
                     if (SavedAudit != null)
                     {
                         // The upload reads these rules as "key:value" pairs separated by "|". The

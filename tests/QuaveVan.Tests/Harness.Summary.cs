@@ -10,9 +10,9 @@ namespace QuaveVan.Tests
         /// From sign-in to the summary of audit 1 at North Site as a person would: the site's arrow, the audit,
         /// its pre questions (a text, a pick), each section's questions answered with the choice named in
         /// answers ("Yes" unless named), then Audit Complete and "Summary" (offline: the connection goes first, and
-        /// Audit Complete goes straight to the summary).
+        /// Audit Complete goes straight to the summary). signedIn runs once the user is signed in.
         /// </summary>
-        public static View.SummaryPage ToSummary(string user = "auditor", string password = "Password1", bool offline = false, params (string question, string choice)[] answers)
+        public static View.SummaryPage ToSummary(string user = "auditor", string password = "Password1", bool offline = false, System.Action signedIn = null, params (string question, string choice)[] answers)
         {
             if (user == "audits")
             {
@@ -24,6 +24,7 @@ namespace QuaveVan.Tests
             }
             else
                 SignIn(user, password);
+            signedIn?.Invoke();
             PickAudit("Workplace Safety Inspection");
             Until(() => Shown is View.PreAndPostPage, "the pre questions");
             AnswerPreQuestions();

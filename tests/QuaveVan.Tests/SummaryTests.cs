@@ -90,11 +90,30 @@ namespace QuaveVan.Tests
             Harness.Until(() => Harness.Shown is View.LoginPage && Harness.Find<Image>("ImgFor_Upload").IsVisible, "the login page's upload");
         }
 
+        // A retake the camera does not complete keeps the audit's photo.
+        [Fact]
+        public void ACancelledRetakeKeepsTheAuditPhoto()
+        {
+            Harness.ToSummary();
+            Harness.Tap("BtnFor_AuditNoteAndPhoto");
+            Plugin.Media.CrossMedia.NextPhotoPath = Harness.Photo("bay");
+            Harness.Press("Camera");
+            string photo = null;
+            Harness.Until(() => { using (var db = new LocalDB()) return !string.IsNullOrEmpty(photo = db.GetSpecificAuditByNpk(1).AuditPhotoPath); }, "the audit photo");
+            Plugin.Media.CrossMedia.NextPhotoPath = null;
+            Assert.Equal("No Camera :( No Camera Awailable", Answered(() => Harness.Press("Retake")));
+            Assert.True(File.Exists(photo));
+        }
+
         [Fact]
         public void AbandonInFreeModeWarnsThenClearsTheAudit()
         {
             Harness.ToSummary("audits", "audits");
             Assert.Equal(("Generate Report", "Abandon"), (Harness.Find<Button>("BtnFor_Upload").Text, Harness.Find<Button>("BtnFor_Continue").Text));
+
+            // A pick made on another audit's question stays.
+            var otherAudits = new Lweb_audit_setup_lookup { question_link = 605, caption = "Visitors", IsSelected = true };
+            using (var db = new LocalDB()) db.AddPrePostLookup(otherAudits);
 
             Assert.StartsWith("WARNING", Answered(() => Harness.Tap("BtnFor_Continue"), accept: false));
             Assert.IsType<View.SummaryPage>(Harness.Shown);
@@ -105,6 +124,7 @@ namespace QuaveVan.Tests
             {
                 Assert.Empty(db.GetAllLSaved_Audits());
                 Assert.All(db.GetAllPrePostQuestions().Where(q => q.audit_link == 1), q => Assert.Equal("", q.CAnswer));
+                Assert.True(db.GetAllPrePostLookup().Single(l => l.npk == otherAudits.npk).IsSelected);
             }
         }
 
@@ -143,7 +163,9 @@ namespace QuaveVan.Tests
         [Fact]
         public void FreeModeShowsTheReportLinkTheServiceReturns()
         {
-            Harness.ToSummary("audits", "audits");
+            // Another audit's unfinished entry, stored first, is left as it is.
+            var other = new LSaved_Audit { Status = "I", Audit_Npk = 3, AuditDateTimeStart = System.DateTime.Now };
+            Harness.ToSummary("audits", "audits", signedIn: () => { using (var db = new LocalDB()) db.AddLSaved_Audits(other); });
             Harness.Tap("BtnFor_Upload");
             Harness.Press("Download");
             Harness.Until(() => Harness.ShownViews<WebView>().Any(), "the report");
@@ -152,7 +174,11 @@ namespace QuaveVan.Tests
             string key = link.Split("_npk=")[1];
             Assert.Equal(Harness.Web.BaseUrl + "Report?_npk=" + key, link);
             Assert.Contains("IsReturnGeneratedReport:true", (string)Harness.Uploads("PostSavedAudit")[key]["Rules"]);
-            Assert.Equal("S", Saved().Status);
+            using (var db = new LocalDB())
+            {
+                Assert.Equal("S", db.GetAllLSaved_Audits().Single(a => a.Audit_Npk == 1).Status);
+                Assert.Null(db.GetAllLSaved_Audits().Single(a => a.npk == other.npk).Rules);
+            }
             Harness.Press("Close");
             Harness.Until(() => Harness.Shown is View.AuditPage, "the audit list");
         }
