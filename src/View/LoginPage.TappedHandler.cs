@@ -217,7 +217,7 @@ if (_TappedKey == "Error Message")
                     LocalDB _local = new LocalDB();
                     User _user = _local.GetUser();
                     if (_user != null)
-                        if (_user.UserName == EntryFor_Username.Text && _user.Surname == EntryFor_Password.Text)
+                        if (_user.UserName == EntryFor_Username.Text && _user.Password == EntryFor_Password.Text)
                         {
                             _IsValid = true;
                             await Task.Delay(1000);

@@ -171,15 +171,16 @@ namespace QuaveVan.View
                                 }
                                 catch (Exception ex)
                                 {
-                                    // Unlike the other failure paths, a failure among these
-                                    // answers only alerts and logs. The audit keeps uploading its
-                                    // results, and any answers after the failing one are not sent
-                                    // in this run.
+                                    // Like the other failure paths, a failure among these
+                                    // answers ends the upload and the audit stays unsent.
+                                    DialogHelper.HideLoading();
                                     await DisplayAlert("Fail!...", "Uploading Saved_PrePost returned fail press OK to continue", "OK");
                                     using (FileHelper objFileHelper = new FileHelper())
                                     {
                                         objFileHelper.WriteText(ex.Message, "LoginPage/Upload PrePost");
                                     }
+                                    Application.Current.MainPage = new LoginPage();
+                                    return;
                                 }
 
 
@@ -229,15 +230,15 @@ namespace QuaveVan.View
                                                     // upload result is discarded.
                                                     if (objForResult.Photo_Base64For_Img1 != null && element.StartsWith("{-1-}") && (objForResult.Photo_Base64For_Img1 != ""))
                                                     {
-                                                        _ = await PhotoUploader(element.Substring(5), lNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                        if (await PhotoUploader(element.Substring(5), lNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                     }
                                                     if (objForResult.Photo_Base64For_Img2 != null && element.StartsWith("{-2-}") && (objForResult.Photo_Base64For_Img2 != ""))
                                                     {
-                                                        _ = await PhotoUploader(element.Substring(5), lNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                        if (await PhotoUploader(element.Substring(5), lNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                     }
                                                     if (objForResult.Photo_Base64For_Img3 != null && element.StartsWith("{-3-}") && (objForResult.Photo_Base64For_Img3 != ""))
                                                     {
-                                                        _ = await PhotoUploader(element.Substring(5), lNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                        if (await PhotoUploader(element.Substring(5), lNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                     }
                                                 }
                                                 // Names keep their tag while notes have it removed.
@@ -344,15 +345,15 @@ namespace QuaveVan.View
                                                                     var element = line;
                                                                     if (itemForSavedAction.Photo_Base64For_Img1 != null && element.StartsWith("{-1-}") && (itemForSavedAction.Photo_Base64For_Img1 != ""))
                                                                     {
-                                                                        _ = await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                                        if (await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                                     }
                                                                     if (itemForSavedAction.Photo_Base64For_Img2 != null && element.StartsWith("{-2-}") && (itemForSavedAction.Photo_Base64For_Img2 != ""))
                                                                     {
-                                                                        _ = await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                                        if (await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                                     }
                                                                     if (itemForSavedAction.Photo_Base64For_Img3 != null && element.StartsWith("{-3-}") && (itemForSavedAction.Photo_Base64For_Img3 != ""))
                                                                     {
-                                                                        _ = await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                                        if (await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                                     }
                                                                 }
                                                                 string tLine11 = lNames1.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
@@ -443,15 +444,15 @@ namespace QuaveVan.View
                                                                     var element = line;
                                                                     if (itemForSavedAction.Photo_Base64For_Img1 != null && element.StartsWith("{-1-}") && (itemForSavedAction.Photo_Base64For_Img1 != ""))
                                                                     {
-                                                                        _ = await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                                        if (await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                                     }
                                                                     if (itemForSavedAction.Photo_Base64For_Img2 != null && element.StartsWith("{-2-}") && (itemForSavedAction.Photo_Base64For_Img2 != ""))
                                                                     {
-                                                                        _ = await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                                        if (await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                                     }
                                                                     if (itemForSavedAction.Photo_Base64For_Img3 != null && element.StartsWith("{-3-}") && (itemForSavedAction.Photo_Base64For_Img3 != ""))
                                                                     {
-                                                                        _ = await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                                        if (await PhotoUploader(element.Substring(5), lNames1.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                                     }
                                                                 }
                                                                 string tLine11 = lNames1.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
@@ -567,7 +568,7 @@ namespace QuaveVan.View
                                                     {
                                                         if (itemForExistingAction.Photo != null && line.StartsWith("{-1-}") && (itemForExistingAction.Photo != ""))
                                                         {
-                                                            _ = await PhotoUploader(line.Substring(5), lNames2.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                            if (await PhotoUploader(line.Substring(5), lNames2.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                         }
                                                     }
                                                     string tLine21 = lNames2.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();
@@ -924,14 +925,12 @@ namespace QuaveVan.View
                                 CurrentHazardHunter.Photo_Base64For_Img3 = "";
                             }
 
-                            // A hazard with any failed photo is neither posted nor marked. It
-                            // keeps Status "N" and is counted as a failure for the message.
-                            if (lAnyPhotoFailures == false)
+                            // A hazard with any failed photo is not posted, and one the service
+                            // does not take is not marked. Either keeps Status "N" and is counted
+                            // as a failure for the message.
+                            if (lAnyPhotoFailures == false && await new ServicesManager().PostFor_HazardHunter(CurrentHazardHunter) > 0)
                             {
-                                await new ServicesManager().PostFor_HazardHunter(CurrentHazardHunter);
-
-                                // The status becomes "S" once the post call returns. The value it
-                                // returns is not read.
+                                // The status becomes "S" once the service has taken the hazard.
                                 CurrentHazardHunter.Status = "S";
                                 ctx.UpdateHazardHunter(CurrentHazardHunter);
                                 nHazardsUploaded += 1;
@@ -988,7 +987,7 @@ namespace QuaveVan.View
                                             {
                                                 if (objForExAction.Photo != null && line.StartsWith("{-1-}") && (objForExAction.Photo != ""))
                                                 {
-                                                    _ = await PhotoUploader(line.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success";
+                                                    if (await PhotoUploader(line.Substring(5), lNames1.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail") throw new Exception("A photo upload failed");
                                                 }
                                             }
                                             string tLine11 = lNames1.Where(p => p.StartsWith("{-1-}")).FirstOrDefault();

@@ -193,9 +193,14 @@ namespace QuaveVan.View
                                 }
                                 catch (Exception e)
                                 {
-                                    // A failure in the pre/post block is reported but does not
-                                    // stop the upload. Results are still posted afterwards.
+                                    // A failure in the pre/post block ends the upload, as one
+                                    // while posting results does, and the audit remains "N".
                                     await DisplayAlert("Unsuccess!..", "Uploading Pre or Post questions returned fail here is the detail" + e.Message, "OK");
+                                    baseViewModel.IsBusyFRL = false;
+                                    listViewFor_Slevel1.IsVisible = true;
+                                    NavParams.SLNpk = 0;
+                                    NavParams.SLvl = 0;
+                                    return;
                                 }
                                 #endregion
 
@@ -247,22 +252,23 @@ namespace QuaveVan.View
                                                 // passed is null.
                                                 if (objForResult.Photo_Base64For_Img1 != null && PhotoInMergedString.StartsWith("{-1-}") && objForResult.Photo_Base64For_Img1 != "")
                                                 {
-                                                    if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
+                                                    if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
                                                     {
-
+                                                        throw new Exception("A photo upload failed");
                                                     }
                                                 }
                                                 if (objForResult.Photo_Base64For_Img2 != null && PhotoInMergedString.StartsWith("{-2-}") && objForResult.Photo_Base64For_Img2 != "")
                                                 {
-                                                    if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
+                                                    if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
                                                     {
-
+                                                        throw new Exception("A photo upload failed");
                                                     }
                                                 }
                                                 if (objForResult.Photo_Base64For_Img3 != null && PhotoInMergedString.StartsWith("{-3-}") && objForResult.Photo_Base64For_Img3 != "")
                                                 {
-                                                    if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
+                                                    if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
                                                     {
+                                                        throw new Exception("A photo upload failed");
                                                     }
                                                 }
                                                 #endregion
@@ -581,9 +587,9 @@ namespace QuaveVan.View
                                                         #region Cphoto block
                                                         if (objForExAction.Photo != null && aMergedItem.StartsWith("{-1-}") && objForExAction.Photo != "")
                                                         {
-                                                            if (await PhotoUploader(aMergedItem.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
+                                                            if (await PhotoUploader(aMergedItem.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
                                                             {
-
+                                                                throw new Exception("A photo upload failed");
                                                             }
                                                         }
                                                         #endregion

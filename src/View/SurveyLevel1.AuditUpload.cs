@@ -203,24 +203,24 @@ namespace QuaveVan.View
                                                 string[] linesForMainString = Regex.Split(objForResult.cPhoto, @"\|");
                                                 foreach (string PhotoInMergedString in linesForMainString)
                                                 {
-                                                    // Grab the first Img1 2 or 3 | if fails move on
+                                                    // Grab the first Img1 2 or 3 | a failed upload stops the upload
                                                     // only if tag exists in the string
                                                     if (objForResult.Photo_Base64For_Img1 != null && PhotoInMergedString.StartsWith("{-1-}") && objForResult.Photo_Base64For_Img1 != "")
                                                     {
-                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                        { }
+                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                        { throw new Exception("A photo upload failed"); }
                                                     }
 
                                                     if (objForResult.Photo_Base64For_Img2 != null && PhotoInMergedString.StartsWith("{-2-}") && objForResult.Photo_Base64For_Img2 != "")
                                                     {
-                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                        { }
+                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                        { throw new Exception("A photo upload failed"); }
                                                     }
 
                                                     if (objForResult.Photo_Base64For_Img3 != null && PhotoInMergedString.StartsWith("{-3-}") && objForResult.Photo_Base64For_Img3 != "")
                                                     {
-                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                        { }
+                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                        { throw new Exception("A photo upload failed"); }
                                                     }
                                                 }
                                                 // The "empty" start values are always overwritten by
@@ -317,24 +317,24 @@ namespace QuaveVan.View
                                                                 string[] linesForMainString = Regex.Split(itemForSavedAction2.cPhoto, @"\|");
                                                                 foreach (string PhotoInMergedString in linesForMainString)
                                                                 {
-                                                                    // Grab the first Img1 2 or 3 | if fails move on
+                                                                    // Grab the first Img1 2 or 3 | a failed upload stops the upload
                                                                     // only if tag exists in the string
                                                                     if (itemForSavedAction2.Photo_Base64For_Img1 != null && PhotoInMergedString.StartsWith("{-1-}") && itemForSavedAction2.Photo_Base64For_Img1 != "")
                                                                     {
-                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                                        { }
+                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNotes.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                                        { throw new Exception("A photo upload failed"); }
                                                                     }
 
                                                                     if (itemForSavedAction2.Photo_Base64For_Img2 != null && PhotoInMergedString.StartsWith("{-2-}") && itemForSavedAction2.Photo_Base64For_Img2 != "")
                                                                     {
-                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNotes.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                                        { }
+                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNotes.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                                        { throw new Exception("A photo upload failed"); }
                                                                     }
 
                                                                     if (itemForSavedAction2.Photo_Base64For_Img3 != null && PhotoInMergedString.StartsWith("{-3-}") && itemForSavedAction2.Photo_Base64For_Img3 != "")
                                                                     {
-                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNotes.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                                        { }
+                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNotes.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                                        { throw new Exception("A photo upload failed"); }
                                                                     }
                                                                 }
                                                                 string Tag1, Note1 = "empty";
@@ -415,24 +415,24 @@ namespace QuaveVan.View
                                                                 string[] linesForMainString = Regex.Split(itemForSavedAction3.cPhoto, @"\|");
                                                                 foreach (string PhotoInMergedString in linesForMainString)
                                                                 {
-                                                                    // Grab the first Img1 2 or 3 | if fails move on
+                                                                    // Grab the first Img1 2 or 3 | a failed upload stops the upload
                                                                     // only if tag exists in the string
                                                                     if (itemForSavedAction3.Photo_Base64For_Img1 != null && PhotoInMergedString.StartsWith("{-1-}") && itemForSavedAction3.Photo_Base64For_Img1 != "")
                                                                     {
-                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                                        { }
+                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                                        { throw new Exception("A photo upload failed"); }
                                                                     }
 
                                                                     if (itemForSavedAction3.Photo_Base64For_Img2 != null && PhotoInMergedString.StartsWith("{-2-}") && itemForSavedAction3.Photo_Base64For_Img2 != "")
                                                                     {
-                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                                        { }
+                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-2-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                                        { throw new Exception("A photo upload failed"); }
                                                                     }
 
                                                                     if (itemForSavedAction3.Photo_Base64For_Img3 != null && PhotoInMergedString.StartsWith("{-3-}") && itemForSavedAction3.Photo_Base64For_Img3 != "")
                                                                     {
-                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                                        { }
+                                                                        if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-3-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                                        { throw new Exception("A photo upload failed"); }
                                                                     }
                                                                 }
                                                                 string Tag1, Note1 = "empty";
@@ -533,8 +533,8 @@ namespace QuaveVan.View
                                                         // only if tag exists in the string
                                                         if (objForExAction.Photo != null && PhotoInMergedString.StartsWith("{-1-}") && objForExAction.Photo != "")
                                                         {
-                                                            if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Success")
-                                                            { }
+                                                            if (await PhotoUploader(PhotoInMergedString.Substring(5), linesForNames.Where(p => p.StartsWith("{-1-}")).Select(p => p.Substring(5)).FirstOrDefault()) == "Fail")
+                                                            { throw new Exception("A photo upload failed"); }
                                                         }
                                                     }
                                                     string Tag1, Note1 = "empty";

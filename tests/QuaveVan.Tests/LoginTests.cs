@@ -200,12 +200,16 @@ namespace QuaveVan.Tests
             Harness.Tap("BtnFor_IgnoreRecoveryMode");
             Harness.Until(() => Preferences.Get("NavParams", null) == null, "the saved place cleared");
 
+            // The audit's saved note comes back with it.
+            using (var db = new LocalDB())
+                db.AddLSaved_Audits(new LSaved_Audit { Status = "I", Audit_Npk = 1, Tier_Level = 1, Tier_Npk = 11, User_Npk = db.GetUser().UserID, AuditDateTimeStart = DateTime.Now, Audit_Notes = "Gate left open" });
             NavParams.SaveNavParams();
             Harness.Start();
             Harness.Tap("ImgFor_Login");
             Harness.Until(() => Harness.Texts.Contains("An Unsaved Audit was found"), "the recovery offer");
             Harness.Tap("BtnFor_RecoveryModeOK");
             Harness.Until(() => Harness.Shown is View.SurveyLevel1, "the survey reopened");
+            Harness.Until(() => Harness.Find<Editor>("EditorFor_AuditNote").Text == "Gate left open", "the saved note");
         }
 
         // The FREEMODE rule: the guest signs in as the built-in user, in free mode, and names itself first.
@@ -285,6 +289,25 @@ namespace QuaveVan.Tests
             Harness.Until(() => { using (var db = new LocalDB()) return !db.GetAllExisting_Actions().Any() && !db.GetAllLSaved_Existing_Actions().Any(); }, "the existing action sent");
             Assert.Contains(Harness.Uploads("PostExistingAction"), a => $"{a.Value["Comment"]}" == note);
             using (var db = new LocalDB()) Assert.Equal("S", db.GetAllHazardHunter().Single().Status);
+        }
+
+        // A hazard the service does not take stays waiting for the next upload.
+        [Fact]
+        public void AHazardTheServiceDoesNotTakeStaysWaiting()
+        {
+            Harness.NewDevice();
+            Harness.BehindActivation();
+            using (var db = new LocalDB())
+                db.AddHazardHunter(new LHazardHunter { Status = "N", Audit_Npk = 2, nTierLevel = 1, nTierNpk = 11, PrePostData = "", Note = "Loose cable", datetime = DateTime.Now, DisplayName = "Test Auditor" });
+            App.IsFreeMode = false;
+            Harness.Start();
+            App.WebServiceUrl = "http://127.0.0.1:9/api/";
+            int before = Platform.Dialogs.Count;
+            Harness.Tap("ImgFor_Upload");
+            var done = Harness.NextDialog(before, "the hazard upload result");
+            Assert.Equal("0 Hazards Uploaded\n1 Hazard Uploads Failed.\n\nPlease upload again from the Login Screen.", done.Message);
+            done.Answer(true);
+            using (var db = new LocalDB()) Assert.Equal("N", db.GetAllHazardHunter().Single().Status);
         }
 
         // Twenty quick taps on the version label open the menu with the device's state; its wipes ask first.
