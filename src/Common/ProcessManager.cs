@@ -1410,7 +1410,8 @@ namespace QuaveVan.Common
                             }
                         }
 
-                        var ResultL = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && ctx.GetAllPrePostQuestions().Any(q => q.audit_link == NavParams.AuditNpk && q.OriginNpk == p.question_link)).ToList();
+                        var AuditQuestionKeys = ctx.GetAllPrePostQuestions().Where(q => q.audit_link == NavParams.AuditNpk).Select(q => q.OriginNpk).ToList();
+                        var ResultL = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && AuditQuestionKeys.Contains(p.question_link)).ToList();
                         if (ResultL.Any())
                         {
                             foreach (var itemForL in ResultL)

@@ -748,7 +748,8 @@ namespace QuaveVan.View
                         aDB.UpdatePrePostQuestion(member);
                     }
 
-                    List<Lweb_audit_setup_lookup> memberList = aDB.GetAllPrePostLookup().Where(p => p.IsSelected == true && aDB.GetAllPrePostQuestions().Any(q => q.audit_link == NavParams.AuditNpk && q.OriginNpk == p.question_link)).ToList();
+                    List<int> AuditQuestionKeys = aDB.GetAllPrePostQuestions().Where(q => q.audit_link == NavParams.AuditNpk).Select(q => q.OriginNpk).ToList();
+                    List<Lweb_audit_setup_lookup> memberList = aDB.GetAllPrePostLookup().Where(p => p.IsSelected == true && AuditQuestionKeys.Contains(p.question_link)).ToList();
                     if (memberList.Count() > 0)
                     {
                         foreach(Lweb_audit_setup_lookup member in memberList)

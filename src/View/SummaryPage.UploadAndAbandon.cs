@@ -128,7 +128,8 @@ namespace QuaveVan.View
                         ctx.UpdatePrePostQuestion(_Q);
                     }
                     // Resets the selected lookup options of this audit's questions.
-                    var LookupSelectedOptions = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && ctx.GetAllPrePostQuestions().Any(q => q.audit_link == NavParams.AuditNpk && q.OriginNpk == p.question_link)).ToList();
+                    var AuditQuestionKeys = ctx.GetAllPrePostQuestions().Where(q => q.audit_link == NavParams.AuditNpk).Select(q => q.OriginNpk).ToList();
+                    var LookupSelectedOptions = ctx.GetAllPrePostLookup().Where(p => p.IsSelected == true && AuditQuestionKeys.Contains(p.question_link)).ToList();
                     if (LookupSelectedOptions.Count() > 0)
                     {
                         foreach (var PPL in LookupSelectedOptions)
